@@ -1,0 +1,8 @@
+using SCADA.CommonLib;
+
+namespace DBModel
+{
+    public partial class Sys_Column_Comment : ObservableObject
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using SCADA.CommonLib;
+
+namespace DBModel
+{
+	/// <summary>
+	/// 设备状态检修履历视图
+	/// </summary>
+	public class V_Base_DeviceStateResume:ObservableObject
+	{
+
+	}
+}

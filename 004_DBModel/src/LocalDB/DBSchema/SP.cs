@@ -1,0 +1,10 @@
+namespace LocalDB.DBSchema
+{
+    /// <summary>
+    /// 存储过程
+    /// </summary>
+    public class SP
+    {
+        
+    }
+}

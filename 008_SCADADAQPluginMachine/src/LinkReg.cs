@@ -1,0 +1,50 @@
+using Newtonsoft.Json;
+using SCADA.CommonLib.Runtime;
+using SCADA_DAQ.Plugin.Machine.Attr;
+
+namespace SCADA_DAQ.Plugin.Machine
+{
+    /// <summary>
+    /// 描述实体属性连接关系
+    /// </summary>
+    [JsonObject(ItemNullValueHandling = NullValueHandling.Ignore)]
+    public class LinkReg
+    {
+        public LinkReg()
+        {
+        }
+        /// <summary>
+        /// 连接的对象
+        /// </summary>
+        [JsonIgnore]
+        public string MachineId { get; set; }
+        /// <summary>
+        /// 连接的变量名
+        /// </summary>
+        public string Variable { get; set; }
+
+        [JsonIgnore]
+        public string ParentMachineId { get; set; }
+
+        public string GetRealMachineId()
+        {
+            // An empty MachineId or "this" means the link points at the owning machine, so
+            // ParentMachineId is used.
+            if (!string.IsNullOrEmpty(MachineId) && MachineId != "this")
+                return MachineId;
+            else
+                return ParentMachineId;
+        }
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public LinkProperty LinkProperty { get; set; }
+
+        public override string ToString()
+        {
+            // Returns null rather than a partial "id." string when either part is missing.
+            // Example: MachineId "M1" and Variable "Temp" give "M1.Temp".
+            if (string.IsNullOrEmpty(MachineId) || string.IsNullOrEmpty(Variable))
+                return null;
+            return MachineId + "." + Variable;
+        }
+    }
+}

@@ -1,0 +1,58 @@
+using SCADA.CommonLib;
+using SCADA.CommonLib.Service;
+using System;
+using System.ComponentModel;
+using System.Threading;
+
+namespace SCADA_DAQ.Plugin.Machine.OpcUa
+{
+    [DisplayName("OPCUA 服务器")]
+    public class OpcUaServer : BaseService<OpcUAServerConfigViewModel>
+    {
+        public OpcUaServer(OpcUAServerConfigViewModel config) : base(config)
+        {
+        }
+        OpcuaManagement server;
+        MachineServer machineServer;
+
+        private void MachineServer_Started(object sender, EventArgs e)
+        {
+            Start();
+        }
+
+        public override bool Start()
+        {
+            new Thread(() =>
+            {
+                try
+                {
+
+                    server = new OpcuaManagement();
+                    server.CreateServerInstance(this.Config.ToOpcUAServerConfig());
+                }
+                catch (Exception)
+                {
+                    Log.Error("OPCUA服务器启动失败");
+                }
+                while (IsRunning)
+                {
+                    System.Threading.Thread.Sleep(100);
+                }
+            }).Start();
+            return base.Start();
+        }
+        private void MachineServer_Stopped(object sender, EventArgs e)
+        {
+            Stop();
+        }
+        public override bool Stop()
+        {
+            base.Stop();
+            if (server != null)
+            {
+                server.Stop();
+            }
+            return base.Stop();
+        }
+    }
+}
