@@ -1,0 +1,195 @@
+using log4net;
+using SCADA.CommonLib;
+using SCADA.CommonLib.Data.DIL;
+using SCADA.CommonLib.Helper;
+using SCADA.CommonLib.Runtime;
+using SCADA.CommonLib.Service;
+using SCADA_DAQ.Plugin.Core;
+using SCADA_DAQ.Plugin.Core.Service;
+using System;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+
+namespace SCADA_DAQ
+{
+    /// <summary>
+    /// 程序的运行环境(无界面):加载配置,建立数据库,启动服务宿主。提示消息写入日志。
+    /// </summary>
+    public class ServiceApp : IApp
+    {
+        private static readonly ILog log = LogManager.GetLogger(typeof(ServiceApp));
+
+        public const string ProductKey = "SCADA_DAQ";
+
+        public ThemeConfig ThemeConfig { get; private set; }
+
+        public SystemConfig SystemConfig { get; private set; }
+
+        public MonitorConfig MonitorConfig { get; private set; }
+
+        public RuntimeInfo RuntimeInfo { get; set; }
+
+        public IServiceHost ServiceHost { get; set; }
+
+        /// <summary>
+        /// 重启请求(由入口处理)
+        /// </summary>
+        public event EventHandler RestartRequested;
+
+        /// <summary>
+        /// 数据库文件及脚本所在目录
+        /// </summary>
+        public string BaseDirectory { get; }
+
+        public ServiceApp() : this(AppDomain.CurrentDomain.BaseDirectory)
+        {
+        }
+
+        public ServiceApp(string baseDirectory)
+        {
+            BaseDirectory = baseDirectory;
+        }
+
+        /// <summary>
+        /// 加载配置与运行信息
+        /// </summary>
+        public void Init()
+        {
+            SystemConfig = LoadConfig("SystemConfig", new SystemConfig() { ProductName = ProductKey, ProductTitle = ProductKey, WebServer = "127.0.0.1", WebServerPort = 7888 });
+            ThemeConfig = LoadConfig("ThemeConfig", new ThemeConfig());
+            MonitorConfig = LoadConfig("MonitorConfig", new MonitorConfig());
+            if (string.IsNullOrEmpty(SystemConfig.ComputerTag))
+            {
+                SystemConfig.ComputerTag = Environment.MachineName;
+            }
+
+            var dataBaseResource = XmlUserConfig.GetUserCfg("App.DataBaseResource", new ObservableCollection<DataBaseConfig>()
+            {
+                new DataBaseConfig(){ResourceName="Default",DBType=DatabaseType.Sqlite,FilePath=Path.Combine(BaseDirectory,"LocalApp.db")},
+                new DataBaseConfig(){ResourceName="SysDB",DBType=DatabaseType.Sqlite,FilePath=Path.Combine(BaseDirectory,"Global.db")},
+                new DataBaseConfig(){ResourceName="AlarmDB",DBType=DatabaseType.Sqlite,FilePath=Path.Combine(BaseDirectory,"Alarm.db")},
+            });
+            var computerId = SystemHelper.GetNetworkCardMac().FirstOrDefault() ?? Environment.MachineName;
+            RuntimeInfo = new RuntimeInfo()
+            {
+                LocalAppDB = new LocalDB.DIL.DILDBV1(OpenDB(dataBaseResource, "App.DataBaseConfig", "Default", "LocalApp.sql")),
+                GlobalDB = new DIL.DILDBV1(OpenDB(dataBaseResource, "App.DataBaseConfig.System", "SysDB", "Global.sql")),
+                AlarmDB = new DIL.DILDBV1(OpenDB(dataBaseResource, "App.DataBaseConfig.Alarm", "AlarmDB", "Global.sql")),
+                ProductId = ProductKey,
+                ProductName = SystemConfig.ProductName,
+                ComputerId = computerId,
+                ClientId = Guid.NewGuid().ToString(),
+                SessionId = Guid.NewGuid().ToString(),
+                HostName = Environment.MachineName,
+                StartTime = DateTime.Now,
+                UidVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString(),
+                DllNameMatch = "SCADA*.dll",
+                PuginPaths = "Plugins",
+                MenuNameMatch = "UctFrm",
+                HelpDocPath = Path.Combine(BaseDirectory, "Content", "Help", "index.html"),
+            };
+        }
+
+        /// <summary>
+        /// 读取配置,修改后自动保存
+        /// </summary>
+        private static T LoadConfig<T>(string cfgName, T defaultValue) where T : ObservableObject
+        {
+            var config = XmlUserConfig.GetUserCfg(cfgName, defaultValue);
+            config.PropertyChanged += (s, e) => XmlUserConfig.SetUserCfg(cfgName, config);
+            return config;
+        }
+
+        /// <summary>
+        /// 按选择的数据库配置打开数据库;SQLite文件不存在时用脚本建立
+        /// </summary>
+        private BaseDB OpenDB(ObservableCollection<DataBaseConfig> resource, string selectorName, string defaultConfig, string schemaFile)
+        {
+            var selector = XmlUserConfig.GetUserCfg(selectorName, new DatabaseSelector() { CurrentDataBaseConfig = defaultConfig });
+            var config = resource.FirstOrDefault(t => t.ResourceName == selector.CurrentDataBaseConfig) ?? resource.First(t => t.ResourceName == defaultConfig);
+            var isNew = config.DBType == DatabaseType.Sqlite && !File.Exists(config.FilePath);
+            var db = config.GetDB();
+            if (isNew)
+            {
+                var result = db.SO.ExecuteNonQuery(File.ReadAllText(Path.Combine(BaseDirectory, "Database", schemaFile)));
+                if (result.IsSucceed)
+                {
+                    log.Info($"已创建数据库:{config.FilePath}");
+                }
+                else
+                {
+                    log.Error($"创建数据库失败:{config.FilePath},{result.ErrorMessage}");
+                }
+            }
+            return db;
+        }
+
+        /// <summary>
+        /// 启动服务
+        /// </summary>
+        public bool Start()
+        {
+            JalvevikCoreManage.AppRuntime = this;
+            ServiceHost = Plugin.Core.Service.ServiceHost.Instance;
+            return Plugin.Core.Service.ServiceHost.Instance.Start(this);
+        }
+
+        /// <summary>
+        /// 停止服务
+        /// </summary>
+        public void Stop()
+        {
+            ServiceHost?.Stop();
+        }
+
+        public void Restart(bool runAsAdmin)
+        {
+            log.Info("程序重启");
+            RestartRequested?.Invoke(this, EventArgs.Empty);
+        }
+
+        public void Restart()
+        {
+            Restart(false);
+        }
+
+        public void ReLoadLicense()
+        {
+            log.Warn("未找到许可证校验模块,许可状态:" + SCADA.CommonLib.License.LicenseType.NoLicense);
+        }
+
+        public void ShowToast(object message, ControlStyle toastType = ControlStyle.Default, int showTime = 2000)
+        {
+            Log(toastType, message);
+        }
+
+        public void ShowShortToast(object message, ControlStyle toastType = ControlStyle.Default)
+        {
+            Log(toastType, message);
+        }
+
+        public void ShowLongToast(object message, ControlStyle toastType = ControlStyle.Default)
+        {
+            Log(toastType, message);
+        }
+
+        public void ShowTrayMessage(string title, string message, ControlStyle messageType = ControlStyle.Info)
+        {
+            Log(messageType, $"{title}:{message}");
+        }
+
+        private static void Log(ControlStyle style, object message)
+        {
+            switch (style)
+            {
+                case ControlStyle.Danger: log.Error(message); break;
+                case ControlStyle.Warning: log.Warn(message); break;
+                default: log.Info(message); break;
+            }
+        }
+    }
+}
