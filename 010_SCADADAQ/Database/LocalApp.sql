@@ -15,3 +15,7 @@ CREATE TABLE IF NOT EXISTS Sys_Service (
     CreateDate_Dt DATETIME DEFAULT (datetime('now','localtime')),
     IsSync_Bit BOOLEAN DEFAULT 0
 );
+
+-- RESTful Web API 服务(端口被占用时顺延到下一个空闲端口)
+INSERT INTO Sys_Service (ServiceName_Str, ServiceType_Str, StartSquence_Int, ServiceDescribe_Str, ServiceConfig_Str, IsEnable_Bit)
+VALUES ('RESTfulService', 'SCADA_DAQ.Plugin.RESTful.RESTfulService', 10, 'RESTful Web API', '{"Port":7888,"EnableSwagger":true,"EnableDirectoryBrowser":false}', 1);

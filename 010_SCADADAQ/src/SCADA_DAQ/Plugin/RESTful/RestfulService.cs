@@ -15,6 +15,7 @@ namespace SCADA_DAQ.Plugin.RESTful
         RESTfulServiceConfig config = new RESTfulServiceConfig();
 
         bool IsDisposed { get; set; }
+        IDisposable webApp;
        public override ObservableObject  ServiceConfig {
             get => config ?? (config = new RESTfulServiceConfig());
             set => config = (RESTfulServiceConfig)value;
@@ -50,7 +51,7 @@ namespace SCADA_DAQ.Plugin.RESTful
                     var startOptions = new StartOptions();
                     startOptions.Urls.Add(baseAddress);
                     Trace.WriteLine($"正在启动 " + baseAddress);
-                    WebApp.Start<Startup>(startOptions);
+                    webApp = WebApp.Start<Startup>(startOptions);
                     Trace.WriteLine($"成功启动 " + baseAddress);
 
 
@@ -76,6 +77,8 @@ namespace SCADA_DAQ.Plugin.RESTful
 
         public void Dispose()
         {
+            webApp?.Dispose();
+            webApp = null;
             IsDisposed = true;
         }
     }

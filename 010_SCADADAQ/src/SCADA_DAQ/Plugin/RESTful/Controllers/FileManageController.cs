@@ -164,7 +164,7 @@ namespace SCADA_DAQ.Plugin.RESTful.Controllers
         }
         private string GetRunPath()
         {
-            return $"Content\\FileManage\\";
+            return Path.Combine("Content", "FileManage") + Path.DirectorySeparatorChar;
         }
 
         private string GetManagedPath(string name)
@@ -174,7 +174,7 @@ namespace SCADA_DAQ.Plugin.RESTful.Controllers
             string fullPath;
             try
             {
-                fullPath = Path.GetFullPath(basePath + name);
+                fullPath = Path.GetFullPath(basePath + name.Replace('\\', Path.DirectorySeparatorChar));
             }
             catch (Exception)
             {
