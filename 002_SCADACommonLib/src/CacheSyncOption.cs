@@ -44,20 +44,19 @@ namespace SCADA.CommonLib
                 if (_checkInterval != value)
                 {
                     _checkInterval = value;
-                    // Toggling Enabled restarts the countdown with the new interval, and it turns
-                    // the timer on even when IsEnable is false.
+                    // Toggling Enabled restarts the countdown with the new interval; the timer
+                    // stays off while IsEnable is false.
                     timer.Interval = _checkInterval;
                     timer.Enabled = false;
-                    timer.Enabled = true;
+                    timer.Enabled = _isEnable;
                 }
             }
         }
 
         /// <summary>
-        /// _isEnable starts false, but the constructor already enables the timer, so checks run
-        /// from construction until IsEnable is set to false.
+        /// Enabled from construction, so checks run until IsEnable is set to false.
         /// </summary>
-        private bool _isEnable;
+        private bool _isEnable = true;
         /// <summary>
         /// 是否开启
         /// </summary>
@@ -99,8 +98,7 @@ namespace SCADA.CommonLib
         {
             timer = new Timer(CheckIntertrval);
             timer.Elapsed += Timer_Elapsed;
-            timer.Enabled = true;
-            timer.Start();
+            timer.Enabled = _isEnable;
         }
 
         /// <summary>

@@ -6,6 +6,7 @@ using System.ComponentModel.DataAnnotations;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text;
 
 namespace SCADA.CommonLib
@@ -104,9 +105,23 @@ namespace SCADA.CommonLib
 
 
 
-        protected virtual void OnPropertyChanged(string info)
+        protected virtual void OnPropertyChanged([CallerMemberName] string info = null)
         {
             OnPropertyChanged(info, null);
+        }
+
+        /// <summary>
+        /// Assigns the field and raises PropertyChanged when the value differs; returns whether it changed.
+        /// </summary>
+        protected bool Set<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
+        {
+            if (EqualityComparer<T>.Default.Equals(field, value))
+            {
+                return false;
+            }
+            field = value;
+            OnPropertyChanged(propertyName);
+            return true;
         }
 
         public static void ClearBuffer()
