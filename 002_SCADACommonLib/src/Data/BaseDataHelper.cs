@@ -189,9 +189,9 @@ namespace SCADA.CommonLib.Data
             ExecuteErrorList.Clear();
             DataBaseUpProcess dbup = new DataBaseUpProcess();
             dbup.ProcessReport -= RaiseReportProcess;
-            dbup.ProcessCompleted -= RaiseReportProcess;
+            dbup.ProcessCompleted -= RaiseCompletedProcess;
             dbup.ProcessReport += RaiseReportProcess;
-            dbup.ProcessCompleted += RaiseReportProcess;
+            dbup.ProcessCompleted += RaiseCompletedProcess;
             dbup.Total = @params.Count;
             int failCount = 0;
             int passNum = 0;
@@ -338,9 +338,9 @@ namespace SCADA.CommonLib.Data
             Task.WaitAll(tasks);
 
             stopwatch.Stop();
-            dbup.ProcessReport -= RaiseReportProcess;
-            dbup.ProcessCompleted -= RaiseReportProcess;
             dbup.CompletedProcess();
+            dbup.ProcessReport -= RaiseReportProcess;
+            dbup.ProcessCompleted -= RaiseCompletedProcess;
             log.Info($"批量操作完成,耗时 {stopwatch.Elapsed},成功{dbup.PassNum}条,失败{dbup.FailNum}");
             // Success depends only on FailNum; otherwise both counts go into the message.
             if (dbup.FailNum == 0)

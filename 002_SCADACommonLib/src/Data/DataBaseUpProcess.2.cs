@@ -1,5 +1,4 @@
 using SCADA.CommonLib.Data;
-using SCADA.CommonLib.Data.DataHelpers;
 
 namespace SCADA.CommonLib.Data
 {

@@ -9,7 +9,7 @@ namespace DBModel
     /// change notice only when the new value differs from the stored one, so rebinding the same
     /// value does not refresh bound screens.
     /// </summary>
-    public class App_CPK_Parameters : ObservableObject
+    public partial class App_CPK_Parameters : ObservableObject
     {
         private long _ID;
 

@@ -7,7 +7,7 @@ namespace DBModel
     /// <summary>
     /// Describes one product test log entry for a device. Setters notify only on a changed value.
     /// </summary>
-    public class App_Common_ProductLog : ObservableObject
+    public partial class App_Common_ProductLog : ObservableObject
     {
         private long _ID;
 

@@ -8,7 +8,7 @@ namespace DBModel
     /// Describes one detection record that links a product barcode to a part barcode at a station.
     /// Setters notify only when a value changes.
     /// </summary>
-    public class App_MES_Detection : ObservableObject
+    public partial class App_MES_Detection : ObservableObject
     {
         /// <summary>
         /// ID

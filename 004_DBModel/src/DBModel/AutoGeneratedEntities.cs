@@ -6,7 +6,7 @@ namespace DBModel
     /// <summary>
     /// 实体类Sys_Menu. 
     /// </summary>    
-	public class Sys_Menu_Info : ObservableObject
+	public partial class Sys_Menu_Info : ObservableObject
 	{
 		#region Privates
 		/// <summary>
@@ -325,7 +325,7 @@ namespace DBModel
     /// <summary>
     /// 实体类App_Onduty. 
     /// </summary>    
-	public class App_Onduty : ObservableObject
+	public partial class App_Onduty : ObservableObject
 	{
 		#region Privates
 		/// <summary>
@@ -586,7 +586,7 @@ namespace DBModel
     /// <summary>
     /// 实体类App_LocalNodeManage. 
     /// </summary>    
-	public class App_LocalNodeManage : ObservableObject
+	public partial class App_LocalNodeManage : ObservableObject
 	{
 		#region Privates
 		/// <summary>
@@ -747,7 +747,7 @@ namespace DBModel
     /// <summary>
     /// 实体类Sys_User_RoleMenu. 
     /// </summary>    
-	public class Sys_User_RoleMenu : ObservableObject
+	public partial class Sys_User_RoleMenu : ObservableObject
 	{
 		#region Privates
 		/// <summary>
@@ -1088,7 +1088,7 @@ namespace DBModel
     /// <summary>
     /// 实体类Base_AlarmLog. 
     /// </summary>    
-	public class Base_AlarmLog : ObservableObject
+	public partial class Base_AlarmLog : ObservableObject
 	{
 		#region Privates
 		/// <summary>
@@ -1433,7 +1433,7 @@ namespace DBModel
     /// <summary>
     /// 实体类Base_DeviceStateResume. 
     /// </summary>    
-	public class Base_DeviceStateResume : ObservableObject
+	public partial class Base_DeviceStateResume : ObservableObject
 	{
 		#region Privates
 		/// <summary>
@@ -1714,7 +1714,7 @@ namespace DBModel
     /// <summary>
     /// 实体类SVR_Inspection. 
     /// </summary>    
-	public class SVR_Inspection : ObservableObject
+	public partial class SVR_Inspection : ObservableObject
 	{
 		#region Privates
 		/// <summary>

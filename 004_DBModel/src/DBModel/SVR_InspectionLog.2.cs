@@ -6,7 +6,7 @@ namespace DBModel
 	/// <summary>
 	/// 巡检记录表
 	/// </summary>
-	public class SVR_InspectionLog:ObservableObject
+	public partial class SVR_InspectionLog:ObservableObject
 	{
 		/// <summary>
 		/// Every setter in this record follows the same pattern: compare, store, then notify.

@@ -5,7 +5,7 @@ namespace DBModel
 	/// <summary>
 	/// 巡检目标关系表
 	/// </summary>
-	public class SVR_Inspection_Relation:ObservableObject
+	public partial class SVR_Inspection_Relation:ObservableObject
 	{
 		/// <summary>
 		/// Each setter raises a change notice only when the new value differs from the stored one,

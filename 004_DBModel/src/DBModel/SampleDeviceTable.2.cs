@@ -8,7 +8,7 @@ namespace DBModel
     /// Describes one device test record. Every setter raises a notice only when the stored value
     /// changes.
     /// </summary>
-    public class SampleDeviceTable : ObservableObject
+    public partial class SampleDeviceTable : ObservableObject
     {
         private long _ID;
 

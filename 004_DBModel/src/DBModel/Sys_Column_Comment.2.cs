@@ -8,7 +8,7 @@ namespace DBModel
     /// Has the same fields and setter pattern as the device test record. Every setter stores a
     /// value and raises a notice only when that value changes.
     /// </summary>
-    public class Sys_Column_Comment : ObservableObject
+    public partial class Sys_Column_Comment : ObservableObject
     {
         private long _ID;
 

@@ -7,7 +7,7 @@ namespace DBModel
     /// <summary>
     /// Describes one table's type, group, name and comment.
     /// </summary>
-    public class Sys_Table_Comment : ObservableObject
+    public partial class Sys_Table_Comment : ObservableObject
     {
         private long _ID;
 

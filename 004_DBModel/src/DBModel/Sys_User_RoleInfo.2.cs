@@ -8,7 +8,7 @@ namespace DBModel
     /// Describes one role row. Every setter follows the same pattern: compare, store, then notify
     /// with the property's own name.
     /// </summary>
-    public class Sys_User_RoleInfo : ObservableObject
+    public partial class Sys_User_RoleInfo : ObservableObject
     {
         private long _ID;
 

@@ -7,7 +7,7 @@ namespace DBModel
     /// <summary>
     /// Describes one user row. Setters store and notify only on an actual change in value.
     /// </summary>
-    public class Sys_User_UserInfo : ObservableObject
+    public partial class Sys_User_UserInfo : ObservableObject
     {
         private long _ID;
 

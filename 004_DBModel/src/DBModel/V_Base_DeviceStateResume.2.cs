@@ -5,7 +5,7 @@ namespace DBModel
 	/// <summary>
 	/// 设备状态检修履历视图
 	/// </summary>
-	public class V_Base_DeviceStateResume:ObservableObject
+	public partial class V_Base_DeviceStateResume:ObservableObject
 	{
 
 	}

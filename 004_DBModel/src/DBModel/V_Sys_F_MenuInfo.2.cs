@@ -6,7 +6,7 @@ namespace DBModel
 	/// <summary>
 	/// 视图:菜单权限配置表
 	/// </summary>
-	public class V_Sys_F_MenuInfo:ObservableObject
+	public partial class V_Sys_F_MenuInfo:ObservableObject
 	{
 		private long _ID;
 		private int _OrgID_Int;

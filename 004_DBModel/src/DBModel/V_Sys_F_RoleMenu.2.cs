@@ -5,7 +5,7 @@ namespace DBModel
 	/// <summary>
 	/// 视图 角色菜单表:关联界面控件角色显示权限
 	/// </summary>
-	public class V_Sys_F_RoleMenu:ObservableObject
+	public partial class V_Sys_F_RoleMenu:ObservableObject
 	{
 		/// <summary>
 		/// This class is a read model of a view that joins roles to menus. Each row combines role

@@ -7,7 +7,7 @@ namespace DBModel
     /// notice named exactly after its property, so renaming a property also means changing the
     /// string passed to OnPropertyChanged.
     /// </summary>
-    public class V_Sys_F_UserMenu : ObservableObject
+    public partial class V_Sys_F_UserMenu : ObservableObject
     {
         private string _UserID_Str;
         /// <summary>

@@ -6,7 +6,7 @@ namespace DBModel
 	/// <summary>
 	/// 视图
 	/// </summary>
-	public class V_Sys_F_UserRole:ObservableObject
+	public partial class V_Sys_F_UserRole:ObservableObject
 	{
 		/// <summary>
 		/// This class is a read model of a view. It joins user-role rows with the user name and

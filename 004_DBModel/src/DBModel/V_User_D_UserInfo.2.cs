@@ -6,7 +6,7 @@ namespace DBModel
 	/// <summary>
 	/// 视图
 	/// </summary>
-	public class V_User_D_UserInfo:ObservableObject
+	public partial class V_User_D_UserInfo:ObservableObject
 	{
 		private long _ID;
 		private string _UserName_Str;

@@ -7,7 +7,7 @@ namespace DBModel
     /// Holds one row of SQLite's statistics table. The fields are typed object because column
     /// values arrive untyped.
     /// </summary>
-    public class sqlite_stat1 : ObservableObject
+    public partial class sqlite_stat1 : ObservableObject
     {
         private object _tbl;
 

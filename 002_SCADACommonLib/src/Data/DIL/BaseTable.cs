@@ -748,6 +748,31 @@ namespace SCADA.CommonLib.Data.DIL
         /// <param name="groupByType">聚合类型</param>
         /// <param name="selectFilterItems">条件</param>
         /// <returns>聚合后的DataTable</returns>
+        public object GetGroupValue(string valueColumnName, GroupByType groupByType, string filterStr, params string[] groupColumns)
+        {
+            if (groupColumns == null || groupColumns.Length == 0)
+            {
+                return GetGroupValue(valueColumnName, groupByType, filterStr, (Dictionary<string, object>)null);
+            }
+            if (string.IsNullOrEmpty(filterStr))
+            {
+                filterStr = " 1=1 ";
+            }
+            var columns = string.Join(",", groupColumns.Select(t => So.GetFiledName(t)));
+            string sql = string.Format("select {5},{0}({1}({2}),0) from {3} where {4} Group By {5}", GetIsNullFuntionName(), groupByType, So.GetFiledName(valueColumnName), So.GetFiledName(_tableName), filterStr, columns);
+            try
+            {
+                return So.ReadDataTable(sql);
+            }
+            catch (Exception exc)
+            {
+                Log.Error("执行:" + sql);
+                Log.Error(exc.Message ?? "");
+                return null;
+            }
+        }
+
+
         public DataTable GetGroupValue(string valueColumnName, GroupByType groupByType, List<UpdateItem> selectFilterItems, params string[] GroupColumns)
         {
             string group = " Group By ";
@@ -820,7 +845,7 @@ namespace SCADA.CommonLib.Data.DIL
             try
             {
                 sql = "select " + valueColumnName + " from " + So.GetFiledName(_tableName) + " where " + filterStr;
-                return So.ExecuteScalar(sql).ReturnValue;
+                return So.ExecuteScalar(sql);
             }
             catch (Exception exc)
             {
@@ -961,7 +986,7 @@ namespace SCADA.CommonLib.Data.DIL
         /// <returns>影响的行数</returns>
         public ExecuteResult Insert<T>(List<T> source)
         {
-            return this.DataBase.Insert<List<T>>(source, _tableName, null, "ID");
+            return this.DataBase.Insert<T>(source, _tableName, null);
         }
 
         #endregion
@@ -1336,7 +1361,7 @@ namespace SCADA.CommonLib.Data.DIL
         /// <returns></returns>
         public double Avg(string columnName, string filter)
         {
-            return (double)GetGroupValue(columnName, GroupByType.AVG, filter);
+            return Convert.ToDouble(GetGroupValue(columnName, GroupByType.AVG, filter));
         }
 
         /// <summary>
@@ -1349,7 +1374,7 @@ namespace SCADA.CommonLib.Data.DIL
         public double Avg<T>(string columnName, Expression<Func<T, bool>> predicate)
         {
             var where = new WhereBuilder(this.So).ToSql(predicate);
-            return (double)GetGroupValue(columnName, GroupByType.AVG, where.Sql, where.Parameters);
+            return Convert.ToDouble(GetGroupValue(columnName, GroupByType.AVG, where.Sql, where.Parameters));
         }
         /// <summary>
         /// 取得数据的版本(通常使用Hashtable直接生成，速度较快)

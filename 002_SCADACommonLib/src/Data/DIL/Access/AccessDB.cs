@@ -1,5 +1,4 @@
 using Microsoft.Data.SqlClient;
-using Oracle.ManagedDataAccess.Client;
 using SCADA.CommonLib.Helper;
 using System;
 using System.Collections.Generic;
@@ -32,7 +31,7 @@ namespace SCADA.CommonLib.Data.DIL.Access
         {
             try
             {
-                return (DateTime?)(ExecuteResult)so1.ExecuteScalar("SELECT Now() AS [DateTime]");
+                return (DateTime?)so1.ExecuteScalar("SELECT Now() AS [DateTime]").ReturnValue;
             }
             catch
             {

@@ -25,7 +25,7 @@ namespace SCADA.CommonLib.Data.DIL.Access
         {
             try
             {
-                return Convert.ToInt64(So.ExecuteScalar("select Max(RowID)+0 from " + _tableName));
+                return Convert.ToInt64(So.ExecuteScalar("select Max(RowID)+0 from " + _tableName).ReturnValue);
             }
             catch (Exception)
             {

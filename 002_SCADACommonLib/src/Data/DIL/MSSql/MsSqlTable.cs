@@ -26,7 +26,7 @@ namespace SCADA.CommonLib.Data.DIL.MSSql
         {
             try
             {
-                return Convert.ToInt64(So.ExecuteScalar("select Max(RowID)+0 from " + So.GetFiledName(_tableName)));
+                return Convert.ToInt64(So.ExecuteScalar("select Max(RowID)+0 from " + So.GetFiledName(_tableName)).ReturnValue);
             }
             catch (Exception)
             {

@@ -93,8 +93,6 @@ namespace SCADA.CommonLib.Data.DIL.NpgSql
         }
         public override List<ColumnInfo> GetTableColumns(string tableName)
         {
-            if (TableColumns == null)
-            {
                 string sql = @"SELECT           
                                a.attname AS COLUMN_NAME,  
                                t.typname AS DATA_TYPE, 
@@ -111,13 +109,10 @@ namespace SCADA.CommonLib.Data.DIL.NpgSql
                                and a.attnum > 0  
                                and a.attrelid = c.oid  
                                and a.atttypid = t.oid 
-                               and a.attname=:tableName     
+                               and c.relname=:tableName     
                          ORDER BY a.attnum ";
                 var dt = so1.ReadDataTable(sql, new Npgsql.NpgsqlParameter("tableName", tableName ?? string.Empty));
-                TableColumns = dt?.DtToList<ColumnInfo>();
-            }
-            return TableColumns == null ? null : (from t in TableColumns
-                    select t).ToList();
+                return dt?.DtToList<ColumnInfo>();
         }
 
         private List<TableInfo> Tables { get; set; } = null;
@@ -184,7 +179,7 @@ namespace SCADA.CommonLib.Data.DIL.NpgSql
                                and a.attnum > 0  
                                and a.attrelid = c.oid  
                                and a.atttypid = t.oid 
-                               and a.attname=:viewName  
+                               and c.relname=:viewName  
                          ORDER BY a.attnum ";
             var dt = so1.ReadDataTable(sql, new Npgsql.NpgsqlParameter("viewName", viewName ?? string.Empty));
             return dt.DtToList<ColumnInfo>();

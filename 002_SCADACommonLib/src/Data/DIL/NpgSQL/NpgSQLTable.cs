@@ -76,6 +76,18 @@ FETCH NEXT {topN} ROWS ONLY; -- 每页10条";
 
         }
 
+        public override long GetTableVersion()
+        {
+            try
+            {
+                return Convert.ToInt64(So.ExecuteScalar("select Max(RowID)+0 from " + So.GetFiledName(_tableName)).ReturnValue);
+            }
+            catch (Exception)
+            {
+                return 0;
+            }
+        }
+
         protected override string GetIsNullFuntionName()
         {
             return "COALESCE";

@@ -3,7 +3,6 @@ using log4net.Repository.Hierarchy;
 using Newtonsoft.Json.Linq;
 using Npgsql;
 using SCADA.CommonLib.Data.DIL;
-using SCADA.CommonLib.Data.Report;
 using SCADA.CommonLib.Helper;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using log4net;
-using SCADA.CommonLib.Data.Report;
 using SCADA.CommonLib.Helper;
 using System;
 using System.Collections.Immutable;
@@ -8,7 +7,6 @@ using System.Data.Common;
 using System.Data.SQLite;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
-using static SCADA.CommonLib.Data.DIL.Sqlite.SQLiteHelper;
 
 namespace SCADA.CommonLib.Data.DIL.Sqlite
 {
@@ -47,19 +45,31 @@ namespace SCADA.CommonLib.Data.DIL.Sqlite
                 {
                     filterString = "1=1";
                 }
-                if (string.IsNullOrEmpty(filterString))
+                if (!string.IsNullOrEmpty(orderByString))
                 {
                     orderByString = "order by " + orderByString;
                 }
-                sql = $"select {So.GetFiledName(valueColumnName)} from {So.GetFiledName(_tableName)} where {filterString} order by {orderByString}  Limit 1";
+                sql = $"select {So.GetFiledName(valueColumnName)} from {So.GetFiledName(_tableName)} where {filterString} {orderByString}  Limit 1";
 
-                return So.ExecuteScalar(sql).ReturnValue;
+                return So.ExecuteScalar(sql);
             }
             catch (Exception ex)
             {
                 Log.Error("执行:" + sql);
                 Log.Error(ex.Message);
                 return null;
+            }
+        }
+
+        public override long GetTableVersion()
+        {
+            try
+            {
+                return Convert.ToInt64(So.ExecuteScalar("select Max(RowID)+0 from " + So.GetFiledName(_tableName)).ReturnValue);
+            }
+            catch (Exception)
+            {
+                return 0;
             }
         }
 
