@@ -38,8 +38,8 @@ namespace Watch_DogCore.Monitor
         /// </summary>
         private static void Init()
         {
-            // The settings file sits beside the running executable, not in the working directory.
-            configFilePath = Path.Combine(Path.GetDirectoryName( Process.GetCurrentProcess().MainModule?.FileName), "WG_Monitor.config");
+            // The settings file sits beside the watchdog program, not in the working directory.
+            configFilePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WG_Monitor.config");
             LoadConfig();
         }
 
