@@ -77,7 +77,7 @@ namespace SCADA.CommonLib
             {
                 System.Threading.Thread.Sleep(delayTime);
                 TriggerOnce();
-                Timer.Enabled = true;
+                Timer.Enabled = !IsDisposed;
                 isInited = true;
             }).Start();
         }

@@ -47,8 +47,8 @@ namespace SCADA.CommonLib
                     // it back from Root.FirstNode.
                     rootElement.Add(XmlHelper.ToXElement(_cacheCollection[key]));
                     doc.Add(rootElement);
-                    FileHelper.EnsureDirectoryExist(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Cache\\" + key + ".cache"));
-                    doc.Save("Cache\\" + key + ".cache");
+                    FileHelper.EnsureDirectoryExist(GetCachePath(key));
+                    doc.Save(GetCachePath(key));
                 }
             }
         }
@@ -74,6 +74,7 @@ namespace SCADA.CommonLib
             var item = GetCacheItem(key, defaultItem);
             _cacheCollection.TryAdd(key, item);
             item.Key = key;
+            item.CollectionChanged += Item_CollectionChanged;
             return item;
         }
 
@@ -92,6 +93,14 @@ namespace SCADA.CommonLib
         }
 
         /// <summary>
+        /// 缓存文件路径: 程序目录下 Cache/key.cache
+        /// </summary>
+        private static string GetCachePath(string key)
+        {
+            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Cache", key + ".cache");
+        }
+
+        /// <summary>
         /// 初始化缓存项
         /// </summary>
         /// <typeparam name="T"></typeparam>
@@ -100,9 +109,9 @@ namespace SCADA.CommonLib
         /// <returns></returns>
         private static CacheList<T> GetCacheItem<T>(string key, CacheList<T> defaultValue) where T : ICacheItem
         {
-            // This path is relative. A missing file yields the empty default list, while a
-            // malformed file throws from XDocument.Load.
-            var path = "Cache\\" + key + ".cache";
+            // A missing file yields the empty default list, while a malformed file throws from
+            // XDocument.Load.
+            var path = GetCachePath(key);
             if (File.Exists(path))
             {
                 using (var stream = File.OpenRead(path))

@@ -79,6 +79,10 @@ namespace SCADA.CommonLib
         OneYear,
         [EnumDisplay("自定义")]
         UserDefine,
+        [EnumDisplay("近一小时")]
+        LastHour,
+        [EnumDisplay("明天")]
+        Tomorrow,
     }
 
 }

@@ -17,9 +17,13 @@ namespace SCADA.CommonLib
 
         private WorkShift _currentClasses;
         private DateTime _ServerDate = DateTime.Now;
+        private readonly System.Timers.Timer clock = new System.Timers.Timer(1000);
 
         private Schedual()
         {
+            // ServerDate follows the local clock, updated every second.
+            clock.Elapsed += (s, e) => ServerDate = DateTime.Now;
+            clock.Start();
             // Day shift runs 07:30–19:30 and night shift 19:30–07:30, which crosses midnight
             // (Interday 1). NextClassStartDate treats list order as shift order.
             Classes.Add(new WorkShift(new TimeSpan(7, 30, 0), new TimeSpan(19, 30, 0), "白班"));

@@ -33,7 +33,7 @@ namespace SCADA.CommonLib
 
         public static void Create()
         {
-            Create(AppDomain.CurrentDomain.BaseDirectory);
+            Create(ConfigFile);
         }
 
         public static void Create(string configSavePath)
@@ -49,7 +49,7 @@ namespace SCADA.CommonLib
                 }
                 else if (File.Exists(configSavePath))
                 {
-                    xmlDoc = XDocument.Load(ConfigFile);
+                    xmlDoc = XDocument.Load(configSavePath);
                     xmlDocLoaded = true;
                 }
             }
@@ -248,7 +248,7 @@ namespace SCADA.CommonLib
             var encyptVal = GetUserCfg(cfgName, "");
             if (encyptVal.Length > 0)
             {
-                var decryptVal = AESHelper.Decrypt(encyptVal, "");
+                var decryptVal = AESHelper.Decrypt(encyptVal, "YOUR_16_CHAR_KEY");
                 var valObj = decryptVal.Deserialize<T>();
                 if (valObj != null)
                 {

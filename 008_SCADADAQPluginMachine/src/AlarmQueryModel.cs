@@ -24,7 +24,7 @@ namespace SCADA_DAQ.Plugin.Machine
         /// <summary>
         /// 查询时间段
         /// </summary>
-        [QueryAttribute("CreateTime_Dt", Operator = QueryOperator.Between)]
+        [QueryAttribute("CreateTime_Dt", QueryOperator.Default)]
         public DateRange DateRange { get; set; }
 
         /// <summary>

@@ -273,7 +273,7 @@ namespace SCADA_DAQ.Plugin.Machine
                     {
                         DataBaseConfig = new DataBaseConfig()
                         {
-                            DBType = DatabaseType.PostgreSql,
+                            DBType = DatabaseType.NpgSql,
                             DatabaseServer = "127.0.0.1",
                             ResourceName= "PostgreSql",
                             DataBaseName = "SCADA_DAQ",

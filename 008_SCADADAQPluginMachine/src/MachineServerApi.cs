@@ -456,9 +456,9 @@ namespace SCADA_DAQ.Plugin.Machine
         {
             var alarmQuery = new AlarmLogQueryModel()
             {
-                AlarmTime = new DateRange(Schedual.Instance) { TimeInterval = DateRangeInterval.TimeRange }
+                AlarmTime = new DateRange(Schedual.Instance) { TimeInterval = DateRangeInterval.UserDefine }
             };
-            alarmQuery.AlarmTime.TimeInterval = DateRangeInterval.Recently7Days;
+            alarmQuery.AlarmTime.TimeInterval = DateRangeInterval.OneWeek;
             var result = CommonQueryPage.CreatePage<AlarmLogQueryModel, V_Base_AlarmLog>(alarmQuery, new V_Base_AlarmLog());
             result.PageConfig.PageTitle = "报警记录";
             return result;
@@ -486,9 +486,9 @@ namespace SCADA_DAQ.Plugin.Machine
         {
             var queryModel = new DeviceRunStateQueryModel()
             {
-                StartTime = new DateRange(Schedual.Instance) { TimeInterval = DateRangeInterval.TimeRange }
+                StartTime = new DateRange(Schedual.Instance) { TimeInterval = DateRangeInterval.UserDefine }
             };
-            queryModel.StartTime.TimeInterval = DateRangeInterval.Recently7Days;
+            queryModel.StartTime.TimeInterval = DateRangeInterval.OneWeek;
             var result = CommonQueryPage.CreatePage<DeviceRunStateQueryModel, DeviceRunStateLogModel>(queryModel, new DeviceRunStateLogModel());
             result.PageConfig.PageTitle = "设备运行记录";
             return result;

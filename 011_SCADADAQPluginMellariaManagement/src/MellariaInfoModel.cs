@@ -40,8 +40,8 @@ namespace SCADA_DAQ.Plugin.MellariaManagement
         /// <summary>
         /// IP(IP_Str)
         /// </summary>
-        [AutoViewProperty("IP", PropertyKind = AutoViewPropertyKind.QueryParameter)]
-        [StringType(StringType.IP)]
+        [AutoViewProperty("IP", PropertyKind = AutoViewPropertyKind.Form)]
+        [StringType(StringType.IsIP)]
         [Column("IP_Str")]
         public string IP
         {
@@ -60,7 +60,7 @@ namespace SCADA_DAQ.Plugin.MellariaManagement
         /// <summary>
         /// SMDC端口(Port_Int)
         /// </summary>
-        [AutoViewProperty("SMDC端口", PropertyKind = AutoViewPropertyKind.QueryParameter)]
+        [AutoViewProperty("SMDC端口", PropertyKind = AutoViewPropertyKind.Form)]
         [Column("Port_Int")]
         public int Port
         {
@@ -106,7 +106,7 @@ namespace SCADA_DAQ.Plugin.MellariaManagement
         /// <summary>
         /// Win用户名(UserName_Str)
         /// </summary>
-        [AutoViewProperty("Win用户名", PropertyKind = AutoViewPropertyKind.QueryParameter)]
+        [AutoViewProperty("Win用户名", PropertyKind = AutoViewPropertyKind.Form)]
         [Column("UserName_Str")]
         public string UserName
         {
@@ -129,7 +129,7 @@ namespace SCADA_DAQ.Plugin.MellariaManagement
         /// <summary>
         /// Win密码(PassWord_Str)
         /// </summary>
-        [AutoViewProperty("Win密码", PropertyKind = AutoViewPropertyKind.QueryParameter, IsPassWord = true)]
+        [AutoViewProperty("Win密码", PropertyKind = AutoViewPropertyKind.Form, IsPassWord = true)]
         [Column("PassWord_Str")]
         public string PassWord
         {
@@ -152,7 +152,7 @@ namespace SCADA_DAQ.Plugin.MellariaManagement
         /// <summary>
         /// 运行状态（RunStatus_Str）
         /// </summary>
-        [AutoViewProperty("运行状态", PropertyKind = AutoViewPropertyKind.ResultColumn, DisplayIndex = 0)]
+        [AutoViewProperty("运行状态", PropertyKind = AutoViewPropertyKind.Table, DisplayIndex = 0)]
         [Column("RunStatus_Str")]
         [System.ComponentModel.ReadOnly(true)]
         public string RunStatus
@@ -174,7 +174,7 @@ namespace SCADA_DAQ.Plugin.MellariaManagement
         /// <summary>
         /// 机器名称(MachineName_Str)
         /// </summary>
-        [AutoViewProperty("机器名称", PropertyKind = AutoViewPropertyKind.ResultColumn)]
+        [AutoViewProperty("机器名称", PropertyKind = AutoViewPropertyKind.Table)]
         [Column("MachineName_Str")]
         [System.ComponentModel.ReadOnly(true)]
         public string MachineName
@@ -194,7 +194,7 @@ namespace SCADA_DAQ.Plugin.MellariaManagement
         /// <summary>
         /// 工程名称(ProjectName_Str)
         /// </summary>
-        [AutoViewProperty("工程名称", PropertyKind = AutoViewPropertyKind.ResultColumn)]
+        [AutoViewProperty("工程名称", PropertyKind = AutoViewPropertyKind.Table)]
         [Column("ProjectName_Str")]
         [System.ComponentModel.ReadOnly(true)]
         public string ProjectName
@@ -218,7 +218,7 @@ namespace SCADA_DAQ.Plugin.MellariaManagement
         /// <summary>
         /// 启动时间(StartTime_Dt)
         /// </summary>
-        [AutoViewProperty("启动时间", PropertyKind = AutoViewPropertyKind.ResultColumn)]
+        [AutoViewProperty("启动时间", PropertyKind = AutoViewPropertyKind.Table)]
         [Column("StartTime_Dt")]
         [System.ComponentModel.ReadOnly(true)]
         public DateTime StartTime
@@ -242,7 +242,7 @@ namespace SCADA_DAQ.Plugin.MellariaManagement
         /// <summary>
         /// 运行时长(RunningTime_Str)
         /// </summary>
-        [AutoViewProperty("运行时长", PropertyKind = AutoViewPropertyKind.ResultColumn)]
+        [AutoViewProperty("运行时长", PropertyKind = AutoViewPropertyKind.Table)]
         [Column("RunningTime_Str")]
         [System.ComponentModel.ReadOnly(true)]
         public string RunningTime
@@ -262,7 +262,7 @@ namespace SCADA_DAQ.Plugin.MellariaManagement
         /// <summary>
         /// IO点数(IOCount_Int)
         /// </summary>
-        [AutoViewProperty("IO点数", PropertyKind = AutoViewPropertyKind.ResultColumn)]
+        [AutoViewProperty("IO点数", PropertyKind = AutoViewPropertyKind.Table)]
         [Column("IOCount_Int")]
         [System.ComponentModel.ReadOnly(true)]
         public int IOCount
@@ -282,7 +282,7 @@ namespace SCADA_DAQ.Plugin.MellariaManagement
         /// <summary>
         /// Tag点数(TagCount_Int)
         /// </summary>
-        [AutoViewProperty("Tag点数", PropertyKind = AutoViewPropertyKind.ResultColumn)]
+        [AutoViewProperty("Tag点数", PropertyKind = AutoViewPropertyKind.Table)]
         [Column("TagCount_Int")]
         [System.ComponentModel.ReadOnly(true)]
         public int TagCount
@@ -302,7 +302,7 @@ namespace SCADA_DAQ.Plugin.MellariaManagement
         /// <summary>
         /// 设备数量(DeviceCount_Int)
         /// </summary>
-        [AutoViewProperty("设备数量", PropertyKind = AutoViewPropertyKind.ResultColumn)]
+        [AutoViewProperty("设备数量", PropertyKind = AutoViewPropertyKind.Table)]
         [Column("DeviceCount_Int")]
         [System.ComponentModel.ReadOnly(true)]
         public int DeviceCount
@@ -326,7 +326,7 @@ namespace SCADA_DAQ.Plugin.MellariaManagement
         /// <summary>
         /// 运行中设备数量(DeviceRunCount_Int)
         /// </summary>
-        [AutoViewProperty("运行中设备数量", PropertyKind = AutoViewPropertyKind.ResultColumn)]
+        [AutoViewProperty("运行中设备数量", PropertyKind = AutoViewPropertyKind.Table)]
         [Column("DeviceRunCount_Int")]
         [System.ComponentModel.ReadOnly(true)]
         public int DeviceRunCount
@@ -349,7 +349,7 @@ namespace SCADA_DAQ.Plugin.MellariaManagement
         /// <summary>
         /// CPU(CPULoad_Dec)
         /// </summary>
-        [AutoViewProperty("CPU", PropertyKind = AutoViewPropertyKind.ResultColumn)]
+        [AutoViewProperty("CPU", PropertyKind = AutoViewPropertyKind.Table)]
         [Column("CPULoad_Dec")]
         [System.ComponentModel.ReadOnly(true)]
         public decimal CPULoad
@@ -372,7 +372,7 @@ namespace SCADA_DAQ.Plugin.MellariaManagement
         /// <summary>
         /// 内存(ServiceMemory_Dec)
         /// </summary>
-        [AutoViewProperty("内存", PropertyKind = AutoViewPropertyKind.ResultColumn)]
+        [AutoViewProperty("内存", PropertyKind = AutoViewPropertyKind.Table)]
         [Column("ServiceMemory_Dec")]
         [System.ComponentModel.ReadOnly(true)]
         public decimal ServiceMemory
@@ -392,7 +392,7 @@ namespace SCADA_DAQ.Plugin.MellariaManagement
         /// <summary>
         /// 操作系统版本(OSVersion_Str)
         /// </summary>
-        [AutoViewProperty("操作系统版本", PropertyKind = AutoViewPropertyKind.ResultColumn)]
+        [AutoViewProperty("操作系统版本", PropertyKind = AutoViewPropertyKind.Table)]
         [Column("OSVersion_Str")]
         [System.ComponentModel.ReadOnly(true)]
         public string OSVersion
@@ -412,7 +412,7 @@ namespace SCADA_DAQ.Plugin.MellariaManagement
         /// <summary>
         /// SN(SN_Str)
         /// </summary>
-        [AutoViewProperty("SN", PropertyKind = AutoViewPropertyKind.ResultColumn)]
+        [AutoViewProperty("SN", PropertyKind = AutoViewPropertyKind.Table)]
         [Column("SN_Str")]
         [System.ComponentModel.ReadOnly(true)]
         public string SN
@@ -432,7 +432,7 @@ namespace SCADA_DAQ.Plugin.MellariaManagement
         /// <summary>
         /// 授权状态(AuthorizationStatus_Str)
         /// </summary>
-        [AutoViewProperty("授权状态", PropertyKind = AutoViewPropertyKind.ResultColumn)]
+        [AutoViewProperty("授权状态", PropertyKind = AutoViewPropertyKind.Table)]
         [Column("AuthorizationStatus_Str")]
         [System.ComponentModel.ReadOnly(true)]
         public string AuthorizationStatus
@@ -452,7 +452,7 @@ namespace SCADA_DAQ.Plugin.MellariaManagement
         /// <summary>
         /// 软件版本(Version_Str)
         /// </summary>
-        [AutoViewProperty("软件版本", PropertyKind = AutoViewPropertyKind.ResultColumn)]
+        [AutoViewProperty("软件版本", PropertyKind = AutoViewPropertyKind.Table)]
         [Column("Version_Str")]
         [System.ComponentModel.ReadOnly(true)]
         public string Version
@@ -472,7 +472,7 @@ namespace SCADA_DAQ.Plugin.MellariaManagement
         /// <summary>
         /// 产品类型(ProductType_Str)
         /// </summary>
-        [AutoViewProperty("产品类型", PropertyKind = AutoViewPropertyKind.ResultColumn)]
+        [AutoViewProperty("产品类型", PropertyKind = AutoViewPropertyKind.Table)]
         [Column("ProductType_Str")]
         [System.ComponentModel.ReadOnly(true)]
         public string ProductType
@@ -496,7 +496,7 @@ namespace SCADA_DAQ.Plugin.MellariaManagement
         /// <summary>
         /// 最近更新时间(UpdateTime_Dt)
         /// </summary>
-        [AutoViewProperty("最近更新时间", PropertyKind = AutoViewPropertyKind.ResultColumn)]
+        [AutoViewProperty("最近更新时间", PropertyKind = AutoViewPropertyKind.Table)]
         [Column("UpdateTime_Dt")]
         [System.ComponentModel.ReadOnly(true)]
         public DateTime UpdateTime

@@ -102,6 +102,14 @@ namespace SCADA.CommonLib.CommonModel
                             _StartDate = _EndDate.Value.AddYears(-1);
 
                             break;
+                        case DateRangeInterval.LastHour:
+                            _EndDate = _Schedual.ServerDate.AddSeconds(1);
+                            _StartDate = _Schedual.ServerDate.AddHours(-1);
+                            break;
+                        case DateRangeInterval.Tomorrow:
+                            _StartDate = DateTime.Parse(DateTimeHelper.Format(_Schedual.FactoryDate, "yyyy-MM-dd 00:00:00")).AddDays(1);
+                            _EndDate = _StartDate.Value.AddDays(1);
+                            break;
                         default:
                             break;
                     }

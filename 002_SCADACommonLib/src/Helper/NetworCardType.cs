@@ -11,6 +11,10 @@ namespace SCADA.CommonLib.Helper
     public enum NetworCardType
     {
         /// <summary>  
+        /// 未知  
+        /// </summary>  
+        None = 0,
+        /// <summary>  
         /// 物理网卡  
         /// </summary>  
         PhysicsNetworkCard = 0x1,

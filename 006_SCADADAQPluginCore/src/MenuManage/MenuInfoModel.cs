@@ -61,7 +61,7 @@ namespace SCADA_DAQ.Plugin.Core.MenuManage
         private string _ParentMenu;
 
         [Column("ParentMenuID_Str")]
-        [AutoViewProperty("父菜单", StringType = StringType.Autocomplete, DisplayIndex = 2, Icon = "Menu")]
+        [AutoViewProperty("父菜单", StringType = StringType.None, DisplayIndex = 2, Icon = "Menu")]
         public string ParentMenu
         {
             get { return _ParentMenu; }
@@ -70,7 +70,7 @@ namespace SCADA_DAQ.Plugin.Core.MenuManage
         private string _ActionName;
 
         [Column("ActionName_Str")]
-        [AutoViewProperty("菜单动作", StringType = StringType.Autocomplete, DisplayIndex = 3, Icon = "GestureDoubleTap")]
+        [AutoViewProperty("菜单动作", StringType = StringType.None, DisplayIndex = 3, Icon = "GestureDoubleTap")]
         public string ActionName
         {
             get { return _ActionName; }
@@ -348,7 +348,7 @@ namespace SCADA_DAQ.Plugin.Core.MenuManage
         /// match.
         /// </summary>
         [Query("ParentMenuID_Str", QueryOperator.Like)]
-        [AutoViewProperty("父菜单", StringType = StringType.Autocomplete, DisplayIndex = 2, Icon = "Menu")]
+        [AutoViewProperty("父菜单", StringType = StringType.None, DisplayIndex = 2, Icon = "Menu")]
         public string ParentMenu
         {
             get { return _ParentMenu; }

@@ -232,7 +232,7 @@ namespace SCADA_DAQ.Plugin.Core.RemoteFileManage
         {
             if (e.Error != null)
             {
-                RuntimeApp?.ShowLongToast($"上传失败:{e.Error}", ControlStyle.Failed);
+                RuntimeApp?.ShowLongToast($"上传失败:{e.Error}", ControlStyle.Danger);
 
             }
             else
@@ -247,7 +247,7 @@ namespace SCADA_DAQ.Plugin.Core.RemoteFileManage
                 }
                 else
                 {
-                    RuntimeApp?.ShowLongToast($"上传失败:{rpc.Error}", ControlStyle.Failed);
+                    RuntimeApp?.ShowLongToast($"上传失败:{rpc.Error}", ControlStyle.Danger);
 
 
 

@@ -28,7 +28,7 @@ namespace SCADA_DAQ.Plugin.Core.Service
         /// <summary>
         /// 服务类型
         /// </summary>
-        [AutoViewProperty("服务类型", Icon = "RemixIcon.ReservedLine", StringType = StringType.ClassDescription,
+        [AutoViewProperty("服务类型", Icon = "RemixIcon.ReservedLine", StringType = StringType.IsLimited,
             OptionItemsSource = nameof(ServiceTypeSrc), DisplayMemberPath = nameof(ClassDescription.Name),
             SelectedValuePath = nameof(ClassDescription.ClassFullName)
             )]
@@ -89,7 +89,7 @@ namespace SCADA_DAQ.Plugin.Core.Service
         /// <summary>
         /// 服务启动时间
         /// </summary>
-        [AutoViewProperty("启动时间", PropertyKind = AutoViewPropertyKind.OnlyReadProperty)]
+        [AutoViewProperty("启动时间", PropertyKind = AutoViewPropertyKind.Table)]
 
         [Column]
         public DateTime StartTime_Dt { get { return _StartTime_Dt; } set { if (value != _StartTime_Dt) { _StartTime_Dt = value; OnPropertyChanged("StartTime_Dt"); } } }
@@ -98,7 +98,7 @@ namespace SCADA_DAQ.Plugin.Core.Service
         /// <summary>
         /// 服务状态
         /// </summary>
-        [AutoViewProperty("服务状态", PropertyKind = AutoViewPropertyKind.OnlyReadProperty)]
+        [AutoViewProperty("服务状态", PropertyKind = AutoViewPropertyKind.Table)]
         [Column]
         public string ServiceState_Str {
             get { return _ServiceState_Str; }
@@ -116,7 +116,7 @@ namespace SCADA_DAQ.Plugin.Core.Service
         /// <summary>
         /// 服务消息
         /// </summary>
-        [AutoViewProperty("消息", PropertyKind = AutoViewPropertyKind.OnlyReadProperty)]
+        [AutoViewProperty("消息", PropertyKind = AutoViewPropertyKind.Table)]
 
         [Column]
         public object ServiceMessage_Str { get { return _ServiceMessage_Str; } set { if (value != _ServiceMessage_Str) { _ServiceMessage_Str = value; OnPropertyChanged("ServiceMessage_Str"); } } }

@@ -22,7 +22,7 @@ namespace SCADA_DAQ.Plugin.Core.SystemJob
         /// The combo box lists JobNameSrc, showing JobName_Str and binding the selected ID to
         /// JobId_Int.
         /// </summary>
-        [AutoViewProperty("任务名称", Icon = "Material.ClipboardListOutline", StringType = SCADA.CommonLib.StringType.Combox, OptionItemsSource = nameof(JobNameSrc), DisplayMemberPath = nameof(Sys_JobScheduler.JobName_Str), SelectedValuePath = nameof(Sys_JobScheduler.ID))]
+        [AutoViewProperty("任务名称", Icon = "Material.ClipboardListOutline", StringType = SCADA.CommonLib.StringType.IsLimited, OptionItemsSource = nameof(JobNameSrc), DisplayMemberPath = nameof(Sys_JobScheduler.JobName_Str), SelectedValuePath = nameof(Sys_JobScheduler.ID))]
         [Query("JobId_Int", SCADA.CommonLib.QueryOperator.Equal)]
         public long? JobId { get => _JobId; set { if (value != _JobId) { _JobId = value; OnPropertyChanged(nameof(JobId)); } } }
 

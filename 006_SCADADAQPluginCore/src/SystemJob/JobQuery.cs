@@ -19,12 +19,12 @@ namespace SCADA_DAQ.Plugin.Core.SystemJob
         public string JobType { get => _JobType; set { if (value != _JobType) { _JobType = value; OnPropertyChanged(nameof(JobType)); } } }
 
         /// <summary>
-        /// Nullable so the filter can be left unset; it binds to IsEnable_Bit with the IsTrue
+        /// Nullable so the filter can be left unset; it binds to IsEnable_Bit with the Equal
         /// operator.
         /// </summary>
         bool? _IsEnable;
         [AutoViewProperty("启用", Icon = "Material.CheckboxOutline")]
-        [Query("IsEnable_Bit", SCADA.CommonLib.QueryOperator.IsTrue)]
+        [Query("IsEnable_Bit", SCADA.CommonLib.QueryOperator.Equal)]
         public bool? IsEnable { get => _IsEnable; set { if (value != _IsEnable) { _IsEnable = value; OnPropertyChanged(nameof(IsEnable)); } } }
     }
 }

@@ -362,9 +362,9 @@ namespace SCADA_DAQ.Plugin.Core.SystemJob
             var query = new JobExcuteLogQuery();
             query.JobNameSrc = Sys_JobScheduler.GetData<Sys_JobScheduler>();
             query.CreateTime = new DateRange(Schedual.Instance);
-            query.CreateTime.TimeInterval = DateRangeInterval.Day;
+            query.CreateTime.TimeInterval = DateRangeInterval.CurrentDay;
             // This second assignment wins, so the page opens with a monthly range.
-            query.CreateTime.TimeInterval = DateRangeInterval.Monthly;
+            query.CreateTime.TimeInterval = DateRangeInterval.ThisMonth;
             var page = CommonQueryPage.CreatePage(query, new Sys_JobSchedulerExcuteLog());
             page.PageConfig.PageTitle = "调度记录";
             page.PageConfig.CanAddNew = false;

@@ -34,7 +34,7 @@ namespace SCADA_DAQ.Plugin.Core.SystemJob
 
         public Dictionary<string, string> PolicySrc_Dic { get; set; }
 
-        [ColumnAttribute, AutoViewProperty("任务类型", Icon = "Material.FormatListCheckbox", StringType = StringType.IsLong, OptionItemsSource = "JobTypeSrc", DisplayMemberPath = "Name", SelectedValuePath = "ClassFullName", IsReadOnly = true)]
+        [ColumnAttribute, AutoViewProperty("任务类型", Icon = "Material.FormatListCheckbox", StringType = StringType.IsLimited, OptionItemsSource = "JobTypeSrc", DisplayMemberPath = "Name", SelectedValuePath = "ClassFullName", IsReadOnly = true)]
         public string JobType_Str { get; set; }
 
         /// <summary>
@@ -47,22 +47,22 @@ namespace SCADA_DAQ.Plugin.Core.SystemJob
         [ColumnAttribute, AutoViewProperty("任务名称", Icon = "Material.FormTextbox")]
         public string JobName_Str { get; set; }
 
-        [ColumnAttribute, AutoViewProperty("任务状态", PropertyKind = AutoViewPropertyKind.SimpleType, IsReadOnly = true)]
+        [ColumnAttribute, AutoViewProperty("任务状态", PropertyKind = AutoViewPropertyKind.Table, IsReadOnly = true)]
         public string JobState_Str { get; set; }
 
         [ColumnAttribute, AutoViewProperty("执行参数", Icon = "Material.TextBoxOutline")]
         public string JobParameter_Str { get; set; }
 
-        [ColumnAttribute, AutoViewProperty("最近一次执行时间", PropertyKind = AutoViewPropertyKind.SimpleType, IsReadOnly = true)]
+        [ColumnAttribute, AutoViewProperty("最近一次执行时间", PropertyKind = AutoViewPropertyKind.Table, IsReadOnly = true)]
         public DateTime? LastExcuteTime_Dt { get; set; }
 
-        [ColumnAttribute, AutoViewProperty("下次执行时间", PropertyKind = AutoViewPropertyKind.SimpleType, IsReadOnly = true)]
+        [ColumnAttribute, AutoViewProperty("下次执行时间", PropertyKind = AutoViewPropertyKind.Table, IsReadOnly = true)]
         public DateTime? NextExcuteTime_Dt { get; set; }
 
         [ColumnAttribute, AutoViewProperty("任务描述", Icon = "Material.MessageTextOutline")]
         public string JobDescribe_Str { get; set; }
 
-        [ColumnAttribute, AutoViewProperty("任务消息", PropertyKind = AutoViewPropertyKind.SimpleType, IsReadOnly = true)]
+        [ColumnAttribute, AutoViewProperty("任务消息", PropertyKind = AutoViewPropertyKind.Table, IsReadOnly = true)]
         public object JobMessage_Str { get; set; }
 
         [ColumnAttribute, AutoViewProperty("启动时触发", Icon = "Material.CheckboxOutline")]

@@ -48,7 +48,7 @@ namespace SCADA_DAQ.Plugin.Core.SystemJob
         /// <summary>
         /// 下次执行时间
         /// </summary>
-        [ColumnAttribute, AutoViewProperty("下次执行时间", PropertyKind = AutoViewPropertyKind.SimpleType, IsReadOnly = true)]
+        [ColumnAttribute, AutoViewProperty("下次执行时间", PropertyKind = AutoViewPropertyKind.Table, IsReadOnly = true)]
         public DateTime? NextExcuteTime_Dt
         {
             // This is nullable because a run may have no later firing time, for example when the
@@ -66,7 +66,7 @@ namespace SCADA_DAQ.Plugin.Core.SystemJob
         /// <summary>
         /// 任务消息
         /// </summary>
-        [ColumnAttribute, AutoViewProperty("执行消息", PropertyKind = AutoViewPropertyKind.SimpleType, IsReadOnly = true)]
+        [ColumnAttribute, AutoViewProperty("执行消息", PropertyKind = AutoViewPropertyKind.Table, IsReadOnly = true)]
         public string Message_Str { get; set; }
     }
 }

@@ -63,7 +63,7 @@ namespace SCADA_DAQ.Plugin.Core.SystemStatictisitc
         /// 日期时间范围
         /// </summary>
         [AutoViewProperty("时间", Icon = "Material.CalendarMultiselect")]
-        [Query("CreateTime_Dt", QueryOperator.Dt_Between)]
+        [Query("CreateTime_Dt", QueryOperator.Default)]
         public DateRange CreateTime
         {
             set
@@ -84,7 +84,7 @@ namespace SCADA_DAQ.Plugin.Core.SystemStatictisitc
         /// <summary>
         /// Defaults to the most recent month so an unfiltered query does not scan the whole table.
         /// </summary>
-        DateRange _CreateTime = new DateRange(Schedual.Instance) { TimeInterval = DateRangeInterval.RecentlyMonth_1 };
+        DateRange _CreateTime = new DateRange(Schedual.Instance) { TimeInterval = DateRangeInterval.OneMonth };
 		string _SessionId;
         /// <summary>
 		/// 会话Id

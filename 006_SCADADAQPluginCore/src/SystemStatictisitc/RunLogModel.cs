@@ -208,7 +208,7 @@ namespace SCADA_DAQ.Plugin.Core.SystemStatictisitc
         /// 日期时间范围
         /// </summary>
         [AutoViewProperty("启动时间")]
-        [Query("CreateTime_Dt", QueryOperator.Dt_Between)]
+        [Query("CreateTime_Dt", QueryOperator.Default)]
         public DateRange CreateTime
         {
             set
@@ -228,6 +228,6 @@ namespace SCADA_DAQ.Plugin.Core.SystemStatictisitc
         /// The run-log query defaults to the last six months, which is wider than the one-month
         /// default on local run reports.
         /// </summary>
-        DateRange _CreateTime = new DateRange(Schedual.Instance) { TimeInterval = DateRangeInterval.RecentlyMonth_6 };
+        DateRange _CreateTime = new DateRange(Schedual.Instance) { TimeInterval = DateRangeInterval.HalfYear };
     }
 }

@@ -302,7 +302,7 @@ namespace SCADA_DAQ.Plugin.Core.SystemStatictisitc
         public CommonQueryPage GetAppRunQueryPage()
         {
             // Opens filtered to today; rows can be deleted but not added or edited.
-            var page = CommonQueryPage.CreatePage<RunLogQueryModel, RunLogModel>(new RunLogQueryModel() { CreateTime = { TimeInterval = DateRangeInterval.Today } }, new RunLogModel());
+            var page = CommonQueryPage.CreatePage<RunLogQueryModel, RunLogModel>(new RunLogQueryModel() { CreateTime = { TimeInterval = DateRangeInterval.ThisDay } }, new RunLogModel());
             page.PageConfig.PageTitle = "运行记录";
             page.PageConfig.CanAddNew = false;
             page.PageConfig.CanDelete = true;
@@ -325,7 +325,7 @@ namespace SCADA_DAQ.Plugin.Core.SystemStatictisitc
         public CommonQueryPage GetAppRunDetailQueryPage()
         {
             // Read-only view of the periodic snapshots, opened filtered to today.
-            var page = CommonQueryPage.CreatePage<LocalRunReportModelQuery, LocalRunReportModel>(new LocalRunReportModelQuery() { CreateTime = { TimeInterval = DateRangeInterval.Today } }, new LocalRunReportModel());
+            var page = CommonQueryPage.CreatePage<LocalRunReportModelQuery, LocalRunReportModel>(new LocalRunReportModelQuery() { CreateTime = { TimeInterval = DateRangeInterval.ThisDay } }, new LocalRunReportModel());
             page.PageConfig.PageTitle = "运行记录明细";
             page.PageConfig.CanAddNew = false;
             page.PageConfig.CanDelete = false;

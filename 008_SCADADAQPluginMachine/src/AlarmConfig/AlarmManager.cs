@@ -282,7 +282,7 @@ namespace SCADA_DAQ.Plugin.Machine.AlarmConfig
 
         private string _AlarmCode;
         [AutoViewProperty("报警码", Icon = "CodeTags")]
-        [Query("AlarmCode_Str", QueryOperator.Eq)]
+        [Query("AlarmCode_Str", QueryOperator.Equal)]
         public string AlarmCode
         {
             get { return _AlarmCode; }
@@ -312,7 +312,7 @@ namespace SCADA_DAQ.Plugin.Machine.AlarmConfig
         /// </summary>
         private bool? _IsClosed_Bit;
         [AutoViewProperty("已恢复", Icon = "HelpCircleOutline")]
-        [Query("IsClosed_Bit", QueryOperator.Eq)]
+        [Query("IsClosed_Bit", QueryOperator.Equal)]
         public bool? IsClosed_Bit
         {
             get { return _IsClosed_Bit; }

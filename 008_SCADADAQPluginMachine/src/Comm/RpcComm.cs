@@ -57,13 +57,13 @@ namespace SCADA_DAQ.Plugin.Machine.Comm
             {
                 try
                 {
-                    if (ConnectState != ConnectStates.Open)
+                    if (ConnectState != ConnectStates.Connected)
                     {
                         OnBeginConnect();
                         await webSocket.ConnectAsync(url, cancleConnect.Token);
                         if (webSocket.State == WebSocketState.Open)
                         {
-                            ConnectState = ConnectStates.Open;
+                            ConnectState = ConnectStates.Connected;
                             IsTryConnecting = false;
                             return;
                         }

@@ -13,7 +13,7 @@ namespace SCADA_DAQ.Plugin.Machine.ConstReg
         /// Matches by substring against the DeviceId_Str field.
         /// </summary>
         [AutoViewProperty("设备ID", Icon = "TabletCellphone")]
-        [Query("DeviceId_Str", QueryOperator.Contains)]
+        [Query("DeviceId_Str", QueryOperator.Like)]
         public string DeviceId
         {
             get { return _DeviceId; }
@@ -29,7 +29,7 @@ namespace SCADA_DAQ.Plugin.Machine.ConstReg
         private string _DeviceId;
 
         [AutoViewProperty("变量名称", Icon = "Material.TagMultipleOutline")]
-        [Query("Variable_Str", QueryOperator.Contains)]
+        [Query("Variable_Str", QueryOperator.Like)]
         public string Variable
         {
             get { return _Variable; }
@@ -67,7 +67,7 @@ namespace SCADA_DAQ.Plugin.Machine.ConstReg
         /// Description matches by substring against Annotation_Str.
         /// </summary>
         [AutoViewProperty("描述", Icon = "CommentOutline")]
-        [Query("Annotation_Str", QueryOperator.Contains)]
+        [Query("Annotation_Str", QueryOperator.Like)]
         public string Annotation
         {
             get { return _Annotation; }

@@ -6,19 +6,19 @@ namespace SCADA_DAQ.Plugin.Machine.DeviceStateResume
     public class DeviceRunStateQueryModel : BaseQuery
     {
         /// <summary>
-        /// Defaults to the 此月 interval on Schedual.Instance, so a new query starts with a date
+        /// Defaults to the ThisMonth interval on Schedual.Instance, so a new query starts with a date
         /// range already set.
         /// </summary>
         [AutoViewProperty("开始时间", Icon = "CalendarRange"), Query("StartTime_Dt", QueryOperator.Equal)]
-        public DateRange StartTime { get; set; } = new DateRange(Schedual.Instance) { TimeInterval = DateRangeInterval.此月 };
+        public DateRange StartTime { get; set; } = new DateRange(Schedual.Instance) { TimeInterval = DateRangeInterval.ThisMonth };
 
         /// <summary>
         /// 设备编码
         /// </summary>
-        [AutoViewProperty("设备", Icon = "CellphoneLink"), Query("DeviceId_Str", QueryOperator.StringContains)]
+        [AutoViewProperty("设备", Icon = "CellphoneLink"), Query("DeviceId_Str", QueryOperator.Like)]
         public string Device
         {
-            // StringContains on DeviceId_Str, so part of an id matches. RunState is nullable and
+            // Like on DeviceId_Str, so part of an id matches. RunState is nullable and
             // compared with Equal against StateCode_Int.
             get => _Device;
             set

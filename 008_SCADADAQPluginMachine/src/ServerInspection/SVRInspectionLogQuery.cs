@@ -7,10 +7,10 @@ namespace SCADA_DAQ.Plugin.Machine.ServerInspection
     public class SVRInspectionLogQuery: BaseQuery
     {
 
-        private DateRange _InspectionTime = new DateRange(Schedual.Instance) { TimeInterval=DateRangeInterval.Day };
+        private DateRange _InspectionTime = new DateRange(Schedual.Instance) { TimeInterval=DateRangeInterval.CurrentDay };
 
         [AutoViewProperty("巡检时间", Icon = "Material.CalendarCheckOutline")]
-        [Query("InspectionTime_Dt", QueryOperator.Between)]
+        [Query("InspectionTime_Dt", QueryOperator.Default)]
         public DateRange InspectionTime
         {
             get

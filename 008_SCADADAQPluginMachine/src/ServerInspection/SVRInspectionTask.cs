@@ -102,7 +102,7 @@ namespace SCADA_DAQ.Plugin.Machine.ServerInspection
             }
         }
         private string _RelationRobot;
-        [AutoViewProperty("关联机器人", PropertyKind = AutoViewPropertyKind.Visit)]
+        [AutoViewProperty("关联机器人", PropertyKind = AutoViewPropertyKind.Table)]
         [Column("RelationRobot_Str")]
         [ReadOnly(true)]
         public string RelationRobot
@@ -121,7 +121,7 @@ namespace SCADA_DAQ.Plugin.Machine.ServerInspection
             }
         }
         private string _NotifyUser;
-        [AutoViewProperty("通知用户", PropertyKind = AutoViewPropertyKind.Visit)]
+        [AutoViewProperty("通知用户", PropertyKind = AutoViewPropertyKind.Table)]
         [Column("NotifyUser_Str")]
         [ReadOnly(true)]
         public string NotifyUser
@@ -159,7 +159,7 @@ namespace SCADA_DAQ.Plugin.Machine.ServerInspection
             }
         }
         private TestResult _InspectionResult;
-        [AutoViewProperty("巡检结果", PropertyKind = AutoViewPropertyKind.Visit)]
+        [AutoViewProperty("巡检结果", PropertyKind = AutoViewPropertyKind.Table)]
         [Column("InspectionResult_Int")]
         [ReadOnly(true)]
         public TestResult InspectionResult
@@ -178,7 +178,7 @@ namespace SCADA_DAQ.Plugin.Machine.ServerInspection
             }
         }
         private string _InspectionReport;
-        [AutoViewProperty("巡检报告", PropertyKind = AutoViewPropertyKind.Visit)]
+        [AutoViewProperty("巡检报告", PropertyKind = AutoViewPropertyKind.Table)]
         [Column("InspectionReport_Str")]
         [ReadOnly(true)]
 
@@ -198,7 +198,7 @@ namespace SCADA_DAQ.Plugin.Machine.ServerInspection
             }
         }
         private DateTime _InspectionTime;
-        [AutoViewProperty("巡检时间", PropertyKind = AutoViewPropertyKind.Visit)]
+        [AutoViewProperty("巡检时间", PropertyKind = AutoViewPropertyKind.Table)]
         [Column("InspectionTime_Dt")]
         [ReadOnly(true)]
         public DateTime InspectionTime
@@ -218,7 +218,7 @@ namespace SCADA_DAQ.Plugin.Machine.ServerInspection
             }
         }
         private int _ElapsedMilliseconds;
-        [AutoViewProperty("时长(ms)", PropertyKind = AutoViewPropertyKind.Visit)]
+        [AutoViewProperty("时长(ms)", PropertyKind = AutoViewPropertyKind.Table)]
         [Column("ElapsedMilliseconds_Int")]
         [ReadOnly(true)]
         public int ElapsedMilliseconds

@@ -18,7 +18,7 @@ namespace SCADA_DAQ.Plugin.Core.Rabc.User
         /// 组织标识
         /// </summary>
         [Column("OrgID_Int")]
-        [AutoViewProperty("组织", Icon = "Material.FileTreeOutline", OptionItemsSource = "OrgSrc", LanguageSourceKey = "SysCfg_Org", DisplayMemberPath = "Value", SelectedValuePath = "Key", StringType = StringType.BigText)]
+        [AutoViewProperty("组织", Icon = "Material.FileTreeOutline", OptionItemsSource = "OrgSrc", LanguageSourceKey = "SysCfg_Org", DisplayMemberPath = "Value", SelectedValuePath = "Key", StringType = StringType.IsLimited)]
         public int OrgId { get; set; }
 
 
@@ -28,24 +28,24 @@ namespace SCADA_DAQ.Plugin.Core.Rabc.User
 
         [Column("UserName_Str")]
         [AutoViewProperty("用户", Icon = "Material.AccountCircleOutline", LanguageSourceKey = "SysCfg_User")]
-        [StringType(StringType.LongText)]
+        [StringType(StringType.None)]
         public string UserName { get; set; }
         [Column("UserID_Str")]
         public string UserID { get; set; }
         /// <summary>
         /// 角色
         /// </summary>
-        [AutoViewProperty("角色", Icon = "Material.AccountGroupOutline", LanguageSourceKey = "SysCfg_Role", StringType = StringType.BigText, OptionItemsSource = "RoleSource", DisplayMemberPath = "RoleName", SelectedValuePath = "RoleID")]
+        [AutoViewProperty("角色", Icon = "Material.AccountGroupOutline", LanguageSourceKey = "SysCfg_Role", StringType = StringType.IsLimited, OptionItemsSource = "RoleSource", DisplayMemberPath = "RoleName", SelectedValuePath = "RoleID")]
         public List<string> RoleList { get; set; }
 
         public List<RoleInfoModel> RoleSource { get; set; }
 
 
-        [AutoViewProperty("最近登录次数", PropertyKind = AutoViewPropertyKind.Read, Icon = "Material.LoginVariant")]
+        [AutoViewProperty("最近登录次数", PropertyKind = AutoViewPropertyKind.Table, Icon = "Material.LoginVariant")]
         [Column("LoginCount_Int")]
         public int LastLoginCount { get; set; }
 
-        [AutoViewProperty("最后登录时间", PropertyKind = AutoViewPropertyKind.Read, Icon = "Material.History")]
+        [AutoViewProperty("最后登录时间", PropertyKind = AutoViewPropertyKind.Table, Icon = "Material.History")]
         [Column("LastLoginDateTime_Dt")]
         public DateTime LastLoginTime { get; set; }
 
