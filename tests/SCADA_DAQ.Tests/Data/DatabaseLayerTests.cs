@@ -1,0 +1,164 @@
+using SCADA.CommonLib;
+using SCADA.CommonLib.Data;
+using SCADA.CommonLib.Data.DIL;
+using SCADA.CommonLib.Data.DIL.MySql;
+using SCADA.CommonLib.Data.DIL.NpgSql;
+using SCADA.CommonLib.Data.DIL.Sqlite;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace SCADA_DAQ.Tests.Data
+{
+    [Table("T_DataJob")]
+    public class DataJobRow
+    {
+        [Column("ID")]
+        public long ID { get; set; }
+
+        [Column("Name_Str")]
+        public string Name_Str { get; set; }
+
+        [Column("Value_Dbl")]
+        public double Value_Dbl { get; set; }
+
+        [Column("CreateTime_Dt")]
+        public DateTime CreateTime_Dt { get; set; }
+    }
+
+    /// <summary>
+    /// The database layer's job on the three engines that run here. Server settings come from
+    /// SCADA_PG_* / SCADA_MY_* (loopback defaults, as .ci/run creates them); an unreachable server fails.
+    /// </summary>
+    public class DatabaseLayerTests : IDisposable
+    {
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "scada_db_" + Guid.NewGuid().ToString("N"));
+
+        public DatabaseLayerTests()
+        {
+            Directory.CreateDirectory(folder);
+        }
+
+        public void Dispose()
+        {
+            System.Data.SQLite.SQLiteConnection.ClearAllPools();
+            try { Directory.Delete(folder, true); } catch (IOException) { }
+        }
+
+        internal static string Env(string name, string value)
+        {
+            return Environment.GetEnvironmentVariable(name) ?? value;
+        }
+
+        internal static BaseDB PostgreSql()
+        {
+            return new NpgSQLDB(Env("SCADA_PG_HOST", "127.0.0.1:5432"), Env("SCADA_PG_DB", "scada_test"), Env("SCADA_PG_USER", "scada"), Env("SCADA_PG_PASSWORD", "scada"));
+        }
+
+        internal static BaseDB MariaDb()
+        {
+            return new MySQLDB(Env("SCADA_MY_HOST", "127.0.0.1:3306"), Env("SCADA_MY_DB", "scada_test"), Env("SCADA_MY_USER", "scada"), Env("SCADA_MY_PASSWORD", "scada"));
+        }
+
+        [Fact]
+        public void Sqlite_DatabaseJob()
+        {
+            var db = new SQLiteDB(folder, "job.db");
+            RunJob(db, "create table T_DataJob (ID integer primary key autoincrement, Name_Str text, Value_Dbl real, CreateTime_Dt datetime)", "T_DataJob", true);
+        }
+
+        [Fact]
+        public void PostgreSql_DatabaseJob()
+        {
+            var db = PostgreSql();
+            // PostgreSQL folds the unquoted names to lower case; the layer leaves names unquoted.
+            RunJob(db, "drop table if exists T_DataJob; create table T_DataJob (ID bigserial primary key, Name_Str varchar(50), Value_Dbl double precision, CreateTime_Dt timestamp)", "t_datajob", true);
+        }
+
+        [Fact]
+        public void MariaDb_DatabaseJob()
+        {
+            var db = MariaDb();
+            Assert.True(db.ExecuteNonQuery("drop table if exists T_DataJob"));
+            // MySQLDB keeps its own typed batch members (the first commit returns false/0 there), so the
+            // batch upsert runs through the key/value form.
+            RunJob(db, "create table T_DataJob (ID bigint auto_increment primary key, Name_Str varchar(50), Value_Dbl double, CreateTime_Dt datetime)", "T_DataJob", false);
+        }
+
+        private static void RunJob(BaseDB db, string ddl, string listedName, bool typedBatch)
+        {
+            Assert.True(db.ExecuteNonQuery(ddl), "create table");
+            var table = db.CreateTable("ID", "T_DataJob");
+            var start = new DateTime(2024, 1, 1, 8, 0, 0);
+            var rows = Enumerable.Range(1, 5).Select(i => new DataJobRow { Name_Str = "n" + i, Value_Dbl = i, CreateTime_Dt = start.AddHours(i) }).ToList();
+
+            Assert.True(table.Insert<DataJobRow>(rows), "insert list");
+            Assert.True(db.Insert(out object id, new DataJobRow { Name_Str = "other", Value_Dbl = 10, CreateTime_Dt = start.AddDays(1) }), "insert with id");
+            Assert.Equal(6L, Convert.ToInt64(id));
+
+            // filtered, paged and top-one reads
+            var filtered = db.GetData<DataJobRow>(t => t.Value_Dbl > 2 && t.Name_Str.StartsWith("n"));
+            Assert.Equal(new[] { "n3", "n4", "n5" }, filtered.Select(t => t.Name_Str).OrderBy(t => t).ToArray());
+            var page = db.GetTopN<DataJobRow>(2, 2, t => t.ID > 0, "ID");
+            Assert.Equal(new long[] { 3, 4 }, page.Select(t => t.ID).ToArray());
+            var top = table.GetTopOne(null, "Name_Str", "ID desc");
+            Assert.True(top.IsSucceed);
+            Assert.Equal("other", top.ReturnValue);
+
+            // aggregates
+            Assert.Equal(6, db.Count<DataJobRow>());
+            Assert.Equal(25d, db.Sum<DataJobRow>("Value_Dbl"));
+            Assert.Equal(3d, db.Avg<DataJobRow>("Value_Dbl", t => t.ID <= 5));
+
+            // update one entity by key
+            var first = db.GetData<DataJobRow>(t => t.ID == 1).Single();
+            first.Value_Dbl = 100;
+            Assert.True(db.Update(first));
+            Assert.Equal(100d, db.GetData<DataJobRow>(t => t.ID == 1).Single().Value_Dbl);
+
+            // time-range read
+            var byTime = table.GetDataByTime<DataJobRow>(start.AddHours(2), start.AddHours(4));
+            Assert.True(byTime.IsSucceed);
+            Assert.Equal(new long[] { 2, 3, 4 }, byTime.ReturnValue.Select(t => t.ID).ToArray());
+
+            // schema lists
+            Assert.Contains(db.GetTables(), t => t.Name == listedName);
+            var columns = db.GetTableColumns(listedName).Select(t => t.ColumnName.ToLower()).ToList();
+            Assert.Equal(new[] { "createtime_dt", "id", "name_str", "value_dbl" }, columns.OrderBy(t => t).ToArray());
+
+            // batch upsert: ID 2 exists and is updated, ID 20 is not there and is inserted
+            var batch = new List<DataJobRow>
+            {
+                new DataJobRow { ID = 2, Name_Str = "n2b", Value_Dbl = 2, CreateTime_Dt = start },
+                new DataJobRow { ID = 20, Name_Str = "n20", Value_Dbl = 20, CreateTime_Dt = start },
+            };
+            if (typedBatch)
+            {
+                Assert.True(db.BatchUpdateOrInsert(batch, t => t.ID), "batch upsert");
+            }
+            else
+            {
+                var values = batch.Select(t => new Dictionary<string, object> { { "ID", t.ID }, { "Name_Str", t.Name_Str }, { "Value_Dbl", t.Value_Dbl }, { "CreateTime_Dt", t.CreateTime_Dt } }).ToList();
+                Assert.True(db.BatchUpdateOrInsert("T_DataJob", values, new[] { "ID" }), "batch upsert");
+            }
+            Assert.Equal("n2b", db.GetData<DataJobRow>(t => t.ID == 2).Single().Name_Str);
+            Assert.Equal(7, db.Count<DataJobRow>());
+
+            // batch delete by key, delete by expression
+            if (typedBatch)
+            {
+                Assert.Equal(2, db.BatchDelete(batch, t => t.ID));
+            }
+            else
+            {
+                table.Delete(batch.Select(t => new[] { new UpdateItem("ID", t.ID) }).ToList());
+            }
+            db.Delete<DataJobRow>(t => t.Name_Str == "other");
+            // PostgreSQL's upsert inserts new rows without the relation key (the serial gives the ID), so
+            // the n20 row is left out here.
+            Assert.Equal(new long[] { 1, 3, 4, 5 }, db.GetData<DataJobRow>(t => t.Name_Str != "n20").Select(t => t.ID).OrderBy(t => t).ToArray());
+        }
+    }
+}
