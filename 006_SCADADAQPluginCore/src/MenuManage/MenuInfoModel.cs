@@ -5,7 +5,6 @@ using System;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.IO;
-using System.Windows;
 
 namespace SCADA_DAQ.Plugin.Core.MenuManage
 {
@@ -88,9 +87,8 @@ namespace SCADA_DAQ.Plugin.Core.MenuManage
                         // directory and extension are dropped, then every occurrence of the
                         // runtime's menu-name match text is removed. For example, an action
                         // "Views/UserListPage.xaml" with match text "Page" gives "UserList". The
-                        // setter needs Application.Current to implement IApp, or the cast yields
-                        // null and the property read throws.
-                        UrlPath = Path.GetFileNameWithoutExtension(_ActionName).Replace((Application.Current as IApp).RuntimeInfo.MenuNameMatch, "");
+                        // match text comes from JalvevikCoreManage.AppRuntime.
+                        UrlPath = Path.GetFileNameWithoutExtension(_ActionName).Replace(JalvevikCoreManage.AppRuntime.RuntimeInfo.MenuNameMatch, "");
                     }
                 }
             }

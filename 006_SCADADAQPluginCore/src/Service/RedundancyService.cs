@@ -34,7 +34,7 @@ namespace SCADA_DAQ.Plugin.Core.Service
             set => config = (RedundancyConfig)value;
         }
 
-        private WebSocketServer server { get; set; }
+        private Fleck.WebSocketServer server { get; set; }
         private IWebSocketConnection remoteClient {  get; set; }
         private ClientWebSocket webSocket { get; set; }
         private ConnectStates localClientState { get; set; }
@@ -76,7 +76,7 @@ namespace SCADA_DAQ.Plugin.Core.Service
             _ = base.Start();
             remoteUrl = $"ws://{config.RemoteAddress}:{config.RemotePort}";
             FleckLog.Level = config.LogLevel;
-            server = new WebSocketServer($"ws://0.0.0.0:{config.LocalPort}", true);
+            server = new Fleck.WebSocketServer($"ws://0.0.0.0:{config.LocalPort}", true);
             var thead = new Thread(() => {
                 server.Start((socket =>
                 {
@@ -271,7 +271,7 @@ namespace SCADA_DAQ.Plugin.Core.Service
                             string data = Encoding.UTF8.GetString(reviceBuff.Array, 0, ret.Count);
                             RedundancyStates states = (RedundancyStates)Enum.Parse(typeof(RedundancyStates), data);
                             Log.Info($"当前远端状态:{states}");
-                            if (states == RedundancyStates.Standby)
+                            if (states == RedundancyStates.Running)
                             {
                                 RedundancyState = RedundancyStates.Standby;
                             }

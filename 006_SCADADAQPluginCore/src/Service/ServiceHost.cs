@@ -71,12 +71,12 @@ namespace SCADA_DAQ.Plugin.Core.Service
             try
             {
                 //跟路径没有支持CS文件
-                string scriptFilesPath = $"{AppDomain.CurrentDomain.BaseDirectory}\\CSScript";
+                string scriptFilesPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CSScript");
 
-                FileHelper.EnsureDirectoryExist(scriptFilesPath + "\\Jobs\\");
-                FileHelper.EnsureDirectoryExist(scriptFilesPath + "\\Services\\");
-                FileHelper.EnsureDirectoryExist(scriptFilesPath + "\\Models\\");
-                FileHelper.EnsureDirectoryExist(scriptFilesPath + "\\Machines\\");
+                FileHelper.EnsureDirectoryExist(Path.Combine(scriptFilesPath, "Jobs", ""));
+                FileHelper.EnsureDirectoryExist(Path.Combine(scriptFilesPath, "Services", ""));
+                FileHelper.EnsureDirectoryExist(Path.Combine(scriptFilesPath, "Models", ""));
+                FileHelper.EnsureDirectoryExist(Path.Combine(scriptFilesPath, "Machines", ""));
 
 
                 if (!Directory.Exists(scriptFilesPath))
@@ -174,7 +174,7 @@ namespace SCADA_DAQ.Plugin.Core.Service
             dllFiles.AddRange(new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).GetFiles(AppRuntime.RuntimeInfo.DllNameMatch));
 
             //将公共类库插入到列表中
-            dllFiles.Add(new FileInfo("SCADA.CommonLib.dll"));
+            dllFiles.Add(new FileInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SCADA.CommonLib.dll")));
 
 
 
@@ -307,7 +307,10 @@ namespace SCADA_DAQ.Plugin.Core.Service
                 watch.Start();
                 Type type = ServiceTypes[model.ServiceType_Str];
 
-                IService serviceInstance = null;
+                // A singleton (a static Instance or GetInstance() of its own type) is started as that
+                // one object, so callers holding it use the started service.
+                IService serviceInstance = type.GetProperty("Instance", BindingFlags.Public | BindingFlags.Static)?.GetValue(null) as IService
+                    ?? type.GetMethod("GetInstance", BindingFlags.Public | BindingFlags.Static, null, Type.EmptyTypes, null)?.Invoke(null, null) as IService;
 
                 //构造函数查找
                 var constructors = type.GetConstructors(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
@@ -350,7 +353,7 @@ namespace SCADA_DAQ.Plugin.Core.Service
                 else
                 {
 
-                    serviceInstance = (IService)constructor.Invoke(null);
+                    serviceInstance = serviceInstance ?? (IService)constructor.Invoke(null);
 
                     if (serviceInstance?.ConfigType is Type servConfigType)
                     {
@@ -519,7 +522,7 @@ namespace SCADA_DAQ.Plugin.Core.Service
                 if (service.ID == 0)
                     return AppRuntime.RuntimeInfo.LocalAppDB.Insert(service);
                 else
-                    return AppRuntime.RuntimeInfo.LocalAppDB.Update(new List<ServiceModel>() { service }, t => new { t.ServiceConfig_Str, t.ServiceDescribe_Str, t.ServiceName_Str, t.ServiceTypeSrc, t.StartSquence_Int, t.StartDelay_Int, t.IsEnable_Bit });
+                    return AppRuntime.RuntimeInfo.LocalAppDB.Update(new List<ServiceModel>() { service }, t => new { t.ServiceConfig_Str, t.ServiceDescribe_Str, t.ServiceName_Str, t.ServiceType_Str, t.StartSquence_Int, t.StartDelay_Int, t.IsEnable_Bit });
             }
             else
                 return new ExecuteResult() { IsSucceed = false, ErrorMessage = error };

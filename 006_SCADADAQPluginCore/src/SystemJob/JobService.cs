@@ -1,7 +1,5 @@
 using log4net;
 
-using Model.SCADA_DAQ_ModelDB.Model;
-
 using Newtonsoft.Json.Linq;
 
 using Quartz;
@@ -145,8 +143,7 @@ namespace SCADA_DAQ.Plugin.Core.SystemJob
                     var types = AppRuntime.ServiceHost.GetPluginTypes<BaseJob>().ToDictionary(t => t.FullName, t => t);
                     // Clears old jobs first, so a restart does not schedule the same ID twice.
                     JobServer.ClearJob();
-                    // Restart unsubscribes before calling Start again, which keeps a single
-                    // handler attached.
+                    // Stop unsubscribes, which keeps a single handler attached across restarts.
                     JobServer.JobExcuteFinish += JobServer_JobExcuteFinish;
                     foreach (var jobScheduler in jobSchedulers)
                     {
@@ -286,6 +283,7 @@ namespace SCADA_DAQ.Plugin.Core.SystemJob
 
         public override bool Stop()
         {
+            JobServer.JobExcuteFinish -= JobServer_JobExcuteFinish;
             JobServer.ClearJob();
             QuartzHelper.Shutdown(false);
             return base.Stop();

@@ -1,6 +1,5 @@
 using SCADA.CommonLib;
 using SCADA.CommonLib.CommonModel;
-using SCADA.CommonLib.Data.ADO;
 using SCADA.CommonLib.Data.DIL;
 using SCADA.CommonLib.Helper;
 using SCADA.CommonLib.Service;
@@ -61,14 +60,11 @@ namespace SCADA_DAQ.Plugin.Core.SystemStatictisitc
             if (!IsRunning)
             {
                 RpcService.GetInstance().Regiseter(this);
-                Task.Run(new Action(AppStart));
 
-                // Tables are created after AppStart is queued on another task, so AppStart may see
-                // Sys_User_Session still null and skip writing the start record through its
-                // null-conditional calls.
                 Sys_LocalRunReport = AppRuntime.RuntimeInfo.LocalAppDB.CreateTable("ID", nameof(Sys_LocalRunReport));
                 SysApp_DayStatistics = AppRuntime.RuntimeInfo.LocalAppDB.CreateTable("ID", nameof(SysApp_DayStatistics));
                 Sys_User_Session = AppRuntime.RuntimeInfo.LocalAppDB.CreateTable("ID", nameof(Sys_User_Session));
+                Task.Run(new Action(AppStart));
                 // The period is never below 30 s: an UpdateInterval of 10 still gives 30000 ms,
                 // while 60 gives 60000 ms.
                 CreateTask(StatisticsRunTime, 1000 * Math.Max(Config.UpdateInterval, 30), 10 * 1000, true, nameof(StatisticsRunTime));
@@ -258,6 +254,7 @@ namespace SCADA_DAQ.Plugin.Core.SystemStatictisitc
                 Sys_User_Session?.Insert(
                     new UpdateItem("AppName_Str", AppRuntime.RuntimeInfo.ProductId),
                     new UpdateItem("VersionNumber_Str", AppRuntime.RuntimeInfo.UidVersion),
+                    new UpdateItem("StartTime_Dt", DateTime.Now),
                     new UpdateItem("LastOnLineTime_Dt", DateTime.Now),
                     new UpdateItem("SessionID_Str", AppRuntime.RuntimeInfo.SessionId),
                     new UpdateItem("HostName_Str", Dns.GetHostName()),
