@@ -1,0 +1,277 @@
+using Newtonsoft.Json.Linq;
+using SCADA.CommonLib;
+using SCADA.CommonLib.Helper;
+using SCADA.CommonLib.Service;
+using SCADA_DAQ.Plugin.Core.Service;
+using SCADA_DAQ.Plugin.RESTful;
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Xunit;
+
+namespace SCADA_DAQ.Tests.RESTful
+{
+    /// <summary>
+    /// The program's RESTful web API (010 RESTfulService + Startup + controllers), started in-process on a free
+    /// loopback port as ServiceHost starts it from its Sys_Service row, and called over HTTP.
+    /// </summary>
+    [Collection("RESTful")]
+    public class RestfulServiceTests : IDisposable
+    {
+        readonly string dir;
+        readonly ServiceApp app;
+        readonly HttpClient client = new HttpClient(new HttpClientHandler { AutomaticDecompression = DecompressionMethods.None }) { Timeout = TimeSpan.FromSeconds(20) };
+
+        public RestfulServiceTests()
+        {
+            dir = Path.Combine(Path.GetTempPath(), "restful-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(dir, "Database"));
+            foreach (var sql in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database"), "*.sql"))
+            {
+                File.Copy(sql, Path.Combine(dir, "Database", Path.GetFileName(sql)));
+            }
+            app = new ServiceApp(dir);
+            app.Init();
+        }
+
+        public void Dispose()
+        {
+            client.Dispose();
+            try { Directory.Delete(dir, true); } catch (IOException) { }
+        }
+
+        static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>Creates and starts the service the way ServiceHost does (config from JSON), waits until it answers.</summary>
+        RESTfulService StartRestful(string configJson)
+        {
+            var service = new RESTfulService { AppRuntime = app, ServiceName = "RESTfulService" };
+            service.ServiceConfig = (ObservableObject)JsonHelper.JsonDeserialize(configJson, service.ConfigType);
+            Assert.True(service.Start());
+            var deadline = DateTime.Now.AddSeconds(15);
+            while (DateTime.Now < deadline)
+            {
+                try
+                {
+                    if (client.GetAsync(Url(service, "/api/RpcInvoke")).Result.IsSuccessStatusCode) return service;
+                }
+                catch (AggregateException) { }
+                Thread.Sleep(100);
+            }
+            service.Stop();
+            throw new TimeoutException("RESTful service did not answer");
+        }
+
+        static bool PortIsFree(int port)
+        {
+            try
+            {
+                var listener = new TcpListener(IPAddress.Any, port);
+                listener.Start();
+                listener.Stop();
+                return true;
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
+        }
+
+        static string Url(RESTfulService service, string path) => $"http://127.0.0.1:{service.ServicePort}{path}";
+
+        static StringContent Json(string json) => new StringContent(json, Encoding.UTF8, "application/json");
+
+        static JObject Body(HttpResponseMessage response)
+        {
+            var bytes = response.Content.ReadAsByteArrayAsync().Result;
+            if (response.Content.Headers.ContentEncoding.Contains("gzip"))
+            {
+                bytes = GzipHelper.DeCompress(bytes);
+            }
+            return JObject.Parse(Encoding.UTF8.GetString(bytes));
+        }
+
+        const string GetAppInfoRequest = "{\"RequestId\":\"r1\",\"RpcPara\":{\"Method\":\"GetAppInfo\",\"Paras\":[]}}";
+
+        [Fact]
+        public void WebApiRunsAndInvokesRpcOfLoadedService_GzipWhenAsked()
+        {
+            var web = new WebCommService(new WebCommServiceConfig()) { AppRuntime = app, ServiceName = "WebCommService" };
+            var rest = StartRestful($"{{\"Port\":{FreePort()},\"EnableSwagger\":false}}");
+            try
+            {
+                Assert.True(web.Start());
+
+                var running = Body(client.GetAsync(Url(rest, "/api/RpcInvoke")).Result);
+                Assert.Equal(2, (int)running["code"]);
+                Assert.Equal("web api is running", (string)running["message"]);
+
+                var plain = client.PostAsync(Url(rest, "/api/RpcInvoke/Invoke"), Json(GetAppInfoRequest)).Result;
+                Assert.Empty(plain.Content.Headers.ContentEncoding);
+                var result = Body(plain);
+                Assert.True((bool)result["IsSucceed"]);
+                Assert.Equal("r1", (string)result["RequestId"]);
+                Assert.Equal("GetAppInfo", (string)result["Method"]);
+                Assert.Equal(app.RuntimeInfo.ProductName, (string)result["Data"]["ProductName"]);
+
+                var request = new HttpRequestMessage(HttpMethod.Post, Url(rest, "/api/RpcInvoke/Invoke")) { Content = Json(GetAppInfoRequest) };
+                request.Headers.AcceptEncoding.ParseAdd("gzip");
+                var zipped = client.SendAsync(request).Result;
+                Assert.Contains("gzip", zipped.Content.Headers.ContentEncoding);
+                Assert.Equal(app.RuntimeInfo.ProductName, (string)Body(zipped)["Data"]["ProductName"]);
+
+                // An unknown method is an RPC failure in the body, not an HTTP error.
+                var missing = Body(client.PostAsync(Url(rest, "/api/RpcInvoke/Invoke"), Json("{\"RpcPara\":{\"Method\":\"NoSuchMethod\",\"Paras\":[]}}")).Result);
+                Assert.False((bool)missing["IsSucceed"]);
+            }
+            finally
+            {
+                web.Stop();
+                rest.Stop();
+            }
+        }
+
+        [Fact]
+        public void ProxyInvoke_LocalCallAndForwardToLoopbackUrl()
+        {
+            var web = new WebCommService(new WebCommServiceConfig()) { AppRuntime = app, ServiceName = "WebCommService" };
+            var rest = StartRestful($"{{\"Port\":{FreePort()},\"EnableSwagger\":false}}");
+            try
+            {
+                Assert.True(web.Start());
+
+                var local = Body(client.PostAsync(Url(rest, "/api/ProxyInvoke"), Json(GetAppInfoRequest)).Result);
+                Assert.True((bool)local["IsSucceed"]);
+                Assert.Equal(app.RuntimeInfo.ProductName, (string)local["Data"]["ProductName"]);
+
+                // Forwarded by POST to the RPC endpoint of this same server on 127.0.0.1: Data is the remote reply.
+                var forward = "{\"RpcPara\":{\"Method\":\"GetAppInfo\",\"Paras\":[]},\"ProxyConfig\":{\"ProxyUrl\":\""
+                    + Url(rest, "/api/RpcInvoke/Invoke") + "\",\"ProxyMethod\":\"POST\"}}";
+                var forwarded = Body(client.PostAsync(Url(rest, "/api/ProxyInvoke"), Json(forward)).Result);
+                Assert.True((bool)forwarded["IsSucceed"]);
+                Assert.True((bool)forwarded["Data"]["IsSucceed"]);
+                Assert.Equal(app.RuntimeInfo.ProductName, (string)forwarded["Data"]["Data"]["ProductName"]);
+            }
+            finally
+            {
+                web.Stop();
+                rest.Stop();
+            }
+        }
+
+        [Fact]
+        public void FileManage_UploadDownloadDeleteReleaseLog()
+        {
+            var rest = StartRestful($"{{\"Port\":{FreePort()},\"EnableSwagger\":false}}");
+            var folder = "FileManagement-" + Guid.NewGuid().ToString("N");
+            // The 006 client builds names with '\' (RemoteFileManageHelper.UpLoadFile).
+            var name = folder + "\\SCADA_DAQ\\设备配置文件\\config.json";
+            var stored = Path.Combine(Path.GetFullPath(Path.Combine("Content", "FileManage")), folder, "SCADA_DAQ", "设备配置文件", "config.json");
+            try
+            {
+                var data = Encoding.UTF8.GetBytes("{\"Port\":502}");
+                var form = new MultipartFormDataContent { { new ByteArrayContent(data), "file", "config.json" } };
+                var upload = client.PostAsync(Url(rest, "/FileManage/UpLoad?name=" + Uri.EscapeDataString(name)), form).Result;
+                Assert.Equal(HttpStatusCode.OK, upload.StatusCode);
+                Assert.Equal(data, File.ReadAllBytes(stored));
+
+                var down = client.GetAsync(Url(rest, "/FileManage/Down?name=" + Uri.EscapeDataString(name))).Result;
+                Assert.Equal(data, down.Content.ReadAsByteArrayAsync().Result);
+                Assert.Equal("config.json", down.Headers.GetValues("FileName").Single());
+
+                // A name leaving the managed folder is refused.
+                var outside = new MultipartFormDataContent { { new ByteArrayContent(data), "file", "x.txt" } };
+                var refused = client.PostAsync(Url(rest, "/FileManage/UpLoad?name=" + Uri.EscapeDataString("..\\..\\x.txt")), outside).Result;
+                Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
+
+                var delete = client.PostAsync(Url(rest, "/FileManage/DeleteFile?name=" + Uri.EscapeDataString(name)), new StringContent("")).Result;
+                Assert.Equal("true", delete.Content.ReadAsAsync<string>().Result);
+                Assert.False(File.Exists(stored));
+
+                var release = client.PostAsync(Url(rest, "/FileManage/AppReleaseLog"),
+                    Json("{\"AppName\":\"SCADA_DAQ\",\"ClientVersion\":2,\"FileList\":[{\"FileRelativePath\":\"SCADA_DAQ.exe\",\"MD5\":\"00\"}]}")).Result;
+                Assert.Equal("true", release.Content.ReadAsAsync<string>().Result);
+            }
+            finally
+            {
+                rest.Stop();
+                var managed = Path.Combine("Content", "FileManage", folder);
+                if (Directory.Exists(managed)) Directory.Delete(managed, true);
+            }
+        }
+
+        [Fact]
+        public void StaticFiles_Swagger_And_DirectoryListingWhenEnabled()
+        {
+            var rest = StartRestful($"{{\"Port\":{FreePort()},\"EnableSwagger\":true}}");
+            try
+            {
+                var index = client.GetAsync(Url(rest, "/")).Result;
+                Assert.Equal(HttpStatusCode.OK, index.StatusCode);
+                Assert.Contains("<title>SCADA_DAQ</title>", index.Content.ReadAsStringAsync().Result);
+
+                Assert.Equal(HttpStatusCode.OK, client.GetAsync(Url(rest, "/swagger")).Result.StatusCode);
+                var docs = JObject.Parse(client.GetStringAsync(Url(rest, "/swagger/docs/v1")).Result);
+                Assert.Equal("Api Guid", (string)docs["info"]["title"]);
+                Assert.Contains(((JObject)docs["paths"]).Properties(), p => p.Name.StartsWith("/api/RpcInvoke", StringComparison.OrdinalIgnoreCase));
+
+                // Directory browsing is off: /DownLoad is no listing.
+                Assert.Equal(HttpStatusCode.NotFound, client.GetAsync(Url(rest, "/DownLoad/")).Result.StatusCode);
+            }
+            finally
+            {
+                rest.Stop();
+            }
+
+            var browsing = StartRestful($"{{\"Port\":{FreePort()},\"EnableSwagger\":false,\"EnableDirectoryBrowser\":true}}");
+            var file = Path.Combine(Path.GetDirectoryName(typeof(RESTfulService).Assembly.Location), "Content", "DownLoad", "listed-" + Guid.NewGuid().ToString("N") + ".txt");
+            try
+            {
+                File.WriteAllText(file, "x");
+                var listing = client.GetAsync(Url(browsing, "/DownLoad/")).Result;
+                Assert.Equal(HttpStatusCode.OK, listing.StatusCode);
+                Assert.Contains(Path.GetFileName(file), listing.Content.ReadAsStringAsync().Result);
+                Assert.Equal(HttpStatusCode.NotFound, client.GetAsync(Url(browsing, "/swagger")).Result.StatusCode);
+            }
+            finally
+            {
+                browsing.Stop();
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void PortTaken_MovesToNextPort_AndStopFreesIt()
+        {
+            var port = FreePort();
+            var blocker = new TcpListener(IPAddress.Any, port);
+            blocker.Start();
+            RESTfulService rest;
+            try
+            {
+                rest = StartRestful($"{{\"Port\":{port},\"EnableSwagger\":false}}");
+            }
+            finally
+            {
+                blocker.Stop();
+            }
+            Assert.True(rest.ServicePort > port);
+            var bound = rest.ServicePort;
+            rest.Stop();
+            Assert.True(PortIsFree(bound));
+        }
+    }
+}
