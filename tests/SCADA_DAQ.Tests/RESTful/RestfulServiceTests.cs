@@ -62,14 +62,17 @@ namespace SCADA_DAQ.Tests.RESTful
             service.ServiceConfig = (ObservableObject)JsonHelper.JsonDeserialize(configJson, service.ConfigType);
             Assert.True(service.Start());
             var deadline = DateTime.Now.AddSeconds(15);
-            while (DateTime.Now < deadline)
+            using (var probe = new HttpClient { Timeout = TimeSpan.FromSeconds(1) })
             {
-                try
+                while (DateTime.Now < deadline)
                 {
-                    if (client.GetAsync(Url(service, "/api/RpcInvoke")).Result.IsSuccessStatusCode) return service;
+                    try
+                    {
+                        if (probe.GetAsync(Url(service, "/api/RpcInvoke")).Result.IsSuccessStatusCode) return service;
+                    }
+                    catch (AggregateException) { }
+                    Thread.Sleep(100);
                 }
-                catch (AggregateException) { }
-                Thread.Sleep(100);
             }
             service.Stop();
             throw new TimeoutException("RESTful service did not answer");
