@@ -27,16 +27,12 @@ namespace SCADA.CommonLib.Data
         /// </summary>
         public List<SqlErrorInfo> ExecuteErrorList = new List<SqlErrorInfo>();
         /// <summary>
-        /// log is created on a background task, so it can still be null shortly after construction.
         /// On Unix every backslash becomes a forward slash, e.g. "data\a.db" turns into
         /// "data/a.db".
         /// </summary>
         public BaseDataHelper(string cnnStr)
         {
-            Task.Factory.StartNew(() =>
-            {
-                log = LoggerHelper.Logger.CreateLogger(this.GetType());
-            });
+            log = LoggerHelper.Logger.CreateLogger(this.GetType());
             if (Environment.OSVersion.Platform == PlatformID.Unix)
             {
                 ConnectString = cnnStr.Replace(@"\", @"/");
@@ -576,8 +572,6 @@ namespace SCADA.CommonLib.Data
                     }
                     catch (Exception ex)
                     {
-                        // log is assigned on a background task and may still be null just after
-                        // construction, hence the null-conditional call.
                         log?.Error(string.Format("SQL执行错误:{0},\r\nSQL:{1},\r\n连接:{2}", ex, sqlStr, MaskConnectionString(dbConnStr)));
                         return new ExecuteResult<object>()
                         {

@@ -90,9 +90,9 @@ namespace SCADA.CommonLib.Data.DIL
         protected BaseTable(BaseDB baseDB)
         {
             DataBase = baseDB;
+            Log = LogManager.GetLogger("Access Table");
             Task.Factory.StartNew(() =>
             {
-                Log = LogManager.GetLogger("Access Table");
                 baseDB.SO.ProcessReport -= So_ProcessReport;
                 baseDB.SO.ProcessReport += So_ProcessReport;
                 baseDB.SO.ExecuteError -= So_ExecuteError;
