@@ -4,7 +4,6 @@ using SCADA.CommonLib.Data;
 using SCADA.CommonLib.Data.DIL;
 using SCADA.CommonLib.Helper;
 using SCADA.CommonLib.Helper.WebHelper;
-using SCADA.CommonLib.Schedual.Implementation;
 using SCADA.CommonLib.Service;
 using SCADA.CommonLib.CommonModel;
 using SCADA_DAQ.Plugin.Core.MenuManage;

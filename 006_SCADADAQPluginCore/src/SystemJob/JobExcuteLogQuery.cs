@@ -1,3 +1,4 @@
+using SCADA.CommonLib;
 using SCADA.CommonLib.CommonModel;
 using System.Collections.Generic;
 

@@ -1,3 +1,4 @@
+using SCADA.CommonLib;
 using SCADA.CommonLib.CommonModel;
 
 namespace SCADA_DAQ.Plugin.Core.SystemJob

@@ -1,7 +1,6 @@
 using SCADA.CommonLib;
 using SCADA.CommonLib.Enums;
 using SCADA.CommonLib.Helper;
-using SCADA.CommonLib.Plugin;
 using System;
 using System.Collections.Generic;
 

@@ -1,5 +1,6 @@
 using SCADA.CommonLib;
 using SCADA.CommonLib.CommonModel;
+using SCADA.CommonLib.Enums;
 using SCADA_DAQ.Plugin.Core.Rabc.Org;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
@@ -161,7 +162,7 @@ namespace SCADA_DAQ.Plugin.Core.Rabc.Role
     {
         public long ID { get; set; }
 
-        [AutoViewProperty("菜单", PropertyKind = AutoViewPropertyKind.OnlyReadProperty)]
+        [AutoViewProperty("菜单", PropertyKind = AutoViewPropertyKind.Table)]
         [Column("MenuName_Str", IsComputed = true)]
         public string MenuName { get; set; }
 
