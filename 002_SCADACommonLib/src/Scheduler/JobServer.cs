@@ -99,9 +99,9 @@ namespace SCADA.CommonLib.Scheduler
             return QuartzHelper.GetJob(jobId);
         }
 
-        public WebHelper.CommonQueryPage GetQueryPage()
+        public Helper.WebHelper.CommonQueryPage GetQueryPage()
         {
-            return new WebHelper.CommonQueryPage();
+            return new Helper.WebHelper.CommonQueryPage();
         }
 
         #region 事件
