@@ -74,11 +74,11 @@ namespace SCADA.CommonLib.Data.DIL.Access
             }
             if (string.IsNullOrEmpty(_DataBaseUserName))
             {
-                return "Provider = " + mdbMode + "; Data Source = " + ServerName + this._dataBaseName;
+                return "Provider = " + mdbMode + "; Data Source = " + System.IO.Path.Combine(ServerName ?? "", this._dataBaseName ?? "");
             }
             else
             {
-                return "Provider = " + mdbMode + "; Data Source = " + ServerName + this._dataBaseName
+                return "Provider = " + mdbMode + "; Data Source = " + System.IO.Path.Combine(ServerName ?? "", this._dataBaseName ?? "")
                 + ";User ID='" + _DataBaseUserName + "';"
                 + "Database Password='" + _DataBasePassWord + "'";
             }
