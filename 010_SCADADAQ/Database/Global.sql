@@ -7,3 +7,167 @@ CREATE TABLE IF NOT EXISTS Sys_Table_Comment (
     Comment_Str TEXT,
     CreateTime_Dt DATETIME
 );
+
+-- 006 核心服务: 组织、用户、角色、菜单 (Web公共服务)
+CREATE TABLE IF NOT EXISTS Base_Org (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    INVOrgID_Int INTEGER,
+    INVOrgName_Str TEXT,
+    AppName_Str TEXT,
+    StartTime_Dt DATETIME DEFAULT (datetime('now','localtime')),
+    Remark_Str TEXT
+);
+CREATE TABLE IF NOT EXISTS Sys_User_UserInfo (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    OrgID_Int INTEGER,
+    UserID_Str TEXT,
+    UserName_Str TEXT,
+    PassWord_Str TEXT,
+    UserLevelID_Int INTEGER,
+    CreateUser_Str TEXT,
+    CreateTime_Dt DATETIME DEFAULT (datetime('now','localtime')),
+    ModifyTime_Dt DATETIME,
+    ModifyUser_Str TEXT,
+    LoginCount_Int INTEGER DEFAULT 0,
+    Remark_Str TEXT,
+    LastLoginDateTime_Dt DATETIME,
+    IsEnable_Bit BOOLEAN DEFAULT 1,
+    IsActive_Bit BOOLEAN DEFAULT 1,
+    IsPhantom_Bit BOOLEAN DEFAULT 0
+);
+CREATE TABLE IF NOT EXISTS Sys_User_RoleInfo (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    OrgID_Int INTEGER,
+    RoleID_Str TEXT,
+    RoleName_Str TEXT,
+    ModifyTime_Dt DATETIME,
+    ModifyUser_Str TEXT,
+    CreateTime_Dt DATETIME DEFAULT (datetime('now','localtime')),
+    CreateUser_Str TEXT,
+    Remark_Str TEXT,
+    IsEnable_Bit BOOLEAN DEFAULT 1,
+    IsActive_Bit BOOLEAN DEFAULT 1,
+    IsPhantom_Bit BOOLEAN DEFAULT 0
+);
+CREATE TABLE IF NOT EXISTS Sys_User_UserRole (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    OrgID_Int INTEGER,
+    RoleID_Str TEXT,
+    UserID_Str TEXT,
+    CreateTime_Dt DATETIME DEFAULT (datetime('now','localtime')),
+    ModifyTime_Dt DATETIME,
+    ModifyUser_Str TEXT,
+    CreateUser_Str TEXT,
+    Remark_Str TEXT,
+    IsEnable_Bit BOOLEAN DEFAULT 0,
+    IsActive_Bit BOOLEAN DEFAULT 1,
+    IsPhantom_Bit BOOLEAN DEFAULT 0
+);
+CREATE TABLE IF NOT EXISTS Sys_Menu_Info (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    OrgID_Int INTEGER,
+    ShowOrder_Int INTEGER DEFAULT 0,
+    MenuID_Str TEXT,
+    MenuName_Str TEXT,
+    MenuType_Int INTEGER DEFAULT 0,
+    LanguageKey_Str TEXT,
+    ParentMenuID_Str TEXT,
+    ActionName_Str TEXT,
+    Parameter_Str TEXT,
+    UrlPath_Str TEXT,
+    MenuIcon_Str TEXT,
+    IconName_Str TEXT,
+    CreateUser_Str TEXT,
+    CreateTime_Dt DATETIME DEFAULT (datetime('now','localtime')),
+    ModifyTime_Dt DATETIME,
+    ModifyUser_Str TEXT,
+    Remark_Str TEXT,
+    IsEnable_Bit BOOLEAN DEFAULT 1,
+    IsActive_Bit BOOLEAN DEFAULT 1,
+    IsBaseMenu BOOLEAN DEFAULT 0,
+    IsPhantom_Bit BOOLEAN DEFAULT 0
+);
+CREATE TABLE IF NOT EXISTS Sys_User_RoleMenu (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    OrgID_Int INTEGER,
+    RoleID_Str TEXT,
+    MenuID_Str TEXT,
+    AccessType_Int INTEGER DEFAULT 0,
+    CreateTime_Dt DATETIME DEFAULT (datetime('now','localtime')),
+    CreateUser_Str TEXT,
+    ModifyTime_Dt DATETIME,
+    ModifyUser_Str TEXT,
+    RoleParameter_Str TEXT,
+    Remark_Str TEXT,
+    IsEnable_Bit BOOLEAN DEFAULT 1,
+    IsActive_Bit BOOLEAN DEFAULT 1,
+    IsPhantom_Bit BOOLEAN DEFAULT 0,
+    IsPop_Bit BOOLEAN DEFAULT 0,
+    IsFullScreen_Bit BOOLEAN DEFAULT 0,
+    CanClose_Bit BOOLEAN DEFAULT 1,
+    AutoStart_Bit BOOLEAN DEFAULT 0,
+    UnCloseWhenLogoff_Bit BOOLEAN DEFAULT 0,
+    ResidenceTime_Int INTEGER DEFAULT 0
+);
+CREATE TABLE IF NOT EXISTS Sys_WebMenuSrc (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    MenuName_Str TEXT,
+    ModelName_Str TEXT,
+    ActionName_Str TEXT,
+    IconName_Str TEXT
+);
+-- 用户-角色、角色-菜单的关联行随用户、角色、菜单的新增而建立(默认未授权)
+CREATE TRIGGER IF NOT EXISTS TR_UserInfo_Insert AFTER INSERT ON Sys_User_UserInfo
+BEGIN
+    INSERT INTO Sys_User_UserRole (OrgID_Int, RoleID_Str, UserID_Str, IsEnable_Bit)
+    SELECT NEW.OrgID_Int, RoleID_Str, NEW.UserID_Str, 0 FROM Sys_User_RoleInfo;
+END;
+CREATE TRIGGER IF NOT EXISTS TR_RoleInfo_Insert AFTER INSERT ON Sys_User_RoleInfo
+BEGIN
+    INSERT INTO Sys_User_UserRole (OrgID_Int, RoleID_Str, UserID_Str, IsEnable_Bit)
+    SELECT NEW.OrgID_Int, NEW.RoleID_Str, UserID_Str, 0 FROM Sys_User_UserInfo;
+    INSERT INTO Sys_User_RoleMenu (OrgID_Int, RoleID_Str, MenuID_Str, AccessType_Int)
+    SELECT NEW.OrgID_Int, NEW.RoleID_Str, MenuID_Str, 0 FROM Sys_Menu_Info;
+END;
+CREATE TRIGGER IF NOT EXISTS TR_MenuInfo_Insert AFTER INSERT ON Sys_Menu_Info
+BEGIN
+    INSERT INTO Sys_User_RoleMenu (OrgID_Int, RoleID_Str, MenuID_Str, AccessType_Int)
+    SELECT OrgID_Int, RoleID_Str, NEW.MenuID_Str, 0 FROM Sys_User_RoleInfo;
+END;
+CREATE VIEW IF NOT EXISTS V_User_D_UserInfo AS
+SELECT ID, UserName_Str, Remark_Str, OrgID_Int, LastLoginDateTime_Dt, LoginCount_Int, IsEnable_Bit, UserID_Str
+FROM Sys_User_UserInfo;
+CREATE VIEW IF NOT EXISTS V_Sys_F_UserRole AS
+SELECT UR.ID, UR.OrgID_Int, UR.RoleID_Str, UR.UserID_Str, UR.CreateTime_Dt, UR.ModifyTime_Dt, R.Remark_Str,
+       UR.IsEnable_Bit, UR.IsActive_Bit, U.UserName_Str, R.RoleName_Str, R.OrgID_Int AS RoleOrgID_Int
+FROM Sys_User_UserRole UR
+JOIN Sys_User_RoleInfo R ON R.RoleID_Str = UR.RoleID_Str
+LEFT JOIN Sys_User_UserInfo U ON U.UserID_Str = UR.UserID_Str;
+CREATE VIEW IF NOT EXISTS V_Sys_F_MenuInfo AS
+SELECT M.*, P.MenuName_Str AS ParentMenuName_Str,
+       COALESCE(P.ShowOrder_Int, M.ShowOrder_Int) AS ParentMenuShowOrder_Int,
+       M.ShowOrder_Int AS OrderOnly_Int,
+       CASE WHEN IFNULL(M.ParentMenuID_Str, '') = '' THEN 1 ELSE 0 END AS IsParent_Bit
+FROM Sys_Menu_Info M
+LEFT JOIN Sys_Menu_Info P ON P.MenuID_Str = M.ParentMenuID_Str;
+CREATE VIEW IF NOT EXISTS V_Sys_F_RoleMenu AS
+SELECT RM.ID, RM.OrgID_Int, RM.RoleID_Str, R.RoleName_Str, RM.MenuID_Str, M.MenuName_Str, M.LanguageKey_Str,
+       M.ParentMenuID_Str, M.ParentMenuName_Str, M.ParentMenuShowOrder_Int, M.ShowOrder_Int, M.OrderOnly_Int,
+       M.IsParent_Bit, RM.AccessType_Int AS SelfAccessType_Int, PRM.AccessType_Int AS ParentAccessType_Int,
+       RM.IsActive_Bit, RM.IsPop_Bit, RM.IsFullScreen_Bit, RM.CanClose_Bit, RM.AutoStart_Bit, RM.ResidenceTime_Int,
+       RM.AccessType_Int, M.ActionName_Str, RM.RoleParameter_Str, M.Parameter_Str, RM.UnCloseWhenLogoff_Bit,
+       RM.Remark_Str, M.MenuType_Int, M.UrlPath_Str, M.MenuIcon_Str, M.IconName_Str
+FROM Sys_User_RoleMenu RM
+JOIN Sys_User_RoleInfo R ON R.RoleID_Str = RM.RoleID_Str
+JOIN V_Sys_F_MenuInfo M ON M.MenuID_Str = RM.MenuID_Str
+LEFT JOIN Sys_User_RoleMenu PRM ON PRM.RoleID_Str = RM.RoleID_Str AND PRM.MenuID_Str = M.ParentMenuID_Str;
+CREATE VIEW IF NOT EXISTS V_Sys_F_UserMenu AS
+SELECT UR.UserID_Str, RM.RoleID_Str, RM.RoleName_Str, RM.MenuName_Str, RM.LanguageKey_Str, RM.ShowOrder_Int,
+       RM.OrderOnly_Int, RM.IsParent_Bit, RM.ParentMenuName_Str, RM.OrgID_Int, RM.MenuID_Str, RM.ParentMenuID_Str,
+       RM.ParentMenuShowOrder_Int, RM.ActionName_Str, UR.IsEnable_Bit, RM.Parameter_Str, RM.RoleParameter_Str,
+       RM.AccessType_Int, RM.IsActive_Bit, RM.IsFullScreen_Bit, RM.IsPop_Bit, RM.CanClose_Bit, RM.AutoStart_Bit,
+       RM.ResidenceTime_Int, RM.UnCloseWhenLogoff_Bit, RM.Remark_Str, RM.MenuType_Int, RM.UrlPath_Str,
+       RM.MenuIcon_Str, RM.IconName_Str
+FROM Sys_User_UserRole UR
+JOIN V_Sys_F_RoleMenu RM ON RM.RoleID_Str = UR.RoleID_Str
+WHERE UR.IsEnable_Bit = 1;
