@@ -178,23 +178,25 @@ namespace Watch_DogCore.Monitor
         {
             string fullPath = Path.GetFullPath(config.TargetPath);
             int self = Process.GetCurrentProcess().Id;
-            // Under Mono a managed target runs as "mono <path>", so on Linux the command line tells it apart.
+            // Under Mono a managed target runs as "mono <path>", so on Linux the command line (a script, or a path
+            // given in full) or the files the process has mapped (the program itself, however it was named) tell it.
             if (Directory.Exists("/proc"))
             {
                 foreach (var dir in Directory.GetDirectories("/proc"))
                 {
                     if (!int.TryParse(Path.GetFileName(dir), out int pid) || pid == self)
                         continue;
-                    string cmdline;
+                    bool isTarget;
                     try
                     {
-                        cmdline = File.ReadAllText(Path.Combine(dir, "cmdline"));
+                        isTarget = File.ReadAllText(Path.Combine(dir, "cmdline")).Split('\0').Any(a => a == fullPath)
+                            || File.ReadLines(Path.Combine(dir, "maps")).Any(l => l.EndsWith(" " + fullPath));
                     }
                     catch (Exception)
                     {
                         continue;
                     }
-                    if (cmdline.Split('\0').Any(a => a == fullPath))
+                    if (isTarget)
                     {
                         try
                         {

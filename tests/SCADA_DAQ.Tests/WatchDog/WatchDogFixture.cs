@@ -90,7 +90,7 @@ namespace SCADA_DAQ.Tests.WatchDog
 
         public static string Body(HttpResponseMessage response) => response.Content.ReadAsStringAsync().Result;
 
-        /// <summary>Ids of running processes whose command line has an argument under <paramref name="pathPrefix"/>.</summary>
+        /// <summary>Ids of running processes that have a file under <paramref name="pathPrefix"/> mapped (a target under mono).</summary>
         public static List<int> RunningUnder(string pathPrefix)
         {
             var pids = new List<int>();
@@ -99,7 +99,7 @@ namespace SCADA_DAQ.Tests.WatchDog
                 try
                 {
                     if (int.TryParse(Path.GetFileName(dir), out int pid)
-                        && File.ReadAllText(Path.Combine(dir, "cmdline")).Split('\0').Any(a => a.StartsWith(pathPrefix)))
+                        && File.ReadLines(Path.Combine(dir, "maps")).Any(l => l.Contains(" " + pathPrefix)))
                         pids.Add(pid);
                 }
                 catch (Exception)

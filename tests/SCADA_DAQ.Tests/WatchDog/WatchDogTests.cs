@@ -93,7 +93,8 @@ namespace SCADA_DAQ.Tests.WatchDog
         public void RegisterOfRunningTargetWatchesItWithoutSecondCopy()
         {
             var target = wd.NewTarget("running");
-            var own = Process.Start(new ProcessStartInfo("mono", "\"" + target + "\"") { UseShellExecute = false });
+            // Started as the main program is: by a path relative to its working directory.
+            var own = Process.Start(new ProcessStartInfo("mono", "target.exe") { UseShellExecute = false, WorkingDirectory = Path.GetDirectoryName(target) });
             try
             {
                 Assert.Equal(HttpStatusCode.OK, wd.Post("Register", new { TargetPath = target, Interval = 1 }).StatusCode);
