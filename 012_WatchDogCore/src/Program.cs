@@ -27,7 +27,7 @@ namespace Watch_DogCore
                 e.Cancel = true;
                 exit.Set();
             };
-            WaitForSigterm(exit);
+            WaitForSignals(exit);
             exit.WaitOne();
 
             logger.Info("看门狗程序退出");
@@ -37,17 +37,18 @@ namespace Watch_DogCore
         }
 
         /// <summary>
-        /// Under Mono a SIGTERM ends the process without any .NET event; Mono's own Mono.Posix lets a thread wait
-        /// for it. Elsewhere nothing is done.
+        /// Under Mono a SIGTERM, or a SIGINT without a terminal, ends the process without any .NET event; Mono's own
+        /// Mono.Posix lets a thread wait for them. Elsewhere nothing is done.
         /// </summary>
-        private static void WaitForSigterm(ManualResetEvent exit)
+        private static void WaitForSignals(ManualResetEvent exit)
         {
             var signalType = Type.GetType("Mono.Unix.UnixSignal, Mono.Posix, Version=4.0.0.0, Culture=neutral, PublicKeyToken=0738eb9f132ed756");
             if (signalType == null)
                 return;
-            var signum = Enum.Parse(signalType.Assembly.GetType("Mono.Unix.Native.Signum"), "SIGTERM");
-            var signals = Array.CreateInstance(signalType, 1);
-            signals.SetValue(Activator.CreateInstance(signalType, signum), 0);
+            var signumType = signalType.Assembly.GetType("Mono.Unix.Native.Signum");
+            var signals = Array.CreateInstance(signalType, 2);
+            signals.SetValue(Activator.CreateInstance(signalType, Enum.Parse(signumType, "SIGTERM")), 0);
+            signals.SetValue(Activator.CreateInstance(signalType, Enum.Parse(signumType, "SIGINT")), 1);
             var waitAny = signalType.GetMethod("WaitAny", new[] { signals.GetType() });
             new Thread(() =>
             {

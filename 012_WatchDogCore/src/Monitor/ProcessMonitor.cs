@@ -60,7 +60,8 @@ namespace Watch_DogCore.Monitor
                 return;
             AddLog("开始监控：" + config.TargetPath);
             // The first check runs at once, then every Interval seconds.
-            timer = new Timer(_ => Check(), null, 0, Math.Max(1, config.Interval) * 1000);
+            timer = new Timer(_ => Check(), null, Timeout.Infinite, Timeout.Infinite);
+            timer.Change(0, Math.Max(1, config.Interval) * 1000);
         }
 
         /// <summary>
@@ -72,11 +73,10 @@ namespace Watch_DogCore.Monitor
             timer = null;
             if (t != null)
             {
-                using (var done = new ManualResetEvent(false))
-                {
-                    t.Dispose(done);
-                    done.WaitOne(5000);
-                }
+                // Not disposed: a callback running longer than the wait still signals it.
+                var done = new ManualResetEvent(false);
+                t.Dispose(done);
+                done.WaitOne(5000);
             }
             // A check already running finishes before Stop returns.
             lock (checkLock)
