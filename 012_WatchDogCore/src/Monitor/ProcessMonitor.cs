@@ -60,7 +60,8 @@ namespace Watch_DogCore.Monitor
                 return;
             AddLog("开始监控：" + config.TargetPath);
             // The first check runs at once, then every Interval seconds.
-            timer = new Timer(_ => Check(), null, 0, Math.Max(1, config.Interval) * 1000);
+            timer = new Timer(_ => Check(), null, Timeout.Infinite, Timeout.Infinite);
+            timer.Change(0, Math.Max(1, config.Interval) * 1000);
         }
 
         /// <summary>
@@ -72,11 +73,10 @@ namespace Watch_DogCore.Monitor
             timer = null;
             if (t != null)
             {
-                using (var done = new ManualResetEvent(false))
-                {
-                    t.Dispose(done);
-                    done.WaitOne(5000);
-                }
+                // Not disposed: a callback running longer than the wait still signals it.
+                var done = new ManualResetEvent(false);
+                t.Dispose(done);
+                done.WaitOne(5000);
             }
             // A check already running finishes before Stop returns.
             lock (checkLock)
@@ -178,23 +178,25 @@ namespace Watch_DogCore.Monitor
         {
             string fullPath = Path.GetFullPath(config.TargetPath);
             int self = Process.GetCurrentProcess().Id;
-            // Under Mono a managed target runs as "mono <path>", so on Linux the command line tells it apart.
+            // Under Mono a managed target runs as "mono <path>", so on Linux the command line (a script, or a path
+            // given in full) or the files the process has mapped (the program itself, however it was named) tell it.
             if (Directory.Exists("/proc"))
             {
                 foreach (var dir in Directory.GetDirectories("/proc"))
                 {
                     if (!int.TryParse(Path.GetFileName(dir), out int pid) || pid == self)
                         continue;
-                    string cmdline;
+                    bool isTarget;
                     try
                     {
-                        cmdline = File.ReadAllText(Path.Combine(dir, "cmdline"));
+                        isTarget = File.ReadAllText(Path.Combine(dir, "cmdline")).Split('\0').Any(a => a == fullPath)
+                            || File.ReadLines(Path.Combine(dir, "maps")).Any(l => l.EndsWith(" " + fullPath));
                     }
                     catch (Exception)
                     {
                         continue;
                     }
-                    if (cmdline.Split('\0').Any(a => a == fullPath))
+                    if (isTarget)
                     {
                         try
                         {
