@@ -39,6 +39,11 @@ namespace SCADA.Comm
         int MinInterval { get; set; }
 
         int RespondTimeOut { get; set; }
+
+        bool IsDisposed { get; }
+
+        string CommInfo { get; }
+
         void OnBeginConnect();
 
         void OnConnected();
@@ -447,7 +452,7 @@ namespace SCADA.Comm
                         // One arrival may hold several complete replies, so matching repeats and
                         // hands each complete reply to listeners. Each reply is taken off the
                         // front of the shared buffer before the next check.
-                        while (info.CheckResponseInfo(RespondTimeOut, out var length))
+                        while (info.CheckResponseInfo(0, out var length))
                         {
                             List<byte> dataBytes = ReceiveBuffer.GetAndRemoveRange(0, length).ToList();
 

@@ -37,11 +37,11 @@ namespace SCADA.Comm
                     _socket = value;
                     if (_socket == null)
                     {
-                        ConnectState = ConnectStates.UnKonwn;
+                        ConnectState = ConnectStates.UnKnown;
                     }
                     else
                     {
-                        ConnectState = Socket.Connected ? ConnectStates.Connected : ConnectStates.UnConnect;
+                        ConnectState = Socket.Connected ? ConnectStates.Connected : ConnectStates.UnConnected;
                     }
                 }
             }
@@ -506,7 +506,7 @@ namespace SCADA.Comm
         {
             // Marked disconnected before the pause/dispose check, so a paused or disposed link
             // still reports UnConnect even though no reconnect follows.
-            ConnectState = ConnectStates.UnConnect;
+            ConnectState = ConnectStates.UnConnected;
             if (!IsPaused && !IsDisposed)
             {
                 // Only this failed socket is disposed; the Socket property is not cleared here, so
@@ -564,10 +564,7 @@ namespace SCADA.Comm
             {
                 try
                 {
-                    // TimeSpan.Seconds is the seconds component (0-59), not the total, so a gap of
-                    // 65 s reads as 5 and does not log; the log fires only when the component
-                    // exceeds 5.
-                    if ((DateTime.UtcNow - LastPrintConnectLogTime).Seconds > 5)
+                    if ((DateTime.UtcNow - LastPrintConnectLogTime).TotalSeconds > 5)
                     {
                         if (!(this is TcpServer))
                         {

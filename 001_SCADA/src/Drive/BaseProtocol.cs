@@ -111,7 +111,7 @@ namespace SCADA.Drive
                     area = RegAreasDic[areaName].Where(t => t.RegDataType == RegDataType.Bit).FirstOrDefault();
                 else
                     area = RegAreasDic[areaName].Where(t => t.RegDataType != RegDataType.Bit).FirstOrDefault();
-                if (areaName != null)
+                if (area != null)
                     return area;
             }
             throw new NullReferenceException(string.Format("{0}  {1}:{2} 指定的区域不存在,请检查设备的监听范围", GetType(), areaName, regName));
@@ -617,7 +617,7 @@ namespace SCADA.Drive
                         // to the next package.
                         ScadaExtersion.PrintDebugLine(string.Format("{0} 获取数据时发生错误,错误信息是\r\n {1}", package.PackageName, ex));
                         package.ErrorMsg = ex.ToString();
-                        package.Regs.ForEach(t => ListenReg[t.RegName].State = RegState.Bad);
+                        package.Regs.ForEach(t => { if (ListenReg.TryGetValue(t.RegName, out RegInfo reg)) reg.State = RegState.Bad; });
                     }
                     finally
                     {

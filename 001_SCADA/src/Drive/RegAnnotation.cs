@@ -584,7 +584,7 @@ namespace SCADA.Drive
             };
         }
         internal object Extend { get; set; }
-        protected Encoding _encoding { get; set; }
+        protected Encoding _encoding { get; set; } = Encoding.Default;
         public Encoding GetEncoding()
         {
             return _encoding;

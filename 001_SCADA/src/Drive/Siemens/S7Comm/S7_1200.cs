@@ -1,9 +1,5 @@
 using SCADA.Attr;
-using SCADA.Extend;
-using SCADA.CNC.FANUC;
 using SCADA.Comm;
-using SCADA.Extension;
-using SCADA.FrameWork;
 
 using System;
 using System.Collections.Generic;
@@ -66,7 +62,7 @@ namespace SCADA.Drive.Siemens.S7Comm
                 AreaDescription = "PI寄存器双子",
                 AddressType = AddressType.DEC,
                 AddressWidth = AddressWidth.AddressLayoutInt16,
-                RegDataType = RegDataType.Bit,
+                RegDataType = RegDataType.Word,
                 OnceReadCnt = 1024,
                 RegRanges = new List<RegRange> { new RegRange(0, 5119) }
             });
