@@ -18,6 +18,19 @@ namespace SCADA.Comm
 
         Thread _readThread;
 
+        /// <summary>
+        /// Used when the port is a pseudo terminal: Mono's SerialPort sets the DTR line while opening,
+        /// which a pty refuses, so the device is then opened as a plain stream (line settings are the pty's).
+        /// </summary>
+        System.IO.FileStream _ptyStream;
+
+        /// <summary>
+        /// Writes go through their own unbuffered stream so they never mix with the read buffer.
+        /// </summary>
+        System.IO.FileStream _ptyWriteStream;
+
+        bool IsOpen => _serialPort.IsOpen || _ptyStream != null;
+
         public SerialComm(SerialPort serialPort)
         {
             _serialPort = serialPort;
@@ -39,12 +52,20 @@ namespace SCADA.Comm
                 return false;
             lock (_serialPort)
             {
-                if (!_serialPort.IsOpen)
+                if (!IsOpen)
                 {
                     try
                     {
-                        _serialPort.Open();
-                        _serialPort.DiscardInBuffer();
+                        try
+                        {
+                            _serialPort.Open();
+                            _serialPort.DiscardInBuffer();
+                        }
+                        catch (System.IO.IOException) when (Environment.OSVersion.Platform == PlatformID.Unix && System.IO.File.Exists(_serialPort.PortName))
+                        {
+                            _ptyStream = new System.IO.FileStream(_serialPort.PortName, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite, 1);
+                            _ptyWriteStream = new System.IO.FileStream(_serialPort.PortName, System.IO.FileMode.Open, System.IO.FileAccess.Write, System.IO.FileShare.ReadWrite, 1);
+                        }
                         StartRead();
                         ConnectState = ConnectStates.Connected;
                         OnConnected();
@@ -59,7 +80,7 @@ namespace SCADA.Comm
                         ConnectState = ConnectStates.UnConnected;
                     }
                 }
-                return _serialPort.IsOpen;
+                return IsOpen;
             }
         }
 
@@ -77,12 +98,12 @@ namespace SCADA.Comm
         private void ReadLoop()
         {
             var buffer = new byte[4096];
-            while (!IsDisposed && !IsPaused && _serialPort.IsOpen)
+            while (!IsDisposed && !IsPaused && IsOpen)
             {
                 int count;
                 try
                 {
-                    count = _serialPort.Read(buffer, 0, buffer.Length);
+                    count = _ptyStream != null ? _ptyStream.Read(buffer, 0, buffer.Length) : _serialPort.Read(buffer, 0, buffer.Length);
                 }
                 catch (TimeoutException)
                 {
@@ -119,6 +140,10 @@ namespace SCADA.Comm
                 {
                     if (_serialPort.IsOpen)
                         _serialPort.Close();
+                    _ptyStream?.Dispose();
+                    _ptyStream = null;
+                    _ptyWriteStream?.Dispose();
+                    _ptyWriteStream = null;
                 }
                 catch (Exception)
                 {
@@ -132,14 +157,22 @@ namespace SCADA.Comm
         {
             var data = bytes.ToArray();
             SocketWait.Reset();
-            if (!_serialPort.IsOpen && !RouteOK())
+            if (!IsOpen && !RouteOK())
             {
                 NoResponseCnt++;
                 return false;
             }
             try
             {
-                _serialPort.Write(data, 0, data.Length);
+                if (_ptyStream != null)
+                {
+                    _ptyWriteStream.Write(data, 0, data.Length);
+                    _ptyWriteStream.Flush();
+                }
+                else
+                {
+                    _serialPort.Write(data, 0, data.Length);
+                }
                 TxCount += data.Length;
                 TxPackageCount++;
                 return true;
