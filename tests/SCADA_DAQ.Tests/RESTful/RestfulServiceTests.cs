@@ -22,28 +22,24 @@ namespace SCADA_DAQ.Tests.RESTful
     /// loopback port as ServiceHost starts it from its Sys_Service row, and called over HTTP.
     /// </summary>
     [Collection("RESTful")]
-    public class RestfulServiceTests : IDisposable
+    public class RestfulServiceTests : IDisposable, IClassFixture<ProgramDomain>
     {
-        readonly string dir;
-        readonly ServiceApp app;
+        readonly ProgramDomain program;
+        readonly System.Collections.Generic.List<RestfulHost> hosts = new System.Collections.Generic.List<RestfulHost>();
         readonly HttpClient client = new HttpClient(new HttpClientHandler { AutomaticDecompression = DecompressionMethods.None }) { Timeout = TimeSpan.FromSeconds(20) };
 
-        public RestfulServiceTests()
+        public RestfulServiceTests(ProgramDomain program)
         {
-            dir = Path.Combine(Path.GetTempPath(), "restful-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(dir, "Database"));
-            foreach (var sql in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database"), "*.sql"))
-            {
-                File.Copy(sql, Path.Combine(dir, "Database", Path.GetFileName(sql)));
-            }
-            app = new ServiceApp(dir);
-            app.Init();
+            this.program = program;
         }
 
         public void Dispose()
         {
             client.Dispose();
-            try { Directory.Delete(dir, true); } catch (IOException) { }
+            foreach (var host in hosts)
+            {
+                host.Stop();
+            }
         }
 
         static int FreePort()
@@ -55,12 +51,16 @@ namespace SCADA_DAQ.Tests.RESTful
             return port;
         }
 
-        /// <summary>Creates and starts the service the way ServiceHost does (config from JSON), waits until it answers.</summary>
-        RESTfulService StartRestful(string configJson)
+        /// <summary>Starts the service from its row's JSON in the program's domain and waits until it answers.</summary>
+        RestfulHost StartRestful(string configJson, bool withWebComm = false)
         {
-            var service = new RESTfulService { AppRuntime = app, ServiceName = "RESTfulService" };
-            service.ServiceConfig = (ObservableObject)JsonHelper.JsonDeserialize(configJson, service.ConfigType);
-            Assert.True(service.Start());
+            var host = program.CreateHost();
+            hosts.Add(host);
+            if (withWebComm)
+            {
+                Assert.True(host.StartWebComm());
+            }
+            Assert.True(host.StartRestful(configJson));
             var deadline = DateTime.Now.AddSeconds(15);
             using (var probe = new HttpClient { Timeout = TimeSpan.FromSeconds(1) })
             {
@@ -68,13 +68,12 @@ namespace SCADA_DAQ.Tests.RESTful
                 {
                     try
                     {
-                        if (probe.GetAsync(Url(service, "/api/RpcInvoke")).Result.IsSuccessStatusCode) return service;
+                        if (probe.GetAsync(Url(host, "/api/RpcInvoke")).Result.IsSuccessStatusCode) return host;
                     }
                     catch (AggregateException) { }
                     Thread.Sleep(100);
                 }
             }
-            service.Stop();
             throw new TimeoutException("RESTful service did not answer");
         }
 
@@ -93,7 +92,7 @@ namespace SCADA_DAQ.Tests.RESTful
             }
         }
 
-        static string Url(RESTfulService service, string path) => $"http://127.0.0.1:{service.ServicePort}{path}";
+        static string Url(RestfulHost host, string path) => $"http://127.0.0.1:{host.Port}{path}";
 
         static StringContent Json(string json) => new StringContent(json, Encoding.UTF8, "application/json");
 
@@ -112,67 +111,45 @@ namespace SCADA_DAQ.Tests.RESTful
         [Fact]
         public void WebApiRunsAndInvokesRpcOfLoadedService_GzipWhenAsked()
         {
-            var web = new WebCommService(new WebCommServiceConfig()) { AppRuntime = app, ServiceName = "WebCommService" };
-            var rest = StartRestful($"{{\"Port\":{FreePort()},\"EnableSwagger\":false}}");
-            try
-            {
-                Assert.True(web.Start());
+            var rest = StartRestful($"{{\"Port\":{FreePort()},\"EnableSwagger\":false}}", withWebComm: true);
+            var running = Body(client.GetAsync(Url(rest, "/api/RpcInvoke")).Result);
+            Assert.Equal(2, (int)running["code"]);
+            Assert.Equal("web api is running", (string)running["message"]);
 
-                var running = Body(client.GetAsync(Url(rest, "/api/RpcInvoke")).Result);
-                Assert.Equal(2, (int)running["code"]);
-                Assert.Equal("web api is running", (string)running["message"]);
+            var plain = client.PostAsync(Url(rest, "/api/RpcInvoke/Invoke"), Json(GetAppInfoRequest)).Result;
+            Assert.Empty(plain.Content.Headers.ContentEncoding);
+            var result = Body(plain);
+            Assert.True((bool)result["IsSucceed"]);
+            Assert.Equal("r1", (string)result["RequestId"]);
+            Assert.Equal("GetAppInfo", (string)result["Method"]);
+            Assert.Equal(rest.ProductName, (string)result["Data"]["ProductName"]);
 
-                var plain = client.PostAsync(Url(rest, "/api/RpcInvoke/Invoke"), Json(GetAppInfoRequest)).Result;
-                Assert.Empty(plain.Content.Headers.ContentEncoding);
-                var result = Body(plain);
-                Assert.True((bool)result["IsSucceed"]);
-                Assert.Equal("r1", (string)result["RequestId"]);
-                Assert.Equal("GetAppInfo", (string)result["Method"]);
-                Assert.Equal(app.RuntimeInfo.ProductName, (string)result["Data"]["ProductName"]);
+            var request = new HttpRequestMessage(HttpMethod.Post, Url(rest, "/api/RpcInvoke/Invoke")) { Content = Json(GetAppInfoRequest) };
+            request.Headers.AcceptEncoding.ParseAdd("gzip");
+            var zipped = client.SendAsync(request).Result;
+            Assert.Contains("gzip", zipped.Content.Headers.ContentEncoding);
+            Assert.Equal(rest.ProductName, (string)Body(zipped)["Data"]["ProductName"]);
 
-                var request = new HttpRequestMessage(HttpMethod.Post, Url(rest, "/api/RpcInvoke/Invoke")) { Content = Json(GetAppInfoRequest) };
-                request.Headers.AcceptEncoding.ParseAdd("gzip");
-                var zipped = client.SendAsync(request).Result;
-                Assert.Contains("gzip", zipped.Content.Headers.ContentEncoding);
-                Assert.Equal(app.RuntimeInfo.ProductName, (string)Body(zipped)["Data"]["ProductName"]);
-
-                // An unknown method is an RPC failure in the body, not an HTTP error.
-                var missing = Body(client.PostAsync(Url(rest, "/api/RpcInvoke/Invoke"), Json("{\"RpcPara\":{\"Method\":\"NoSuchMethod\",\"Paras\":[]}}")).Result);
-                Assert.False((bool)missing["IsSucceed"]);
-            }
-            finally
-            {
-                web.Stop();
-                rest.Stop();
-            }
+            // An unknown method is an RPC failure in the body, not an HTTP error.
+            var missing = Body(client.PostAsync(Url(rest, "/api/RpcInvoke/Invoke"), Json("{\"RpcPara\":{\"Method\":\"NoSuchMethod\",\"Paras\":[]}}")).Result);
+            Assert.False((bool)missing["IsSucceed"]);
         }
 
         [Fact]
         public void ProxyInvoke_LocalCallAndForwardToLoopbackUrl()
         {
-            var web = new WebCommService(new WebCommServiceConfig()) { AppRuntime = app, ServiceName = "WebCommService" };
-            var rest = StartRestful($"{{\"Port\":{FreePort()},\"EnableSwagger\":false}}");
-            try
-            {
-                Assert.True(web.Start());
+            var rest = StartRestful($"{{\"Port\":{FreePort()},\"EnableSwagger\":false}}", withWebComm: true);
+            var local = Body(client.PostAsync(Url(rest, "/api/ProxyInvoke"), Json(GetAppInfoRequest)).Result);
+            Assert.True((bool)local["IsSucceed"]);
+            Assert.Equal(rest.ProductName, (string)local["Data"]["ProductName"]);
 
-                var local = Body(client.PostAsync(Url(rest, "/api/ProxyInvoke"), Json(GetAppInfoRequest)).Result);
-                Assert.True((bool)local["IsSucceed"]);
-                Assert.Equal(app.RuntimeInfo.ProductName, (string)local["Data"]["ProductName"]);
-
-                // Forwarded by POST to the RPC endpoint of this same server on 127.0.0.1: Data is the remote reply.
-                var forward = "{\"RpcPara\":{\"Method\":\"GetAppInfo\",\"Paras\":[]},\"ProxyConfig\":{\"ProxyUrl\":\""
-                    + Url(rest, "/api/RpcInvoke/Invoke") + "\",\"ProxyMethod\":\"POST\"}}";
-                var forwarded = Body(client.PostAsync(Url(rest, "/api/ProxyInvoke"), Json(forward)).Result);
-                Assert.True((bool)forwarded["IsSucceed"]);
-                Assert.True((bool)forwarded["Data"]["IsSucceed"]);
-                Assert.Equal(app.RuntimeInfo.ProductName, (string)forwarded["Data"]["Data"]["ProductName"]);
-            }
-            finally
-            {
-                web.Stop();
-                rest.Stop();
-            }
+            // Forwarded by POST to the RPC endpoint of this same server on 127.0.0.1: Data is the remote reply.
+            var forward = "{\"RpcPara\":{\"Method\":\"GetAppInfo\",\"Paras\":[]},\"ProxyConfig\":{\"ProxyUrl\":\""
+                + Url(rest, "/api/RpcInvoke/Invoke") + "\",\"ProxyMethod\":\"POST\"}}";
+            var forwarded = Body(client.PostAsync(Url(rest, "/api/ProxyInvoke"), Json(forward)).Result);
+            Assert.True((bool)forwarded["IsSucceed"]);
+            Assert.True((bool)forwarded["Data"]["IsSucceed"]);
+            Assert.Equal(rest.ProductName, (string)forwarded["Data"]["Data"]["ProductName"]);
         }
 
         [Fact]
@@ -210,7 +187,6 @@ namespace SCADA_DAQ.Tests.RESTful
             }
             finally
             {
-                rest.Stop();
                 var managed = Path.Combine("Content", "FileManage", folder);
                 if (Directory.Exists(managed)) Directory.Delete(managed, true);
             }
@@ -220,27 +196,20 @@ namespace SCADA_DAQ.Tests.RESTful
         public void StaticFiles_Swagger_And_DirectoryListingWhenEnabled()
         {
             var rest = StartRestful($"{{\"Port\":{FreePort()},\"EnableSwagger\":true}}");
-            try
-            {
-                var index = client.GetAsync(Url(rest, "/")).Result;
-                Assert.Equal(HttpStatusCode.OK, index.StatusCode);
-                Assert.Contains("<title>SCADA_DAQ</title>", index.Content.ReadAsStringAsync().Result);
+            var index = client.GetAsync(Url(rest, "/")).Result;
+            Assert.Equal(HttpStatusCode.OK, index.StatusCode);
+            Assert.Contains("<title>SCADA_DAQ</title>", index.Content.ReadAsStringAsync().Result);
 
-                Assert.Equal(HttpStatusCode.OK, client.GetAsync(Url(rest, "/swagger")).Result.StatusCode);
-                var docs = JObject.Parse(client.GetStringAsync(Url(rest, "/swagger/docs/v1")).Result);
-                Assert.Equal("Api Guid", (string)docs["info"]["title"]);
-                Assert.Contains(((JObject)docs["paths"]).Properties(), p => p.Name.StartsWith("/api/RpcInvoke", StringComparison.OrdinalIgnoreCase));
+            Assert.Equal(HttpStatusCode.OK, client.GetAsync(Url(rest, "/swagger")).Result.StatusCode);
+            var docs = JObject.Parse(client.GetStringAsync(Url(rest, "/swagger/docs/v1")).Result);
+            Assert.Equal("Api Guid", (string)docs["info"]["title"]);
+            Assert.Contains(((JObject)docs["paths"]).Properties(), p => p.Name.StartsWith("/api/RpcInvoke", StringComparison.OrdinalIgnoreCase));
 
-                // Directory browsing is off: /DownLoad is no listing.
-                Assert.Equal(HttpStatusCode.NotFound, client.GetAsync(Url(rest, "/DownLoad/")).Result.StatusCode);
-            }
-            finally
-            {
-                rest.Stop();
-            }
+            // Directory browsing is off: /DownLoad is no listing.
+            Assert.Equal(HttpStatusCode.NotFound, client.GetAsync(Url(rest, "/DownLoad/")).Result.StatusCode);
 
             var browsing = StartRestful($"{{\"Port\":{FreePort()},\"EnableSwagger\":false,\"EnableDirectoryBrowser\":true}}");
-            var file = Path.Combine(Path.GetDirectoryName(typeof(RESTfulService).Assembly.Location), "Content", "DownLoad", "listed-" + Guid.NewGuid().ToString("N") + ".txt");
+            var file = Path.Combine(browsing.ContentFolder, "DownLoad", "listed-" + Guid.NewGuid().ToString("N") + ".txt");
             try
             {
                 File.WriteAllText(file, "x");
@@ -251,7 +220,6 @@ namespace SCADA_DAQ.Tests.RESTful
             }
             finally
             {
-                browsing.Stop();
                 File.Delete(file);
             }
         }
@@ -262,7 +230,7 @@ namespace SCADA_DAQ.Tests.RESTful
             var port = FreePort();
             var blocker = new TcpListener(IPAddress.Any, port);
             blocker.Start();
-            RESTfulService rest;
+            RestfulHost rest;
             try
             {
                 rest = StartRestful($"{{\"Port\":{port},\"EnableSwagger\":false}}");
@@ -271,8 +239,8 @@ namespace SCADA_DAQ.Tests.RESTful
             {
                 blocker.Stop();
             }
-            Assert.True(rest.ServicePort > port);
-            var bound = rest.ServicePort;
+            Assert.True(rest.Port > port);
+            var bound = rest.Port;
             rest.Stop();
             Assert.True(PortIsFree(bound));
         }
