@@ -27,16 +27,12 @@ namespace SCADA.CommonLib.Data
         /// </summary>
         public List<SqlErrorInfo> ExecuteErrorList = new List<SqlErrorInfo>();
         /// <summary>
-        /// log is created on a background task, so it can still be null shortly after construction.
         /// On Unix every backslash becomes a forward slash, e.g. "data\a.db" turns into
         /// "data/a.db".
         /// </summary>
         public BaseDataHelper(string cnnStr)
         {
-            Task.Factory.StartNew(() =>
-            {
-                log = LoggerHelper.Logger.CreateLogger(this.GetType());
-            });
+            log = LoggerHelper.Logger.CreateLogger(this.GetType());
             if (Environment.OSVersion.Platform == PlatformID.Unix)
             {
                 ConnectString = cnnStr.Replace(@"\", @"/");
@@ -189,9 +185,9 @@ namespace SCADA.CommonLib.Data
             ExecuteErrorList.Clear();
             DataBaseUpProcess dbup = new DataBaseUpProcess();
             dbup.ProcessReport -= RaiseReportProcess;
-            dbup.ProcessCompleted -= RaiseReportProcess;
+            dbup.ProcessCompleted -= RaiseCompletedProcess;
             dbup.ProcessReport += RaiseReportProcess;
-            dbup.ProcessCompleted += RaiseReportProcess;
+            dbup.ProcessCompleted += RaiseCompletedProcess;
             dbup.Total = @params.Count;
             int failCount = 0;
             int passNum = 0;
@@ -338,9 +334,9 @@ namespace SCADA.CommonLib.Data
             Task.WaitAll(tasks);
 
             stopwatch.Stop();
-            dbup.ProcessReport -= RaiseReportProcess;
-            dbup.ProcessCompleted -= RaiseReportProcess;
             dbup.CompletedProcess();
+            dbup.ProcessReport -= RaiseReportProcess;
+            dbup.ProcessCompleted -= RaiseCompletedProcess;
             log.Info($"批量操作完成,耗时 {stopwatch.Elapsed},成功{dbup.PassNum}条,失败{dbup.FailNum}");
             // Success depends only on FailNum; otherwise both counts go into the message.
             if (dbup.FailNum == 0)
@@ -576,8 +572,6 @@ namespace SCADA.CommonLib.Data
                     }
                     catch (Exception ex)
                     {
-                        // log is assigned on a background task and may still be null just after
-                        // construction, hence the null-conditional call.
                         log?.Error(string.Format("SQL执行错误:{0},\r\nSQL:{1},\r\n连接:{2}", ex, sqlStr, MaskConnectionString(dbConnStr)));
                         return new ExecuteResult<object>()
                         {

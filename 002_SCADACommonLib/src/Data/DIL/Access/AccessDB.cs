@@ -1,5 +1,4 @@
 using Microsoft.Data.SqlClient;
-using Oracle.ManagedDataAccess.Client;
 using SCADA.CommonLib.Helper;
 using System;
 using System.Collections.Generic;
@@ -32,7 +31,7 @@ namespace SCADA.CommonLib.Data.DIL.Access
         {
             try
             {
-                return (DateTime?)(ExecuteResult)so1.ExecuteScalar("SELECT Now() AS [DateTime]");
+                return (DateTime?)so1.ExecuteScalar("SELECT Now() AS [DateTime]").ReturnValue;
             }
             catch
             {
@@ -75,11 +74,11 @@ namespace SCADA.CommonLib.Data.DIL.Access
             }
             if (string.IsNullOrEmpty(_DataBaseUserName))
             {
-                return "Provider = " + mdbMode + "; Data Source = " + ServerName + this._dataBaseName;
+                return "Provider = " + mdbMode + "; Data Source = " + System.IO.Path.Combine(ServerName ?? "", this._dataBaseName ?? "");
             }
             else
             {
-                return "Provider = " + mdbMode + "; Data Source = " + ServerName + this._dataBaseName
+                return "Provider = " + mdbMode + "; Data Source = " + System.IO.Path.Combine(ServerName ?? "", this._dataBaseName ?? "")
                 + ";User ID='" + _DataBaseUserName + "';"
                 + "Database Password='" + _DataBasePassWord + "'";
             }
