@@ -30,6 +30,7 @@ namespace SCADA_DAQ
                 e.Cancel = true;
                 exit.Set();
             };
+            WaitUnixSignal(exit);
             do
             {
                 var app = new ServiceApp();
@@ -49,6 +50,29 @@ namespace SCADA_DAQ
             } while (true);
             log.Info("服务已停止");
             return 0;
+        }
+
+        /// <summary>
+        /// Mono 下没有终端时 Ctrl+C 不会触发 CancelKeyPress,改由 Mono.Posix 的信号等待(SIGINT/SIGTERM)
+        /// </summary>
+        private static void WaitUnixSignal(EventWaitHandle exit)
+        {
+            var signalType = Type.GetType("Mono.Unix.UnixSignal, Mono.Posix, Version=4.0.0.0, Culture=neutral, PublicKeyToken=0738eb9f132ed756");
+            if (signalType == null)
+            {
+                return;
+            }
+            var signumType = signalType.Assembly.GetType("Mono.Unix.Native.Signum");
+            var signals = Array.CreateInstance(signalType, 2);
+            signals.SetValue(Activator.CreateInstance(signalType, Enum.Parse(signumType, "SIGINT")), 0);
+            signals.SetValue(Activator.CreateInstance(signalType, Enum.Parse(signumType, "SIGTERM")), 1);
+            var waitAny = signalType.GetMethod("WaitAny", new[] { signals.GetType() });
+            new Thread(() =>
+            {
+                waitAny.Invoke(null, new object[] { signals });
+                exit.Set();
+            })
+            { IsBackground = true }.Start();
         }
     }
 }
