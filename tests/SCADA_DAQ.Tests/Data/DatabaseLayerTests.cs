@@ -66,7 +66,7 @@ namespace SCADA_DAQ.Tests.Data
         public void Sqlite_DatabaseJob()
         {
             var db = new SQLiteDB(folder, "job.db");
-            RunJob(db, "create table T_DataJob (ID integer primary key autoincrement, Name_Str text, Value_Dbl real, CreateTime_Dt datetime)", "T_DataJob", true);
+            RunJob(db, "create table T_DataJob (ID integer primary key autoincrement, Name_Str text, Value_Dbl real, CreateTime_Dt datetime)", "T_DataJob");
         }
 
         [Fact]
@@ -74,7 +74,7 @@ namespace SCADA_DAQ.Tests.Data
         {
             var db = PostgreSql();
             // PostgreSQL folds the unquoted names to lower case; the layer leaves names unquoted.
-            RunJob(db, "drop table if exists T_DataJob; create table T_DataJob (ID bigserial primary key, Name_Str varchar(50), Value_Dbl double precision, CreateTime_Dt timestamp)", "t_datajob", true);
+            RunJob(db, "drop table if exists T_DataJob; create table T_DataJob (ID bigserial primary key, Name_Str varchar(50), Value_Dbl double precision, CreateTime_Dt timestamp)", "t_datajob");
         }
 
         [Fact]
@@ -82,12 +82,19 @@ namespace SCADA_DAQ.Tests.Data
         {
             var db = MariaDb();
             Assert.True(db.ExecuteNonQuery("drop table if exists T_DataJob"));
-            // MySQLDB keeps its own typed batch members (the first commit returns false/0 there), so the
-            // batch upsert runs through the key/value form.
-            RunJob(db, "create table T_DataJob (ID bigint auto_increment primary key, Name_Str varchar(50), Value_Dbl double, CreateTime_Dt datetime)", "T_DataJob", false);
+            RunJob(db, "create table T_DataJob (ID bigint auto_increment primary key, Name_Str varchar(50), Value_Dbl double, CreateTime_Dt datetime)", "T_DataJob");
+
+            // comments: the column keeps its type, NOT NULL and auto_increment; quotes travel as values
+            Assert.True(db.UpdateTableComment("T_DataJob", "作业's表"));
+            Assert.Equal("作业's表", db.ExecuteScalar("select table_comment from information_schema.tables where table_schema=database() and table_name='T_DataJob'"));
+            Assert.True(db.UpdateColumnComment("T_DataJob", "ID", "编号"));
+            var id = db.GetTableColumns("T_DataJob").Single(t => t.ColumnName == "ID");
+            Assert.Equal(("编号", "bigint", false), (id.ColumnDescription, id.DataType, id.IsNullable));
+            Assert.Equal("auto_increment", db.ExecuteScalar("select extra from information_schema.columns where table_schema=database() and table_name='T_DataJob' and column_name='ID'"));
+            Assert.False(db.UpdateColumnComment("T_DataJob", "NoSuchColumn", "x"));
         }
 
-        private static void RunJob(BaseDB db, string ddl, string listedName, bool typedBatch)
+        private static void RunJob(BaseDB db, string ddl, string listedName)
         {
             Assert.True(db.ExecuteNonQuery(ddl), "create table");
             var table = db.CreateTable("ID", "T_DataJob");
@@ -134,27 +141,12 @@ namespace SCADA_DAQ.Tests.Data
                 new DataJobRow { ID = 2, Name_Str = "n2b", Value_Dbl = 2, CreateTime_Dt = start },
                 new DataJobRow { ID = 20, Name_Str = "n20", Value_Dbl = 20, CreateTime_Dt = start },
             };
-            if (typedBatch)
-            {
-                Assert.True(db.BatchUpdateOrInsert(batch, t => t.ID), "batch upsert");
-            }
-            else
-            {
-                var values = batch.Select(t => new Dictionary<string, object> { { "ID", t.ID }, { "Name_Str", t.Name_Str }, { "Value_Dbl", t.Value_Dbl }, { "CreateTime_Dt", t.CreateTime_Dt } }).ToList();
-                Assert.True(db.BatchUpdateOrInsert("T_DataJob", values, new[] { "ID" }), "batch upsert");
-            }
+            Assert.True(db.BatchUpdateOrInsert(batch, t => t.ID), "batch upsert");
             Assert.Equal("n2b", db.GetData<DataJobRow>(t => t.ID == 2).Single().Name_Str);
             Assert.Equal(7, db.Count<DataJobRow>());
 
             // batch delete by key, delete by expression
-            if (typedBatch)
-            {
-                Assert.Equal(2, db.BatchDelete(batch, t => t.ID));
-            }
-            else
-            {
-                table.Delete(batch.Select(t => new[] { new UpdateItem("ID", t.ID) }).ToList());
-            }
+            Assert.Equal(2, db.BatchDelete(batch, t => t.ID));
             db.Delete<DataJobRow>(t => t.Name_Str == "other");
             // PostgreSQL's upsert inserts new rows without the relation key (the serial gives the ID), so
             // the n20 row is left out here.

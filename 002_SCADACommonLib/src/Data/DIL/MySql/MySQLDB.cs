@@ -233,12 +233,34 @@ namespace SCADA.CommonLib.Data.DIL.MySql
 
         public override ExecuteResult UpdateTableComment(string tableName, string comment)
         {
-            throw new NotImplementedException();
+            return so1.ExecuteNonQuery("ALTER TABLE " + so1.GetFiledName(tableName) + " COMMENT = @comment", new MySqlParameter("@comment", comment ?? string.Empty));
         }
 
         public override ExecuteResult UpdateColumnComment(string tableName, string columnName, string comment)
         {
-            throw new NotImplementedException();
+            //MySQL修改字段注释需要带上字段原有的类型定义
+            string strSql = @"select a.COLUMN_TYPE,a.IS_NULLABLE,a.EXTRA from information_schema.COLUMNS as a
+                                        where a.table_schema=@schema and a.table_name=@tableName and a.column_name=@columnName";
+            var datatable = so1.ReadDataTable(strSql, new MySqlParameter("@schema", _dataBaseName), new MySqlParameter("@tableName", tableName), new MySqlParameter("@columnName", columnName));
+            if (datatable == null || datatable.Rows.Count == 0)
+            {
+                return new ExecuteResult()
+                {
+                    IsSucceed = false,
+                    ErrorMessage = $"表{tableName}中不存在字段{columnName}"
+                };
+            }
+            var row = datatable.Rows[0];
+            string define = row["COLUMN_TYPE"].ToString();
+            if (row["IS_NULLABLE"].ToString() == "NO")
+            {
+                define += " NOT NULL";
+            }
+            if (row["EXTRA"].ToString().ToLower().Contains("auto_increment"))
+            {
+                define += " AUTO_INCREMENT";
+            }
+            return so1.ExecuteNonQuery("ALTER TABLE " + so1.GetFiledName(tableName) + " MODIFY COLUMN " + so1.GetFiledName(columnName) + " " + define + " COMMENT @comment", new MySqlParameter("@comment", comment ?? string.Empty));
         }
 
 
@@ -272,19 +294,19 @@ namespace SCADA.CommonLib.Data.DIL.MySql
       
         public override bool BatchUpdateOrInsert<T>(IEnumerable<T> modelList, System.Linq.Expressions.Expression<Func<T, object>> onRelations, string destinationTableName = null, System.Linq.Expressions.Expression<Func<T, object>> updateProperts = null)
         {
-            return false;
+            return base.BatchUpdateOrInsert(modelList, onRelations, destinationTableName, updateProperts);
         }
 
       
         public override int BatchDelete<T>(IEnumerable<T> modelList, System.Linq.Expressions.Expression<Func<T, object>> onRelations, string destinationTableName = null)
         {
-            return 0;
+            return base.BatchDelete(modelList, onRelations, destinationTableName);
         }
 
 
         public override int BatchDelete(IEnumerable<object> ids, string destinationTableName, string idColumn = "ID")
         {
-            return 0;
+            return base.BatchDelete(ids, destinationTableName, idColumn);
         }
     }
 }

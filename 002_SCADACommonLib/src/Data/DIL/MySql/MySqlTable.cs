@@ -41,7 +41,14 @@ namespace SCADA.CommonLib.Data.DIL.MySql
         /// <returns></returns>
         public override long GetTableVersion()
         {
-            throw new NotImplementedException();
+            try
+            {
+                return Convert.ToInt64(So.ExecuteScalar("select Max(RowID)+0 from " + So.GetFiledName(_tableName)).ReturnValue);
+            }
+            catch (Exception)
+            {
+                return 0;
+            }
         }
 
         /// <summary>
