@@ -349,7 +349,7 @@ namespace SCADA.CommonLib
         /// <summary>
         /// Never stored in the XML. It is worked out from WebServer on the first read: "http" when
         /// StringHelper.IsIP accepts it, otherwise "https". The result is then held in _httpScheme
-        /// and returned as is by later reads.
+        /// until WebServer changes.
         /// </summary>
         [XmlIgnore]
         public string HttpScheme
@@ -375,6 +375,7 @@ namespace SCADA.CommonLib
                 if (value != _WebServer)
                 {
                     _WebServer = value;
+                    _httpScheme = null;
                     // WebHost and HttpScheme are derived from this value, so they are announced
                     // too and bound views re-read them.
                     OnPropertyChanged("WebServer");

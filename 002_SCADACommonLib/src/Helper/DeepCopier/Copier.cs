@@ -121,6 +121,10 @@ namespace SCADA.CommonLib.Helper.DeepCopier
                 var bindings = new List<MemberBinding>();
                 foreach (var targetProp in targetType.GetProperties())
                 {
+                    if (!mapping.ContainsKey(targetProp.Name))
+                    {
+                        continue;
+                    }
                     var sourceProp = sourceType.GetProperty(mapping[targetProp.Name]);
                     var sourcePropType = sourceProp?.PropertyType;
                     var targetPropType = targetProp.PropertyType;
