@@ -1,0 +1,128 @@
+using SCADA.CommonLib.Data.DIL.Sqlite;
+using System;
+using System.Data;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using Xunit;
+
+namespace SCADA_DAQ.Tests.Start
+{
+    /// <summary>
+    /// The program as the README starts it (mono SCADA_DAQ.exe -service) from a copy of its build output.
+    /// </summary>
+    public class ProgramStartTests : IDisposable
+    {
+        private readonly string dir = Path.Combine(Path.GetTempPath(), "scada_start_" + Guid.NewGuid().ToString("N"));
+
+        public ProgramStartTests()
+        {
+            // tests/SCADA_DAQ.Tests/bin/<Configuration>/net48 → 010_SCADADAQ/bin/<Configuration>/net48
+            var testBin = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\'));
+            var root = testBin.Parent.Parent.Parent.Parent.Parent.FullName;
+            var programBin = Path.Combine(root, "010_SCADADAQ", "bin", testBin.Parent.Name, testBin.Name);
+            foreach (var file in Directory.GetFiles(programBin, "*", SearchOption.AllDirectories))
+            {
+                var relative = file.Substring(programBin.Length).TrimStart('/');
+                if (relative.EndsWith(".db") || relative == "UserConfig.xml" || relative.StartsWith("Log") || relative.StartsWith("CSScript") || relative.StartsWith("SCADA_DAQ.CSScript."))
+                    continue;
+                var target = Path.Combine(dir, relative);
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(dir, true); } catch (Exception) { }
+        }
+
+        /// <summary>
+        /// Runs the program until it reports its services started, then sends SIGINT; returns its output.
+        /// </summary>
+        private string RunUntilStartedThenInterrupt()
+        {
+            var output = new StringBuilder();
+            var started = new ManualResetEventSlim();
+            var psi = new ProcessStartInfo("mono", "SCADA_DAQ.exe -service")
+            {
+                WorkingDirectory = dir,
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                RedirectStandardInput = true,
+            };
+            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            using (var process = Process.Start(psi))
+            {
+                DataReceivedEventHandler onLine = (s, e) =>
+                {
+                    lock (output) output.AppendLine(e.Data);
+                    if (e.Data != null && e.Data.Contains("服务已启动")) started.Set();
+                };
+                process.OutputDataReceived += onLine;
+                process.ErrorDataReceived += onLine;
+                process.BeginOutputReadLine();
+                process.BeginErrorReadLine();
+                process.StandardInput.Close();
+                var isStarted = started.Wait(TimeSpan.FromSeconds(90));
+                Process.Start("kill", "-INT " + process.Id).WaitForExit();
+                var exited = process.WaitForExit(30000);
+                if (!exited) process.Kill();
+                Assert.True(isStarted, "program did not start its services:\n" + output);
+                Assert.True(exited, "program did not stop on SIGINT:\n" + output);
+                process.WaitForExit();
+                Assert.Equal(0, process.ExitCode);
+                lock (output) return output.ToString();
+            }
+        }
+
+        private DataTable Services()
+        {
+            return new SQLiteDB(dir, "LocalApp.db").CreateTable("Sys_Service").GetData();
+        }
+
+        private static string StateOf(DataTable services, string type)
+        {
+            return services.Rows.Cast<DataRow>().Single(r => r["ServiceType_Str"].ToString() == type)["ServiceState_Str"].ToString();
+        }
+
+        [Fact]
+        public void CleanStartCreatesDatabasesStartsEnabledServicesAndStopsOnInterrupt()
+        {
+            var output = RunUntilStartedThenInterrupt();
+
+            Assert.True(File.Exists(Path.Combine(dir, "LocalApp.db")));
+            Assert.True(File.Exists(Path.Combine(dir, "Global.db")));
+            Assert.Contains("服务已停止", output);
+            var services = Services();
+            Assert.Equal("启动成功", StateOf(services, "SCADA_DAQ.Plugin.Core.SystemJob.JobService"));
+            // a disabled row is not started
+            Assert.All(services.Rows.Cast<DataRow>().Where(r => !Convert.ToBoolean(r["IsEnable_Bit"])), r => Assert.Equal(DBNull.Value, r["ServiceState_Str"]));
+        }
+
+        [Fact]
+        public void ScriptServiceIsCompiledAndStartedAndBrokenScriptIsReported()
+        {
+            var db = new SQLiteDB(dir, "LocalApp.db");
+            Assert.True(db.SO.ExecuteNonQuery(File.ReadAllText(Path.Combine(dir, "Database", "LocalApp.sql"))).IsSucceed);
+            Assert.True(db.SO.ExecuteNonQuery("INSERT INTO Sys_Service (ServiceName_Str, ServiceType_Str, StartSquence_Int, IsEnable_Bit) VALUES ('脚本服务', 'ScriptDemo.EchoService', 99, 1)").IsSucceed);
+            Directory.CreateDirectory(Path.Combine(dir, "CSScript", "Services"));
+            File.WriteAllText(Path.Combine(dir, "CSScript", "Services", "EchoService.cs"),
+                "using SCADA.CommonLib.Service;\nnamespace ScriptDemo\n{\n    public class EchoService : BaseService\n    {\n        public override bool Start()\n        {\n            Log.Info(\"script service running\");\n            return base.Start();\n        }\n    }\n}\n");
+
+            var output = RunUntilStartedThenInterrupt();
+            Assert.Equal("启动成功", StateOf(Services(), "ScriptDemo.EchoService"));
+            Assert.Contains("script service running", output);
+
+            File.WriteAllText(Path.Combine(dir, "CSScript", "Broken.cs"), "namespace ScriptDemo { public class Broken { int x = ; } }");
+            output = RunUntilStartedThenInterrupt();
+            Assert.Contains("Broken.cs", output);
+            var services = Services();
+            Assert.Equal("启动失败", StateOf(services, "ScriptDemo.EchoService"));
+            Assert.Equal("启动成功", StateOf(services, "SCADA_DAQ.Plugin.Core.SystemJob.JobService"));
+        }
+    }
+}
