@@ -388,7 +388,8 @@ namespace SCADA.CommonLib.Data.DIL
 
         public ExecuteResult Update<T>(IEnumerable<T> source, Expression<Func<T, object>> propertys = null, string tableName = null, string key = "ID")
         {
-            var keyProperty = GetColumnProperties(typeof(T)).FirstOrDefault(t => string.Equals(GetColumnName(t), key, StringComparison.OrdinalIgnoreCase));
+            var keyProperty = GetColumnProperties(typeof(T)).FirstOrDefault(t => string.Equals(GetColumnName(t), key, StringComparison.OrdinalIgnoreCase))
+                ?? typeof(T).GetProperty(key);
             if (keyProperty == null)
             {
                 return new ExecuteResult { IsSucceed = false, ErrorMessage = $"{typeof(T).Name}没有键值{key}" };
