@@ -147,7 +147,7 @@ namespace SCADA_DAQ.Plugin.Core.Service
         public override bool Stop()
         {
             _ = base.Stop();
-            if (webSocket != null)
+            if (webSocket?.State == WebSocketState.Open)
                 _ = webSocket.CloseAsync(WebSocketCloseStatus.Empty, "", CancellationToken.None).GetAwaiter();
             if (remoteClient != null)
             {

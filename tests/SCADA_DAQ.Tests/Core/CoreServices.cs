@@ -32,7 +32,7 @@ namespace SCADA_DAQ.Tests.Core
                     service = (IService)ctor.Invoke(null);
                 }
             }
-            if (service.ConfigType != null && !(service is BaseService<ObservableObject>))
+            if (service.ConfigType != null)
             {
                 var config = configJson == null ? null : JsonHelper.JsonDeserialize(configJson, service.ConfigType);
                 if (config != null || service.ServiceConfig == null)
