@@ -13,6 +13,7 @@ namespace SCADA_DAQ.Tests.Start
     /// <summary>
     /// The program as the README starts it (mono SCADA_DAQ.exe -service) from a copy of its build output.
     /// </summary>
+    [Collection("Core")]
     public class ProgramStartTests : IDisposable
     {
         private readonly string dir = Path.Combine(Path.GetTempPath(), "scada_start_" + Guid.NewGuid().ToString("N"));
