@@ -1,8 +1,7 @@
 // Stub: stands in for Owin.WebApiAppBuilderExtensions from Microsoft.AspNet.WebApi.Owin (not served for net48).
 // UseWebApi puts a Web API HttpServer for the configuration into the OWIN pipeline: the OWIN request becomes an
 // HttpRequestMessage, the HttpResponseMessage is written back to the OWIN response; a 404 for which no route
-// matched goes on to the next middleware, as in Web API's HttpMessageHandlerAdapter. Controller discovery skips
-// types that cannot load under Mono (LoadableControllerTypeResolver of the System.Web.Http.SelfHost stand-in).
+// matched goes on to the next middleware, as in Web API's HttpMessageHandlerAdapter.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,7 +11,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Web.Http;
 using System.Web.Http.Hosting;
-using System.Web.Http.SelfHost;
 
 namespace Owin
 {
@@ -30,7 +28,6 @@ namespace Owin
             {
                 throw new ArgumentNullException(nameof(configuration));
             }
-            LoadableControllerTypeResolver.Use(configuration);
             var server = new HttpServer(configuration);
             if (builder.Properties.TryGetValue("host.OnAppDisposing", out var token) && token is CancellationToken onAppDisposing)
             {

@@ -17,14 +17,12 @@ namespace System.Web.Http.SelfHost
             : base(configuration)
         {
             _configuration = configuration;
-            LoadableControllerTypeResolver.Use(configuration);
         }
 
         public HttpSelfHostServer(HttpSelfHostConfiguration configuration, HttpMessageHandler dispatcher)
             : base(configuration, dispatcher)
         {
             _configuration = configuration;
-            LoadableControllerTypeResolver.Use(configuration);
         }
 
         /// <summary>Starts listening on the configuration's base address.</summary>

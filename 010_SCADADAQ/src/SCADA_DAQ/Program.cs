@@ -49,6 +49,8 @@ namespace SCADA_DAQ
                 }
             } while (true);
             log.Info("服务已停止");
+            // 服务停止后仍在运行的前台线程(如调度器)不再阻止进程退出
+            Environment.Exit(0);
             return 0;
         }
 
