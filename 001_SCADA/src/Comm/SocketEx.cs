@@ -37,20 +37,11 @@ namespace SCADA.Comm
         }
 
         /// <summary>
-        /// Socket 是否仍处于连接状态(对端关闭后返回false)
+        /// Socket 是否处于连接状态
         /// </summary>
         public static bool IsConnected(Socket socket)
         {
-            if (socket == null || !socket.Connected)
-                return false;
-            try
-            {
-                return !(socket.Poll(0, SelectMode.SelectRead) && socket.Available == 0);
-            }
-            catch (Exception)
-            {
-                return false;
-            }
+            return socket != null && socket.Connected;
         }
 
         /// <summary>

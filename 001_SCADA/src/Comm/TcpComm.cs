@@ -31,10 +31,11 @@ namespace SCADA.Comm
                     socket.Bind(new IPEndPoint(System.Net.IPAddress.Any, this.NetConfig.LocalPort));
                 }
                 var result = socket.BeginConnect(this.IPAddress, this.Port, null, null);
-                if (result.AsyncWaitHandle.WaitOne(Math.Max(RespondTimeOut, 3000)) && socket.Connected)
+                if (result.AsyncWaitHandle.WaitOne(Math.Max(RespondTimeOut, 3000)))
                 {
                     socket.EndConnect(result);
-                    return socket;
+                    if (socket.Connected)
+                        return socket;
                 }
             }
             catch (Exception)

@@ -31,7 +31,7 @@ namespace SCADA_DAQ.Tests.Drivers
             }))
             using (var comm = new TcpComm(new NetConfig { RemoteIPAddress = "127.0.0.1", RemotePort = peer.Port }))
             {
-                Assert.True(LoopbackPeer.WaitFor(() => comm.ConnectState == ConnectStates.Connected));
+                Assert.True(LoopbackPeer.WaitConnected(comm));
                 var reply = comm.ReadBytes(Ascii("PING\n"), new ResponseInfo(ResponseType.EndFlag) { EndFlags = new byte[] { 0x0D, 0x0A } });
                 Assert.Equal("PONG\r\n", Encoding.ASCII.GetString(reply.ToArray()));
                 Assert.Equal(5, comm.TxCount);
@@ -124,7 +124,7 @@ namespace SCADA_DAQ.Tests.Drivers
                 t.Start();
                 using (var comm = new UdpComm(new NetConfig { RemoteIPAddress = "127.0.0.1", RemotePort = port }))
                 {
-                    Assert.True(LoopbackPeer.WaitFor(() => comm.ConnectState == ConnectStates.Connected));
+                    Assert.True(LoopbackPeer.WaitConnected(comm));
                     var reply = comm.ReadBytes(new List<byte> { 1, 2, 3 }, new ResponseInfo(ResponseType.Length) { Length = 3 });
                     Assert.Equal(new byte[] { 2, 3, 4 }, reply);
                 }
@@ -149,7 +149,7 @@ namespace SCADA_DAQ.Tests.Drivers
                 using (var peerOut = new FileStream(b, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1))
                 using (var comm = new SerialComm(new SerialPort(a, 9600, Parity.None, 8, StopBits.One)))
                 {
-                    Assert.True(LoopbackPeer.WaitFor(() => comm.ConnectState == ConnectStates.Connected));
+                    Assert.True(LoopbackPeer.WaitConnected(comm));
                     var t = new Thread(() =>
                     {
                         var req = new byte[4];

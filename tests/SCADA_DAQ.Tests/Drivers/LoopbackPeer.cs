@@ -18,23 +18,30 @@ namespace SCADA_DAQ.Tests.Drivers
         readonly CancellationTokenSource _cts = new CancellationTokenSource();
         readonly List<TcpClient> _clients = new List<TcpClient>();
 
+        static LoopbackPeer()
+        {
+            // The links block pool threads (route checks sleep, replies are awaited); under Mono the
+            // pool grows slowly, so socket callbacks would wait behind them when tests run in parallel.
+            ThreadPool.SetMinThreads(64, 64);
+        }
+
         public LoopbackPeer(Func<List<byte>, byte[]> handler)
         {
             _handler = handler;
             _listener.Start();
-            Task.Run(AcceptLoop);
+            new Thread(AcceptLoop) { IsBackground = true }.Start();
         }
 
         public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
 
-        async Task AcceptLoop()
+        void AcceptLoop()
         {
             while (!_cts.IsCancellationRequested)
             {
                 TcpClient client;
                 try
                 {
-                    client = await _listener.AcceptTcpClientAsync();
+                    client = _listener.AcceptTcpClient();
                 }
                 catch (Exception)
                 {
@@ -42,7 +49,7 @@ namespace SCADA_DAQ.Tests.Drivers
                 }
                 lock (_clients)
                     _clients.Add(client);
-                _ = Task.Run(() => Serve(client));
+                new Thread(() => Serve(client)) { IsBackground = true }.Start();
             }
         }
 
@@ -79,6 +86,17 @@ namespace SCADA_DAQ.Tests.Drivers
             _listener.Stop();
             lock (_clients)
                 _clients.ForEach(t => t.Close());
+        }
+
+        /// <summary>
+        /// Waits until the link reports Connected. The socket links publish ConnectState just before
+        /// they install the socket, so a short settle follows.
+        /// </summary>
+        public static bool WaitConnected(SCADA.Comm.IComm comm)
+        {
+            var ok = WaitFor(() => comm.ConnectState == SCADA.CommonLib.ConnectStates.Connected);
+            Thread.Sleep(100);
+            return ok;
         }
 
         /// <summary>
