@@ -30,7 +30,7 @@ namespace SCADA.Comm
                 {
                     socket.Bind(new IPEndPoint(System.Net.IPAddress.Any, this.NetConfig.LocalPort));
                 }
-                var result = socket.BeginConnect(this.IPAddress, this.Port, null, null);
+                var result = socket.BeginConnect(System.Net.IPAddress.Parse(this.IPAddress), this.Port, null, null);
                 if (result.AsyncWaitHandle.WaitOne(Math.Max(RespondTimeOut, 3000)))
                 {
                     socket.EndConnect(result);

@@ -14,6 +14,7 @@ using Xunit;
 
 namespace SCADA_DAQ.Tests.Drivers
 {
+    [Collection("Drivers")]
     public class LinkTests
     {
         static List<byte> Ascii(string s) => Encoding.ASCII.GetBytes(s).ToList();

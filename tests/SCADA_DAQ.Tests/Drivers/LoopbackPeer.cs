@@ -4,9 +4,42 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
+using Xunit;
+
+namespace System.Runtime.CompilerServices
+{
+    /// <summary>
+    /// net48 lacks this attribute; the compiler recognises it by name.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method, Inherited = false)]
+    internal sealed class ModuleInitializerAttribute : Attribute
+    {
+    }
+}
 
 namespace SCADA_DAQ.Tests.Drivers
 {
+    /// <summary>
+    /// Driver tests open links that reconnect and wait on replies; they run one class at a time.
+    /// </summary>
+    [CollectionDefinition("Drivers", DisableParallelization = true)]
+    public class DriversCollection
+    {
+    }
+
+    internal static class ThreadPoolSetup
+    {
+        /// <summary>
+        /// The links block pool threads (route checks sleep, replies are awaited); under Mono the pool
+        /// grows slowly, so socket callbacks would wait behind them when test classes run in parallel.
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Init()
+        {
+            ThreadPool.SetMinThreads(64, 64);
+        }
+    }
+
     /// <summary>
     /// A scripted TCP peer on 127.0.0.1 (port from 0). Each received chunk is appended to a buffer;
     /// the handler takes whole frames off the front and returns the reply (null while incomplete).
@@ -17,13 +50,6 @@ namespace SCADA_DAQ.Tests.Drivers
         readonly Func<List<byte>, byte[]> _handler;
         readonly CancellationTokenSource _cts = new CancellationTokenSource();
         readonly List<TcpClient> _clients = new List<TcpClient>();
-
-        static LoopbackPeer()
-        {
-            // The links block pool threads (route checks sleep, replies are awaited); under Mono the
-            // pool grows slowly, so socket callbacks would wait behind them when tests run in parallel.
-            ThreadPool.SetMinThreads(64, 64);
-        }
 
         public LoopbackPeer(Func<List<byte>, byte[]> handler)
         {

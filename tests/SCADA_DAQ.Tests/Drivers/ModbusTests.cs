@@ -10,6 +10,7 @@ using Xunit;
 
 namespace SCADA_DAQ.Tests.Drivers
 {
+    [Collection("Drivers")]
     public class ModbusTests
     {
         /// <summary>
