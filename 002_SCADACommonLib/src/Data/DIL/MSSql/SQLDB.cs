@@ -441,12 +441,21 @@ namespace SCADA.CommonLib.Data.DIL.MSSql
        
         public override ExecuteResult UpdateTableComment(string tableName, string comment)
         {
-            throw new NotImplementedException();
+            //表说明保存在扩展属性MS_Description中,已有则修改,没有则新增
+            string strSql = @"IF EXISTS (SELECT 1 FROM sys.extended_properties WHERE major_id=OBJECT_ID(@tableName) AND minor_id=0 AND name='MS_Description')
+                                    EXEC sp_updateextendedproperty @name=N'MS_Description', @value=@comment, @level0type=N'SCHEMA', @level0name=N'dbo', @level1type=N'TABLE', @level1name=@tableName
+                                ELSE
+                                    EXEC sp_addextendedproperty @name=N'MS_Description', @value=@comment, @level0type=N'SCHEMA', @level0name=N'dbo', @level1type=N'TABLE', @level1name=@tableName";
+            return so1.ExecuteNonQuery(strSql, new SqlParameter("@tableName", tableName ?? string.Empty), new SqlParameter("@comment", comment ?? string.Empty));
         }
 
         public override ExecuteResult UpdateColumnComment(string tableName, string columnName, string comment)
         {
-            throw new NotImplementedException();
+            string strSql = @"IF EXISTS (SELECT 1 FROM sys.extended_properties WHERE major_id=OBJECT_ID(@tableName) AND minor_id=COLUMNPROPERTY(OBJECT_ID(@tableName), @columnName, 'ColumnId') AND name='MS_Description')
+                                    EXEC sp_updateextendedproperty @name=N'MS_Description', @value=@comment, @level0type=N'SCHEMA', @level0name=N'dbo', @level1type=N'TABLE', @level1name=@tableName, @level2type=N'COLUMN', @level2name=@columnName
+                                ELSE
+                                    EXEC sp_addextendedproperty @name=N'MS_Description', @value=@comment, @level0type=N'SCHEMA', @level0name=N'dbo', @level1type=N'TABLE', @level1name=@tableName, @level2type=N'COLUMN', @level2name=@columnName";
+            return so1.ExecuteNonQuery(strSql, new SqlParameter("@tableName", tableName ?? string.Empty), new SqlParameter("@columnName", columnName ?? string.Empty), new SqlParameter("@comment", comment ?? string.Empty));
         }
 
         public override BaseTable CreateTable(string tableName)
