@@ -2,6 +2,7 @@ using Newtonsoft.Json.Linq;
 using SCADA.CommonLib;
 using SCADA.CommonLib.Helper;
 using SCADA.CommonLib.Service;
+using SCADA_DAQ.Plugin.Core.RemoteFileManage;
 using SCADA_DAQ.Plugin.Core.Service;
 using SCADA_DAQ.Plugin.RESTful;
 using System;
@@ -189,6 +190,60 @@ namespace SCADA_DAQ.Tests.RESTful
             {
                 var managed = Path.Combine("Content", "FileManage", folder);
                 if (Directory.Exists(managed)) Directory.Delete(managed, true);
+            }
+        }
+
+        [Fact]
+        public void RemoteFileManageHelper_UploadListUpdateDownload()
+        {
+            var rest = StartRestful($"{{\"Port\":{FreePort()},\"EnableSwagger\":false}}");
+            using (var app = new TestApp())
+            {
+                // The 006 client, pointed at this server; its product id names the folder its uploads go to.
+                app.SystemConfig.WebServerPort = rest.Port;
+                app.SystemConfig.ComputerTag = "PC-01";
+                app.RuntimeInfo.ProductId = "App-" + Guid.NewGuid().ToString("N");
+                var helper = new RemoteFileManageHelper { RuntimeApp = app };
+                var source = Path.Combine(app.Folder, "device.json");
+                File.WriteAllText(source, "{\"Port\":502}");
+                var managed = Path.Combine("Content", "FileManage", "FileManagement", app.RuntimeInfo.ProductId);
+                try
+                {
+                    var uploaded = new ManualResetEventSlim();
+                    Exception uploadError = null;
+                    helper.UploadFileCompleted += (s, e) => { uploadError = e.Error; uploaded.Set(); };
+                    helper.UpLoadFile(source, RemoteFileKind.设备配置文件, "first", "默认组");
+                    Assert.True(uploaded.Wait(15000));
+                    Assert.Null(uploadError);
+
+                    // Listed only under its own kind; registered by the upload's UpdateFileMangementInfo.
+                    var query = new FileManageQuery { AppName = app.RuntimeInfo.ProductId, FileKind = RemoteFileKind.设备配置文件 };
+                    var file = Assert.Single(helper.QueryFileList(query).Result);
+                    Assert.Empty(helper.QueryFileList(new FileManageQuery { AppName = app.RuntimeInfo.ProductId }).Result);
+                    Assert.Equal(("device.json", "first", "默认组", "PC-01", MD5Helper.GetFileMD5(source)), (file.FileName, file.Remark, file.FileGroup, file.ClientName, file.MD5));
+                    Assert.StartsWith("FileManagement\\" + app.RuntimeInfo.ProductId + "\\设备配置文件\\device_", file.FilePath);
+
+                    // Updating the info again keeps its ID and upload time.
+                    file.Remark = "second";
+                    var update = new WebApiHelper(app.SystemConfig.WebHost + "/FileManage/UpdateFileMangementInfo").POST<RpcResponse<bool>>(file);
+                    Assert.True(update.IsSucceed && (bool)update.Data);
+                    var updated = Assert.Single(helper.QueryFileList(query).Result);
+                    Assert.Equal((file.ID, file.CreateTime, "second"), (updated.ID, updated.CreateTime, updated.Remark));
+
+                    var downloaded = new ManualResetEventSlim();
+                    helper.DownloadFileCompleted += (s, e) => downloaded.Set();
+                    var target = Path.Combine(app.Folder, "down", "device.json");
+                    Directory.CreateDirectory(Path.GetDirectoryName(target));
+                    helper.DownLoadFile(updated.FilePath, target);
+                    Assert.True(downloaded.Wait(15000));
+                    Assert.Equal(File.ReadAllBytes(source), File.ReadAllBytes(target));
+                }
+                finally
+                {
+                    if (Directory.Exists(managed)) Directory.Delete(managed, true);
+                    File.Delete(Path.Combine("Content", "FileManage", "FileMangementInfo.json"));
+                    if (!Directory.EnumerateFileSystemEntries(Path.GetDirectoryName(managed)).Any()) Directory.Delete(Path.GetDirectoryName(managed));
+                }
             }
         }
 

@@ -12,6 +12,7 @@ using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using System.Web.Http;
 using SCADA_DAQ.Plugin.RESTful.Models;
+using SCADA_DAQ.Plugin.Core.RemoteFileManage;
 
 namespace SCADA_DAQ.Plugin.RESTful.Controllers
 {
@@ -62,9 +63,21 @@ namespace SCADA_DAQ.Plugin.RESTful.Controllers
     }
 
 
+    /// <summary>
+    /// 文件清单查询(006 FileManageQuery 发送的字段)
+    /// </summary>
+    public class FileListQuery
+    {
+        public string AppName { get; set; }
+        public string FileGroup { get; set; }
+        public string FileType { get; set; }
+        public string MD5 { get; set; }
+    }
+
     public class FileManageController : ApiController
     {
         private ILog Log = Logger.CreateLogger("FileManage");
+        private static readonly object FileInfoLock = new object();
 
         [HttpGet]
         public HttpResponseMessage Down([FromUri] string name)
@@ -162,6 +175,56 @@ namespace SCADA_DAQ.Plugin.RESTful.Controllers
 
             return "false";
         }
+        /// <summary>
+        /// 文件清单: 已登记且文件仍在的文件,按登记先后
+        /// </summary>
+        [HttpPost]
+        public List<FileManageModel> GetFileList([FromBody] FileListQuery query)
+        {
+            lock (FileInfoLock)
+            {
+                return this.LoadFileInfos().Where(t => (string.IsNullOrEmpty(query?.AppName) || t.AppName == query.AppName)
+                    && (string.IsNullOrEmpty(query?.FileGroup) || t.FileGroup == query.FileGroup)
+                    && (string.IsNullOrEmpty(query?.FileType) || t.FileType == query.FileType)
+                    && (string.IsNullOrEmpty(query?.MD5) || t.MD5 == query.MD5)
+                    && File.Exists(this.GetManagedPath(t.FilePath) ?? "")).ToList();
+            }
+        }
+
+        /// <summary>
+        /// 登记/更新已上传文件的信息(按FilePath),首次登记时分配ID和上传时间
+        /// </summary>
+        [HttpPost]
+        public RpcResponse<bool> UpdateFileMangementInfo([FromBody] FileManageModel info)
+        {
+            var filePath = this.GetManagedPath(info?.FilePath);
+            if (filePath == null || !File.Exists(filePath))
+            {
+                return new RpcResponse<bool>() { IsSucceed = false, Timestamp = DateTime.Now, Error = new Error("文件不存在") };
+            }
+            lock (FileInfoLock)
+            {
+                var list = this.LoadFileInfos();
+                var old = list.FirstOrDefault(t => t.FilePath == info.FilePath);
+                info.ID = old?.ID ?? (list.Count == 0 ? 1 : list.Max(t => t.ID) + 1);
+                info.CreateTime = old?.CreateTime ?? DateTime.Now;
+                if (old == null) list.Add(info); else list[list.IndexOf(old)] = info;
+                File.WriteAllText(this.GetFileInfoPath(), JsonHelper.JsonSerialize(list));
+            }
+            return true;
+        }
+
+        private string GetFileInfoPath()
+        {
+            return this.GetRunPath() + "FileMangementInfo.json";
+        }
+
+        private List<FileManageModel> LoadFileInfos()
+        {
+            var infoPath = this.GetFileInfoPath();
+            return File.Exists(infoPath) ? JsonHelper.JsonDeserialize<List<FileManageModel>>(File.ReadAllText(infoPath)) : new List<FileManageModel>();
+        }
+
         private string GetRunPath()
         {
             return Path.Combine("Content", "FileManage") + Path.DirectorySeparatorChar;
