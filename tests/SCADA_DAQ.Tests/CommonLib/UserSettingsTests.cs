@@ -11,8 +11,10 @@ namespace SCADA_DAQ.Tests.CommonLib
 {
     /// <summary>
     /// XmlUserConfig keeps one static document saved as UserConfig.xml beside the test assembly;
-    /// every test touching it is in this class so they never run in parallel.
+    /// every test touching it is in this class, in the serialized "Core" collection, so they never run beside
+    /// services (RESTful, core) that save it too.
     /// </summary>
+    [Collection("Core")]
     public class UserSettingsTests : IDisposable
     {
         private static readonly string ConfigFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UserConfig.xml");
