@@ -1,0 +1,71 @@
+using Newtonsoft.Json.Linq;
+using SCADA.CommonLib.Data.DIL;
+using SCADA_DAQ.Plugin.Core.Service;
+using SCADA_DAQ.Plugin.Core.SystemJob;
+using System;
+using System.Linq;
+using System.Threading;
+using Xunit;
+using static SCADA_DAQ.Tests.WatchDog.WatchDogFixture;
+
+namespace SCADA_DAQ.Tests.Core
+{
+    [Collection("Core")]
+    public class JobServiceTests
+    {
+        private static long LogRows(BaseDB db) => Convert.ToInt64(db.SO.ExecuteScalar("select count(1) from Sys_JobSchedulerExcuteLog").ReturnValue);
+
+        /// <summary>
+        /// Job 6: JobService schedules the shipped LogClearJob row, which runs at start and logs; the job RPCs; a restart
+        /// logs each later run once.
+        /// </summary>
+        [Fact]
+        public void SchedulesRowsRunsLogClearJobAndJobRpcs()
+        {
+            using (var app = new CoreTestApp())
+            {
+                var db = (BaseDB)app.RuntimeInfo.LocalAppDB;
+                db.SO.ExecuteNonQuery("DELETE FROM Sys_Service");
+                db.SO.ExecuteNonQuery("UPDATE Sys_JobScheduler SET TriggerWhenStart_bit=1");
+                app.ServiceHost = ServiceHost.Instance;
+                Assert.True(ServiceHost.Instance.Start(app));
+                var service = CoreServices.Start(app, null, JobService.Instance);
+                try
+                {
+                    Assert.True(WaitFor(() => LogRows(db) == 1, 5000));
+                    var log = db.SO.ReadDataTable("select * from Sys_JobSchedulerExcuteLog").Rows[0];
+                    Assert.Equal(typeof(LogClearJob).FullName, log["JobType_Str"]);
+                    Assert.True(WaitFor(() => db.SO.ReadDataTable("select * from Sys_JobScheduler").Rows[0]["JobState_Str"] as string == "启动成功", 5000));
+
+                    Assert.Contains(typeof(LogClearJob).FullName, JToken.FromObject(CoreTestApp.Call("GetJobQueryPage").Data).ToString());
+                    var jobs = JToken.FromObject(CoreTestApp.Call("GetJobInfo", new { }).Data);
+                    long id = (long)jobs[0]["ID"];
+                    Assert.NotNull((DateTime?)jobs[0]["LastExcuteTime_Dt"]);
+
+                    Assert.True((bool)CoreTestApp.Call("RestartJobService").Data);
+                    Assert.True(WaitFor(() => LogRows(db) == 2, 5000));
+                    Assert.True(CoreTestApp.Call("TriggerJob", new { ID = id }).IsSucceed);
+                    Assert.True(WaitFor(() => LogRows(db) == 3, 5000));
+                    Thread.Sleep(300);
+                    Assert.Equal(3, LogRows(db));
+                    var logResponse = CoreTestApp.Call("GetJobSchedulerExcuteLog", new { });
+                    Assert.True(logResponse.IsSucceed, $"{logResponse.Error?.Message}");
+                    var logs = JToken.FromObject(logResponse.Data);
+                    Assert.Equal(3, logs["Datas"].Count());
+
+                    var added = CoreTestApp.Call("EidtJob", new { JobName_Str = "second", JobType_Str = typeof(LogClearJob).FullName, ExcutePolicy_Str = "0 0 1 * * ?", IsEnable_Bit = false });
+                    Assert.True(added.IsSucceed && added.Data != null, Newtonsoft.Json.JsonConvert.SerializeObject(added));
+                    Assert.True(JToken.FromObject(added.Data).Value<bool>("IsSucceed"), JToken.FromObject(added.Data).ToString());
+                    long second = Convert.ToInt64(db.SO.ExecuteScalar("select ID from Sys_JobScheduler where JobName_Str='second'").ReturnValue);
+                    var deleted = CoreTestApp.Call("DeleteJob", (object)new[] { new { ID = second } });
+                    Assert.True(deleted.Data is true, $"{second} {deleted.Error?.Message}");
+                    Assert.Equal(1L, Convert.ToInt64(db.SO.ExecuteScalar("select count(1) from Sys_JobScheduler").ReturnValue));
+                }
+                finally
+                {
+                    service.Stop();
+                }
+            }
+        }
+    }
+}
