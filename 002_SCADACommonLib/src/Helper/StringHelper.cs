@@ -79,11 +79,11 @@ namespace SCADA.CommonLib.Helper
 
         private static string FuzzyKey(string name)
         {
-            return name?.Replace("_", "").ToUpperInvariant();
+            return name == null ? null : Regex.Replace(name, "_(Str|Int|Dt|Bit|Dec|Dbl)$", "", RegexOptions.IgnoreCase).Replace("_", "").ToUpperInvariant();
         }
 
         /// <summary>
-        /// 名称模糊匹配(忽略大小写和下划线),返回 targets 中名称 → sources 中匹配的名称,只含匹配上的项,
+        /// 名称模糊匹配(忽略大小写、下划线和列名的类型后缀 _Str/_Int/_Dt/_Bit/_Dec/_Dbl),返回 targets 中名称 → sources 中匹配的名称,只含匹配上的项,
         /// 名称完全相同的优先
         /// </summary>
         public static Dictionary<string, string> FuzzyMatching(IEnumerable<string> targets, IEnumerable<string> sources)
