@@ -10,7 +10,9 @@ namespace SCADA_DAQ.Tests.WatchDog
 {
     /// <summary>
     /// The watchdog's API as 006's WatchDogHelper calls it (api/monitor/...), with the monitor checking every second.
+    /// In the Core collection: MonitorManager is static, and 006's client tests (Core/RemoteClientTests) run it too.
     /// </summary>
+    [Collection("Core")]
     public class WatchDogTests : IClassFixture<WatchDogFixture>
     {
         private readonly WatchDogFixture wd;
