@@ -109,4 +109,5 @@ INSERT INTO Sys_Service (ServiceName_Str, ServiceType_Str, StartSquence_Int, Ser
 ('Web公共服务', 'SCADA_DAQ.Plugin.Core.Service.WebCommService', 30, 'Web菜单、用户、角色', NULL, 1),
 ('任务调度服务', 'SCADA_DAQ.Plugin.Core.SystemJob.JobService', 40, '提供任务调度服务', NULL, 1),
 ('系统运行统计', 'SCADA_DAQ.Plugin.Core.SystemStatictisitc.SystemStaticticsService', 50, '运行时间统计', '{"UpdateInterval":60}', 1),
-('冗余服务', 'SCADA_DAQ.Plugin.Core.Service.Redundancy', 60, '提供双机冗余服务', '{"LocalPort":7880,"RemoteAddress":"127.0.0.1","RemotePort":7879,"LogLevel":2}', 0);
+('冗余服务', 'SCADA_DAQ.Plugin.Core.Service.Redundancy', 60, '提供双机冗余服务', '{"LocalPort":7880,"RemoteAddress":"127.0.0.1","RemotePort":7879,"LogLevel":2}', 0),
+('节点服务', 'SCADA_DAQ.Plugin.Core.NodeManage.LocalNodeService', 70, '应答节点发现,扫描局域网内的节点', '{"Port":7888}', 0);
