@@ -79,11 +79,16 @@ namespace SCADA.CommonLib.Helper
 
         private static string FuzzyKey(string name)
         {
-            return name == null ? null : Regex.Replace(name, "_(Str|Int|Dt|Bit|Dec|Dbl)$", "", RegexOptions.IgnoreCase).Replace("_", "").ToUpperInvariant();
+            return name?.Replace("_", "").ToUpperInvariant();
+        }
+
+        private static string BaseKey(string name)
+        {
+            return name == null ? null : FuzzyKey(Regex.Replace(name, "_(Str|Int|Dt|Bit|Dec|Dbl)$", "", RegexOptions.IgnoreCase));
         }
 
         /// <summary>
-        /// 名称模糊匹配(忽略大小写、下划线和列名的类型后缀 _Str/_Int/_Dt/_Bit/_Dec/_Dbl),返回 targets 中名称 → sources 中匹配的名称,只含匹配上的项,
+        /// 名称模糊匹配(忽略大小写和下划线,其次再忽略列名的类型后缀 _Str/_Int/_Dt/_Bit/_Dec/_Dbl),返回 targets 中名称 → sources 中匹配的名称,只含匹配上的项,
         /// 名称完全相同的优先
         /// </summary>
         public static Dictionary<string, string> FuzzyMatching(IEnumerable<string> targets, IEnumerable<string> sources)
@@ -92,6 +97,7 @@ namespace SCADA.CommonLib.Helper
             var srcList = sources.Where(t => t != null).Distinct().ToList();
             var srcSet = new HashSet<string>(srcList);
             var fuzzy = srcList.ToLookup(FuzzyKey);
+            var baseFuzzy = srcList.ToLookup(BaseKey);
             foreach (var target in targets.Where(t => t != null).Distinct())
             {
                 if (srcSet.Contains(target))
@@ -100,7 +106,7 @@ namespace SCADA.CommonLib.Helper
                 }
                 else
                 {
-                    var match = fuzzy[FuzzyKey(target)].FirstOrDefault();
+                    var match = fuzzy[FuzzyKey(target)].FirstOrDefault() ?? baseFuzzy[BaseKey(target)].FirstOrDefault();
                     if (match != null)
                     {
                         result[target] = match;

@@ -4,6 +4,7 @@ using SCADA_DAQ.Plugin.Core.Service;
 using SCADA_DAQ.Plugin.Core.SystemJob;
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Xunit;
 using static SCADA_DAQ.Tests.WatchDog.WatchDogFixture;
@@ -25,10 +26,12 @@ namespace SCADA_DAQ.Tests.Core
             using (var app = new CoreTestApp())
             {
                 var db = (BaseDB)app.RuntimeInfo.LocalAppDB;
-                db.SO.ExecuteNonQuery("DELETE FROM Sys_Service");
                 db.SO.ExecuteNonQuery("UPDATE Sys_JobScheduler SET TriggerWhenStart_bit=1");
+                // The host's plug-in types (JobService looks its job types up there); ServiceHost.Start itself would tie the
+                // process-wide host to this test's database (its Sys_Service table is made once), which ServiceHostTests uses.
                 app.ServiceHost = ServiceHost.Instance;
-                Assert.True(ServiceHost.Instance.Start(app));
+                ServiceHost.Instance.AppRuntime = app;
+                typeof(ServiceHost).GetMethod("LoadAssembly", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(ServiceHost.Instance, null);
                 var service = CoreServices.Start(app, null, JobService.Instance);
                 try
                 {
