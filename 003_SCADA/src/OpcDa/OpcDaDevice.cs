@@ -444,6 +444,8 @@ namespace SCADA.OpcDa
         private IDictionary<int, object> GetWriteItemKeyValues(OPCGroup opcGroup, IList<string> regs, object[] values)
         {
             var items = _opcGroupItems[opcGroup];
+            // The group's registers in the order its items were added (see AddOpcGroupItems).
+            var groupRegs = _regGroup.Where(t => t.Value == opcGroup).Select(t => t.Key).ToList();
             var dict = new Dictionary<int, object>(regs.Count);
             foreach (var reg in regs)
             {
@@ -451,9 +453,7 @@ namespace SCADA.OpcDa
                 // and Add then throws on the repeated ServerId.
                 var index = regs.IndexOf(reg);
                 var val = values[index];
-                // The index comes from the regs argument, not from the register's position in the
-                // group; with a one-name list this always selects the group's first item.
-                dict.Add(items[index].ServerId, val);
+                dict.Add(items[groupRegs.IndexOf(reg)].ServerId, val);
             }
             return dict;
         }

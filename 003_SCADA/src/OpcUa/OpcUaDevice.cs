@@ -11,6 +11,7 @@ using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
+using Session = Opc.Ua.Client.Session;
 
 
 namespace SCADA.OpcUa
@@ -307,6 +308,12 @@ namespace SCADA.OpcUa
             {
                 ListeRegAreaGroup.Add($"{i + 1}",
                     this.ListenReg.Skip(i * 512).Take(512).ToDictionary(t => t.Key, t => t.Value));
+            }
+            // The connect thread subscribes to the keys ListenReg holds when it connects. If it
+            // connected before these registers were added, subscribe again to take them in.
+            if (_opcUaClient.Connected)
+            {
+                _opcUaClient.AddSubscription(this.DeviceID + "_sub", this.ListenReg.Keys.ToArray(), uaCallBack);
             }
             return true;
         }

@@ -1,0 +1,435 @@
+// Stand-in for the OPC Foundation UA SDK (Opc.Ua.Core, namespace Opc.Ua): the node id, value,
+// status, identity, attribute and browse types SCADA.OpcUa calls. No wire protocol: the address
+// space is the in-process one in InProcessServer.cs.
+using System;
+using System.Collections.Generic;
+using System.Security.Cryptography.X509Certificates;
+
+namespace Opc.Ua
+{
+    public class NodeId : IEquatable<NodeId>
+    {
+        public NodeId(string text)
+        {
+            Identifier = text ?? throw new ArgumentNullException(nameof(text));
+        }
+
+        public NodeId(uint value)
+        {
+            Identifier = "i=" + value;
+        }
+
+        public string Identifier { get; }
+
+        public bool Equals(NodeId other) => other != null && other.Identifier == Identifier;
+
+        public override bool Equals(object obj) => Equals(obj as NodeId);
+
+        public override int GetHashCode() => Identifier.GetHashCode();
+
+        public override string ToString() => Identifier;
+    }
+
+    public class ExpandedNodeId
+    {
+        public ExpandedNodeId(NodeId nodeId)
+        {
+            NodeId = nodeId;
+        }
+
+        internal NodeId NodeId { get; }
+
+        public static NodeId ToNodeId(ExpandedNodeId nodeId, NamespaceTable namespaceTable) => nodeId?.NodeId;
+
+        public override string ToString() => NodeId?.ToString();
+    }
+
+    public class NamespaceTable : List<string>
+    {
+    }
+
+    public class QualifiedName
+    {
+        public QualifiedName(string name)
+        {
+            Name = name;
+        }
+
+        public string Name { get; }
+
+        public override string ToString() => Name;
+    }
+
+    public class LocalizedText
+    {
+        public LocalizedText(string text)
+        {
+            Text = text;
+        }
+
+        public string Text { get; }
+
+        public override string ToString() => Text;
+    }
+
+    public struct StatusCode
+    {
+        public StatusCode(uint code)
+        {
+            Code = code;
+        }
+
+        public uint Code { get; }
+
+        public static bool IsGood(StatusCode code) => (code.Code & 0xC0000000) == 0;
+
+        public static bool IsBad(StatusCode code) => (code.Code & 0x80000000) != 0;
+
+        public static implicit operator StatusCode(uint code) => new StatusCode(code);
+
+        public override string ToString() => StatusCodes.GetName(Code);
+    }
+
+    public static class StatusCodes
+    {
+        public const uint Good = 0;
+        public const uint BadUnexpectedError = 0x80010000;
+        public const uint BadCommunicationError = 0x80050000;
+        public const uint BadNotConnected = 0x808A0000;
+        public const uint BadNodeIdUnknown = 0x80340000;
+        public const uint BadAttributeIdInvalid = 0x80350000;
+        public const uint BadTypeMismatch = 0x80740000;
+
+        internal static string GetName(uint code)
+        {
+            foreach (var field in typeof(StatusCodes).GetFields())
+            {
+                if ((uint)field.GetValue(null) == code)
+                {
+                    return field.Name;
+                }
+            }
+            return "0x" + code.ToString("X8");
+        }
+    }
+
+    public class ServiceResultException : Exception
+    {
+        public ServiceResultException(uint statusCode, string message) : base(message)
+        {
+            StatusCode = statusCode;
+        }
+
+        public uint StatusCode { get; }
+    }
+
+    public class DataValue
+    {
+        public DataValue()
+        {
+        }
+
+        public DataValue(object value, StatusCode statusCode)
+        {
+            Value = value;
+            StatusCode = statusCode;
+            SourceTimestamp = DateTime.UtcNow;
+        }
+
+        public object Value { get; set; }
+
+        public StatusCode StatusCode { get; set; }
+
+        public DateTime SourceTimestamp { get; set; }
+    }
+
+    public class DataValueCollection : List<DataValue>
+    {
+    }
+
+    public class DiagnosticInfo
+    {
+    }
+
+    public class DiagnosticInfoCollection : List<DiagnosticInfo>
+    {
+    }
+
+    public class MonitoredItemNotification
+    {
+        public uint ClientHandle { get; set; }
+
+        public DataValue Value { get; set; }
+    }
+
+    public static class Attributes
+    {
+        public const uint NodeId = 1;
+        public const uint NodeClass = 2;
+        public const uint BrowseName = 3;
+        public const uint DisplayName = 4;
+        public const uint Description = 5;
+        public const uint Value = 13;
+        public const uint DataType = 14;
+        public const uint AccessLevel = 17;
+    }
+
+    public static class ObjectIds
+    {
+        public static readonly NodeId ObjectsFolder = new NodeId(85u);
+    }
+
+    public static class ReferenceTypeIds
+    {
+        public static readonly NodeId Organizes = new NodeId(35u);
+        public static readonly NodeId Aggregates = new NodeId(44u);
+    }
+
+    public static class DataTypeIds
+    {
+        public static readonly NodeId Boolean = new NodeId(1u);
+        public static readonly NodeId SByte = new NodeId(2u);
+        public static readonly NodeId Byte = new NodeId(3u);
+        public static readonly NodeId Int16 = new NodeId(4u);
+        public static readonly NodeId UInt16 = new NodeId(5u);
+        public static readonly NodeId Int32 = new NodeId(6u);
+        public static readonly NodeId UInt32 = new NodeId(7u);
+        public static readonly NodeId Int64 = new NodeId(8u);
+        public static readonly NodeId UInt64 = new NodeId(9u);
+        public static readonly NodeId Float = new NodeId(10u);
+        public static readonly NodeId Double = new NodeId(11u);
+        public static readonly NodeId String = new NodeId(12u);
+        public static readonly NodeId DateTime = new NodeId(13u);
+        public static readonly NodeId BaseDataType = new NodeId(24u);
+
+        internal static NodeId FromType(Type type)
+        {
+            if (type == typeof(bool)) return Boolean;
+            if (type == typeof(sbyte)) return SByte;
+            if (type == typeof(byte)) return Byte;
+            if (type == typeof(short)) return Int16;
+            if (type == typeof(ushort)) return UInt16;
+            if (type == typeof(int)) return Int32;
+            if (type == typeof(uint)) return UInt32;
+            if (type == typeof(long)) return Int64;
+            if (type == typeof(ulong)) return UInt64;
+            if (type == typeof(float)) return Float;
+            if (type == typeof(double)) return Double;
+            if (type == typeof(string)) return String;
+            if (type == typeof(DateTime)) return DateTime;
+            return BaseDataType;
+        }
+    }
+
+    public enum BrowseDirection
+    {
+        Forward = 0,
+        Inverse = 1,
+        Both = 2,
+    }
+
+    public enum NodeClass
+    {
+        Unspecified = 0,
+        Object = 1,
+        Variable = 2,
+    }
+
+    public enum TimestampsToReturn
+    {
+        Source = 0,
+        Server = 1,
+        Both = 2,
+        Neither = 3,
+    }
+
+    public class BrowseDescription
+    {
+        public NodeId NodeId { get; set; }
+        public BrowseDirection BrowseDirection { get; set; }
+        public NodeId ReferenceTypeId { get; set; }
+        public bool IncludeSubtypes { get; set; }
+        public uint NodeClassMask { get; set; }
+        public uint ResultMask { get; set; }
+    }
+
+    public class BrowseDescriptionCollection : List<BrowseDescription>
+    {
+    }
+
+    public class ReferenceDescription
+    {
+        public NodeId ReferenceTypeId { get; set; }
+        public ExpandedNodeId NodeId { get; set; }
+        public QualifiedName BrowseName { get; set; }
+        public LocalizedText DisplayName { get; set; }
+        public NodeClass NodeClass { get; set; }
+    }
+
+    public class ReferenceDescriptionCollection : List<ReferenceDescription>
+    {
+    }
+
+    public class BrowseResult
+    {
+        public StatusCode StatusCode { get; set; }
+        public byte[] ContinuationPoint { get; set; }
+        public ReferenceDescriptionCollection References { get; set; } = new ReferenceDescriptionCollection();
+    }
+
+    public class BrowseResultCollection : List<BrowseResult>
+    {
+    }
+
+    public class ViewDescription
+    {
+    }
+
+    public class RequestHeader
+    {
+    }
+
+    public class ResponseHeader
+    {
+        public DateTime Timestamp { get; set; } = DateTime.UtcNow;
+    }
+
+    public class ReadValueId
+    {
+        public NodeId NodeId { get; set; }
+        public uint AttributeId { get; set; }
+    }
+
+    public class ReadValueIdCollection : List<ReadValueId>
+    {
+    }
+
+    public interface IUserIdentityToken
+    {
+    }
+
+    public class AnonymousIdentityToken : IUserIdentityToken
+    {
+    }
+
+    public class UserNameIdentityToken : IUserIdentityToken
+    {
+        public string UserName { get; set; }
+        public string Password { get; set; }
+    }
+
+    public class X509IdentityToken : IUserIdentityToken
+    {
+        public X509Certificate2 Certificate { get; set; }
+    }
+
+    public interface IUserIdentity
+    {
+        IUserIdentityToken Token { get; }
+    }
+
+    public class UserIdentity : IUserIdentity
+    {
+        public UserIdentity(AnonymousIdentityToken token)
+        {
+            Token = token;
+        }
+
+        public UserIdentity(string username, string password)
+        {
+            Token = new UserNameIdentityToken { UserName = username, Password = password };
+        }
+
+        public UserIdentity(X509Certificate2 certificate)
+        {
+            Token = new X509IdentityToken { Certificate = certificate };
+        }
+
+        public IUserIdentityToken Token { get; }
+    }
+
+    public class TransportQuotas
+    {
+        public int OperationTimeout { get; set; } = 120000;
+    }
+
+    public class ApplicationConfiguration
+    {
+        public string ApplicationName { get; set; }
+        public TransportQuotas TransportQuotas { get; set; } = new TransportQuotas();
+    }
+
+    public class TraceEventArgs : EventArgs
+    {
+        public TraceEventArgs(int traceMask, string format, string message, Exception exception, object[] arguments)
+        {
+            TraceMask = traceMask;
+            Format = format;
+            Message = message;
+            Exception = exception;
+            Arguments = arguments;
+        }
+
+        public int TraceMask { get; }
+        public string Format { get; }
+        public string Message { get; }
+        public Exception Exception { get; }
+        public object[] Arguments { get; }
+    }
+
+    public sealed class Tracing
+    {
+        public event EventHandler<TraceEventArgs> TraceEventHandler;
+
+        internal void Raise(TraceEventArgs e) => TraceEventHandler?.Invoke(this, e);
+    }
+
+    public static class Utils
+    {
+        public static class TraceMasks
+        {
+            public const int None = 0x0;
+            public const int Error = 0x1;
+            public const int Information = 0x2;
+            public const int StackTrace = 0x4;
+            public const int Service = 0x8;
+        }
+
+        public static Tracing Tracing { get; } = new Tracing();
+
+        public static void Trace(int traceMask, string format, params object[] args)
+        {
+            string message = format;
+            try
+            {
+                message = string.Format(format, args);
+            }
+            catch (FormatException)
+            {
+            }
+            Tracing.Raise(new TraceEventArgs(traceMask, format, message, null, args));
+        }
+    }
+
+    /// <summary>
+    /// Argument checks of the SDK's ClientBase: the result lists must match the request lists.
+    /// </summary>
+    public class ClientBase
+    {
+        public static void ValidateResponse(System.Collections.IList response, System.Collections.IList request)
+        {
+            if (response == null || request == null || response.Count != request.Count)
+            {
+                throw new ServiceResultException(StatusCodes.BadUnexpectedError, "The server returned a list without the expected number of elements.");
+            }
+        }
+
+        public static void ValidateDiagnosticInfos(DiagnosticInfoCollection response, System.Collections.IList request)
+        {
+            if (response != null && response.Count > 0 && response.Count != request.Count)
+            {
+                throw new ServiceResultException(StatusCodes.BadUnexpectedError, "The server forgot to fill in the DiagnosticInfos array correctly.");
+            }
+        }
+    }
+}
