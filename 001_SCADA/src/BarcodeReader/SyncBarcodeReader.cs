@@ -2,9 +2,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Text;
 using SCADA.Attr;
-using SCADA.Bit;
 using SCADA.Comm;
-using SCADA.Util;
 
 namespace SCADA.BarcodeReader
 {
@@ -18,6 +16,10 @@ namespace SCADA.BarcodeReader
         public SyncBarcodeReader(IComm comm, int address) : base(comm, address)
         {
 
+        }
+
+        public SyncBarcodeReader(IComm comm, string address) : this(comm, int.Parse(address))
+        {
         }
 
         #endregion

@@ -31,6 +31,10 @@ namespace SCADA.Drive.Omron
             }
         }
 
+        public HostLinkCModel(IComm comm, string address) : this(comm, int.Parse(address))
+        {
+        }
+
         protected override BaseMessage SendCmd(BaseCmd cmd)
         {
             var message = new CModelMessage(this, cmd.RegArea) { Log = Log };

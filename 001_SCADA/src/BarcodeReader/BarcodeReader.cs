@@ -1,0 +1,38 @@
+using System;
+using System.Collections.Generic;
+using SCADA.Comm;
+
+namespace SCADA.BarcodeReader
+{
+    /// <summary>
+    /// 读码器基类; 008 finds the readers as the types derived from it
+    /// </summary>
+    public abstract class BarcodeReader : VirtualDevice
+    {
+        protected BarcodeReader(IComm comm, int address) : base(comm, address)
+        {
+        }
+
+        /// <summary>
+        /// Barcodes are read on demand; a scan only reports whether the link is up.
+        /// </summary>
+        protected override bool OnScan()
+        {
+            return Comm?.ConnectState == ConnectStates.Connected;
+        }
+    }
+
+    /// <summary>
+    /// 收到条码
+    /// </summary>
+    public class BarcodeReceivedEventArgs : EventArgs
+    {
+        public DateTime TimeStamp { get; set; }
+
+        public string Barcode { get; set; }
+
+        public List<byte> OriginalData { get; set; }
+
+        public string DeviceId { get; set; }
+    }
+}
