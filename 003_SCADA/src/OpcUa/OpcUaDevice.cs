@@ -321,17 +321,17 @@ namespace SCADA.OpcUa
 
         private void _opcUaClient_OpcStatusChange(object sender, OpcUaStatusEventArgs e)
         {
-            // The state becomes Stop on an error or on the exact text "Disconnected". Any other
-            // status counts as Success.
+            // The state becomes UnConnected on an error or on the exact text "Disconnected". Any other
+            // status counts as Connected.
             if (e.Error == true || e.Text == "Disconnected")
             {
-                this.ConnectState = ConnectStates.Stop;
+                this.ConnectState = ConnectStates.UnConnected;
 
                 System.Diagnostics.Trace.WriteLine(e.Text);
             }
             else
             {
-                this.ConnectState = ConnectStates.Success;
+                this.ConnectState = ConnectStates.Connected;
             }
         }
         private void ValToRegInfo(RegInfo reg, object val)
