@@ -842,5 +842,15 @@ namespace SCADA
             Comm = comm;
             DeviceAddress = address;
         }
+
+        /// <summary>
+        /// 未声明存储区的虚拟设备(OPC 等), 其寄存器归入 RegArea.ValueArea
+        /// </summary>
+        public override RegArea GetRegArea(string regName)
+        {
+            if (RegAreas.Count == 0)
+                return RegArea.ValueArea;
+            return base.GetRegArea(regName);
+        }
     }
 }

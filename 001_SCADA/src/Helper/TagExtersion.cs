@@ -35,6 +35,9 @@ namespace SCADA
             var end = text.IndexOfAny(new[] { '.', '~', '[' });
             if (end >= 0)
                 text = text.Substring(0, end);
+            // Names without an address part (MODEL, OPC node ids such as ns=2;s=Tag) have address 0.
+            if (!Regex.IsMatch(text, addressType == AddressType.HEX ? "^[0-9A-Fa-f]+$" : "^[0-9]+$"))
+                return 0;
             return ParseNumber(text, addressType);
         }
 

@@ -333,7 +333,8 @@ namespace SCADA.OpcDa
                         else if (type == typeof(Single))
                         {
                             tempreg.Comment.ViewType = RegViewType.Single;
-                            tempreg.Float = (Single)item.Value;
+                            // Copy carries the 32-bit slot, so the float's bit pattern goes there.
+                            tempreg.Int32 = BitConverter.ToInt32(BitConverter.GetBytes((Single)item.Value), 0);
                         }
                         else if (type == typeof(Boolean))
                         {
@@ -344,7 +345,8 @@ namespace SCADA.OpcDa
                         else if (type == typeof(Double))
                         {
                             tempreg.Comment.ViewType = RegViewType.Double;
-                            tempreg.Double = (Double)item.Value;
+                            // Copy carries the 64-bit slot, so the double's bit pattern goes there.
+                            tempreg.Int64 = BitConverter.DoubleToInt64Bits((Double)item.Value);
                         }
                         else if (type == typeof(Int64))
                         {
