@@ -65,6 +65,10 @@ namespace SCADA.Drive.Delta
                 },
             });
         }
+
+        public AH500(IComm comm, string address) : this(comm, int.Parse(address))
+        {
+        }
     }
     //已测试通过   
     [Company("台达(Delta)")]
@@ -80,6 +84,10 @@ namespace SCADA.Drive.Delta
         {
             TargetDevice = "Delta AS200 PLC";
             DVPType = DVPTypes.AH500;
+        }
+
+        public AS200(IComm comm, string address) : this(comm, int.Parse(address))
+        {
         }
     }
 }
