@@ -4,9 +4,42 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
+using Xunit;
+
+namespace System.Runtime.CompilerServices
+{
+    /// <summary>
+    /// net48 lacks this attribute; the compiler recognises it by name.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method, Inherited = false)]
+    internal sealed class ModuleInitializerAttribute : Attribute
+    {
+    }
+}
 
 namespace SCADA_DAQ.Tests.Drivers
 {
+    /// <summary>
+    /// Driver tests open links that reconnect and wait on replies; they run one class at a time.
+    /// </summary>
+    [CollectionDefinition("Drivers", DisableParallelization = true)]
+    public class DriversCollection
+    {
+    }
+
+    internal static class ThreadPoolSetup
+    {
+        /// <summary>
+        /// The links block pool threads (route checks sleep, replies are awaited); under Mono the pool
+        /// grows slowly, so socket callbacks would wait behind them when test classes run in parallel.
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Init()
+        {
+            ThreadPool.SetMinThreads(64, 64);
+        }
+    }
+
     /// <summary>
     /// A scripted TCP peer on 127.0.0.1 (port from 0). Each received chunk is appended to a buffer;
     /// the handler takes whole frames off the front and returns the reply (null while incomplete).
@@ -22,19 +55,19 @@ namespace SCADA_DAQ.Tests.Drivers
         {
             _handler = handler;
             _listener.Start();
-            Task.Run(AcceptLoop);
+            new Thread(AcceptLoop) { IsBackground = true }.Start();
         }
 
         public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
 
-        async Task AcceptLoop()
+        void AcceptLoop()
         {
             while (!_cts.IsCancellationRequested)
             {
                 TcpClient client;
                 try
                 {
-                    client = await _listener.AcceptTcpClientAsync();
+                    client = _listener.AcceptTcpClient();
                 }
                 catch (Exception)
                 {
@@ -42,7 +75,7 @@ namespace SCADA_DAQ.Tests.Drivers
                 }
                 lock (_clients)
                     _clients.Add(client);
-                _ = Task.Run(() => Serve(client));
+                new Thread(() => Serve(client)) { IsBackground = true }.Start();
             }
         }
 
@@ -79,6 +112,17 @@ namespace SCADA_DAQ.Tests.Drivers
             _listener.Stop();
             lock (_clients)
                 _clients.ForEach(t => t.Close());
+        }
+
+        /// <summary>
+        /// Waits until the link reports Connected. The socket links publish ConnectState just before
+        /// they install the socket, so a short settle follows.
+        /// </summary>
+        public static bool WaitConnected(SCADA.Comm.IComm comm)
+        {
+            var ok = WaitFor(() => comm.ConnectState == SCADA.CommonLib.ConnectStates.Connected);
+            Thread.Sleep(100);
+            return ok;
         }
 
         /// <summary>
