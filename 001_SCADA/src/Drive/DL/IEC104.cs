@@ -600,10 +600,10 @@ namespace SCADA.Drive.DL
             {
                 Start = data[0];
                 ApduLen = data[1];
-                // Only bit 0 of the first control byte is checked, though data[5] is the last
-                // control byte; sequence numbers are 15-bit little-endian values shifted right
-                // past their flag bit.
-                FrameType = (IEC104FrameType)(data[5] & 0b0000_0001);
+                // The frame type is in the low bits of the first control byte: bit 0 clear is an
+                // I frame, 01 an S frame and 11 a U frame. Sequence numbers are 15-bit
+                // little-endian values shifted right past their flag bit.
+                FrameType = (IEC104FrameType)((data[2] & 0b0000_0001) == 0 ? 0 : data[2] & 0b0000_0011);
                 TxIndex = ((data[3] << 8) + data[2]) >> 1;
                 RxIndex = ((data[5] << 8) + data[4]) >> 1;
             }
