@@ -12,14 +12,6 @@ namespace SCADA.BarcodeReader
         protected BarcodeReader(IComm comm, int address) : base(comm, address)
         {
         }
-
-        /// <summary>
-        /// Barcodes are read on demand; a scan only reports whether the link is up.
-        /// </summary>
-        protected override bool OnScan()
-        {
-            return Comm?.ConnectState == ConnectStates.Connected;
-        }
     }
 
     /// <summary>

@@ -480,9 +480,12 @@ namespace SCADA
         }
 
         /// <summary>
-        /// 一次扫描,成功返回true
+        /// 一次扫描,成功返回true; 不轮询的设备(数据由设备主动上报)只报告链路是否连通
         /// </summary>
-        protected abstract bool OnScan();
+        protected virtual bool OnScan()
+        {
+            return Comm?.ConnectState == ConnectStates.Connected;
+        }
 
         /// <summary>
         /// 把监听寄存器的值变化转发到设备事件

@@ -2,7 +2,6 @@ using SCADA.Attr;
 using SCADA.Comm;
 using SCADA.DataDictionary;
 using SCADA.Drive;
-using SCADA.Utility;
 using System;
 using System.Collections.Generic;
 using System.IO.Ports;

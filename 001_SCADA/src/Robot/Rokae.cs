@@ -73,7 +73,7 @@ namespace SCADA.Robot
                 }
                 else
                 {
-                    ConnectState = ConnectStates.UnConnect;
+                    ConnectState = ConnectStates.UnConnected;
                 }
                 // ConnectState ends up reflecting only the second (position) query, because it
                 // overwrites the state set after the torque query.
@@ -93,7 +93,7 @@ namespace SCADA.Robot
                 }
                 else
                 {
-                    ConnectState = ConnectStates.UnConnect;
+                    ConnectState = ConnectStates.UnConnected;
                 }
                 return true;
             }

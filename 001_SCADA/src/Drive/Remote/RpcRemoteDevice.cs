@@ -1,8 +1,6 @@
 using Newtonsoft.Json;
-using SCADA.Common;
+using SCADA.Attr;
 using SCADA.Comm;
-using SCADA.Extersions;
-using SCADA.Logging;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -274,7 +272,7 @@ namespace SCADA.Drive.Remote
         private void RpcComm_ConnectStateChanged(object sender, ConnectStateChangedEventArgs e)
         {
             //重新刷新所有寄存器
-            if (e.ConnectState == ConnectStates.UnConnect)
+            if (e.ConnectState == ConnectStates.UnConnected)
                 lastUpdateDate = DateTime.MinValue;
         }
 
@@ -413,7 +411,7 @@ namespace SCADA.Drive.Remote
                     // If the remote device is unreachable or not connected, every listened
                     // register is marked bad and the scan reports failure.
                     this.LastValueChangeTime = DateTime.MinValue;
-                    this.ConnectState = ConnectStates.UnConnect;
+                    this.ConnectState = ConnectStates.UnConnected;
 
                     foreach (var item in ListenReg)
                     {

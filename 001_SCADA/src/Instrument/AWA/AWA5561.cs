@@ -74,7 +74,7 @@ namespace SCADA.Instrument.AWA
                         this.ListenReg["ConnectState"].Value = 1;
                         this.ListenReg["ConnectState"].State = RegState.Good;
                         this.ListenReg["ConnectState"].LastUpdateTime = DateTime.Now;
-                        ConnectState = SCADA.Comm.ConnectStates.Connected;
+                        ConnectState = ConnectStates.Connected;
                         return true;
                     }
                 }

@@ -1,5 +1,4 @@
 using SCADA.Comm;
-using SCADA.Comm.Entity;
 using SCADA.Drive;
 using System;
 

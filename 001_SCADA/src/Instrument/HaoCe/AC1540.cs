@@ -1,6 +1,5 @@
 using log4net;
 using SCADA.Comm;
-using SCADA.Comm.Entity;
 using SCADA.DataDictionary;
 using SCADA.Drive;
 using System;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using static SCADA.Comm.ResponseInfo;
-using static SCADA.Comm.CommExtension;
 using SCADA.Comm;
 using SCADA.Drive;
 

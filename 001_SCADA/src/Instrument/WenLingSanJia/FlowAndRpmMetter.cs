@@ -108,7 +108,7 @@ namespace SCADA.Instrument.WenLingSanJia
                         ListenReg["RotorFrequency"].State = RegState.Bad;
                         ListenReg["Flow"].State = RegState.Bad;
                         ListenReg["FlowFrequency"].State = RegState.Bad;
-                        ConnectState = ConnectStates.UnConnect;
+                        ConnectState = ConnectStates.UnConnected;
                         return false;
                     }
                 }

@@ -102,14 +102,6 @@ namespace SCADA.Drive.UPTON.K80
             return true;
         }
 
-        /// <summary>
-        /// The tester reports by itself after Start; a scan only reports whether the link is up.
-        /// </summary>
-        protected override bool OnScan()
-        {
-            return Comm?.ConnectState == ConnectStates.Connected;
-        }
-
         public virtual void Stop()
         {
             ListenReg[Tag_RUNNING].Value = 0;
