@@ -16,6 +16,10 @@ namespace SCADA.Instrument
     [DefaultCommWay(typeof(SerialComm), BaudRate = 9600, DataBits = 8, Parity = Parity.None, StopBits = StopBits.One)]
     public class Weighter : BaseWeighter
     {
+        public Weighter(IComm comm, string address) : this(comm, int.Parse(address))
+        {
+        }
+
         public Weighter(IComm comm, int addr) : base(comm, addr)
         {
             if (comm is not null)

@@ -36,6 +36,10 @@ namespace SCADA.Drive.DL
         /// </summary>
         private int sFrameTxIndex = 0;
 
+        public IEC_104(IComm comm, string address) : this(comm, int.Parse(address))
+        {
+        }
+
         /// <summary>
         /// Register names are built as area name plus decimal address, e.g. "遥测16385"; CreateReg
         /// must produce the same form for ListenReg lookups to match.

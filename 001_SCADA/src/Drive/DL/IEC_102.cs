@@ -598,6 +598,10 @@ namespace SCADA.Drive.DL
         {
         }
 
+        public IEC_102(IComm comm, string address) : this(comm, int.Parse(address))
+        {
+        }
+
         public IEC_102(IComm comm, int address = 0x01)
         {
             Comm = comm;

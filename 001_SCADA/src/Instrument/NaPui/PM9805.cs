@@ -14,6 +14,10 @@ namespace SCADA.Instrument.NaPui
     [Description("纳普 PM9805,默认串口通信,参数 9600,N,8,1")]
     public class PM9805 : BaseInstrument
     {
+        public PM9805(IComm comm, string address) : this(comm, int.Parse(address))
+        {
+        }
+
         public PM9805(IComm commWay, int deviceAddress) : base(commWay, deviceAddress)
         {
         }

@@ -5,6 +5,10 @@ namespace SCADA.Instrument.SCPI
 {
     public class SCPIInstrument : VirtualDevice
     {
+        public SCPIInstrument(IComm comm, string address) : this(comm, int.Parse(address))
+        {
+        }
+
         public SCPIInstrument(IComm comm, int addr) : base(comm, addr)
         {
         }

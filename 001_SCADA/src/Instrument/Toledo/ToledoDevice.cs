@@ -24,6 +24,10 @@ namespace SCADA.Instrument.Toledo
     public class ToLedoDevice : BaseWeighter
     {
 
+        public ToLedoDevice(IComm comm, string address) : this(comm, int.Parse(address))
+        {
+        }
+
         public ToLedoDevice(IComm comm, int addr) : base(comm, addr)
         {
 

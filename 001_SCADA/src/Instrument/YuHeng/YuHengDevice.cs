@@ -25,6 +25,10 @@ namespace SCADA.Instrument.YuHeng
 
       
 
+        public YuHengDevice(IComm comm, string address) : this(comm, int.Parse(address))
+        {
+        }
+
         public YuHengDevice(IComm comm, int addr) :base(comm,addr)
         {
 
