@@ -11,10 +11,10 @@ namespace SCADA
     /// </summary>
     public static class TagExtersion
     {
-        static readonly Regex AreaRegex = new Regex(@"^\d*[A-Za-z_]+", RegexOptions.Compiled);
+        static readonly Regex AreaRegex = new Regex(@"^\d*[\p{L}_]+", RegexOptions.Compiled);
 
         /// <summary>
-        /// 取寄存器名称的区域部分,如 D100 得 D, VW10 得 VW, 4X1 得 4X
+        /// 取寄存器名称的区域部分,如 D100 得 D, VW10 得 VW, 4X1 得 4X, 遥测16385 得 遥测
         /// </summary>
         public static string AreaParse(this string regName)
         {

@@ -56,5 +56,59 @@ namespace SCADA_DAQ.Tests.Drivers
                 meter97.Dispose();
             }
         }
+    
+        [Fact]
+        public void IEC104_StartsTheLinkAndTakesMeasurandsFromTheInterrogationReply()
+        {
+            var received = new List<byte[]>();
+            using (var peer = new LoopbackPeer(buf =>
+            {
+                if (buf.Count < 2 || buf.Count < 2 + buf[1]) return null;
+                var apdu = buf.Take(2 + buf[1]).ToArray();
+                buf.RemoveRange(0, apdu.Length);
+                lock (received) received.Add(apdu);
+                if (apdu[2] == 0x07)
+                    return new byte[] { 0x68, 0x04, 0x0B, 0x00, 0x00, 0x00 };   // STARTDT con
+                // The interrogation and the keep-alive S frames are answered with the measurands.
+                if ((apdu.Length > 6 && apdu[6] == 0x64) || apdu[2] == 0x01)
+                {
+                    // M_ME_NC_1 (13), two objects, cause 20 (interrogated): 16385 = 12.5, 16386 = -3.
+                    var asdu = new List<byte> { 0x0D, 0x02, 0x14, 0x00, 0x01, 0x00 };
+                    foreach (var (addr, val) in new[] { (16385, 12.5f), (16386, -3f) })
+                    {
+                        asdu.AddRange(BitConverter.GetBytes(addr).Take(3));
+                        asdu.AddRange(BitConverter.GetBytes(val));
+                        asdu.Add(0x00);
+                    }
+                    var frame = new List<byte> { 0x68, (byte)(asdu.Count + 4), 0x00, 0x00, 0x02, 0x00 };
+                    frame.AddRange(asdu);
+                    return frame.ToArray();
+                }
+                return new byte[0];
+            }))
+            using (var comm = PlcProtocolTests.Connect(peer))
+            {
+                var rtu = new IEC_104(comm, "1");
+                rtu.BeginListen("遥测16385;遥测16386", 200);
+                Assert.True(LoopbackPeer.WaitFor(() => rtu.ListenReg["遥测16385"].Float == 12.5f && rtu.ListenReg["遥测16386"].Float == -3f));
+                lock (received)
+                {
+                    Assert.Equal(0x07, received[0][2]);   // STARTDT act first, then C_IC_NA_1
+                    Assert.Equal(0x64, received[1][6]);
+                }
+                rtu.Dispose();
+            }
+        }
+
+        [Fact]
+        public void IEC104Header_TakesTheFrameTypeFromTheFirstControlByte()
+        {
+            Assert.Equal(IEC104FrameType.UFrame, new IEC_104_Header(new List<byte> { 0x68, 0x04, 0x0B, 0x00, 0x00, 0x00 }).FrameType);
+            Assert.Equal(IEC104FrameType.SFrame, new IEC_104_Header(new List<byte> { 0x68, 0x04, 0x01, 0x00, 0x02, 0x00 }).FrameType);
+            var iFrame = new IEC_104_Header(new List<byte> { 0x68, 0x0E, 0x06, 0x00, 0x04, 0x00 });
+            Assert.Equal(IEC104FrameType.IFrame, iFrame.FrameType);
+            Assert.Equal(3, iFrame.TxIndex);
+            Assert.Equal(2, iFrame.RxIndex);
+        }
     }
 }
