@@ -5,7 +5,7 @@ namespace SCADA.Drive.VelvoRa
 {
     /// <summary>
     /// 恒远驱动器读命令. The code shows only the reply framing (two leading characters, the value
-    /// with ',' separators, "%%" at the end); the request is framed the same way:
+    /// with ',' separators, "%%" at the end); the request is framed here, as no caller shows it, as
     /// "%%" + 组 + 类型 + "," + 地址(16进制) + "%%".
     /// </summary>
     public class CNCCmd : BaseCmd
