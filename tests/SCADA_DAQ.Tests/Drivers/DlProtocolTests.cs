@@ -110,5 +110,44 @@ namespace SCADA_DAQ.Tests.Drivers
             Assert.Equal(3, iFrame.TxIndex);
             Assert.Equal(2, iFrame.RxIndex);
         }
+    
+        [Fact]
+        public void CDT_DecodesPushedTelemetryAndSignals()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                using (var comm = new SCADA.Comm.TcpComm(new SCADA.Comm.NetConfig { RemoteIPAddress = "127.0.0.1", RemotePort = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port }))
+                using (var station = listener.AcceptTcpClient())
+                {
+                    Assert.True(LoopbackPeer.WaitFor(() => comm.ConnectState == SCADA.CommonLib.ConnectStates.Connected));
+                    var cdt = new CDT(comm, "1");
+                    cdt.BeginListen("遥测0;遥测1;遥信0;遥信1;遥信2", 100);
+                    // Sync word, control word (A frame, 2 info words), 遥测0/1 = 100 and -5 (12-bit
+                    // two's complement), then 遥信0..31 with bits 0 and 2 set. Noise before the sync
+                    // word is dropped.
+                    var frame = new byte[]
+                    {
+                        0x55, 0xAA,
+                        0xEB, 0x90, 0xEB, 0x90, 0xEB, 0x90,
+                        0x71, 0x61, 0x02, 0x01, 0x00, 0x00,
+                        0x00, 0x64, 0x00, 0xFB, 0x0F, 0x00,
+                        0xF0, 0x05, 0x00, 0x00, 0x00, 0x00,
+                    };
+                    station.GetStream().Write(frame, 0, frame.Length);
+                    Assert.True(LoopbackPeer.WaitFor(() => cdt.ListenReg["遥测1"].Value == -5));
+                    Assert.Equal(100, cdt.ListenReg["遥测0"].Value);
+                    Assert.Equal(1, cdt.ListenReg["遥信0"].Value);
+                    Assert.Equal(0, cdt.ListenReg["遥信1"].Value);
+                    Assert.Equal(1, cdt.ListenReg["遥信2"].Value);
+                    cdt.Dispose();
+                }
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
     }
 }
