@@ -1,0 +1,140 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using SCADA;
+using SCADA.Comm;
+using SCADA.CommonLib;
+using SCADA.Instrument;
+using SCADA.Instrument.AWA;
+using SCADA.Instrument.NaPui;
+using SCADA.Instrument.ShinKO;
+using SCADA.Instrument.Toledo;
+using SCADA.Instrument.WenLingSanJia;
+using SCADA.Instrument.YuHeng;
+using Xunit;
+
+namespace SCADA_DAQ.Tests.Drivers
+{
+    /// <summary>
+    /// Job 5: instruments and scales decode readings from their peer's bytes (serial instruments
+    /// over a TCP loopback link).
+    /// </summary>
+    public class InstrumentTests
+    {
+        /// <summary>
+        /// A scale in continuous output: the device is built on the link, then the scale writes.
+        /// </summary>
+        static void Push(Func<IComm, BaseDevice> create, byte[] output, Func<BaseDevice, bool> decoded)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                using (var comm = new TcpComm(new NetConfig { RemoteIPAddress = "127.0.0.1", RemotePort = ((IPEndPoint)listener.LocalEndpoint).Port }))
+                using (var scale = listener.AcceptTcpClient())
+                {
+                    Assert.True(LoopbackPeer.WaitFor(() => comm.ConnectState == ConnectStates.Connected));
+                    var device = create(comm);
+                    scale.GetStream().Write(output, 0, output.Length);
+                    Assert.True(LoopbackPeer.WaitFor(() => decoded(device)), device.GetType().Name);
+                    device.Dispose();
+                }
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void Scales_DecodeTheirContinuousOutput()
+        {
+            Push(c => new Weighter(c, 1), Encoding.ASCII.GetBytes("+10.5 g\r\n"),
+                d => d["Weight"].Float == 10.5f && d["Unit"].StringValue == "g");
+            Push(c => new ShinKoScale(c, 1), Encoding.ASCII.GetBytes("+0012.35KGST\r\n"),
+                d => d["Data"].Float == 12.35f && d["Unit"].StringValue == "KG" && d["State"].StringValue == "ST");
+            Push(c => new YuHengDevice(c, 1), Encoding.ASCII.GetBytes("ST,GS,+  12.345kg\r\n"),
+                d => d["Weight"].Float == 12.345f && d["Unit"].StringValue == "kg" && d["State"].Value == 1 && d["Model"].Value == 1);
+            // Toledo standard mode: STX, status A (3 decimals), B (net, kg), C, weight, tare, CR.
+            Push(c => new ToLedoDevice(c, 1), new byte[] { 0x02, 0x23, 0x31, 0x20 }.Concat(Encoding.ASCII.GetBytes("001234000050\r")).ToArray(),
+                d => d["Weight"].Float == 123.4f && d["TareWeight"].Float == 5f && d["Unit"].StringValue == "kg" && d["Model"].Value == 1);
+        }
+
+        [Fact]
+        public void AWA5561_ReadsTheSoundLevel()
+        {
+            using (var peer = new LoopbackPeer(buf =>
+            {
+                if (buf.Count < 4) return null;
+                var cmd = Encoding.ASCII.GetString(buf.Take(4).ToArray());
+                buf.RemoveRange(0, 4);
+                return Encoding.ASCII.GetBytes(cmd == "AWA0" ? "AWA0,065.3dBA,\x03" : "");
+            }))
+            using (var comm = PlcProtocolTests.Connect(peer))
+            {
+                var meter = new AWA5561(comm, 0);
+                meter.BeginListen(new List<string>(), 100);
+                Assert.True(LoopbackPeer.WaitFor(() => meter["Decibel"].Float == 65.3f));
+                Assert.Equal(1, meter["ConnectState"].Value);
+                meter.Dispose();
+            }
+        }
+
+        [Fact]
+        public void PM9805_ReadsThePowerResult()
+        {
+            using (var peer = new LoopbackPeer(buf =>
+            {
+                if (buf.Count < 4) return null;
+                var req = buf.Take(4).ToArray();
+                buf.RemoveRange(0, 4);
+                Assert.Equal((byte)req.Take(3).Sum(b => b), req[3]);
+                var reply = new List<byte> { req[1], 0x10, 0x14 };
+                foreach (var v in new[] { 220.5f, 1.25f, 275.6f, 50f, 0.99f })
+                    reply.AddRange(BitConverter.GetBytes(v));
+                reply.Add(0x00);
+                return reply.ToArray();
+            }))
+            using (var comm = PlcProtocolTests.Connect(peer))
+            {
+                var meter = new PM9805(comm, 3);
+                var result = (SCADA.Instrument.InstrumentType.Power.PoweMeterReuslt)meter.ReadResult();
+                Assert.Equal(220.5f, result.Voltage);
+                Assert.Equal(1.25f, result.Current);
+                Assert.Equal(275.6f, result.Power);
+                Assert.Equal(50f, result.Frequency);
+                Assert.Equal(0.99f, result.PoweFactor);
+            }
+        }
+
+        [Fact]
+        public void FlowAndRpmMetter_DecodesTheBcdFrame()
+        {
+            // 50.00 Hz, 1450.0 rpm, rotor 48.5 Hz (1 decimal), slip 3.3 %, flow 12.34 (2 decimals),
+            // flow frequency 100 Hz (0 decimals); the last byte is the sum of the others.
+            var frame = new List<byte> { 0xAA, 0x50, 0x00, 0x01, 0x45, 0x00, 0x00, 0x04, 0x85, 0x01, 0x00, 0x33, 0x00, 0x12, 0x34, 0x02, 0x00, 0x01, 0x00, 0x00, 0, 0, 0, 0 };
+            frame.Add((byte)frame.Sum(b => b));
+            using (var peer = new LoopbackPeer(buf =>
+            {
+                if (buf[0] != 0x55) { buf.Clear(); return new byte[0]; }
+                buf.RemoveAt(0);
+                return frame.ToArray();
+            }))
+            using (var comm = PlcProtocolTests.Connect(peer))
+            {
+                var meter = new FlowAndRpmMetter(comm, 1);
+                meter.BeginListen(new List<string>(), 100);
+                Assert.True(LoopbackPeer.WaitFor(() => meter["Flow"].Double == 12.34));
+                Assert.Equal(50.0, meter["Frequency"].Double);
+                Assert.Equal(1450.0, meter["Rpm"].Double);
+                Assert.Equal(48.5, meter["RotorFrequency"].Double);
+                Assert.Equal(3.3, meter["SlipRatio"].Double);
+                Assert.Equal(100.0, meter["FlowFrequency"].Double);
+                meter.Dispose();
+            }
+        }
+    }
+}
