@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Linq;
 using System.Text.RegularExpressions;
-using SCADA.Common;
 namespace SCADA.CNC.Haas
 {
     public class HaasMessage : Drive.BaseMessage

@@ -1,7 +1,5 @@
 using System;
 using System.Text.RegularExpressions;
-using SCADA.Logging;
-using SCADA.Extersions;
 using SCADA.Drive;
 
 namespace SCADA.Drive.Panasonic

@@ -1,5 +1,3 @@
-using SCADA.Common;
-using SCADA.Communications.Imp;
 using System.Collections.Generic;
 
 namespace SCADA.Drive.WEINVIEW

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using SCADA.Drive;
 using System.Xml.Linq;
 using System.Xml.Serialization;
 

@@ -1,7 +1,6 @@
-using SCADA.Common.Extension;
-using SCADA.Common.Helper;
 using System.Collections.Generic;
 using System.Linq;
+using SCADA.Drive.Siemens.S7Comm;
 
 namespace SCADA.Drive.Siemens.PPI
 {
