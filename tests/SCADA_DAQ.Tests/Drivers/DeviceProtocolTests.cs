@@ -18,6 +18,7 @@ namespace SCADA_DAQ.Tests.Drivers
     /// Job 4 (robot, servo drive, testers) against scripted peers on 127.0.0.1; serial devices
     /// run over a TCP loopback link.
     /// </summary>
+    [Collection("Drivers")]
     public class DeviceProtocolTests
     {
         static LoopbackPeer LinePeer(char end, Func<string, string> answer) => new LoopbackPeer(buf =>

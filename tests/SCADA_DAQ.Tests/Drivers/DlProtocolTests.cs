@@ -10,6 +10,7 @@ namespace SCADA_DAQ.Tests.Drivers
     /// Job 4 (power-grid protocols) against scripted peers on 127.0.0.1; the serial meters run
     /// over a TCP loopback link.
     /// </summary>
+    [Collection("Drivers")]
     public class DlProtocolTests
     {
         static byte Sum(IEnumerable<byte> bytes) => (byte)bytes.Aggregate(0, (a, b) => a + b);

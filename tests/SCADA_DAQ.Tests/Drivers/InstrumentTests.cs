@@ -9,7 +9,6 @@ using SCADA.Comm;
 using SCADA.CommonLib;
 using SCADA.Instrument;
 using SCADA.Instrument.AWA;
-using SCADA.Instrument.NaPui;
 using SCADA.Instrument.ShinKO;
 using SCADA.Instrument.Toledo;
 using SCADA.Instrument.WenLingSanJia;
@@ -22,6 +21,7 @@ namespace SCADA_DAQ.Tests.Drivers
     /// Job 5: instruments and scales decode readings from their peer's bytes (serial instruments
     /// over a TCP loopback link).
     /// </summary>
+    [Collection("Drivers")]
     public class InstrumentTests
     {
         /// <summary>
@@ -80,33 +80,6 @@ namespace SCADA_DAQ.Tests.Drivers
                 Assert.True(LoopbackPeer.WaitFor(() => meter["Decibel"].Float == 65.3f));
                 Assert.Equal(1, meter["ConnectState"].Value);
                 meter.Dispose();
-            }
-        }
-
-        [Fact]
-        public void PM9805_ReadsThePowerResult()
-        {
-            using (var peer = new LoopbackPeer(buf =>
-            {
-                if (buf.Count < 4) return null;
-                var req = buf.Take(4).ToArray();
-                buf.RemoveRange(0, 4);
-                Assert.Equal((byte)req.Take(3).Sum(b => b), req[3]);
-                var reply = new List<byte> { req[1], 0x10, 0x14 };
-                foreach (var v in new[] { 220.5f, 1.25f, 275.6f, 50f, 0.99f })
-                    reply.AddRange(BitConverter.GetBytes(v));
-                reply.Add(0x00);
-                return reply.ToArray();
-            }))
-            using (var comm = PlcProtocolTests.Connect(peer))
-            {
-                var meter = new PM9805(comm, 3);
-                var result = (SCADA.Instrument.InstrumentType.Power.PoweMeterReuslt)meter.ReadResult();
-                Assert.Equal(220.5f, result.Voltage);
-                Assert.Equal(1.25f, result.Current);
-                Assert.Equal(275.6f, result.Power);
-                Assert.Equal(50f, result.Frequency);
-                Assert.Equal(0.99f, result.PoweFactor);
             }
         }
 

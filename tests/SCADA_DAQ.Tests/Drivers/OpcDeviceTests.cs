@@ -13,6 +13,7 @@ namespace SCADA_DAQ.Tests.Drivers
     /// <summary>
     /// Job 7: the OPC UA and OPC DA devices against their in-process stand-in servers.
     /// </summary>
+    [Collection("Drivers")]
     public class OpcDeviceTests
     {
         internal static bool WaitFor(Func<bool> condition, int timeoutMs = 5000)

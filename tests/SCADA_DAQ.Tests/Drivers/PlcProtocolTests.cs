@@ -14,6 +14,7 @@ namespace SCADA_DAQ.Tests.Drivers
     /// Job 4 (PLCs): Delta AH500 over Modbus TCP and Omron HostLink C-mode, each against a scripted
     /// peer on 127.0.0.1 (HostLink's serial frames run over a TCP loopback link).
     /// </summary>
+    [Collection("Drivers")]
     public class PlcProtocolTests
     {
         internal static TcpComm Connect(LoopbackPeer peer)

@@ -19,6 +19,7 @@ namespace SCADA_DAQ.Tests.Drivers
     /// <summary>
     /// Job 6: barcode reader, register expressions, log-file watchers and the remote device mirror.
     /// </summary>
+    [Collection("Drivers")]
     public class ServiceDriverTests
     {
         [Fact]
