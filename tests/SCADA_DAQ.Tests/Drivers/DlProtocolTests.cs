@@ -150,5 +150,42 @@ namespace SCADA_DAQ.Tests.Drivers
                 listener.Stop();
             }
         }
+    
+        [Fact]
+        public void IEC102_ReadsTheEnergyTotalsOfItsLine()
+        {
+            using (var peer = new LoopbackPeer(buf =>
+            {
+                if (buf[0] != 0x68) { buf.RemoveAt(0); return new byte[0]; }
+                if (buf.Count < 4 || buf.Count < 6 + buf[1] + (buf[2] << 8)) return null;
+                var req = buf.Take(6 + buf[1] + (buf[2] << 8)).ToList();
+                buf.RemoveRange(0, req.Count);
+                var ack = new byte[] { 0x10, 0x00, 0x01, 0x00, 0x01, 0x16 };
+                if (req[6] != 0x66 || req[11] != 0x10)
+                    return ack;
+                // One record (type 0x10) for line 0001 at 2024-05-06 07:08:09: forward active 12345.67,
+                // inductive 1.5, capacitive 0, reverse 99.01 (4-byte BCD, low byte first, 2 decimals).
+                var item = new List<byte> { 0x00, 0x01, 0x00, 0x24, 0x05, 0x06, 0x07, 0x08, 0x09 };
+                foreach (var bcd in new[] { "01234567", "00000150", "00000000", "00009901" })
+                    for (int k = 3; k >= 0; k--) item.Add(Convert.ToByte(bcd.Substring(k * 2, 2), 16));
+                var user = new List<byte> { 0x08, 0x01, 0x00, 0x66, 0x01, 0x05, 0x01, 0x10 };
+                user.AddRange(item);
+                var frame = new List<byte> { 0x68, (byte)user.Count, 0x00, 0x68 };
+                frame.AddRange(user);
+                frame.Add((byte)user.Sum(b => b));
+                frame.Add(0x16);
+                return frame.ToArray();
+            }))
+            using (var comm = PlcProtocolTests.Connect(peer))
+            {
+                var meter = new IEC_102(comm, "1");
+                meter.BeginListen("总电量时间;正向有功总电量;感性无功总电量;反向有功总电量", 200);
+                Assert.True(LoopbackPeer.WaitFor(() => meter.ListenReg["正向有功总电量"].Double == 12345.67));
+                Assert.Equal(1.5, meter.ListenReg["感性无功总电量"].Double);
+                Assert.Equal(99.01, meter.ListenReg["反向有功总电量"].Double);
+                Assert.Equal(new DateTime(2024, 5, 6, 7, 8, 9).ToString(), meter.ListenReg["总电量时间"].StringValue);
+                meter.Dispose();
+            }
+        }
     }
 }
