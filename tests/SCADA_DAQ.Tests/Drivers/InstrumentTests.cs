@@ -50,7 +50,7 @@ namespace SCADA_DAQ.Tests.Drivers
         }
 
         [Fact]
-        public void Scales_DecodeTheirContinuousOutput()
+        public void ScalesAndMeters_DecodeTheirContinuousOutput()
         {
             Push(c => new Weighter(c, 1), Encoding.ASCII.GetBytes("+10.5 g\r\n"),
                 d => d["Weight"].Float == 10.5f && d["Unit"].StringValue == "g");
@@ -61,6 +61,9 @@ namespace SCADA_DAQ.Tests.Drivers
             // Toledo standard mode: STX, status A (3 decimals), B (net, kg), C, weight, tare, CR.
             Push(c => new ToLedoDevice(c, 1), new byte[] { 0x02, 0x23, 0x31, 0x20 }.Concat(Encoding.ASCII.GetBytes("001234000050\r")).ToArray(),
                 d => d["Weight"].Float == 123.4f && d["TareWeight"].Float == 5f && d["Unit"].StringValue == "kg" && d["Model"].Value == 1);
+            // ZheZhou electrical parameters: 220.00 V, 1.500 A, 1450 rpm, 330.00 W, frame ends with 0x12.
+            Push(c => new SCADA.Instrument.ZheZhou.GiJCY(c, 1), new byte[] { 0xAA, 0x55, 0xF0, 0x05, 0xDC, 0x00, 0x00, 0x05, 0xAA, 0x00, 0x00, 0x80, 0xE8, 0x12 },
+                d => d["Power"].Float == 330f && d["Voltage"].Float == 220f && d["Apms"].Float == 1.5f && d["Rpm"].Value == 1450);
         }
 
         [Fact]
@@ -107,6 +110,54 @@ namespace SCADA_DAQ.Tests.Drivers
                 Assert.Equal(3.3, meter["SlipRatio"].Double);
                 Assert.Equal(100.0, meter["FlowFrequency"].Double);
                 meter.Dispose();
+            }
+        }
+    
+        [Fact]
+        public void AC1540_FollowsTheTestStateAndReadsTheGroundResult()
+        {
+            int polls = 0;
+            using (var peer = new LoopbackPeer(buf =>
+            {
+                int end = -1;
+                for (int i = 0; i + 1 < buf.Count; i++) if (buf[i] == 0x0D && buf[i + 1] == 0x0A) { end = i + 2; break; }
+                if (end < 0) return null;
+                var req = buf.Take(end).ToList();
+                buf.RemoveRange(0, end);
+                Assert.Equal(req.Take(5).Sum(b => b) & 0xFF, req[5]);
+                List<byte> reply;
+                if (req[4] == 0x12)
+                {
+                    // Testing for the first polls, then passed (2).
+                    reply = new List<byte> { 0x5A, 0xA5, 0x09, req[3], 0x12, (byte)(++polls < 3 ? 1 : 2) };
+                }
+                else
+                {
+                    // Results: record 0 is the ground test (func 1): 25.000 A, 85.6 mΩ, result 1.
+                    reply = new List<byte> { 0x5A, 0xA5, 0x00, req[3], 0x03, 0x00 };
+                    var records = new byte[16 * 8];
+                    records[0] = 0x01; records[1] = 0x01;
+                    records[2] = 0x61; records[3] = 0xA8;
+                    records[4] = 0x03; records[5] = 0x58;
+                    records[6] = 0x01;
+                    reply.AddRange(records);
+                    reply[2] = (byte)(reply.Count + 3);
+                }
+                reply.Add((byte)(reply.Sum(b => b) & 0xFF));
+                reply.AddRange(new byte[] { 0x0D, 0x0A });
+                return reply.ToArray();
+            }))
+            using (var comm = PlcProtocolTests.Connect(peer))
+            {
+                var tester = new SCADA.Instrument.HaoCe.AC1540(comm, 1);
+                tester.BeginListen(new List<string>(), 100);
+                Assert.True(LoopbackPeer.WaitFor(() => tester.ListenReg["CurrrentState"].Value == 1));
+                Assert.Equal(1, tester.ListenReg["Testing"].Value);
+                Assert.True(LoopbackPeer.WaitFor(() => tester.ListenReg["NGR"].Double == 85.6));
+                Assert.Equal(2, tester.ListenReg["CurrrentState"].Value);
+                Assert.Equal(0, tester.ListenReg["Testing"].Value);
+                Assert.Equal(25.0, tester.ListenReg["EC"].Double);
+                tester.Dispose();
             }
         }
     }
