@@ -160,5 +160,67 @@ namespace SCADA_DAQ.Tests.Drivers
                 tester.Dispose();
             }
         }
+    
+        [Fact]
+        public void AN96616FM_DecodesTheResultGroupsWhenATestFinishes()
+        {
+            // 193 characters: "{001" + 1, seven 23-character groups (type, five 4-digit values, two flags),
+            // filler, the state digit 4 characters from the end, "}".
+            string Reply(int state)
+            {
+                var groups = "1" + "2500" + "0856" + "0000" + "0000" + "0000" + "01"
+                           + "5" + "2200" + "1500" + "3300" + "0990" + "0000" + "01"
+                           + string.Concat(Enumerable.Repeat("0" + "00000000000000000000" + "00", 5));
+                return "{0011" + groups + new string('0', 23) + state + "00}";
+            }
+            int polls = 0;
+            using (var peer = new LoopbackPeer(buf =>
+            {
+                int end = buf.IndexOf((byte)'}');
+                if (end < 0) return null;
+                Assert.Equal("{001000}", Encoding.ASCII.GetString(buf.Take(end + 1).ToArray()));
+                buf.RemoveRange(0, end + 1);
+                return Encoding.ASCII.GetBytes(Reply(++polls < 3 ? 3 : 4));
+            }))
+            using (var comm = PlcProtocolTests.Connect(peer))
+            {
+                var tester = new SCADA.Instrument.Ainuo.AN96616FM(comm, 1);
+                bool finished = false;
+                tester.TestFinish += (s, e) => finished = true;
+                tester.BeginListen(new List<string>(), 100);
+                Assert.True(LoopbackPeer.WaitFor(() => finished));
+                Assert.Equal("测试结束", tester.ListenReg["InstrumentStatus"].StringValue);
+                Assert.Equal(25f, tester.ListenReg["GroundingAmps"].Float);
+                Assert.Equal(85.6f, tester.ListenReg["GroundingResistance"].Float);
+                Assert.Equal(1, tester.ListenReg["GroundingResult"].Value);
+                Assert.Equal(220f, tester.ListenReg["Voltage"].Float);
+                Assert.Equal(0.99f, tester.ListenReg["PowerFactor"].Float);
+                tester.Dispose();
+            }
+        }
+    
+        [Fact]
+        public void HZ8105_ReadsTheTestState()
+        {
+            using (var peer = new LoopbackPeer(buf =>
+            {
+                if (buf.Count < 9) return null;
+                var req = buf.Take(9).ToList();
+                buf.RemoveRange(0, 9);
+                Assert.Equal(req.Take(8).Sum(b => b) & 0xFF, req[8]);
+                // 11 bytes (length in byte 4), state 2 in byte 8, trailer 0x44, then the sum of the
+                // bytes before the trailer.
+                var reply = new List<byte> { 0x49, 0x31, req[2], req[3], 0x0A, 0x00, 0x14, 0x00, 0x02, 0x44 };
+                reply.Add((byte)(reply.Take(9).Sum(b => b) & 0xFF));
+                return reply.ToArray();
+            }))
+            using (var comm = PlcProtocolTests.Connect(peer))
+            {
+                var tester = new SCADA.Instrument.HeZhong.HZ8105(comm, 1);
+                tester.BeginListen(new List<string>(), 100);
+                Assert.True(LoopbackPeer.WaitFor(() => tester.ListenReg.ContainsKey("CurrrentState") && tester.ListenReg["CurrrentState"].Value == 2));
+                tester.Dispose();
+            }
+        }
     }
 }
