@@ -18,7 +18,9 @@ namespace SCADA.Instrument
             this.DeviceAddress = address;
             // Subscribes in the constructor; nothing here unsubscribes, so the handler stays
             // attached to comm.
-            comm.DataReceived += this.Comm_DataReceived;
+            // 009's configuration tools create the instrument without a link.
+            if (comm != null)
+                comm.DataReceived += this.Comm_DataReceived;
         }
 
         protected virtual void Comm_DataReceived(object sender, DataReceivedEventArg e)

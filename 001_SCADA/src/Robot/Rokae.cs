@@ -22,7 +22,9 @@ namespace SCADA.Robot
         /// </summary>
         public Rokae(IComm comm, int addr) : base(comm)
         {
-            comm.ConnectStateChanged += Comm_ConnectStateChanged;
+            // 009's configuration tools create the driver without a link.
+            if (comm != null)
+                comm.ConnectStateChanged += Comm_ConnectStateChanged;
         }
 
         private void Comm_ConnectStateChanged(object sender, ConnectStateChangedEventArgs e)
