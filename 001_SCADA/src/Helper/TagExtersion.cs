@@ -11,10 +11,10 @@ namespace SCADA
     /// </summary>
     public static class TagExtersion
     {
-        static readonly Regex AreaRegex = new Regex(@"^\d*[A-Za-z_]+", RegexOptions.Compiled);
+        static readonly Regex AreaRegex = new Regex(@"^\d*[\p{L}_]+", RegexOptions.Compiled);
 
         /// <summary>
-        /// 取寄存器名称的区域部分,如 D100 得 D, VW10 得 VW, 4X1 得 4X
+        /// 取寄存器名称的区域部分,如 D100 得 D, VW10 得 VW, 4X1 得 4X, 遥测16385 得 遥测
         /// </summary>
         public static string AreaParse(this string regName)
         {
@@ -35,6 +35,9 @@ namespace SCADA
             var end = text.IndexOfAny(new[] { '.', '~', '[' });
             if (end >= 0)
                 text = text.Substring(0, end);
+            // Names without an address part (MODEL, OPC node ids such as ns=2;s=Tag) have address 0.
+            if (!Regex.IsMatch(text, addressType == AddressType.HEX ? "^[0-9A-Fa-f]+$" : "^[0-9]+$"))
+                return 0;
             return ParseNumber(text, addressType);
         }
 

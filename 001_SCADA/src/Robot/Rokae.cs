@@ -22,7 +22,9 @@ namespace SCADA.Robot
         /// </summary>
         public Rokae(IComm comm, int addr) : base(comm)
         {
-            comm.ConnectStateChanged += Comm_ConnectStateChanged;
+            // 009's configuration tools create the driver without a link.
+            if (comm != null)
+                comm.ConnectStateChanged += Comm_ConnectStateChanged;
         }
 
         private void Comm_ConnectStateChanged(object sender, ConnectStateChangedEventArgs e)
@@ -73,7 +75,7 @@ namespace SCADA.Robot
                 }
                 else
                 {
-                    ConnectState = ConnectStates.UnConnect;
+                    ConnectState = ConnectStates.UnConnected;
                 }
                 // ConnectState ends up reflecting only the second (position) query, because it
                 // overwrites the state set after the torque query.
@@ -93,7 +95,7 @@ namespace SCADA.Robot
                 }
                 else
                 {
-                    ConnectState = ConnectStates.UnConnect;
+                    ConnectState = ConnectStates.UnConnected;
                 }
                 return true;
             }

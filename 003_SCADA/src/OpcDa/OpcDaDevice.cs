@@ -333,7 +333,8 @@ namespace SCADA.OpcDa
                         else if (type == typeof(Single))
                         {
                             tempreg.Comment.ViewType = RegViewType.Single;
-                            tempreg.Float = (Single)item.Value;
+                            // Copy carries the 32-bit slot, so the float's bit pattern goes there.
+                            tempreg.Int32 = BitConverter.ToInt32(BitConverter.GetBytes((Single)item.Value), 0);
                         }
                         else if (type == typeof(Boolean))
                         {
@@ -344,7 +345,8 @@ namespace SCADA.OpcDa
                         else if (type == typeof(Double))
                         {
                             tempreg.Comment.ViewType = RegViewType.Double;
-                            tempreg.Double = (Double)item.Value;
+                            // Copy carries the 64-bit slot, so the double's bit pattern goes there.
+                            tempreg.Int64 = BitConverter.DoubleToInt64Bits((Double)item.Value);
                         }
                         else if (type == typeof(Int64))
                         {
@@ -444,6 +446,8 @@ namespace SCADA.OpcDa
         private IDictionary<int, object> GetWriteItemKeyValues(OPCGroup opcGroup, IList<string> regs, object[] values)
         {
             var items = _opcGroupItems[opcGroup];
+            // The group's registers in the order its items were added (see AddOpcGroupItems).
+            var groupRegs = _regGroup.Where(t => t.Value == opcGroup).Select(t => t.Key).ToList();
             var dict = new Dictionary<int, object>(regs.Count);
             foreach (var reg in regs)
             {
@@ -451,9 +455,7 @@ namespace SCADA.OpcDa
                 // and Add then throws on the repeated ServerId.
                 var index = regs.IndexOf(reg);
                 var val = values[index];
-                // The index comes from the regs argument, not from the register's position in the
-                // group; with a one-name list this always selects the group's first item.
-                dict.Add(items[index].ServerId, val);
+                dict.Add(items[groupRegs.IndexOf(reg)].ServerId, val);
             }
             return dict;
         }

@@ -11,6 +11,7 @@ using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
+using Session = Opc.Ua.Client.Session;
 
 
 namespace SCADA.OpcUa
@@ -308,23 +309,29 @@ namespace SCADA.OpcUa
                 ListeRegAreaGroup.Add($"{i + 1}",
                     this.ListenReg.Skip(i * 512).Take(512).ToDictionary(t => t.Key, t => t.Value));
             }
+            // The connect thread subscribes to the keys ListenReg holds when it connects. If it
+            // connected before these registers were added, subscribe again to take them in.
+            if (_opcUaClient.Connected)
+            {
+                _opcUaClient.AddSubscription(this.DeviceID + "_sub", this.ListenReg.Keys.ToArray(), uaCallBack);
+            }
             return true;
         }
         #endregion
 
         private void _opcUaClient_OpcStatusChange(object sender, OpcUaStatusEventArgs e)
         {
-            // The state becomes Stop on an error or on the exact text "Disconnected". Any other
-            // status counts as Success.
+            // The state becomes UnConnected on an error or on the exact text "Disconnected". Any other
+            // status counts as Connected.
             if (e.Error == true || e.Text == "Disconnected")
             {
-                this.ConnectState = ConnectStates.Stop;
+                this.ConnectState = ConnectStates.UnConnected;
 
                 System.Diagnostics.Trace.WriteLine(e.Text);
             }
             else
             {
-                this.ConnectState = ConnectStates.Success;
+                this.ConnectState = ConnectStates.Connected;
             }
         }
         private void ValToRegInfo(RegInfo reg, object val)
