@@ -17,7 +17,8 @@ namespace SCADA_DAQ.Tests.Drivers
 
         /// <summary>
         /// A DL/T645 meter: answers a read (control 0x11 for 2007, 0x01 for 1997) with the data
-        /// identifier echoed and the BCD reading (+0x33).
+        /// identifier echoed and the BCD reading (+0x33). 2007 replies lead with the FE FE FE FE
+        /// wake-up bytes; the 1997 driver reads its replies at fixed offsets, so they have none.
         /// </summary>
         static byte[] Meter645(List<byte> buf, Func<List<byte>, byte[]> readingFor)
         {
@@ -34,6 +35,8 @@ namespace SCADA_DAQ.Tests.Drivers
             frame.AddRange(data);
             frame.Add(Sum(frame));
             frame.Add(0x16);
+            if (di.Count == 4)
+                frame.InsertRange(0, new byte[] { 0xFE, 0xFE, 0xFE, 0xFE });
             return frame.ToArray();
         }
 

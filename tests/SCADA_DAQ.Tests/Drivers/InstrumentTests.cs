@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using SCADA;
 using SCADA.Comm;
 using SCADA.CommonLib;
@@ -83,6 +84,76 @@ namespace SCADA_DAQ.Tests.Drivers
                 Assert.True(LoopbackPeer.WaitFor(() => meter["Decibel"].Float == 65.3f));
                 Assert.Equal(1, meter["ConnectState"].Value);
                 meter.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// A polled instrument's peer: answers each request of requestLength bytes in two pieces
+        /// 50 ms apart, as a slow serial line delivers a reply. The request stays in the buffer until
+        /// the second piece so that the peer asks for it.
+        /// </summary>
+        static Func<List<byte>, byte[]> InTwoPieces(int requestLength, Func<List<byte>, byte[]> answer)
+        {
+            byte[] rest = null;
+            return buf =>
+            {
+                if (buf.Count < requestLength) return null;
+                if (rest == null)
+                {
+                    var reply = answer(buf.Take(requestLength).ToList());
+                    rest = reply.Skip(10).ToArray();
+                    return reply.Take(10).ToArray();
+                }
+                Thread.Sleep(50);
+                buf.RemoveRange(0, requestLength);
+                var tail = rest;
+                rest = null;
+                return tail;
+            };
+        }
+
+        [Fact]
+        public void PM9805_ReadsThePowerResult()
+        {
+            // Request: function, address, 0x10, sum; reply: 24 bytes, five floats from byte 3.
+            using (var peer = new LoopbackPeer(InTwoPieces(4, req =>
+            {
+                Assert.Equal(req.Take(3).Sum(b => b) & 0xFF, req[3]);
+                var reply = new List<byte> { req[1], req[0], 0x14 };
+                foreach (var v in new[] { 220.5f, 1.25f, 275.6f, 50f, 0.99f })
+                    reply.AddRange(BitConverter.GetBytes(v));
+                reply.Add((byte)(reply.Sum(b => b) & 0xFF));
+                return reply.ToArray();
+            })))
+            using (var comm = PlcProtocolTests.Connect(peer))
+            {
+                var meter = new SCADA.Instrument.NaPui.PM9805(comm, 3);
+                var result = (SCADA.Instrument.InstrumentType.Power.PoweMeterReuslt)meter.ReadResult();
+                Assert.Equal(220.5, result.Voltage);
+                Assert.Equal(1.25, result.Current);
+                Assert.Equal(275.6f, (float)result.Power);
+                Assert.Equal(50.0, result.Frequency);
+                Assert.Equal(0.99f, (float)result.PoweFactor);
+                meter.Dispose();
+            }
+        }
+
+        [Fact]
+        public void PRO_ReadsForceAndStroke()
+        {
+            // "01REFD" CR LF is answered with force (bytes 0-7) and stroke (bytes 10-17), CR LF.
+            using (var peer = new LoopbackPeer(InTwoPieces(8, req =>
+            {
+                Assert.Equal("01REFD\r\n", Encoding.ASCII.GetString(req.ToArray()));
+                return Encoding.ASCII.GetBytes("0125.500gf0003.250mm\r\n");
+            })))
+            using (var comm = PlcProtocolTests.Connect(peer))
+            {
+                var tester = new SCADA.Instrument.JISC.PRO(comm, 2);
+                tester.BeginListen(new List<string>(), 100);
+                Assert.True(LoopbackPeer.WaitFor(() => tester["弹力"].Float == 125.5f));
+                Assert.Equal(3.25f, tester["行程"].Float);
+                tester.Dispose();
             }
         }
 

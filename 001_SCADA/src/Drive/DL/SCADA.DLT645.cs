@@ -623,9 +623,9 @@ namespace SCADA.Drive.DL
                 }
 
                 #endregion 
-                // The sum covers every byte but the last two; when the head byte is not at index
-                // 0, the bytes before it are summed as well.
-                if (ScadaExtersion.CheckSum(message.Take(message.Count - 2), 0, int.MaxValue) != message[message.Count - 2])
+                // The sum covers every byte from the head byte to the checksum; wake-up bytes
+                // before the head are left out.
+                if (ScadaExtersion.CheckSum(message.Take(message.Count - 2), initIndex, int.MaxValue) != message[message.Count - 2])
                 {
                     Log.Error("645校验和错误,报文丢弃");
                     return null;

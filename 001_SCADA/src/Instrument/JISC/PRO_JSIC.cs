@@ -30,6 +30,10 @@ namespace SCADA.Instrument.JISC
         /// </summary>
         public PRO(IComm comm, int address) : base(comm, address)
         {
+            // Replies are polled with Comm.ReadBytes; while the base handler listens, the link hands
+            // every arrival to DataReceived and takes it out of the receive buffer.
+            if (comm != null)
+                comm.DataReceived -= Comm_DataReceived;
             this.ListenReg.Add("行程", new RegInfo
             {
                 Comment = new RegAnnotation

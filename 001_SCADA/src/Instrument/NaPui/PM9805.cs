@@ -20,6 +20,10 @@ namespace SCADA.Instrument.NaPui
 
         public PM9805(IComm commWay, int deviceAddress) : base(commWay, deviceAddress)
         {
+            // Replies are polled with Comm.ReadBytes; while the base handler listens, the link hands
+            // every arrival to DataReceived and takes it out of the receive buffer.
+            if (commWay != null)
+                commWay.DataReceived -= Comm_DataReceived;
         }
 
         public override InstrumentResponsePara ReadResult(InstrumentRequestPara para = null)
