@@ -72,11 +72,13 @@ namespace SCADA_DAQ.Tests.Start
                 Process.Start("kill", "-INT " + process.Id).WaitForExit();
                 var exited = process.WaitForExit(30000);
                 if (!exited) process.Kill();
-                Assert.True(isStarted, "program did not start its services:\n" + output);
-                Assert.True(exited, "program did not stop on SIGINT:\n" + output);
                 process.WaitForExit();
+                string text;
+                lock (output) text = output.ToString();
+                Assert.True(isStarted, "program did not start its services:\n" + text);
+                Assert.True(exited, "program did not stop on SIGINT:\n" + text);
                 Assert.Equal(0, process.ExitCode);
-                lock (output) return output.ToString();
+                return text;
             }
         }
 
