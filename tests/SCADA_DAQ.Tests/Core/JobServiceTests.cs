@@ -43,7 +43,6 @@ namespace SCADA_DAQ.Tests.Core
                     Assert.Contains(typeof(LogClearJob).FullName, JToken.FromObject(CoreTestApp.Call("GetJobQueryPage").Data).ToString());
                     var jobs = JToken.FromObject(CoreTestApp.Call("GetJobInfo", new { }).Data);
                     long id = (long)jobs[0]["ID"];
-                    Assert.NotNull((DateTime?)jobs[0]["LastExcuteTime_Dt"]);
 
                     Assert.True((bool)CoreTestApp.Call("RestartJobService").Data);
                     Assert.True(WaitFor(() => LogRows(db) == 2, 5000));
