@@ -83,56 +83,16 @@ namespace SCADA.Drive.Delta
             }
         }
 
-        public override Dictionary<string, RegInfo> ReadNReg(string regNameRange)
+        protected override ModbusFunCode GetReadFunCode(RegArea area)
         {
-            var area = GetRegArea(regNameRange.AreaParse());
-            var range = regNameRange.RangeParse(area.AddressType);
-            bool isBit = area.RegDataType == RegDataType.Bit;
-            // Bits are read from a 16-aligned start, as LoadRegs expects.
-            var readRange = isBit ? range.AddressAlignment(AddressAlignmentType.HEX) : range;
-            var cmd = new ModbusRtuCmd()
-            {
-                DeviceAddress = DeviceAddress,
-                FunCode = isBit ? (area.AreaName == nameof(DVPAddressType.X) ? ModbusFunCode.ReadInPutCoils : ModbusFunCode.ReadCoils) : ModbusFunCode.ReadHoldRegisters,
-                DataDirect = DataDirect.Read,
-                Address = ModbusOffsets[area.AreaName] + readRange.Min,
-                DataLength = readRange.RangeLength,
-                RegArea = area,
-                RegRange = range,
-            };
-            var message = SendCmd(cmd);
-            if (!string.IsNullOrEmpty(message.ErrorMsg))
-            {
-                Log?.Debug($"{DeviceID} {regNameRange} {message.ErrorMsg}");
-                return new Dictionary<string, RegInfo>();
-            }
-            return LoadRegs(range, area, message);
+            if (area.RegDataType != RegDataType.Bit)
+                return ModbusFunCode.ReadHoldRegisters;
+            return area.AreaName == nameof(DVPAddressType.X) ? ModbusFunCode.ReadInPutCoils : ModbusFunCode.ReadCoils;
         }
 
-        public override ExecuteResult<bool> WriteReg(string regName, params int[] @params)
+        protected override int GetModbusAddress(RegArea area, int address)
         {
-            var area = GetRegArea(regName.AreaParse());
-            if (area.IsReadOnly)
-            {
-                return new ExecuteResult<bool>() { IsSucceed = false, ErrorMessage = regName + " 是只读区域" };
-            }
-            bool isBit = area.RegDataType == RegDataType.Bit;
-            ModbusFunCode funCode;
-            if (@params.Length == 1)
-                funCode = isBit ? ModbusFunCode.WriteCoil : ModbusFunCode.WriteHoldRegister;
-            else
-                funCode = isBit ? ModbusFunCode.WriteCoils : ModbusFunCode.WriteHoldRegisters;
-            var cmd = new ModbusRtuCmd()
-            {
-                DeviceAddress = DeviceAddress,
-                FunCode = funCode,
-                DataDirect = DataDirect.Write,
-                Address = ModbusOffsets[area.AreaName] + regName.AddrParse(area.AddressType),
-                DataLength = @params.Length,
-                WriteParams = @params.ToList(),
-                RegArea = area,
-            };
-            return SendWriteCmd(cmd);
+            return ModbusOffsets[area.AreaName] + address;
         }
     }
 }

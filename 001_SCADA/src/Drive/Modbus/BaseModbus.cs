@@ -46,6 +46,22 @@ namespace SCADA.Drive.Modbus
         }
 
         /// <summary>
+        /// 区域的读功能码
+        /// </summary>
+        protected virtual ModbusFunCode GetReadFunCode(RegArea area)
+        {
+            return ModbusAreas.GetReadFunCode(area);
+        }
+
+        /// <summary>
+        /// 区域内地址对应的Modbus地址
+        /// </summary>
+        protected virtual int GetModbusAddress(RegArea area, int address)
+        {
+            return address;
+        }
+
+        /// <summary>
         /// 读取地址范围,如 4X0~9;位区域按16位对齐读取
         /// </summary>
         public override Dictionary<string, RegInfo> ReadNReg(string regNameRange)
@@ -60,9 +76,9 @@ namespace SCADA.Drive.Modbus
                 cmd = new ModbusRtuCmd()
                 {
                     DeviceAddress = DeviceAddress,
-                    FunCode = ModbusAreas.GetReadFunCode(area),
+                    FunCode = GetReadFunCode(area),
                     DataDirect = DataDirect.Read,
-                    Address = readRange.Min,
+                    Address = GetModbusAddress(area, readRange.Min),
                     DataLength = readRange.RangeLength,
                     RegArea = area,
                     RegRange = range,
@@ -99,7 +115,7 @@ namespace SCADA.Drive.Modbus
                 DeviceAddress = DeviceAddress,
                 FunCode = funCode,
                 DataDirect = DataDirect.Write,
-                Address = regName.AddrParse(area.AddressType),
+                Address = GetModbusAddress(area, regName.AddrParse(area.AddressType)),
                 DataLength = @params.Length,
                 WriteParams = @params.ToList(),
                 RegArea = area,
