@@ -71,16 +71,7 @@ namespace MQTTnet.Client
     {
         Success = 0,
         UnspecifiedError = 128,
-        MalformedPacket = 129,
-        ProtocolError = 130,
-        ImplementationSpecificError = 131,
-        UnsupportedProtocolVersion = 132,
-        ClientIdentifierNotValid = 133,
-        BadUserNameOrPassword = 134,
-        NotAuthorized = 135,
-        ServerUnavailable = 136,
-        ServerBusy = 137,
-        Banned = 138
+        BadUserNameOrPassword = 134
     }
 
     public class MqttClientConnectResult
@@ -151,9 +142,6 @@ namespace MQTTnet.Client
         GrantedQoS0 = 0,
         GrantedQoS1 = 1,
         GrantedQoS2 = 2,
-        UnspecifiedError = 128,
-        ImplementationSpecificError = 131,
-        NotAuthorized = 135,
         TopicFilterInvalid = 143
     }
 

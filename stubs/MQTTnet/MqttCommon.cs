@@ -146,16 +146,7 @@ namespace MQTTnet.Protocol
     {
         Success = 0,
         UnspecifiedError = 128,
-        MalformedPacket = 129,
-        ProtocolError = 130,
-        ImplementationSpecificError = 131,
-        UnsupportedProtocolVersion = 132,
-        ClientIdentifierNotValid = 133,
-        BadUserNameOrPassword = 134,
-        NotAuthorized = 135,
-        ServerUnavailable = 136,
-        ServerBusy = 137,
-        Banned = 138
+        BadUserNameOrPassword = 134
     }
 }
 
