@@ -116,6 +116,32 @@ CREATE TABLE IF NOT EXISTS Sys_WebMenuSrc (
     ActionName_Str TEXT,
     IconName_Str TEXT
 );
+-- 011 Smdc管理: 站点表(IP/端口/远程登录由界面维护,其余列由 MellariaManagementServer 轮询写回)
+CREATE TABLE IF NOT EXISTS MELLARIA_Info (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    IP_Str TEXT,
+    Port_Int INTEGER DEFAULT 7666,
+    RemotePort_Int INTEGER DEFAULT 3389,
+    UserName_Str TEXT,
+    PassWord_Str TEXT,
+    RunStatus_Str TEXT DEFAULT '未启动',
+    MachineName_Str TEXT,
+    ProjectName_Str TEXT,
+    StartTime_Dt DATETIME,
+    RunningTime_Str TEXT,
+    IOCount_Int INTEGER DEFAULT 0,
+    TagCount_Int INTEGER DEFAULT 0,
+    DeviceCount_Int INTEGER DEFAULT 0,
+    DeviceRunCount_Int INTEGER DEFAULT 0,
+    CPULoad_Dec DECIMAL DEFAULT 0,
+    ServiceMemory_Dec DECIMAL DEFAULT 0,
+    OSVersion_Str TEXT,
+    SN_Str TEXT,
+    AuthorizationStatus_Str TEXT,
+    Version_Str TEXT,
+    ProductType_Str TEXT,
+    UpdateTime_Dt DATETIME
+);
 -- 用户-角色、角色-菜单的关联行随用户、角色、菜单的新增而建立(默认未授权)
 CREATE TRIGGER IF NOT EXISTS TR_UserInfo_Insert AFTER INSERT ON Sys_User_UserInfo
 BEGIN

@@ -115,3 +115,7 @@ INSERT INTO Sys_Service (ServiceName_Str, ServiceType_Str, StartSquence_Int, Ser
 -- RESTful Web API 服务(端口被占用时顺延到下一个空闲端口)
 INSERT INTO Sys_Service (ServiceName_Str, ServiceType_Str, StartSquence_Int, ServiceDescribe_Str, ServiceConfig_Str, IsEnable_Bit)
 VALUES ('RESTfulService', 'SCADA_DAQ.Plugin.RESTful.RESTfulService', 10, 'RESTful Web API', '{"Port":7888,"EnableSwagger":true,"EnableDirectoryBrowser":false}', 1);
+
+-- 011 Smdc管理服务: 轮询全局库 MELLARIA_Info 中的站点(无配置; 无站点时空转)
+INSERT INTO Sys_Service (ServiceName_Str, ServiceType_Str, StartSquence_Int, ServiceDescribe_Str, ServiceConfig_Str, IsEnable_Bit)
+VALUES ('Smdc管理服务', 'SCADA_DAQ.Plugin.MellariaManagement.MellariaManagementServer', 80, '轮询各SMDC站点的运行信息', NULL, 1);

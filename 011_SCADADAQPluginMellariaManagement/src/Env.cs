@@ -1,9 +1,11 @@
 using SCADA.CommonLib;
+using SCADA.CommonLib.Runtime;
+using SCADA_DAQ.Plugin.Core;
 
 namespace SCADA_DAQ.Plugin.MellariaManagement
 {
     /// <summary>
-    /// Static access points resolved once from the running WPF application.
+    /// Static access points resolved once from the app the program registered.
     /// </summary>
     static class Env
     {
@@ -21,11 +23,11 @@ namespace SCADA_DAQ.Plugin.MellariaManagement
         public static SCADA.CommonLib.Data.DIL.IDB DAL { get; }
 
         /// <summary>
-        /// Runs on first use and requires Application.Current to implement IApp.
+        /// Runs on first use and requires the program to have set JalvevikCoreManage.AppRuntime.
         /// </summary>
         static Env()
         {
-            AppRunTime = (System.Windows.Application.Current as IApp).RuntimeInfo;
+            AppRunTime = JalvevikCoreManage.AppRuntime.RuntimeInfo;
             DAL = AppRunTime.GlobalDB;
         }
     }

@@ -3,17 +3,16 @@ using SCADA.CommonLib.CommonModel;
 using SCADA.CommonLib.Data;
 using SCADA.CommonLib.Data.DIL;
 using SCADA.CommonLib.Helper;
+using SCADA.CommonLib.Helper.WebHelper;
 using SCADA.CommonLib.Service;
+using SCADA_DAQ.Plugin.Core;
 using SCADA_DAQ.Plugin.MellariaManagement.Helper;
 using SCADA_DAQ.Plugin.MellariaManagement.Models;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Linq;
 using System.Text;
-using System.Threading;
 using System.Threading.Tasks;
-using System.Windows;
 
 namespace SCADA_DAQ.Plugin.MellariaManagement
 {
@@ -61,7 +60,7 @@ namespace SCADA_DAQ.Plugin.MellariaManagement
 
         public MellariaManagementServer()
         {
-            DAL = (Application.Current as IApp).RuntimeInfo.GlobalDB as BaseDB;
+            DAL = JalvevikCoreManage.AppRuntime.RuntimeInfo.GlobalDB as BaseDB;
 
             MellariaInfo_Table = DAL.CreateTable("ID", "MELLARIA_Info");
         }
@@ -79,12 +78,12 @@ namespace SCADA_DAQ.Plugin.MellariaManagement
 
             RpcService.GetInstance().Regiseter(this);
 
-            return true;
+            return base.Start();
         }
 
         public override bool Stop()
         {
-            return true;
+            return base.Stop();
         }
 
         /// <summary>
