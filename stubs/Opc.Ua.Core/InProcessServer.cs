@@ -51,9 +51,10 @@ namespace Opc.Ua
         public bool IsRunning => Find(EndpointUrl) == this;
 
         /// <summary>
-        /// Adds a variable node under parent (the Objects folder when null).
+        /// Adds a variable node under parent (the Objects folder when null); its data type is
+        /// dataType, or the value's when none is given.
         /// </summary>
-        public void AddNode(string nodeId, object value, string displayName = null, string description = null, NodeId parent = null)
+        public void AddNode(string nodeId, object value, string displayName = null, string description = null, NodeId parent = null, NodeId dataType = null)
         {
             var id = new NodeId(nodeId);
             _nodes[id] = new Node
@@ -63,7 +64,7 @@ namespace Opc.Ua
                 DisplayName = displayName ?? nodeId,
                 Description = description ?? string.Empty,
                 Value = new DataValue(value, StatusCodes.Good),
-                DataType = DataTypeIds.FromType(value?.GetType()),
+                DataType = dataType ?? DataTypeIds.FromType(value?.GetType()),
             };
         }
 

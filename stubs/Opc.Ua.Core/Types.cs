@@ -19,6 +19,14 @@ namespace Opc.Ua
             Identifier = "i=" + value;
         }
 
+        /// <summary>
+        /// A string identifier in a namespace, kept in its text form "ns=2;s=value".
+        /// </summary>
+        public NodeId(string value, ushort namespaceIndex)
+        {
+            Identifier = "ns=" + namespaceIndex + ";s=" + value;
+        }
+
         public string Identifier { get; }
 
         public bool Equals(NodeId other) => other != null && other.Identifier == Identifier;
@@ -46,6 +54,19 @@ namespace Opc.Ua
 
     public class NamespaceTable : List<string>
     {
+        public int GetIndexOrAppend(string namespaceUri)
+        {
+            lock (this)
+            {
+                int index = IndexOf(namespaceUri);
+                if (index < 0)
+                {
+                    Add(namespaceUri);
+                    index = Count - 1;
+                }
+                return index;
+            }
+        }
     }
 
     public class QualifiedName
@@ -54,6 +75,14 @@ namespace Opc.Ua
         {
             Name = name;
         }
+
+        public QualifiedName(string name, ushort namespaceIndex)
+        {
+            Name = name;
+            NamespaceIndex = namespaceIndex;
+        }
+
+        public ushort NamespaceIndex { get; }
 
         public string Name { get; }
 
@@ -87,6 +116,14 @@ namespace Opc.Ua
 
         public static implicit operator StatusCode(uint code) => new StatusCode(code);
 
+        public static bool operator ==(StatusCode a, StatusCode b) => a.Code == b.Code;
+
+        public static bool operator !=(StatusCode a, StatusCode b) => a.Code != b.Code;
+
+        public override bool Equals(object obj) => obj is StatusCode other && other.Code == Code;
+
+        public override int GetHashCode() => Code.GetHashCode();
+
         public override string ToString() => StatusCodes.GetName(Code);
     }
 
@@ -99,6 +136,8 @@ namespace Opc.Ua
         public const uint BadNodeIdUnknown = 0x80340000;
         public const uint BadAttributeIdInvalid = 0x80350000;
         public const uint BadTypeMismatch = 0x80740000;
+        public const uint BadCertificateUntrusted = 0x801A0000;
+        public const uint BadConfigurationError = 0x80890000;
 
         internal static string GetName(uint code)
         {
@@ -356,7 +395,40 @@ namespace Opc.Ua
     public class ApplicationConfiguration
     {
         public string ApplicationName { get; set; }
+        public string ApplicationUri { get; set; }
+        public ApplicationType ApplicationType { get; set; }
+        public ServerConfiguration ServerConfiguration { get; set; }
+        public SecurityConfiguration SecurityConfiguration { get; set; }
+        public TransportConfigurationCollection TransportConfigurations { get; set; }
         public TransportQuotas TransportQuotas { get; set; } = new TransportQuotas();
+        public ClientConfiguration ClientConfiguration { get; set; }
+        public TraceConfiguration TraceConfiguration { get; set; }
+
+        /// <summary>
+        /// Set by Validate.
+        /// </summary>
+        public CertificateValidator CertificateValidator { get; private set; }
+
+        /// <summary>
+        /// Checks the parts an application of the given type needs, as the SDK does before a start.
+        /// </summary>
+        public System.Threading.Tasks.Task Validate(ApplicationType applicationType)
+        {
+            if (string.IsNullOrEmpty(ApplicationName))
+            {
+                throw new ServiceResultException(StatusCodes.BadConfigurationError, "ApplicationName must be specified.");
+            }
+            if (SecurityConfiguration == null)
+            {
+                throw new ServiceResultException(StatusCodes.BadConfigurationError, "SecurityConfiguration must be specified.");
+            }
+            if (applicationType == ApplicationType.Server && (ServerConfiguration == null || ServerConfiguration.BaseAddresses.Count == 0))
+            {
+                throw new ServiceResultException(StatusCodes.BadConfigurationError, "A server needs at least one base address.");
+            }
+            CertificateValidator = new CertificateValidator();
+            return System.Threading.Tasks.Task.CompletedTask;
+        }
     }
 
     public class TraceEventArgs : EventArgs
@@ -396,6 +468,11 @@ namespace Opc.Ua
         }
 
         public static Tracing Tracing { get; } = new Tracing();
+
+        public static string Format(string text, params object[] args)
+        {
+            return string.Format(System.Globalization.CultureInfo.InvariantCulture, text, args);
+        }
 
         public static void Trace(int traceMask, string format, params object[] args)
         {

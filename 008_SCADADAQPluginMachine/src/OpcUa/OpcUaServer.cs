@@ -11,6 +11,11 @@ namespace SCADA_DAQ.Plugin.Machine.OpcUa
     {
         public OpcUaServer(OpcUAServerConfigViewModel config) : base(config)
         {
+            // The address space is built from the machine server's devices, so this service follows
+            // it: started again (with the new devices) when it starts, stopped when it stops.
+            machineServer = MachineServer.GetInstance();
+            machineServer.Started += MachineServer_Started;
+            machineServer.Stopped += MachineServer_Stopped;
         }
         OpcuaManagement server;
         MachineServer machineServer;
@@ -27,6 +32,8 @@ namespace SCADA_DAQ.Plugin.Machine.OpcUa
                 try
                 {
 
+                    // Started again by the machine server: the server built from the old devices stops first.
+                    server?.Stop();
                     server = new OpcuaManagement();
                     server.CreateServerInstance(this.Config.ToOpcUAServerConfig());
                 }
