@@ -1,6 +1,7 @@
 using Opc.Ua;
 using Opc.Ua.Configuration;
 using SCADA.CommonLib;
+using LoggerHelper = SCADA.CommonLib.LoggerHelper;
 using System;
 using System.Net;
 using System.Security.Cryptography.X509Certificates;
