@@ -171,7 +171,10 @@ namespace Opc.Ua
             {
                 foreach (var baseAddress in configuration.ServerConfiguration.BaseAddresses)
                 {
-                    _endpoints.Add(InProcessServer.Start(baseAddress));
+                    var endpoint = InProcessServer.Start(baseAddress);
+                    // Namespace 1 is the server's own application URI, so node managers' namespaces start at 2.
+                    endpoint.NamespaceUris.GetIndexOrAppend(configuration.ApplicationUri);
+                    _endpoints.Add(endpoint);
                 }
             }
             StartApplication(configuration);
