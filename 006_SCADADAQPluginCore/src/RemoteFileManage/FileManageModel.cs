@@ -190,7 +190,7 @@ namespace SCADA_DAQ.Plugin.Core.RemoteFileManage
             var webclient = (WebClient)sender;
             var filePath = (string)e.UserState;
             var eicpfile = webclient.ResponseHeaders["JALVEVIK-FileId"];
-            var coding = webclient.ResponseHeaders["Accept-Encoding"];
+            var coding = webclient.ResponseHeaders["Content-Encoding"];
             var fileName = webclient.ResponseHeaders["JALVEVIK-FileName"];
             if (eicpfile?.Length > 0 && coding.Contains("gzip"))
             {
@@ -276,7 +276,7 @@ namespace SCADA_DAQ.Plugin.Core.RemoteFileManage
                      await client.DownloadFileTaskAsync(new Uri(RuntimeApp.SystemConfig.WebHost + "/FileManage/Down?name=" + serverFilePath), tempFile);
 
                      var eicpfile = client.ResponseHeaders["JALVEVIK-FileId"];
-                     var coding = client.ResponseHeaders["Accept-Encoding"];
+                     var coding = client.ResponseHeaders["Content-Encoding"];
 
                      if (eicpfile?.Length > 0 && coding.Contains("gzip"))
                      {

@@ -1,6 +1,7 @@
 using log4net;
 using SCADA.CommonLib;
 using SCADA.CommonLib.Data.DIL;
+using SCADA.CommonLib.Data.DIL.Sqlite;
 using SCADA.CommonLib.Helper;
 using SCADA.CommonLib.Runtime;
 using SCADA.CommonLib.Service;
@@ -65,6 +66,14 @@ namespace SCADA_DAQ
             if (string.IsNullOrEmpty(SystemConfig.ComputerTag))
             {
                 SystemConfig.ComputerTag = Environment.MachineName;
+            }
+
+            // 日志数据库: log4net 的 LogDB 写入 Log 表,日志查询界面读取,两者都按工作目录下的 Data/logdb.db
+            Directory.CreateDirectory("Data");
+            var logDbResult = new SQLiteDB("Data", "logdb.db").SO.ExecuteNonQuery(File.ReadAllText(Path.Combine(BaseDirectory, "Database", "LogDB.sql")));
+            if (!logDbResult.IsSucceed)
+            {
+                log.Error($"创建日志数据库失败:{logDbResult.ErrorMessage}");
             }
 
             var dataBaseResource = XmlUserConfig.GetUserCfg("App.DataBaseResource", new ObservableCollection<DataBaseConfig>()

@@ -237,6 +237,15 @@ namespace SCADA_DAQ.Tests.RESTful
                     helper.DownLoadFile(updated.FilePath, target);
                     Assert.True(downloaded.Wait(15000));
                     Assert.Equal(File.ReadAllBytes(source), File.ReadAllBytes(target));
+
+                    // With the file's MD5 the answer comes gzip-compressed into <file>.ef, which is unpacked to the file.
+                    downloaded.Reset();
+                    var packed = Path.Combine(app.Folder, "down", "packed.json");
+                    helper.DownLoadFile(updated.FilePath, packed, updated.MD5);
+                    Assert.True(downloaded.Wait(15000));
+                    Assert.Equal(File.ReadAllBytes(source), File.ReadAllBytes(packed));
+                    Assert.Equal(updated.MD5, MD5Helper.GetFileMD5(packed));
+                    Assert.False(File.Exists(packed + ".ef"));
                 }
                 finally
                 {

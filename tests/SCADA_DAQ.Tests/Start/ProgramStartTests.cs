@@ -100,6 +100,9 @@ namespace SCADA_DAQ.Tests.Start
             Assert.True(File.Exists(Path.Combine(dir, "LocalApp.db")));
             Assert.True(File.Exists(Path.Combine(dir, "Global.db")));
             Assert.Contains("服务已停止", output);
+            // log4net's LogDB appender writes the program's log into Data/logdb.db, where the log query screen reads it
+            var logs = new SQLiteDB(Path.Combine(dir, "Data"), "logdb.db").CreateTable("Log").GetData();
+            Assert.Contains(logs.Rows.Cast<DataRow>(), r => r["Logger"].ToString() == "SCADA_DAQ.Program" && r["Message"].ToString() == "服务已停止" && r["Level"].ToString() == "INFO");
             var services = Services();
             Assert.Equal("启动成功", StateOf(services, "SCADA_DAQ.Plugin.Core.SystemJob.JobService"));
             // a disabled row is not started

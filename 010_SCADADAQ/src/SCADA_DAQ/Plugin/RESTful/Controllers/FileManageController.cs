@@ -89,8 +89,18 @@ namespace SCADA_DAQ.Plugin.RESTful.Controllers
             HttpResponseMessage response = new HttpResponseMessage(HttpStatusCode.OK);
             if (filePath != null && File.Exists(filePath))
             {
-                FileStream fs = new FileStream(filePath, FileMode.Open);
-                response.Content = new StreamContent(fs);
+                if (Request.Headers.Contains("JALVEVIK-FileId"))
+                {
+                    // 带文件标识(MD5)的下载: 压缩传输,客户端存为 .ef 后解压
+                    response.Content = new ByteArrayContent(GzipHelper.Compress(File.ReadAllBytes(filePath)));
+                    response.Content.Headers.ContentEncoding.Add("gzip");
+                    response.Headers.Add("JALVEVIK-FileId", MD5Helper.GetFileMD5(filePath));
+                }
+                else
+                {
+                    FileStream fs = new FileStream(filePath, FileMode.Open);
+                    response.Content = new StreamContent(fs);
+                }
                 response.Content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
                 response.Content.Headers.ContentDisposition = new ContentDispositionHeaderValue("attachment")
                 {
