@@ -7,6 +7,78 @@ CREATE TABLE IF NOT EXISTS Sys_Table_Comment (
     Comment_Str TEXT,
     CreateTime_Dt DATETIME
 );
+CREATE TABLE IF NOT EXISTS Sys_TableManage (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    OrgID_Int INTEGER,
+    SubINV_Str TEXT,
+    TableName_Str TEXT,
+    TableComment_Str TEXT,
+    Type_Str TEXT,
+    ColumnFullName_Str TEXT,
+    ColumnName_Str TEXT,
+    ColumnComment_Str TEXT,
+    DataType_Str TEXT,
+    NormalDisplayName_Str TEXT,
+    SpecialDisplayName_Str TEXT,
+    IsShow_Bit BOOLEAN,
+    ShowQuence_Int INTEGER,
+    DisplayFormat_Str TEXT,
+    IsReadOnly_Bit BOOLEAN,
+    IsVisibility_Bit BOOLEAN,
+    StyleKey_Str TEXT,
+    IsUserColumn_Bit BOOLEAN,
+    Help_Str TEXT,
+    Remark_Str TEXT,
+    CreateUser_Str TEXT,
+    CreateTime_Dt DATETIME DEFAULT (datetime('now','localtime')),
+    ModifyTime_Dt DATETIME,
+    ModifyUser_Str TEXT,
+    IsEnable_Bit BOOLEAN DEFAULT 1,
+    IsActive_Bit BOOLEAN DEFAULT 1,
+    IsPhantom_Bit BOOLEAN DEFAULT 0
+);
+
+-- 界面: 班次、值班人员、节点管理
+CREATE TABLE IF NOT EXISTS App_Classes (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    ClassType_Int INTEGER,
+    StartTime_Str TEXT,
+    ClassesName_Str TEXT,
+    EndTime_Str TEXT,
+    IsEnable_Bit BOOLEAN DEFAULT 1
+);
+CREATE TABLE IF NOT EXISTS App_Onduty (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    OrgID_Int INTEGER,
+    SubINV_Int INTEGER,
+    DutyPerson_Str TEXT,
+    Location_Str TEXT,
+    Post_Str TEXT,
+    Contact_Str TEXT,
+    Responsibilities_Str TEXT,
+    HeadImage_Str TEXT,
+    ClassName_Str TEXT,
+    CreateUser_Str TEXT,
+    CreateTime_Dt DATETIME DEFAULT (datetime('now','localtime')),
+    ModifyTime_Dt DATETIME,
+    ModifyUser_Str TEXT,
+    Remark_Str TEXT
+);
+CREATE TABLE IF NOT EXISTS App_LocalNodeManage (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    IsEnable_Bit BOOLEAN DEFAULT 1,
+    NodeName_Str TEXT,
+    ClientId_Str TEXT,
+    Host_Str TEXT,
+    ApiPort_Int INTEGER,
+    MstscPort_Int INTEGER,
+    NodeId_Str TEXT,
+    ComputerTag_Str TEXT,
+    WWWRoot_Str TEXT,
+    ComputerUserName_Str TEXT,
+    ComputerPassword_Str TEXT,
+    Remark_Str TEXT
+);
 
 -- 006 核心服务: 组织、用户、角色、菜单 (Web公共服务)
 CREATE TABLE IF NOT EXISTS Base_Org (

@@ -116,7 +116,7 @@ namespace SCADA_DAQ.Plugin.Core.SystemJob
 
         public static void DeleteJob(string jobId)
         {
-            QuartzHelper.DeleteJob(jobId);
+            _Instance.JobServer.DeleteJob(jobId);
         }
 
         public static bool ExistsJob(string jobId)

@@ -188,9 +188,8 @@ namespace SCADA_DAQ.Plugin.CoreUI.SystemJob
                     }
                     else
                     {
-                        // Removal is keyed by ClassName, whereas AddJob, ExistsJob and TriggerJob
-                        // use model.ID as the key.
-                        JobService.DeleteJob(model.ClassName);
+                        // Removal is keyed by model.ID, like AddJob, ExistsJob and TriggerJob.
+                        JobService.DeleteJob(model.ID.ToString());
                     }
                 }
                 catch (Exception ex)

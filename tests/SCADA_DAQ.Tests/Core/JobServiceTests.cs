@@ -18,7 +18,7 @@ namespace SCADA_DAQ.Tests.Core
 
         /// <summary>
         /// Job 6: JobService schedules the shipped LogClearJob row, which runs at start and logs; the job RPCs; a restart
-        /// logs each later run once.
+        /// logs each later run once; a job deleted by its ID can be scheduled again.
         /// </summary>
         [Fact]
         public void SchedulesRowsRunsLogClearJobAndJobRpcs()
@@ -54,6 +54,13 @@ namespace SCADA_DAQ.Tests.Core
                     Assert.True(logResponse.IsSucceed, $"{logResponse.Error?.Message}");
                     var logs = JToken.FromObject(logResponse.Data);
                     Assert.Equal(3, logs["Datas"].Count());
+
+                    // The job screen's enable switch: off deletes the job by its ID, on adds and schedules it again.
+                    JobService.DeleteJob(id.ToString());
+                    Assert.False(JobService.ExistsJob(id.ToString()));
+                    Assert.NotNull(JobService.AddJob(typeof(LogClearJob), id.ToString(), "0 0 12 * * ?", null));
+                    JobService.TriggerJob(id.ToString());
+                    Assert.True(WaitFor(() => LogRows(db) == 4, 5000));
 
                     var added = CoreTestApp.Call("EidtJob", new { JobName_Str = "second", JobType_Str = typeof(LogClearJob).FullName, ExcutePolicy_Str = "0 0 1 * * ?", IsEnable_Bit = false });
                     Assert.True(added.IsSucceed && added.Data != null, Newtonsoft.Json.JsonConvert.SerializeObject(added));

@@ -299,9 +299,9 @@ namespace SCADA.CommonLib.Data.DIL
             return Insert(tableName ?? GetTableName<T>(), GetInsertItems(source, propertys, key).ToArray());
         }
 
-        public ExecuteResult Insert<T>(IEnumerable<T> source, string tableName = null, Expression<Func<T, object>> propertys = null)
+        public ExecuteResult Insert<T>(IEnumerable<T> source, string tableName = null, Expression<Func<T, object>> propertys = null, string primaryKeys = "ID")
         {
-            return Insert(tableName ?? GetTableName<T>(), source.Select(t => GetInsertItems(t, propertys, "ID").ToArray()).ToList());
+            return Insert(tableName ?? GetTableName<T>(), source.Select(t => GetInsertItems(t, propertys, primaryKeys).ToArray()).ToList());
         }
 
         /// <summary>

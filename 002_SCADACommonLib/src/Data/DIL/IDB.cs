@@ -239,7 +239,7 @@ namespace SCADA.CommonLib.Data.DIL
         /// <param name="model"></param>
         /// <param name="propertys"></param>
         /// <returns></returns>
-        ExecuteResult Insert<T>(IEnumerable<T> source, string tableName = null, Expression<Func<T, object>> propertys = null);
+        ExecuteResult Insert<T>(IEnumerable<T> source, string tableName = null, Expression<Func<T, object>> propertys = null, string primaryKeys = "ID");
 
         /// <summary>
         /// 获取前N项

@@ -163,7 +163,7 @@ namespace SCADA.CommonLib.Data.DIL
         /// <summary>
         /// propertys selects which members of source are written; keyName names the key column.
         /// </summary>
-        ExecuteResult Insert<T>(T source, Expression<Func<T, object>> propertys, string keyName);
+        ExecuteResult Insert<T>(T source, Expression<Func<T, object>> propertys, string keyName = "ID");
 
         /// <summary>
         /// Each array in the list is one row.
