@@ -82,6 +82,13 @@ namespace SCADA_DAQ.Tests.Start
             }
         }
 
+        /// <summary>A row of the log table as the log query screen counts it by time.</summary>
+        [SCADA.CommonLib.Table("Log")]
+        public class LogRow
+        {
+            public DateTime TimeStamp { get; set; }
+        }
+
         private DataTable Services()
         {
             return new SQLiteDB(dir, "LocalApp.db").CreateTable("Sys_Service").GetData();
@@ -101,8 +108,11 @@ namespace SCADA_DAQ.Tests.Start
             Assert.True(File.Exists(Path.Combine(dir, "Global.db")));
             Assert.Contains("服务已停止", output);
             // log4net's LogDB appender writes the program's log into Data/logdb.db, where the log query screen reads it
-            var logs = new SQLiteDB(Path.Combine(dir, "Data"), "logdb.db").CreateTable("Log").GetData();
-            Assert.Contains(logs.Rows.Cast<DataRow>(), r => r["Logger"].ToString() == "SCADA_DAQ.Program" && r["Message"].ToString() == "服务已停止" && r["Level"].ToString() == "INFO");
+            var logTable = new SQLiteDB(Path.Combine(dir, "Data"), "logdb.db").CreateTable("Log");
+            Assert.Contains(logTable.GetData().Rows.Cast<DataRow>(), r => r["Logger"].ToString() == "SCADA_DAQ.Program" && r["Message"].ToString() == "服务已停止" && r["Level"].ToString() == "INFO");
+            var hour = DateTime.Parse(DateTime.Now.ToString("yyyy-MM-dd HH:00:00"));
+            Assert.True(logTable.Count<LogRow>(t => t.TimeStamp >= hour.AddHours(-1) && t.TimeStamp < hour.AddHours(1)) > 0);
+            Assert.Equal(0, logTable.Count<LogRow>(t => t.TimeStamp >= hour.AddHours(1)));
             var services = Services();
             Assert.Equal("启动成功", StateOf(services, "SCADA_DAQ.Plugin.Core.SystemJob.JobService"));
             // a disabled row is not started
