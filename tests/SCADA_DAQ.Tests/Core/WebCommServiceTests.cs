@@ -24,6 +24,12 @@ namespace SCADA_DAQ.Tests.Core
             return list.First();
         }
 
+        /// <summary>The rows besides the shipped default admin (user and role "admin").</summary>
+        private static JToken NotAdmin(JToken list, string idField)
+        {
+            return new JArray(list.Where(t => (string)t[idField] != "admin"));
+        }
+
         private static void Succeeded(string method, object para)
         {
             var result = Data(method, para);
@@ -52,22 +58,23 @@ namespace SCADA_DAQ.Tests.Core
                     var org = One(Data("GetOrgList", new { })["Datas"]);
                     Assert.Equal("总厂", (string)org["OrgName"]);
                     Succeeded("EditRole", new { RoleName = "操作员", OrgId = 10, IsEnable = true });
-                    var role = One(Data("GetRoleList", new { })["Datas"]);
+                    var role = One(NotAdmin(Data("GetRoleList", new { })["Datas"], "RoleID"));
                     string roleId = (string)role["RoleID"];
                     Assert.False(string.IsNullOrEmpty(roleId));
                     Succeeded("EditRole", new { ID = (long)role["ID"], RoleID = roleId, RoleName = "班长", OrgId = 10 });
-                    Assert.Equal("班长", (string)One(Data("GetRoleList", new { })["Datas"])["RoleName"]);
+                    Assert.Equal("班长", (string)One(NotAdmin(Data("GetRoleList", new { })["Datas"], "RoleID"))["RoleName"]);
 
                     Succeeded("EditMenu", new { MenuType = 1, MenuId = "m1", MenuName = "系统", UrlPath = "system", ShowOrder = 1 });
                     Succeeded("EditMenu", new { MenuType = 1, MenuId = "m2", ParentMenuId = "m1", MenuName = "用户", ActionName = "/rbac/UctFrmUser.vue", UrlPath = "user", ShowOrder = 1 });
-                    Assert.Equal(2, Data("GetMenuList", new { })["Datas"].Count());
-                    var roleMenus = Data("GetRoleMenuList", roleId)["Datas"];
+                    Assert.Equal(2, Data("GetMenuList", new { MenuType = 1 })["Datas"].Count());
+                    // besides the shipped desktop menu "菜单管理"
+                    var roleMenus = new JArray(Data("GetRoleMenuList", roleId)["Datas"].Where(t => (string)t["MenuName"] != "菜单管理"));
                     Assert.Equal(2, roleMenus.Count());
                     foreach (var roleMenu in roleMenus)
                         Succeeded("UpdateRoleMenu", new { ID = (long)roleMenu["ID"], AccessType = 1, CanClose = true });
 
                     Succeeded("EditUserInfo", new { UserName = "张三", OrgId = 10, RoleList = new[] { roleId } });
-                    var user = One(Data("GetUserList", new { })["Datas"]);
+                    var user = One(NotAdmin(Data("GetUserList", new { })["Datas"], "UserID"));
                     Assert.Equal(new[] { roleId }, user["RoleList"].Select(t => (string)t));
                     Assert.False(CoreTestApp.Call("EditUserInfo", new { UserName = "张三", OrgId = 10, RoleList = new string[0] }).IsSucceed);
 

@@ -106,19 +106,47 @@ namespace SCADA.CommonLib.Data.DIL
         }
 
         /// <summary>
-        /// 用户登录,只有SQL Server提供了登录存储过程
+        /// 用户登录:按用户名和密码查 Sys_User_UserInfo,成功时把组织和用户ID写入 user(SQL Server 由存储过程校验)
         /// </summary>
         public virtual SQLReturn UserLogin(string userName, string passWord, IUser user = null)
         {
-            return new SQLReturn(null, $"{DatabaseType}数据库不支持用户登录");
+            try
+            {
+                SO.GetFilterString(new[] { new UpdateItem("UserName_Str", userName), new UpdateItem("PassWord_Str", passWord) }, out string filterStr, out List<DbParameter> pars);
+                var dt = SO.ReadDataTable("select OrgID_Int, UserID_Str from Sys_User_UserInfo where " + filterStr, pars.ToArray());
+                if (dt == null || dt.Rows.Count == 0)
+                {
+                    return new SQLReturn(null, "用户名或密码错误");
+                }
+                int OrgID_Int = dt.Rows[0]["OrgID_Int"] == DBNull.Value ? 0 : Convert.ToInt32(dt.Rows[0]["OrgID_Int"]);
+                var UserID_Str = dt.Rows[0]["UserID_Str"];
+                if (user != null)
+                {
+                    user.OrgID_Int = OrgID_Int;
+                    user.UserID = $"{UserID_Str}";
+                    User = user;
+                }
+                return new SQLReturn(new { OrgID_Int, UserID_Str }, null);
+            }
+            catch (Exception ex)
+            {
+                return new SQLReturn(null, ex.Message);
+            }
         }
 
         /// <summary>
-        /// 修改密码,只有SQL Server提供了修改密码存储过程
+        /// 修改密码:用户名和原密码相符时写入新密码(SQL Server 由存储过程修改)
         /// </summary>
         public virtual SQLReturn PassWordRevise(string userName, string oldPassWord, string newPassWord)
         {
-            return new SQLReturn(false, $"{DatabaseType}数据库不支持修改密码");
+            var login = UserLogin(userName, oldPassWord);
+            if (login.ErrorMessage != null)
+            {
+                return new SQLReturn(false, login.ErrorMessage);
+            }
+            var result = Update("Sys_User_UserInfo", new List<UpdateItem[]> { new[] { new UpdateItem("UserName_Str", userName), new UpdateItem("PassWord_Str", oldPassWord) } },
+                new List<UpdateItem[]> { new[] { new UpdateItem("PassWord_Str", newPassWord), new UpdateItem("ModifyTime_Dt", DateTime.Now) } });
+            return result.IsSucceed ? new SQLReturn(true, null) : new SQLReturn(false, $"{result.ErrorMessage}");
         }
 
         #endregion
