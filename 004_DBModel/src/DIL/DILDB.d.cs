@@ -149,6 +149,16 @@ namespace DIL
             return innerDb.GetDate();
         }
 
+        public override SQLReturn UserLogin(string userName, string passWord, SCADA.Interfaces.IUser user = null)
+        {
+            return innerDb.UserLogin(userName, passWord, user);
+        }
+
+        public override SQLReturn PassWordRevise(string userName, string oldPassWord, string newPassWord)
+        {
+            return innerDb.PassWordRevise(userName, oldPassWord, newPassWord);
+        }
+
         public override List<TableInfo> GetTables()
         {
             return innerDb.GetTables();
