@@ -1,5 +1,5 @@
 // Plain stand-in for MahApps.Metro.IconPacks' PackIconMaterialKind (the package is not served for net48).
-// Only the kinds the screens name in code and XAML; names given as strings (menus, NormalIcon) are parsed
+// Only the kinds the screens name in code and XAML, and those SCADA.CommonCtrl gives its buttons and named icons; names given as strings (menus, NormalIcon) are parsed
 // against these and fall back to text where they are not here.
 namespace MahApps.Metro.IconPacks
 {
@@ -42,5 +42,22 @@ namespace MahApps.Metro.IconPacks
         ViewDashboard,
         Web,
         Webhook,
+        ArrowDown,
+        ArrowUp,
+        Broom,
+        ClockOutline,
+        Cog,
+        ContentCopy,
+        ContentSave,
+        Delete,
+        Download,
+        FileImport,
+        FolderOpen,
+        Magnify,
+        Pencil,
+        Plus,
+        Refresh,
+        Restart,
+        Upload,
     }
 }
