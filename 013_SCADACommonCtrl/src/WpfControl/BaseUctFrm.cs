@@ -266,6 +266,7 @@ namespace SCADA.CommonCtrl.WpfControl
             if (owner != null && owner != window && owner.IsLoaded)
             {
                 window.Owner = owner;
+                window.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             }
             var childContent = content as IChildWindowContent;
             bool okClicked = false;
