@@ -119,16 +119,13 @@ namespace SCADA.CommonCtrl.WpfControl
         /// <summary>
         /// 工具栏"新增"的动作; 设置后新增按钮才显示
         /// </summary>
-        public Action<object> OnAdd
+        public virtual Action<object> OnAdd
         {
             get { return onAdd; }
             set
             {
                 onAdd = value;
-                if (ToolBar.Items.Count > 1 && ToolBar.Items[1] is UIElement add)
-                {
-                    add.Visibility = value == null ? Visibility.Collapsed : Visibility.Visible;
-                }
+                UpdateAddButton();
             }
         }
 
@@ -139,8 +136,25 @@ namespace SCADA.CommonCtrl.WpfControl
 
         public AnimationConfig AnimationConfig { get; }
 
+        /// <summary>
+        /// 新增按钮是否显示: 有 OnAdd 时(子类可重写 OnAdd 的读取)
+        /// </summary>
+        protected virtual bool CanShowAdd => OnAdd != null;
+
+        /// <summary>
+        /// 按 CanShowAdd 显示或隐藏新增按钮
+        /// </summary>
+        protected void UpdateAddButton()
+        {
+            if (ToolBar.Items.Count > 1 && ToolBar.Items[1] is ToolBarButton add && add.ButtonKind == ButtonKind.Add)
+            {
+                add.Visibility = CanShowAdd ? Visibility.Visible : Visibility.Collapsed;
+            }
+        }
+
         private async void BaseUctFrm_Loaded(object sender, RoutedEventArgs e)
         {
+            UpdateAddButton();
             if (loadedOnce || IsInDesignMode)
             {
                 return;
@@ -150,7 +164,10 @@ namespace SCADA.CommonCtrl.WpfControl
             FirstLoaded?.Invoke(this, EventArgs.Empty);
         }
 
-        private async Task RunQuery()
+        /// <summary>
+        /// 查询, 出错时记日志并提示
+        /// </summary>
+        protected async Task RunQuery()
         {
             try
             {
