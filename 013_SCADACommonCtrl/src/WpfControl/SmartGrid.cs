@@ -1,0 +1,378 @@
+using SCADA.CommonCtrl.Wpf;
+using SCADA.CommonLib;
+using SCADA.CommonLib.Data.DIL;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Data;
+using System.Linq;
+using System.Reflection;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Data;
+using System.Windows.Input;
+
+namespace SCADA.CommonCtrl.WpfControl
+{
+    /// <summary>
+    /// 数据表格: DataSource(DataTable) 或 ItemsSource 显示数据; 设置 SourceTable 后,
+    /// 单元格修改与删除行按 "ID" 列写回数据库; FilterString/FilterModel 过滤行;
+    /// 列头取自 DataTableColumnLables、表格管理(ControlTable)或 AutoViewProperty 特性.
+    /// </summary>
+    public class SmartGrid : DataGrid
+    {
+        static SmartGrid()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(SmartGrid), new FrameworkPropertyMetadata(typeof(SmartGrid)));
+        }
+
+        public SmartGrid()
+        {
+            AllowDrop = true;
+        }
+
+        /// <summary>
+        /// 表格管理(Sys_TableManage)的数据, 提供各表各列的显示名与格式
+        /// </summary>
+        public static DataTable ControlTable { get; set; }
+
+        /// <summary>
+        /// 编辑与删除写回的表
+        /// </summary>
+        public ITable SourceTable { get; set; }
+
+        /// <summary>
+        /// 导入导出时的工作表名
+        /// </summary>
+        public string ExportSheetName { get; set; }
+
+        /// <summary>
+        /// 列名(或属性名)到表头的映射; 不为空时只显示映射中的列
+        /// </summary>
+        public Dictionary<string, SmartGridHeaderMapping> DataTableColumnLables { get; set; } = new Dictionary<string, SmartGridHeaderMapping>();
+
+        public event EventHandler<DataGridCurrentItemChanged> CurrentItemChanged;
+        public event EventHandler<DataGridRowDeletedEventArgsEx> BeginRowDelete;
+        public event EventHandler<DataGridRowDeletedEventArgsEx> RowDeleted;
+        public event EventHandler<DataGridCellEditEndingEventArgsEx> CellValueChange;
+        public event EventHandler<FileDragEventArgs> FileDragDrop;
+
+        public static readonly DependencyProperty DataSourceProperty =
+            DependencyProperty.Register("DataSource", typeof(DataTable), typeof(SmartGrid), new PropertyMetadata(null, OnDataSourceChanged));
+
+        public DataTable DataSource
+        {
+            get => (DataTable)GetValue(DataSourceProperty);
+            set => SetValue(DataSourceProperty, value);
+        }
+
+        public static readonly DependencyProperty FilterStringProperty =
+            DependencyProperty.Register("FilterString", typeof(string), typeof(SmartGrid), new PropertyMetadata("", OnFilterChanged));
+
+        public string FilterString
+        {
+            get => (string)GetValue(FilterStringProperty);
+            set => SetValue(FilterStringProperty, value);
+        }
+
+        public static readonly DependencyProperty FilterModelProperty =
+            DependencyProperty.Register("FilterModel", typeof(QueryOperator), typeof(SmartGrid), new PropertyMetadata(QueryOperator.Like, OnFilterChanged));
+
+        public QueryOperator FilterModel
+        {
+            get => (QueryOperator)GetValue(FilterModelProperty);
+            set => SetValue(FilterModelProperty, value);
+        }
+
+        /// <summary>
+        /// 显示表格上方的过滤栏
+        /// </summary>
+        public static readonly DependencyProperty ShowHeaderProperty =
+            DependencyProperty.Register("ShowHeader", typeof(bool), typeof(SmartGrid), new PropertyMetadata(false));
+
+        public bool ShowHeader
+        {
+            get => (bool)GetValue(ShowHeaderProperty);
+            set => SetValue(ShowHeaderProperty, value);
+        }
+
+        /// <summary>
+        /// 显示表格下方的行数
+        /// </summary>
+        public static readonly DependencyProperty ShowFooterProperty =
+            DependencyProperty.Register("ShowFooter", typeof(bool), typeof(SmartGrid), new PropertyMetadata(false));
+
+        public bool ShowFooter
+        {
+            get => (bool)GetValue(ShowFooterProperty);
+            set => SetValue(ShowFooterProperty, value);
+        }
+
+        private static void OnDataSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var grid = (SmartGrid)d;
+            var table = e.NewValue as DataTable;
+            grid.appliedRowFilter = null;
+            grid.ItemsSource = table?.DefaultView;
+            grid.ApplyFilter();
+        }
+
+        private static void OnFilterChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((SmartGrid)d).ApplyFilter();
+        }
+
+        /// <summary>调用者自己设置的 RowFilter, 与过滤串同时成立</summary>
+        private string baseRowFilter;
+        /// <summary>本控件最后写入的 RowFilter</summary>
+        private string appliedRowFilter;
+
+        private void ApplyFilter()
+        {
+            if (ItemsSource is DataView view)
+            {
+                if (view.RowFilter != appliedRowFilter)
+                {
+                    baseRowFilter = view.RowFilter;
+                }
+                appliedRowFilter = SmartGridFilter.Combine(baseRowFilter, SmartGridFilter.BuildRowFilter(view.Table, FilterString, FilterModel));
+                view.RowFilter = appliedRowFilter;
+            }
+            else if (ItemsSource != null && Items.CanFilter)
+            {
+                string filter = FilterString;
+                var model = FilterModel;
+                Items.Filter = string.IsNullOrEmpty(filter) ? null : new Predicate<object>(o => SmartGridFilter.Match(o, filter, model));
+            }
+        }
+
+        protected override void OnItemsSourceChanged(IEnumerable oldValue, IEnumerable newValue)
+        {
+            base.OnItemsSourceChanged(oldValue, newValue);
+            if (!(newValue is DataView))
+            {
+                ApplyFilter();
+            }
+        }
+
+        protected override void OnAutoGeneratingColumn(DataGridAutoGeneratingColumnEventArgs e)
+        {
+            string name = e.PropertyName;
+            if (DataTableColumnLables != null && DataTableColumnLables.Count > 0)
+            {
+                if (DataTableColumnLables.TryGetValue(name, out var mapping))
+                {
+                    e.Column.Header = mapping.Header;
+                    e.Column.IsReadOnly = mapping.IsReadOnly;
+                }
+                else
+                {
+                    e.Cancel = true;
+                }
+            }
+            else if (e.PropertyDescriptor is PropertyDescriptor pd && pd.ComponentType != typeof(DataRowView))
+            {
+                // 对象列表: 有 AutoViewProperty 特性的类只显示带特性的属性
+                var attr = pd.Attributes.OfType<AutoViewPropertyAttribute>().FirstOrDefault();
+                if (attr != null)
+                {
+                    e.Column.Header = attr.DisplayName ?? name;
+                    e.Column.IsReadOnly = e.Column.IsReadOnly || attr.IsReadOnly;
+                    SetStringFormat(e.Column, attr.StringFormat);
+                }
+                else if (pd.ComponentType.GetProperties().Any(p => p.GetCustomAttribute<AutoViewPropertyAttribute>() != null))
+                {
+                    e.Cancel = true;
+                }
+            }
+            else if (ControlTable != null && SourceTable != null && ControlTable.Columns.Contains("TableName_Str") && ControlTable.Columns.Contains("ColumnName_Str"))
+            {
+                var row = ControlTable.Rows.Cast<DataRow>().FirstOrDefault(r => $"{r["TableName_Str"]}" == SourceTable.TableName && $"{r["ColumnName_Str"]}" == name);
+                if (row != null)
+                {
+                    string header = ControlTable.Columns.Contains("NormalDisplayName_Str") ? $"{row["NormalDisplayName_Str"]}" : "";
+                    if (string.IsNullOrEmpty(header) && ControlTable.Columns.Contains("ColumnComment_Str"))
+                    {
+                        header = $"{row["ColumnComment_Str"]}";
+                    }
+                    if (!string.IsNullOrEmpty(header))
+                    {
+                        e.Column.Header = header;
+                    }
+                    if (ControlTable.Columns.Contains("DisplayFormat_Str"))
+                    {
+                        SetStringFormat(e.Column, $"{row["DisplayFormat_Str"]}");
+                    }
+                }
+            }
+            base.OnAutoGeneratingColumn(e);
+        }
+
+        private static void SetStringFormat(DataGridColumn column, string format)
+        {
+            if (!string.IsNullOrEmpty(format) && column is DataGridBoundColumn bound && bound.Binding is Binding binding)
+            {
+                bound.Binding = new Binding(binding.Path.Path) { Mode = binding.Mode, StringFormat = format };
+            }
+        }
+
+        private object lastCurrentItem;
+
+        protected override void OnCurrentCellChanged(EventArgs e)
+        {
+            base.OnCurrentCellChanged(e);
+            RaiseCurrentItemChanged();
+        }
+
+        protected override void OnSelectionChanged(SelectionChangedEventArgs e)
+        {
+            base.OnSelectionChanged(e);
+            RaiseCurrentItemChanged();
+        }
+
+        private void RaiseCurrentItemChanged()
+        {
+            var item = GetCurrentItem();
+            if (!ReferenceEquals(item, lastCurrentItem))
+            {
+                lastCurrentItem = item;
+                CurrentItemChanged?.Invoke(this, new DataGridCurrentItemChanged(item));
+            }
+        }
+
+        /// <summary>
+        /// 当前行(选中行优先), 新行占位符不算
+        /// </summary>
+        public object GetCurrentItem()
+        {
+            var item = SelectedItem ?? CurrentItem;
+            return item == CollectionView.NewItemPlaceholder ? null : item;
+        }
+
+        /// <summary>
+        /// 当前行某列(DataRowView)或某属性的值, 没有时为 null
+        /// </summary>
+        public object GetCurrentRowFiledValue(string filedName)
+        {
+            var item = GetCurrentItem();
+            if (item is DataRowView drv)
+            {
+                return drv.Row.Table.Columns.Contains(filedName) ? drv.Row[filedName] : null;
+            }
+            return item?.GetType().GetProperty(filedName)?.GetValue(item);
+        }
+
+        public void ScrollToEnd()
+        {
+            if (Items.Count > 0)
+            {
+                ScrollIntoView(Items[Items.Count - 1]);
+            }
+        }
+
+        protected override void OnCellEditEnding(DataGridCellEditEndingEventArgs e)
+        {
+            string path = null;
+            object value = null;
+            if (e.EditAction == DataGridEditAction.Commit)
+            {
+                path = GetBindingPath(e.Column);
+                value = GetEditingValue(e.EditingElement);
+                if (path != null && SourceTable != null && e.Row.Item is DataRowView drv
+                    && drv.Row.Table.Columns.Contains("ID") && drv.Row.Table.Columns.Contains(path) && drv.Row.RowState != DataRowState.Detached)
+                {
+                    var column = drv.Row.Table.Columns[path];
+                    object dbValue = value;
+                    if (dbValue == null || (dbValue is string s && s.Length == 0 && column.DataType != typeof(string)))
+                    {
+                        dbValue = DBNull.Value;
+                    }
+                    else if (column.DataType != dbValue.GetType())
+                    {
+                        dbValue = Convert.ChangeType(dbValue, column.DataType);
+                    }
+                    var res = SourceTable.Update("ID", drv.Row["ID"], path, dbValue);
+                    if (!res.IsSucceed)
+                    {
+                        MessageBox.Show($"{res.ErrorMessage}", "修改失败", MessageBoxButton.OK, MessageBoxImage.Error);
+                        e.Cancel = true;
+                        return;
+                    }
+                }
+            }
+            base.OnCellEditEnding(e);
+            if (!e.Cancel && path != null)
+            {
+                CellValueChange?.Invoke(this, new DataGridCellEditEndingEventArgsEx(e.Row, path, value));
+            }
+        }
+
+        private static string GetBindingPath(DataGridColumn column)
+        {
+            switch (column)
+            {
+                case DataGridComboBoxColumn combo:
+                    return ((combo.SelectedValueBinding ?? combo.SelectedItemBinding ?? combo.TextBinding) as Binding)?.Path?.Path;
+                case DataGridBoundColumn bound:
+                    return (bound.Binding as Binding)?.Path?.Path;
+                default:
+                    return column.SortMemberPath;
+            }
+        }
+
+        private static object GetEditingValue(FrameworkElement element)
+        {
+            switch (element)
+            {
+                case CheckBox check: return check.IsChecked;
+                case ComboBox combo: return combo.SelectedValue ?? combo.SelectedItem;
+                case TextBox text: return text.Text;
+                case DatePicker date: return date.SelectedDate;
+                case Panel panel: return GetEditingValue(panel.Children.OfType<TextBox>().FirstOrDefault());
+                case ContentPresenter presenter when VisualTreeHelperFirst(presenter) is FrameworkElement inner: return GetEditingValue(inner);
+                default: return null;
+            }
+        }
+
+        private static DependencyObject VisualTreeHelperFirst(DependencyObject parent)
+        {
+            return System.Windows.Media.VisualTreeHelper.GetChildrenCount(parent) > 0 ? System.Windows.Media.VisualTreeHelper.GetChild(parent, 0) : null;
+        }
+
+        protected override void OnExecutedDelete(ExecutedRoutedEventArgs e)
+        {
+            var items = SelectedItems.Cast<object>().Where(t => t != CollectionView.NewItemPlaceholder).ToList();
+            var args = new DataGridRowDeletedEventArgsEx(items);
+            BeginRowDelete?.Invoke(this, args);
+            if (args.Cancel)
+            {
+                e.Handled = true;
+                return;
+            }
+            if (SourceTable != null)
+            {
+                foreach (var drv in items.OfType<DataRowView>().Where(t => t.Row.Table.Columns.Contains("ID") && t.Row.RowState != DataRowState.Added))
+                {
+                    SourceTable.Delete("ID", drv.Row["ID"]);
+                }
+            }
+            base.OnExecutedDelete(e);
+            RowDeleted?.Invoke(this, args);
+        }
+
+        protected override void OnDrop(DragEventArgs e)
+        {
+            base.OnDrop(e);
+            if (e.Data.GetDataPresent(DataFormats.FileDrop) && e.Data.GetData(DataFormats.FileDrop) is string[] files)
+            {
+                foreach (var file in files)
+                {
+                    FileDragDrop?.Invoke(this, new FileDragEventArgs { FileName = file });
+                }
+                e.Handled = true;
+            }
+        }
+    }
+}

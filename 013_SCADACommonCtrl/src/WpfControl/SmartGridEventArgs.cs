@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Controls;
+
+namespace SCADA.CommonCtrl.WpfControl
+{
+    /// <summary>
+    /// SmartGrid 当前行改变
+    /// </summary>
+    public class DataGridCurrentItemChanged : EventArgs
+    {
+        public DataGridCurrentItemChanged(object currentItem)
+        {
+            CurrentItem = currentItem;
+        }
+
+        public object CurrentItem { get; }
+    }
+
+    /// <summary>
+    /// SmartGrid 删除行(BeginRowDelete 可以 Cancel, RowDeleted 在删除之后)
+    /// </summary>
+    public class DataGridRowDeletedEventArgsEx : EventArgs
+    {
+        public DataGridRowDeletedEventArgsEx(List<object> deletedItems)
+        {
+            DeletedItems = deletedItems;
+        }
+
+        public List<object> DeletedItems { get; }
+
+        public bool Cancel { get; set; }
+    }
+
+    /// <summary>
+    /// SmartGrid 单元格值提交之后: Row 所在行, BindingPath 列的绑定路径, Value 新值
+    /// </summary>
+    public class DataGridCellEditEndingEventArgsEx : EventArgs
+    {
+        public DataGridCellEditEndingEventArgsEx(DataGridRow row, string bindingPath, object value)
+        {
+            Row = row;
+            BindingPath = bindingPath;
+            Value = value;
+        }
+
+        public DataGridRow Row { get; }
+
+        public string BindingPath { get; }
+
+        public object Value { get; }
+    }
+
+    /// <summary>
+    /// 列名到表头的映射: Header 显示名, IsReadOnly 列只读
+    /// </summary>
+    public class SmartGridHeaderMapping
+    {
+        public SmartGridHeaderMapping(string header, bool isReadOnly = true)
+        {
+            Header = header;
+            IsReadOnly = isReadOnly;
+        }
+
+        public string Header { get; set; }
+
+        public bool IsReadOnly { get; set; }
+    }
+}
