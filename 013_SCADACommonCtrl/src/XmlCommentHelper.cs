@@ -96,14 +96,27 @@ namespace SCADA.CommonCtrl
         }
 
         /// <summary>
+        /// see/paramref 等引用显示为短名: "T:System.String" 为 String, "M:Ns.T.Run(System.Int32)" 为 Run
+        /// </summary>
+        private static string RefName(XElement element)
+        {
+            string cref = (string)element.Attribute("cref");
+            if (cref == null)
+            {
+                return (string)element.Attribute("name") ?? element.Value;
+            }
+            cref = cref.Substring(cref.IndexOf(':') + 1);
+            int paren = cref.IndexOf('(');
+            return (paren >= 0 ? cref.Substring(0, paren) : cref).Split('.').Last();
+        }
+
+        /// <summary>
         /// 元素文本: see/paramref 取其引用名, 每行去掉缩进
         /// </summary>
         private static string Clean(XElement element)
         {
             if (element == null) return "";
-            string text = string.Concat(element.Nodes().Select(n => n is XElement e
-                ? ((string)e.Attribute("cref") ?? (string)e.Attribute("name") ?? e.Value).Split(':').Last()
-                : n.ToString()));
+            string text = string.Concat(element.Nodes().Select(n => n is XElement e ? RefName(e) : n.ToString()));
             text = System.Net.WebUtility.HtmlDecode(text);
             return string.Join("\r\n", text.Split('\n').Select(t => t.Trim()).Where(t => t.Length > 0));
         }
