@@ -238,7 +238,11 @@ namespace SCADA.CommonCtrl.WpfControl
             if (!ReferenceEquals(item, lastCurrentItem))
             {
                 lastCurrentItem = item;
-                CurrentItemChanged?.Invoke(this, new DataGridCurrentItemChanged(item));
+                // 只在换到某一行时通知, 清空选择(如换数据源)不通知
+                if (item != null)
+                {
+                    CurrentItemChanged?.Invoke(this, new DataGridCurrentItemChanged(item));
+                }
             }
         }
 
@@ -285,18 +289,27 @@ namespace SCADA.CommonCtrl.WpfControl
                 {
                     var column = drv.Row.Table.Columns[path];
                     object dbValue = value;
-                    if (dbValue == null || (dbValue is string s && s.Length == 0 && column.DataType != typeof(string)))
+                    string error;
+                    try
                     {
-                        dbValue = DBNull.Value;
+                        if (dbValue == null || (dbValue is string s && s.Length == 0 && column.DataType != typeof(string)))
+                        {
+                            dbValue = DBNull.Value;
+                        }
+                        else if (column.DataType != dbValue.GetType())
+                        {
+                            dbValue = Convert.ChangeType(dbValue, column.DataType);
+                        }
+                        var res = SourceTable.Update("ID", drv.Row["ID"], path, dbValue);
+                        error = res.IsSucceed ? null : $"{res.ErrorMessage}";
                     }
-                    else if (column.DataType != dbValue.GetType())
+                    catch (Exception ex)
                     {
-                        dbValue = Convert.ChangeType(dbValue, column.DataType);
+                        error = ex.Message;
                     }
-                    var res = SourceTable.Update("ID", drv.Row["ID"], path, dbValue);
-                    if (!res.IsSucceed)
+                    if (error != null)
                     {
-                        MessageBox.Show($"{res.ErrorMessage}", "修改失败", MessageBoxButton.OK, MessageBoxImage.Error);
+                        MessageBox.Show(error, "修改失败", MessageBoxButton.OK, MessageBoxImage.Error);
                         e.Cancel = true;
                         return;
                     }
