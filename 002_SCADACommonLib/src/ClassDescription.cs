@@ -22,6 +22,11 @@ namespace SCADA.CommonLib
         public string ClassFullName { get; set; }
 
         /// <summary>
+        /// 描述: Description特性
+        /// </summary>
+        public string Description { get; set; }
+
+        /// <summary>
         /// 类型
         /// </summary>
         [Newtonsoft.Json.JsonIgnore]

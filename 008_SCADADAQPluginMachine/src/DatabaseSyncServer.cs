@@ -46,7 +46,8 @@ namespace SCADA_DAQ.Plugin.Machine
         public override bool Start()
         {
             base.Start(); 
-            ISchedulerFactory sf = new StdSchedulerFactory();
+            // A scheduler of its own, so that HDA and sync do not stop each other.
+            ISchedulerFactory sf = new StdSchedulerFactory(new System.Collections.Specialized.NameValueCollection { ["quartz.scheduler.instanceName"] = nameof(DatabaseSyncServer) });
             sched = sf.GetScheduler().Result; 
             sched.Start(); 
 

@@ -27,10 +27,9 @@ namespace SCADA_DAQ.Plugin.Machine
         public override bool Start()
         {
             base.Start();
-            ISchedulerFactory schedf = new StdSchedulerFactory();
-           
-            // Blocks on the async factory call. StdSchedulerFactory returns the same default
-            // scheduler for the same configuration.
+            // A scheduler of its own: the default one is shared, and its Shutdown would stop the
+            // database sync tasks as well.
+            ISchedulerFactory schedf = new StdSchedulerFactory(new System.Collections.Specialized.NameValueCollection { ["quartz.scheduler.instanceName"] = nameof(HDAServer) });
             sched = schedf.GetScheduler().Result;
 
             sched.Start();
@@ -39,11 +38,10 @@ namespace SCADA_DAQ.Plugin.Machine
                 try
                 {
                     HDATask task = new HDATask(this.MachineServer, config);
-                    task.Start(sched);
-                    // This runs after task.Start, so a missing DataBaseResourceId throws here
-                    // while the task is already scheduled but never added to HDATasks, and Stop
-                    // will not stop it.
+                    // The database is set before the task is scheduled, so a missing
+                    // DataBaseResourceId throws before the first fire.
                     task.DataBaseConfig = DataBaseResources[config.DataBaseResourceId];
+                    task.Start(sched);
                     HDATasks.Add(task);
                 }
                 catch (Exception e)

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using SCADA.CommonLib.Runtime;
-using SCADA_DAQ.Plugin.Machine.Attr;
 
 namespace SCADA_DAQ.Plugin.Machine
 {

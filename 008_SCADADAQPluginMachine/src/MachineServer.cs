@@ -12,6 +12,7 @@ using System.Threading.Tasks;
 
 using SCADA;
 using SCADA.CommonLib;
+using DataDictionary = SCADA.DataDictionary;
 using SCADA.CommonLib.Data.DIL;
 using SCADA.CommonLib.Service;
 using SCADA.Comm;

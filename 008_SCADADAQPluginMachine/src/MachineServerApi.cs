@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using SCADA;
 using SCADA.CommonLib;
 using SCADA.CommonLib.CommonModel;
+using SCADA.CommonLib.Runtime;
 using SCADA.CommonLib.Helper;
 using SCADA.CommonLib.Helper.WebHelper;
 using SCADA.Comm;

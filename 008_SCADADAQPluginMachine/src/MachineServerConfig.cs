@@ -1,4 +1,3 @@
-using Opc.Ua.Configuration;
 using SCADA.CommonLib;
 
 namespace SCADA_DAQ.Plugin.Machine

@@ -26,5 +26,10 @@ namespace SCADA.BarcodeReader
         public List<byte> OriginalData { get; set; }
 
         public string DeviceId { get; set; }
+
+        /// <summary>
+        /// 扫码用户(远程扫码时)
+        /// </summary>
+        public string User { get; set; }
     }
 }

@@ -92,6 +92,11 @@ namespace SCADA
         }
 
         /// <summary>
+        /// 设备分组
+        /// </summary>
+        public string DeviceGroup { get; set; }
+
+        /// <summary>
         /// 目标设备描述
         /// </summary>
         public string TargetDevice { get; set; }

@@ -2,6 +2,7 @@ using System;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SCADA.CommonLib;
+using CommonModel = SCADA.CommonLib.CommonModel;
 using System.Collections.Concurrent;
 using SCADA.CommonLib.Helper;
 using System.Text.RegularExpressions;

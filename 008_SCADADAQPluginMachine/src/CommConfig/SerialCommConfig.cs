@@ -1,3 +1,4 @@
+using SCADA.CommConfig;
 using System;
 using System.IO.Ports;
 using System.Xml.Serialization;

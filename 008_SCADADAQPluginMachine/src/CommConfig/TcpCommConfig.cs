@@ -1,4 +1,5 @@
 using System;
+using SCADA.CommConfig;
 using System.Xml.Serialization;
 
 namespace SCADA_DAQ.Plugin.Machine.CommConfig

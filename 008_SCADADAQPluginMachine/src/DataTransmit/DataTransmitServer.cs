@@ -1,4 +1,5 @@
 using SCADA.CommonLib;
+using LoggerHelper = SCADA.CommonLib.LoggerHelper;
 using SCADA.CommonLib.Service;
 using System;
 using System.Collections.Generic;

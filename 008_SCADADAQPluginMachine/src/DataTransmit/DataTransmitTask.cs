@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using SCADA;
 using SCADA.Comm;
 using SCADA.CommonLib;
+using LoggerHelper = SCADA.CommonLib.LoggerHelper;
 using SCADA.CommonLib.Data.DIL;
 using SCADA.CommonLib.Helper;
 using System;

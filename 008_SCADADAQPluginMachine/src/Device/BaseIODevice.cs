@@ -59,7 +59,7 @@ namespace SCADA_DAQ.Plugin.Machine.Device
                     }
                     System.Threading.Thread.Sleep(tempDevcieItem.PollRate);
                 }
-            }));
+            })) { IsBackground = true }.Start();
 
 
 

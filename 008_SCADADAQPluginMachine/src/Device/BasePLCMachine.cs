@@ -1,18 +1,8 @@
-using MachineWebService;
 using Newtonsoft.Json;
-using Opc.Ua.Server;
-using SCADA_DAQ.Plugin.Machine.Communication;
 using SCADA_DAQ.Plugin.Machine.Config;
-using SCADA_DAQ.Plugin.Machine.Enums;
-using SCADA_DAQ.Plugin.Machine.Messages;
-using SCADA_DAQ.Plugin.Machine.Util;
-using SCADA_DAQ.Plugin.Machine.Workers;
 using SCADA.CommonLib;
 using SCADA.Drive;
-using SCADA.PLC;
-using SCADA.RFID;
 using System;
-using System.Xml.XPath;
 
 namespace SCADA_DAQ.Plugin.Machine.Device
 {
@@ -55,6 +45,7 @@ namespace SCADA_DAQ.Plugin.Machine.Device
             // A null listen register is passed as an empty string.
             plc.BeginListen(((Config.DeviceConfig)DeviceConfig).ListenReg ?? "", DeviceConfig.PollRate);
             plc.DeviceGroup = ((Config.DeviceConfig)DeviceConfig).GroupName;
+            RestoreRegValues();
         }
     }
 }

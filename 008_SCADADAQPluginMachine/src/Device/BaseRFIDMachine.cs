@@ -1,18 +1,9 @@
-using MachineWebService;
 using Newtonsoft.Json;
-using Opc.Ua.Server;
-using SCADA_DAQ.Plugin.Machine.Communication;
 using SCADA_DAQ.Plugin.Machine.Config;
-using SCADA_DAQ.Plugin.Machine.Enums;
-using SCADA_DAQ.Plugin.Machine.Messages;
-using SCADA_DAQ.Plugin.Machine.Util;
-using SCADA_DAQ.Plugin.Machine.Workers;
 using SCADA.CommonLib;
 using SCADA.Drive;
-using SCADA.PLC;
 using SCADA.RFID;
 using System;
-using System.Xml.XPath;
 
 namespace SCADA_DAQ.Plugin.Machine.Device
 {

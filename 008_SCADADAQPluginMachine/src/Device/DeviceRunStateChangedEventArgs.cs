@@ -1,4 +1,3 @@
-using SCADA_DAQ.Plugin.Machine.Enums;
 using SCADA.CommonLib;
 using System;
 

@@ -1,6 +1,5 @@
 using SCADA.CommonLib;
 using SCADA.CommonLib.CommonModel;
-using SCADA.CommonLib.DbHelper;
 using SCADA.Drive;
 
 namespace SCADA_DAQ.Plugin.Machine.Device

@@ -1,7 +1,7 @@
 using SCADA.CommonLib;
 using System;
 
-namespace SCADA_DAQ.Plugin.Machine.HDAConfig
+namespace SCADA_DAQ.Plugin.Machine.HDA
 {
    public class DataBaseResource
     {

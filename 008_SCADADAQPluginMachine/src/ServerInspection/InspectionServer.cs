@@ -1,5 +1,4 @@
 using SCADA.CommonLib;
-using SCADA.CommonLib.AspNetApi;
 using SCADA.CommonLib.CommonModel;
 using SCADA.CommonLib.Data;
 using SCADA.CommonLib.Data.DIL;

@@ -15,16 +15,16 @@ namespace SCADA_DAQ.Plugin.Machine.TriggerTask
         /// 周期触发
         /// </summary>
         [EnumDisplay("周期触发")]
-        Cycle = 1,
+        Cyc = 1,
         /// <summary>
         /// 寄存器触发
         /// </summary>
         [EnumDisplay("寄存器触发")]
-        RegTrigger = 2,
+        Reg = 2,
         /// <summary>
         /// Cron定时触发
         /// </summary>
         [EnumDisplay("定时触发")]
-        CronTrigger = 3,
+        Cron = 3,
     }
 }
