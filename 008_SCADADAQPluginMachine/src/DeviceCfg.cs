@@ -520,6 +520,23 @@ namespace SCADA_DAQ.Plugin.Machine
             this.DatabseSyncTasks = cfgTemp.DatabseSyncTasks;
 
             this.WebHookTasks = cfgTemp.WebHookTasks;
+            // Mapping links keep no machine id in the file; it is the item's, else the task's.
+            foreach (var task in HDATasks)
+            {
+                foreach (var map in task.Mapping.Values.Where(t => t.LinkReg != null))
+                {
+                    map.LinkReg.MachineId = map.MachineId;
+                    map.LinkReg.ParentMachineId = task.MachineId;
+                }
+            }
+            foreach (var task in WebHookTasks)
+            {
+                foreach (var map in task.Mapping.Values.Where(t => t.LinkReg != null))
+                {
+                    map.LinkReg.MachineId = map.MachineId;
+                    map.LinkReg.ParentMachineId = task.MachineId;
+                }
+            }
 
 
             this.DictionaryItems = cfgTemp.DictionaryItems;
@@ -574,6 +591,12 @@ namespace SCADA_DAQ.Plugin.Machine
                 foreach (var miniBoardItem in item.MiniBoardItems)
                 {
                     miniBoardItem.ParentMachineId = item.MachineId;
+                    if (miniBoardItem.LinkReg != null)
+                    {
+                        // LinkReg keeps no machine id in the file; it is the item's, else the board's.
+                        miniBoardItem.LinkReg.MachineId = miniBoardItem.MachineId;
+                        miniBoardItem.LinkReg.ParentMachineId = item.MachineId;
+                    }
 
                     foreach (var p in miniBoardItem.Paras)
                     {

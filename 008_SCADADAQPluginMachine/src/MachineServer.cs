@@ -39,10 +39,26 @@ namespace SCADA_DAQ.Plugin.Machine
         public override Type ConfigType => null;
 
         public override ObservableObject ServiceConfig { get; set; }
-        private DateTime ComputerStartTime { get; set; }
+        internal DateTime ComputerStartTime { get; set; }
 
         [DllImport("kernel32.dll", EntryPoint = "GetTickCount64")]
         static extern long GetTickCount64();
+
+        /// <summary>
+        /// Milliseconds since boot; without kernel32 (Mono on Linux) the monotonic clock behind
+        /// Stopwatch, which also counts from boot there.
+        /// </summary>
+        static long TickCount64()
+        {
+            try
+            {
+                return GetTickCount64();
+            }
+            catch (DllNotFoundException)
+            {
+                return Stopwatch.GetTimestamp() * 1000 / Stopwatch.Frequency;
+            }
+        }
         /// <summary>
         /// 获取配置
         /// </summary>
@@ -54,7 +70,7 @@ namespace SCADA_DAQ.Plugin.Machine
         /// </summary>
         public DeviceCfg GetRunConfig()
         {
-            return _runConfig;
+            return Config;
         }
         public SCADA.CommonLib.Data.DIL.IDB AlarmDB => AppRuntime?.RuntimeInfo?.AlarmDB;
 
@@ -102,7 +118,7 @@ namespace SCADA_DAQ.Plugin.Machine
         /// <summary>
         /// 服务器运行时间计算,用来计算报警和停机时间的准确性
         /// </summary>
-        private readonly Stopwatch RunTimeStopWatch = new Stopwatch();
+        internal readonly Stopwatch RunTimeStopWatch = new Stopwatch();
 
         #region >>> 构造函数、析构函数 <<<
 
@@ -117,10 +133,12 @@ namespace SCADA_DAQ.Plugin.Machine
             RunTimeStopWatch.Start();
             // Boot time is the current time minus the milliseconds since boot from the 64-bit tick
             // counter. That counter does not wrap after about 49 days as the 32-bit one does.
-            ComputerStartTime = DateTime.Now - TimeSpan.FromMilliseconds(GetTickCount64());
-            // The first instance created becomes the shared singleton. Create also assigns it, so
-            // this only matters if the constructor is reached some other way.
-            if (_server == null)
+            ComputerStartTime = DateTime.Now - TimeSpan.FromMilliseconds(TickCount64());
+            // The newest instance becomes the shared singleton: ServiceHost builds the service
+            // through this constructor, and an instance made earlier by GetInstance() (from a job
+            // or the UI) would otherwise stay the one the devices and jobs talk to while the
+            // host's instance runs.
+            lock (syncObj)
             {
                 _server = this;
             }

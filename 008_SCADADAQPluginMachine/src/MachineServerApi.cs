@@ -45,6 +45,8 @@ namespace SCADA_DAQ.Plugin.Machine
         public MachineServerApi(MachineServer server, log4net.ILog log)
         {
             this.MachineServer = server;
+            ComputerStartTime = server.ComputerStartTime;
+            RunTimeStopWatch = server.RunTimeStopWatch;
             devices = MachineServer.GetAllDevice().ToDictionary(t => t.DeviceID);
             machines = MachineServer.GetAllMachine().ToDictionary(t => t.DeviceConfig.DeviceID);
             Log = log;
@@ -497,7 +499,7 @@ namespace SCADA_DAQ.Plugin.Machine
 
         private DateTime LastUpdateRunStateDuration = DateTime.UtcNow;
 
-        private readonly Stopwatch RunTimeStopWatch = new Stopwatch();
+        private readonly Stopwatch RunTimeStopWatch;
 
         public RpcResponse<QueryResult<DeviceRunStateLogModel>> GetDeviceStateResume(
             DeviceRunStateQueryModel runStateQuery)

@@ -171,3 +171,92 @@ SELECT UR.UserID_Str, RM.RoleID_Str, RM.RoleName_Str, RM.MenuName_Str, RM.Langua
 FROM Sys_User_UserRole UR
 JOIN V_Sys_F_RoleMenu RM ON RM.RoleID_Str = UR.RoleID_Str
 WHERE UR.IsEnable_Bit = 1;
+
+-- 008 设备服务: 报警记录、设备运行状态履历、常量寄存器 (报警数据库 RuntimeInfo.AlarmDB 由本脚本建立)
+CREATE TABLE IF NOT EXISTS Base_AlarmLog (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    OrgID_Int INTEGER,
+    AlarmId_Str TEXT,
+    AlarmCode_Str TEXT,
+    AlarmType_Str TEXT,
+    AlarmDesc_Str TEXT,
+    Help_Str TEXT,
+    Helper_Str TEXT,
+    DeviceId_Str TEXT,
+    Variable_Str TEXT,
+    TriggerParameter_Str TEXT,
+    TriggedTime_Dt DATETIME,
+    RecoverTime_Dt DATETIME,
+    Duration_Str TEXT,
+    Duration_Int INTEGER,
+    IsClosed_Bit BOOLEAN DEFAULT 0,
+    Remark_Str TEXT,
+    CreateUser_Str TEXT,
+    CreateTime_Dt DATETIME DEFAULT (datetime('now','localtime')),
+    ModifyTime_Dt DATETIME,
+    ModifyUser_Str TEXT
+);
+CREATE VIEW IF NOT EXISTS V_Base_AlarmLog AS
+SELECT ID, OrgID_Int, AlarmId_Str, AlarmCode_Str, AlarmType_Str, AlarmDesc_Str, Help_Str, Helper_Str, DeviceId_Str,
+       Variable_Str, TriggedTime_Dt, RecoverTime_Dt, Duration_Str, Duration_Int, IsClosed_Bit, Remark_Str,
+       CreateUser_Str, CreateTime_Dt, ModifyTime_Dt, ModifyUser_Str
+FROM Base_AlarmLog;
+CREATE TABLE IF NOT EXISTS Base_DeviceStateResume (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    NodeId_Str TEXT,
+    StateId_Str TEXT,
+    DeviceId_Str TEXT,
+    StateCode_Int INTEGER,
+    StartTime_Dt DATETIME,
+    EndTime_Dt DATETIME,
+    Duration_Str TEXT,
+    Duration_Int INTEGER,
+    IsOpen_Bit BOOLEAN DEFAULT 0,
+    Remark_Str TEXT,
+    CreateTime_Dt DATETIME DEFAULT (datetime('now','localtime'))
+);
+CREATE TABLE IF NOT EXISTS Base_ConstReg (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    NodeId_Str TEXT,
+    DeviceId_Str TEXT,
+    Variable_Str TEXT,
+    Path_Str TEXT,
+    DataType_Str TEXT,
+    Value_Str TEXT,
+    Unit_Str TEXT,
+    Annotation_Str TEXT,
+    ModifyTime_Dt DATETIME
+);
+
+-- 008 服务器巡检 (全局数据库 RuntimeInfo.GlobalDB)
+CREATE TABLE IF NOT EXISTS SVR_Inspection (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    IsEnable_Bit BOOLEAN DEFAULT 1,
+    TaskName_Str TEXT,
+    ServerName_Str TEXT,
+    ServerType_Str TEXT,
+    ServerUrl_Str TEXT,
+    RelationRobot_Str TEXT,
+    NotifyUser_Str TEXT,
+    InspectionParameter_Str TEXT,
+    InspectionResult_Int INTEGER,
+    InspectionReport_Str TEXT,
+    InspectionTime_Dt DATETIME,
+    ElapsedMilliseconds_Int INTEGER
+);
+CREATE TABLE IF NOT EXISTS SVR_Inspection_Relation (
+    ID TEXT PRIMARY KEY,
+    InspectionID INTEGER,
+    ResType_Str TEXT,
+    ResName_Str TEXT
+);
+CREATE TABLE IF NOT EXISTS SVR_InspectionLog (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    TaskName_Str TEXT,
+    ServerName_Str TEXT,
+    InspectionContent_Str TEXT,
+    InspectionResult_Int INTEGER,
+    InspectionReport_Str TEXT,
+    InspectionTime_Dt DATETIME,
+    ElapsedMilliseconds_Int INTEGER
+);

@@ -115,3 +115,10 @@ INSERT INTO Sys_Service (ServiceName_Str, ServiceType_Str, StartSquence_Int, Ser
 -- RESTful Web API 服务(端口被占用时顺延到下一个空闲端口)
 INSERT INTO Sys_Service (ServiceName_Str, ServiceType_Str, StartSquence_Int, ServiceDescribe_Str, ServiceConfig_Str, IsEnable_Bit)
 VALUES ('RESTfulService', 'SCADA_DAQ.Plugin.RESTful.RESTfulService', 10, 'RESTful Web API', '{"Port":7888,"EnableSwagger":true,"EnableDirectoryBrowser":false}', 1);
+
+-- 008 设备服务: 设备通信(DeviceCfg.json)、Modbus 从站、远程扫码、服务器巡检
+INSERT INTO Sys_Service (ServiceName_Str, ServiceType_Str, StartSquence_Int, ServiceDescribe_Str, ServiceConfig_Str, IsEnable_Bit) VALUES
+('设备通信服务', 'SCADA_DAQ.Plugin.Machine.MachineServer', 80, '按DeviceCfg.json采集设备数据', NULL, 1),
+('Modbus服务器', 'SCADA_DAQ.Plugin.Machine.ModbusSlave.SlaveServer', 81, 'Modbus从站', '{"Port":5502,"DeviceAddress":0,"Protocol":0}', 1),
+('远程扫码服务', 'SCADA_DAQ.Plugin.Machine.RemoteScanerServer', 82, '接收远程扫码', NULL, 1),
+('巡检服务', 'SCADA_DAQ.Plugin.Machine.ServerInspection.InspectionServer', 83, '服务器巡检任务', NULL, 1);

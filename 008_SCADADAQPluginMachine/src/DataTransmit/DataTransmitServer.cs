@@ -36,10 +36,18 @@ namespace SCADA_DAQ.Plugin.Machine.DataTransmit
 
             // Only enabled items get a task. TransmitItemConfigs must be set before Start, and
             // each task is built from MachineServer.AppRuntime, so MachineServer must be set too.
+            // A channel that cannot be built skips only its own task.
             foreach (var item in TransmitItemConfigs.Where(t => t.IsEnable))
             {
-                var trans = new DataTransmitTask(MachineServer.AppRuntime, item);
-                TransmitRuningTask.Add(trans);
+                try
+                {
+                    var trans = new DataTransmitTask(MachineServer.AppRuntime, item);
+                    TransmitRuningTask.Add(trans);
+                }
+                catch (Exception ex)
+                {
+                    Log.Error($"数据转发任务:{item.TransmitTask}初始化异常,{ex}");
+                }
             }
 
             return true;

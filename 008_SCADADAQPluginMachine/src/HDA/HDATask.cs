@@ -19,12 +19,6 @@ namespace SCADA_DAQ.Plugin.Machine.HDA
         public HDATask(MachineServer machineServer, HDATaskConfig config) : base(machineServer, config)
         {
             Config = config;
-            // The link keeps no machine id in the file; it is the item's, else the task's.
-            foreach (var item in Config.Mapping.Values.Where(t => t.LinkReg != null))
-            {
-                item.LinkReg.MachineId = item.MachineId;
-                item.LinkReg.ParentMachineId = Config.MachineId;
-            }
         }
 
         protected override bool OnTriggerExcute()
