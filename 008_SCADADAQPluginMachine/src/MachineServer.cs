@@ -54,7 +54,7 @@ namespace SCADA_DAQ.Plugin.Machine
             {
                 return GetTickCount64();
             }
-            catch (DllNotFoundException)
+            catch (Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException)
             {
                 return Stopwatch.GetTimestamp() * 1000 / Stopwatch.Frequency;
             }

@@ -544,6 +544,11 @@ namespace SCADA.Drive
         /// </summary>
         protected override bool OnScan()
         {
+            // 模拟模式不访问设备: the registers keep the values written to them.
+            if (Simulated)
+            {
+                return true;
+            }
             if (Comm?.State == CommWayState.Good)
             {
                 foreach (var package in ListenRanges)
