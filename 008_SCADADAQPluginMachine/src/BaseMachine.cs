@@ -60,10 +60,40 @@ namespace SCADA_DAQ.Plugin.Machine
 
         public bool IsDisposed { get; private set; }
 
+        private EventHandler<DeviceRunStateChangedEventArgs> _runStateChanged;
+        private bool _runStateUnreported;
+
         /// <summary>
-        /// 运行状态改变
+        /// 运行状态改变. The machine starts listening in its constructor, before the server
+        /// subscribes; the first subscriber is told the state that is open at that moment.
         /// </summary>
-        public event EventHandler<DeviceRunStateChangedEventArgs> DeviceRunStateChanged;
+        public event EventHandler<DeviceRunStateChangedEventArgs> DeviceRunStateChanged
+        {
+            add
+            {
+                DeviceRunStateChangedEventArgs args = null;
+                lock (this)
+                {
+                    _runStateChanged += value;
+                    if (_runStateUnreported && _runStateId != null)
+                    {
+                        _runStateUnreported = false;
+                        args = new DeviceRunStateChangedEventArgs() { DeviceId = DeviceID, NewStateId = _runStateId, DeviceRunState = _runState, TriggeredTime = _runStateTime };
+                    }
+                }
+                if (args != null)
+                {
+                    value(this, args);
+                }
+            }
+            remove
+            {
+                lock (this)
+                {
+                    _runStateChanged -= value;
+                }
+            }
+        }
 
         /// <summary>
         /// 按变量名或寄存器名获取寄存器:监听寄存器、内存寄存器、系统寄存器
@@ -137,8 +167,9 @@ namespace SCADA_DAQ.Plugin.Machine
                 _runState = newState;
                 _runStateId = args.NewStateId;
                 _runStateTime = now;
+                _runStateUnreported = _runStateChanged == null;
             }
-            DeviceRunStateChanged?.Invoke(this, args);
+            _runStateChanged?.Invoke(this, args);
         }
 
         /// <summary>
