@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using SCADA;
 using SCADA.CommonLib;
 using SCADA.CommonLib.CommonModel;
+using SCADA.CommonLib.Runtime;
 using SCADA.CommonLib.Helper;
 using SCADA.CommonLib.Helper.WebHelper;
 using SCADA.Comm;
@@ -44,6 +45,8 @@ namespace SCADA_DAQ.Plugin.Machine
         public MachineServerApi(MachineServer server, log4net.ILog log)
         {
             this.MachineServer = server;
+            ComputerStartTime = server.ComputerStartTime;
+            RunTimeStopWatch = server.RunTimeStopWatch;
             devices = MachineServer.GetAllDevice().ToDictionary(t => t.DeviceID);
             machines = MachineServer.GetAllMachine().ToDictionary(t => t.DeviceConfig.DeviceID);
             Log = log;
@@ -496,7 +499,7 @@ namespace SCADA_DAQ.Plugin.Machine
 
         private DateTime LastUpdateRunStateDuration = DateTime.UtcNow;
 
-        private readonly Stopwatch RunTimeStopWatch = new Stopwatch();
+        private readonly Stopwatch RunTimeStopWatch;
 
         public RpcResponse<QueryResult<DeviceRunStateLogModel>> GetDeviceStateResume(
             DeviceRunStateQueryModel runStateQuery)
