@@ -8,6 +8,8 @@ using System.Net.Http;
 using System.ServiceModel;
 using System.Threading;
 using System.Web.Http;
+using System.Web.Http.Controllers;
+using System.Web.Http.Dispatcher;
 using System.Web.Http.SelfHost;
 using Watch_DogCore.Monitor;
 
@@ -56,6 +58,12 @@ namespace Watch_DogCore.Common
                 {
                     HostNameComparisonMode = HostNameComparisonMode.Exact
                 };
+                // Under Mono a loaded assembly whose types derive from WPF cannot load them; skip such types when looking for controllers
+                config.Services.Replace(typeof(IHttpControllerTypeResolver), new DefaultHttpControllerTypeResolver(t =>
+                {
+                    try { return t != null && t.IsClass && t.IsVisible && !t.IsAbstract && typeof(IHttpController).IsAssignableFrom(t) && t.Name.EndsWith("Controller"); }
+                    catch (TypeLoadException) { return false; }
+                }));
 
 
                 

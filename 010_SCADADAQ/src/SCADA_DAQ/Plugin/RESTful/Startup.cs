@@ -1,3 +1,4 @@
+using System;
 using Microsoft.Owin.FileSystems;
 using Microsoft.Owin.StaticFiles;
 using Newtonsoft.Json.Converters;
@@ -7,6 +8,8 @@ using System.Linq;
 using System.Net.Http.Formatting;
 using System.Reflection;
 using System.Web.Http;
+using System.Web.Http.Controllers;
+using System.Web.Http.Dispatcher;
 using System.Web.Http.Cors;
 using Swagger.Net.Application;
 using SCADA.CommonLib.Helper;
@@ -23,6 +26,12 @@ namespace SCADA_DAQ.Plugin.RESTful
             var httpConfig = new HttpConfiguration();
 
             httpConfig.EnableCors();
+            // Under Mono a plug-in beside the program whose types derive from WPF cannot load; skip such types when looking for controllers
+            httpConfig.Services.Replace(typeof(IHttpControllerTypeResolver), new DefaultHttpControllerTypeResolver(t =>
+            {
+                try { return t != null && t.IsClass && t.IsVisible && !t.IsAbstract && typeof(IHttpController).IsAssignableFrom(t) && t.Name.EndsWith("Controller"); }
+                catch (TypeLoadException) { return false; }
+            }));
 
             if (RestfulEnv.RESTfulServiceConfig.EnableSwagger)
             {
