@@ -7,6 +7,78 @@ CREATE TABLE IF NOT EXISTS Sys_Table_Comment (
     Comment_Str TEXT,
     CreateTime_Dt DATETIME
 );
+CREATE TABLE IF NOT EXISTS Sys_TableManage (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    OrgID_Int INTEGER,
+    SubINV_Str TEXT,
+    TableName_Str TEXT,
+    TableComment_Str TEXT,
+    Type_Str TEXT,
+    ColumnFullName_Str TEXT,
+    ColumnName_Str TEXT,
+    ColumnComment_Str TEXT,
+    DataType_Str TEXT,
+    NormalDisplayName_Str TEXT,
+    SpecialDisplayName_Str TEXT,
+    IsShow_Bit BOOLEAN,
+    ShowQuence_Int INTEGER,
+    DisplayFormat_Str TEXT,
+    IsReadOnly_Bit BOOLEAN,
+    IsVisibility_Bit BOOLEAN,
+    StyleKey_Str TEXT,
+    IsUserColumn_Bit BOOLEAN,
+    Help_Str TEXT,
+    Remark_Str TEXT,
+    CreateUser_Str TEXT,
+    CreateTime_Dt DATETIME DEFAULT (datetime('now','localtime')),
+    ModifyTime_Dt DATETIME,
+    ModifyUser_Str TEXT,
+    IsEnable_Bit BOOLEAN DEFAULT 1,
+    IsActive_Bit BOOLEAN DEFAULT 1,
+    IsPhantom_Bit BOOLEAN DEFAULT 0
+);
+
+-- 界面: 班次、值班人员、节点管理
+CREATE TABLE IF NOT EXISTS App_Classes (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    ClassType_Int INTEGER,
+    StartTime_Str TEXT,
+    ClassesName_Str TEXT,
+    EndTime_Str TEXT,
+    IsEnable_Bit BOOLEAN DEFAULT 1
+);
+CREATE TABLE IF NOT EXISTS App_Onduty (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    OrgID_Int INTEGER,
+    SubINV_Int INTEGER,
+    DutyPerson_Str TEXT,
+    Location_Str TEXT,
+    Post_Str TEXT,
+    Contact_Str TEXT,
+    Responsibilities_Str TEXT,
+    HeadImage_Str TEXT,
+    ClassName_Str TEXT,
+    CreateUser_Str TEXT,
+    CreateTime_Dt DATETIME DEFAULT (datetime('now','localtime')),
+    ModifyTime_Dt DATETIME,
+    ModifyUser_Str TEXT,
+    Remark_Str TEXT
+);
+CREATE TABLE IF NOT EXISTS App_LocalNodeManage (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    IsEnable_Bit BOOLEAN DEFAULT 1,
+    NodeName_Str TEXT,
+    ClientId_Str TEXT,
+    Host_Str TEXT,
+    ApiPort_Int INTEGER,
+    MstscPort_Int INTEGER,
+    NodeId_Str TEXT,
+    ComputerTag_Str TEXT,
+    WWWRoot_Str TEXT,
+    ComputerUserName_Str TEXT,
+    ComputerPassword_Str TEXT,
+    Remark_Str TEXT
+);
 
 -- 006 核心服务: 组织、用户、角色、菜单 (Web公共服务)
 CREATE TABLE IF NOT EXISTS Base_Org (
@@ -197,3 +269,100 @@ SELECT UR.UserID_Str, RM.RoleID_Str, RM.RoleName_Str, RM.MenuName_Str, RM.Langua
 FROM Sys_User_UserRole UR
 JOIN V_Sys_F_RoleMenu RM ON RM.RoleID_Str = UR.RoleID_Str
 WHERE UR.IsEnable_Bit = 1;
+-- 默认管理员(登录所需):用户 admin,初始密码 123456(首次登录须修改),角色 admin;
+-- 授予"菜单管理"全部权限,其余菜单由此界面建立
+INSERT INTO Sys_User_RoleInfo (RoleID_Str, RoleName_Str) VALUES ('admin', 'admin');
+INSERT INTO Sys_User_UserInfo (UserID_Str, UserName_Str, PassWord_Str) VALUES ('admin', 'admin', '123456');
+UPDATE Sys_User_UserRole SET IsEnable_Bit = 1 WHERE UserID_Str = 'admin' AND RoleID_Str = 'admin';
+INSERT INTO Sys_Menu_Info (MenuID_Str, MenuName_Str, MenuType_Int, ActionName_Str, ShowOrder_Int)
+VALUES ('8d7f3c2a-0b5e-4f1d-9a6c-3e2b1f0a4c7d', '菜单管理', 0, 'SCADA_DAQ.Plugin.CoreUI.Menu.UctFrmMenuManage', 100);
+UPDATE Sys_User_RoleMenu SET AccessType_Int = 5 WHERE RoleID_Str = 'admin';
+
+-- 008 设备服务: 报警记录、设备运行状态履历、常量寄存器 (报警数据库 RuntimeInfo.AlarmDB 由本脚本建立)
+CREATE TABLE IF NOT EXISTS Base_AlarmLog (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    OrgID_Int INTEGER,
+    AlarmId_Str TEXT,
+    AlarmCode_Str TEXT,
+    AlarmType_Str TEXT,
+    AlarmDesc_Str TEXT,
+    Help_Str TEXT,
+    Helper_Str TEXT,
+    DeviceId_Str TEXT,
+    Variable_Str TEXT,
+    TriggerParameter_Str TEXT,
+    TriggedTime_Dt DATETIME,
+    RecoverTime_Dt DATETIME,
+    Duration_Str TEXT,
+    Duration_Int INTEGER,
+    IsClosed_Bit BOOLEAN DEFAULT 0,
+    Remark_Str TEXT,
+    CreateUser_Str TEXT,
+    CreateTime_Dt DATETIME DEFAULT (datetime('now','localtime')),
+    ModifyTime_Dt DATETIME,
+    ModifyUser_Str TEXT
+);
+CREATE VIEW IF NOT EXISTS V_Base_AlarmLog AS
+SELECT ID, OrgID_Int, AlarmId_Str, AlarmCode_Str, AlarmType_Str, AlarmDesc_Str, Help_Str, Helper_Str, DeviceId_Str,
+       Variable_Str, TriggedTime_Dt, RecoverTime_Dt, Duration_Str, Duration_Int, IsClosed_Bit, Remark_Str,
+       CreateUser_Str, CreateTime_Dt, ModifyTime_Dt, ModifyUser_Str
+FROM Base_AlarmLog;
+CREATE TABLE IF NOT EXISTS Base_DeviceStateResume (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    NodeId_Str TEXT,
+    StateId_Str TEXT,
+    DeviceId_Str TEXT,
+    StateCode_Int INTEGER,
+    StartTime_Dt DATETIME,
+    EndTime_Dt DATETIME,
+    Duration_Str TEXT,
+    Duration_Int INTEGER,
+    IsOpen_Bit BOOLEAN DEFAULT 0,
+    Remark_Str TEXT,
+    CreateTime_Dt DATETIME DEFAULT (datetime('now','localtime'))
+);
+CREATE TABLE IF NOT EXISTS Base_ConstReg (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    NodeId_Str TEXT,
+    DeviceId_Str TEXT,
+    Variable_Str TEXT,
+    Path_Str TEXT,
+    DataType_Str TEXT,
+    Value_Str TEXT,
+    Unit_Str TEXT,
+    Annotation_Str TEXT,
+    ModifyTime_Dt DATETIME
+);
+
+-- 008 服务器巡检 (全局数据库 RuntimeInfo.GlobalDB)
+CREATE TABLE IF NOT EXISTS SVR_Inspection (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    IsEnable_Bit BOOLEAN DEFAULT 1,
+    TaskName_Str TEXT,
+    ServerName_Str TEXT,
+    ServerType_Str TEXT,
+    ServerUrl_Str TEXT,
+    RelationRobot_Str TEXT,
+    NotifyUser_Str TEXT,
+    InspectionParameter_Str TEXT,
+    InspectionResult_Int INTEGER,
+    InspectionReport_Str TEXT,
+    InspectionTime_Dt DATETIME,
+    ElapsedMilliseconds_Int INTEGER
+);
+CREATE TABLE IF NOT EXISTS SVR_Inspection_Relation (
+    ID TEXT PRIMARY KEY,
+    InspectionID INTEGER,
+    ResType_Str TEXT,
+    ResName_Str TEXT
+);
+CREATE TABLE IF NOT EXISTS SVR_InspectionLog (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    TaskName_Str TEXT,
+    ServerName_Str TEXT,
+    InspectionContent_Str TEXT,
+    InspectionResult_Int INTEGER,
+    InspectionReport_Str TEXT,
+    InspectionTime_Dt DATETIME,
+    ElapsedMilliseconds_Int INTEGER
+);
