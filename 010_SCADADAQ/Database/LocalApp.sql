@@ -125,3 +125,7 @@ INSERT INTO Sys_Service (ServiceName_Str, ServiceType_Str, StartSquence_Int, Ser
 ('Modbus服务器', 'SCADA_DAQ.Plugin.Machine.ModbusSlave.SlaveServer', 81, 'Modbus从站', '{"Port":5502,"DeviceAddress":0,"Protocol":0}', 1),
 ('远程扫码服务', 'SCADA_DAQ.Plugin.Machine.RemoteScanerServer', 82, '接收远程扫码', NULL, 1),
 ('巡检服务', 'SCADA_DAQ.Plugin.Machine.ServerInspection.InspectionServer', 83, '服务器巡检任务', NULL, 1);
+
+-- 008 OPC UA 服务端: 发布设备通信服务的设备和监听寄存器(opc.tcp://localhost:端口)
+INSERT INTO Sys_Service (ServiceName_Str, ServiceType_Str, StartSquence_Int, ServiceDescribe_Str, ServiceConfig_Str, IsEnable_Bit)
+VALUES ('OPCUA 服务器', 'SCADA_DAQ.Plugin.Machine.OpcUa.OpcUaServer', 84, '发布设备寄存器的OPC UA服务端', '{"ServerName":"OpcUAServer","Port":4840,"OutPutDebugLog":false}', 1);
