@@ -1,13 +1,13 @@
 using SCADA.CommonLib;
 using SCADA.CommonCtrl.WpfControl;
 using SysManage.User;
-using SCADA.CommonLib.Runtime.Log;
 
 namespace SCADA_DAQ.Plugin.MachineUI
 {
     using SCADA.CommonCtrl.WpfControl;
     using SCADA.CommonLib;
     using SCADA.CommonLib.Data.DIL;
+    using SCADA.CommonLib.Runtime;
     using System.Windows;
     /// <summary>
     /// Shared access to the running app's user and databases, taken once from the application

@@ -3,7 +3,6 @@ using SCADA.CommonLib;
 using SCADA.Drive;
 using SCADA_DAQ.Plugin.Machine;
 using SCADA_DAQ.Plugin.Machine.AlarmConfig;
-using SCADA_DAQ.Plugin.Machine.EventConfig;
 using SCADA_DAQ.Plugin.MachineUI.Config;
 using System;
 using System.Collections.Generic;
@@ -375,7 +374,7 @@ namespace SCADA_DAQ.Plugin.MachineUI
             }
         }
         private int _ByteSequence;
-        [AutoViewProperty("字节顺序", StringType = StringType.ComboBox, OptionItemsSource = nameof(ByteSequenceSource), DisplayMemberPath = "Key", SelectedValuePath = "Value")]
+        [AutoViewProperty("字节顺序", StringType = StringType.IsLimited, OptionItemsSource = nameof(ByteSequenceSource), DisplayMemberPath = "Key", SelectedValuePath = "Value")]
         public int ByteSequence
         {
             get

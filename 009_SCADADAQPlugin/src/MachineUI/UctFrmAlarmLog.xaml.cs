@@ -6,6 +6,7 @@ using SCADA_DAQ.Plugin.Machine.AlarmConfig;
 using SCADA_DAQ.Plugin.MachineUI.Models;
 using System.Windows;
 using System.Windows.Controls;
+using AlarmLogQueryModel = SCADA_DAQ.Plugin.Machine.AlarmConfig.AlarmLogQueryModel;
 
 namespace SCADA_DAQ.Plugin.MachineUI
 {

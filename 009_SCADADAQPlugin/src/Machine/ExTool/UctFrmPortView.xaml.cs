@@ -111,9 +111,9 @@ namespace SCADA_DAQ.Plugin.Machine.ExTool
             });
         }
 
-        protected override void OnSetup()
+        public override void Setup()
         {
-            base.OnSetup();
+            base.Setup();
         }
     }
 }

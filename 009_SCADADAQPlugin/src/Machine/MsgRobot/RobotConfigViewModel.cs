@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using SCADA.CommonLib;
-using SCADA.CommonLib.DataModel;
 using SCADA.CommonLib.Helper;
 using System;
 using System.Collections.Generic;

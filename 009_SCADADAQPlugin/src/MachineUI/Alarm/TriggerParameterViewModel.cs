@@ -427,7 +427,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Alarm
 
 
 
-        [AutoViewProperty("事件委托", VisibilityBinding = "HandleVisibility", Icon = "Material.HandExtendedOutline", OptionItemsSource = "EventSource", StringType = StringType.Other, DisplayMemberPath = "Value", SelectedValuePath = "Key")]
+        [AutoViewProperty("事件委托", VisibilityBinding = "HandleVisibility", Icon = "Material.HandExtendedOutline", OptionItemsSource = "EventSource", StringType = StringType.IsLimited, DisplayMemberPath = "Value", SelectedValuePath = "Key")]
         [XmlAttribute]
         public string EventHandle
         {

@@ -17,7 +17,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
         /// <summary>
         /// ID
         /// </summary>
-        [AutoViewProperty(Name = "ID", IsReadOnly = true, Icon = "OrderNumericAscending", DisplayIndex = 1)]
+        [AutoViewProperty(DisplayName = "ID", IsReadOnly = true, Icon = "OrderNumericAscending", DisplayIndex = 1)]
         [Required]
         [XmlAttribute(AttributeName = "GroupID")]
         public int ID
@@ -37,7 +37,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
         /// <summary>
         /// 注释组名称
         /// </summary>
-        [AutoViewProperty(Name = "注释组名称", Icon = "FormTextbox", DisplayIndex = 2)]
+        [AutoViewProperty(DisplayName = "注释组名称", Icon = "FormTextbox", DisplayIndex = 2)]
         [StringLength(50, MinimumLength = 3)]
         [Required]
         public string GroupName
@@ -56,7 +56,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
         /// <summary>
         /// 目标设备
         /// </summary>
-        [AutoViewProperty(Name = "目标设备", StringType = StringType.Device
+        [AutoViewProperty(DisplayName = "目标设备", StringType = StringType.IsLimited
             , Icon = "TabletCellphone", DisplayIndex = 3)]
         [Required]
         [StringLength(100, MinimumLength = 1)]
@@ -76,7 +76,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
         /// <summary>
         /// 描述
         /// </summary>
-        [AutoViewProperty(Name = "描述", Icon = "CalendarTextOutline", DisplayIndex = 4)]
+        [AutoViewProperty(DisplayName = "描述", Icon = "CalendarTextOutline", DisplayIndex = 4)]
         [XmlAttribute(AttributeName = "GroupDesc")]
         public string Desc
         {

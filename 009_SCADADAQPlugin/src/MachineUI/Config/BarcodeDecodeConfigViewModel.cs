@@ -18,7 +18,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
         DI.BarcodeDecodeConfig _config;
 
         StartFlag _StartChar;
-        [AutoViewProperty(Name = "起始符", Icon = "Material.PageFirst")]
+        [AutoViewProperty(DisplayName = "起始符", Icon = "Material.PageFirst")]
         [XmlAttribute]
         public StartFlag StartChar
         {
@@ -34,7 +34,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
         }
 
         EndFlag _EndChar = EndFlag.Enter;
-        [AutoViewProperty(Name = "结束符", Icon = "Material.PageLast")]
+        [AutoViewProperty(DisplayName = "结束符", Icon = "Material.PageLast")]
         [XmlAttribute]
         public EndFlag EndChar
         {
@@ -50,7 +50,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
         }
 
         string _Filter;
-        [AutoViewProperty(Name = "条码过滤", Icon = "Material.FilterOutline", WaterMark = "通过正则表达式过滤", ToolTip = "请使用正则表达式过滤")]
+        [AutoViewProperty(DisplayName = "条码过滤", Icon = "Material.FilterOutline", WaterMark = "通过正则表达式过滤", ToolTip = "请使用正则表达式过滤")]
         [XmlAttribute]
         public string Filter
         {

@@ -1,12 +1,9 @@
 using SCADA.CommonLib.Helper;
-using SCADA_DAQ.CommonSettings;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
 using System.Xml;
-using CommonLib.ASM;
 using System.Text.Json.Serialization;
-using Configuration = SCADA.CommonLib.Helper.ConfigurationHelper;
 
 namespace SCADA_DAQ.Plugin.MachineUI.Config
 {

@@ -56,7 +56,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
         /// <summary>
         /// ShareComm can only be edited while CanShare is true; it defaults to true.
         /// </summary>
-        [AutoViewProperty("通道共享",Icon ="ShareOutline",AutoViewTitleKind = AutoViewTitleKind.Bottom,IsEnableBinding = "CanShare")]
+        [AutoViewProperty("通道共享",Icon ="ShareOutline",AutoViewTitleKind = AutoViewTitleKind.CheckBox,IsEnableBinding = "CanShare")]
         [XmlAttribute]
         public bool ShareComm
         {

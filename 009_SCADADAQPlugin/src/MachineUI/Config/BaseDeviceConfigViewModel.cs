@@ -95,7 +95,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
         }
         private string _DeviceID;
 
-        [AutoViewProperty("设备类型", Icon = "CellphoneLink", StringType = StringType.FilePath)]
+        [AutoViewProperty("设备类型", Icon = "CellphoneLink", StringType = StringType.IsLimited)]
         [XmlAttribute]
         [Required]
         [StringLength(256, MinimumLength = 1)]
@@ -116,7 +116,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
         /// <summary>
         /// 协议
         /// </summary>
-        [AutoViewProperty("通信协议", Icon = "LanConnect", StringType = StringType.FilePath)]
+        [AutoViewProperty("通信协议", Icon = "LanConnect", StringType = StringType.IsLimited)]
         [XmlAttribute]
         [Required]
         [StringLength(256, MinimumLength = 1)]
@@ -318,7 +318,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
         /// <summary>
         /// 通信方式  使用时赋值 GetInstance().CommWays[CommWay];
         /// </summary>
-        [AutoViewProperty("通信方式", WaterMark = "", Icon = "Material.VideoInputComponent", StringType = StringType.FilePath, 
+        [AutoViewProperty("通信方式", WaterMark = "", Icon = "Material.VideoInputComponent", StringType = StringType.IsLimited, 
             OptionItemsSource = "CommWays", DisplayMemberPath = "Name", SelectedValuePath = "ClassType.FullName")]
         [XmlAttribute]
         [Required]

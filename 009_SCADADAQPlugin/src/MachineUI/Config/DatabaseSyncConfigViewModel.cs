@@ -18,7 +18,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
         /// ID列的列名
         /// </summary>
         [AutoViewProperty("ID列", Icon = "KeyOutline", OptionItemsSource = nameof(IdKeySrcColumns), DisplayMemberPath = nameof(ColumnInfo.ColumnName),SelectedValuePath = nameof(ColumnInfo.ColumnName))]
-        [StringType(StringType.AutoComplete)]
+        [StringType(StringType.None)]
         public string IdKey
         {
             get { return _IdKey; }
@@ -37,7 +37,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
         /// 作为同步列的列名
         /// </summary>
         [AutoViewProperty("同步标志列", Icon = "FlagOutline", OptionItemsSource = nameof(SycncColumnSrcColumns), DisplayMemberPath = nameof(ColumnInfo.ColumnName), SelectedValuePath = nameof(ColumnInfo.ColumnName))]
-        [StringType(StringType.AutoComplete)]
+        [StringType(StringType.None)]
         public string SyncFlagCloumn
         {
             get { return _SyncFlagCloumn; }
@@ -117,7 +117,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
         /// <summary>
         /// 排序规则
         /// </summary>
-        [AutoViewProperty("排序方式", Icon = "OrderAlphabeticalAscending",OptionItemsSource = nameof(OrderRules), DisplayMemberPath = "Key",SelectedValuePath = "Value", StringType = StringType.EmunType)]
+        [AutoViewProperty("排序方式", Icon = "OrderAlphabeticalAscending",OptionItemsSource = nameof(OrderRules), DisplayMemberPath = "Key",SelectedValuePath = "Value", StringType = StringType.IsLimited)]
         public string Order
         {
             get { return _Order; }

@@ -66,7 +66,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
         /// <summary>
         /// 源数据库
         /// </summary>
-        [AutoViewProperty("源数据库", Icon = "DatabaseArrowRightOutline", StringType = StringType.EmunType,
+        [AutoViewProperty("源数据库", Icon = "DatabaseArrowRightOutline", StringType = StringType.IsLimited,
                                     OptionItemsSource = nameof(DataBaseResource), DisplayMemberPath = "DataBaseConfig.ResourceName",
                                     SelectedValuePath = nameof(DatabaseResourceViewModel.Id), DisplayIndex = 5)]
         public string SrcDatabaseResourceId
@@ -92,7 +92,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
         /// <summary>
         /// 源数据表
         /// </summary>
-        [AutoViewProperty("源数据表", Icon = "TableArrowRight", StringType = StringType.EmunType,
+        [AutoViewProperty("源数据表", Icon = "TableArrowRight", StringType = StringType.IsLimited,
                                     OptionItemsSource = nameof(SrcTables), DisplayMemberPath = "Name",
                                     SelectedValuePath = nameof(TableInfo.Name), DisplayIndex = 6)]
         public string SrcTableName
@@ -123,7 +123,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
         /// <summary>
         /// 目标库
         /// </summary>
-        [AutoViewProperty("目标库", Icon = "DatabaseArrowLeftOutline", StringType = StringType.EmunType,
+        [AutoViewProperty("目标库", Icon = "DatabaseArrowLeftOutline", StringType = StringType.IsLimited,
                                     OptionItemsSource = nameof(DstDataBaseResource), DisplayMemberPath = "DataBaseConfig.ResourceName",
                                     SelectedValuePath = nameof(DatabaseResourceViewModel.Id), DisplayIndex = 7)]
         public string DstDatabaseResourceId
@@ -146,7 +146,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
         /// <summary>
         /// 目标表选项
         /// </summary>
-        [AutoViewProperty("目标表", Icon = "TableArrowLeft", StringType = StringType.EmunType,
+        [AutoViewProperty("目标表", Icon = "TableArrowLeft", StringType = StringType.IsLimited,
                                     OptionItemsSource = nameof(DstTables), DisplayMemberPath = "Name",
                                     SelectedValuePath = nameof(TableInfo.Name), DisplayIndex = 8)]
         public string DstTableName

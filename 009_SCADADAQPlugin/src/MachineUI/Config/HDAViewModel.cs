@@ -141,7 +141,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
 
         private string _DataBaseResourceId;
 
-        [AutoViewProperty("数据库连接", Icon = IconType.DatabaseOutline, StringType = StringType.Typical, DisplayIndex = 4, OptionItemsSource = "DataBaseResource", DisplayMemberPath = "DataBaseConfig.ResourceName", SelectedValuePath = "Id")]
+        [AutoViewProperty("数据库连接", Icon = IconType.DatabaseOutline, StringType = StringType.IsLimited, DisplayIndex = 4, OptionItemsSource = "DataBaseResource", DisplayMemberPath = "DataBaseConfig.ResourceName", SelectedValuePath = "Id")]
         [Required]
         public string DataBaseResourceId
         {
@@ -164,7 +164,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
 
         private string _TableName;
 
-        [AutoViewProperty("数据表", Icon = IconType.Table, StringType = StringType.Typical, DisplayIndex = 5, OptionItemsSource = "Tables", SelectedValuePath = "Name", DisplayMemberPath = "Name")]
+        [AutoViewProperty("数据表", Icon = IconType.Table, StringType = StringType.IsLimited, DisplayIndex = 5, OptionItemsSource = "Tables", SelectedValuePath = "Name", DisplayMemberPath = "Name")]
         public string TableName
         {
             get { return _TableName; }

@@ -97,7 +97,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
         /// <summary>
         /// 关联设备编号
         /// </summary>
-        [AutoViewProperty("设备", OptionItemsSource = nameof(SelectMachineSource), DisplayMemberPath = nameof(DeviceConfigViewModel.DeviceID), SelectedValuePath = nameof(DeviceConfigViewModel.DeviceID), StringType = StringType.ReadWrite, Icon = "GateXnor", DisplayIndex = -5)]
+        [AutoViewProperty("设备", OptionItemsSource = nameof(SelectMachineSource), DisplayMemberPath = nameof(DeviceConfigViewModel.DeviceID), SelectedValuePath = nameof(DeviceConfigViewModel.DeviceID), StringType = StringType.IsLimited, Icon = "GateXnor", DisplayIndex = -5)]
         public string MachineId
         {
            get
@@ -317,7 +317,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
         /// <summary>
         /// 当前选中寄存器变量
         /// </summary>
-        [AutoViewProperty("变量名", OptionItemsSource = nameof(RegSource), DisplayMemberPath = nameof(RegAnnotation.Variable), SelectedValuePath = nameof(RegAnnotation.Variable), StringType = StringType.ReadWrite, Icon = "RegisteredTrademark", DisplayIndex = -4)]
+        [AutoViewProperty("变量名", OptionItemsSource = nameof(RegSource), DisplayMemberPath = nameof(RegAnnotation.Variable), SelectedValuePath = nameof(RegAnnotation.Variable), StringType = StringType.IsLimited, Icon = "RegisteredTrademark", DisplayIndex = -4)]
         public string Variable 
         {
             get

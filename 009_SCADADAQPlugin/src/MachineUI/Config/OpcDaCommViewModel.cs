@@ -87,7 +87,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
                  }
              }, () => { return true; })
             {
-                ButtonStyle = ControlStyle.PrimaryIcon,
+                ButtonStyle = ControlStyle.Primary,
                 Icon = new PackIconMaterial { Kind = PackIconMaterialKind.Memory },
                 DisplayModel = DisplayModel.大图模式,
                 ToolTip = "枚举服务器"
@@ -101,7 +101,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
         /// <summary>
         /// 对方服务器IP地址
         /// </summary>
-        [AutoViewProperty("IP地址", Icon = "Server", StringType = StringType.ReadOnly)]
+        [AutoViewProperty("IP地址", Icon = "Server", IsReadOnly = true)]
         [XmlAttribute]
         public string ServerAddress
         {

@@ -77,7 +77,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
                     return true;
                 })
                 {
-                    ButtonStyle = ControlStyle.IconButton,
+                    ButtonStyle = ControlStyle.Default,
                     Icon = new PackIconMaterial() { Kind = PackIconMaterialKind.ServerArrowRightOutline },
                     DisplayModel = DisplayModel.Icon,
                     ToolTip = "Ping"
@@ -90,7 +90,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
         /// <summary>
         /// OPC Server服务器地址
         /// </summary>
-        [AutoViewProperty("服务地址", Icon = "Server", StringType = StringType.UColl, WaterMark = "opc.tcp://127.0.0.1:49320", CommandBindingPath = nameof(ServerTest))]
+        [AutoViewProperty("服务地址", Icon = "Server", StringType = StringType.IsUrl, WaterMark = "opc.tcp://127.0.0.1:49320", CommandBindingPath = nameof(ServerTest))]
         [XmlAttribute]
         public string ServerAddress
         {
@@ -246,7 +246,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
         /// <summary>
         /// 证书路径
         /// </summary>
-        [AutoViewProperty("证书路径", VisibilityBinding = nameof(ShowCert), StringType = StringType.File, Icon = "FolderNetworkOutline")]
+        [AutoViewProperty("证书路径", VisibilityBinding = nameof(ShowCert), StringType = StringType.IsFilePath, Icon = "FolderNetworkOutline")]
         [XmlAttribute]
         public string CertPath
         {
@@ -267,7 +267,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
         /// <summary>
         /// 证书私钥
         /// </summary>
-        [AutoViewProperty("证书私钥", VisibilityBinding = nameof(ShowCert), StringType = StringType.File, Icon = "FileKeyOutline")]
+        [AutoViewProperty("证书私钥", VisibilityBinding = nameof(ShowCert), StringType = StringType.IsFilePath, Icon = "FileKeyOutline")]
         [XmlAttribute]
         public string CertKey
         {
@@ -328,7 +328,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
         /// <summary>
         /// 日志文件位置
         /// </summary>
-        [AutoViewProperty("日志位置", StringType = StringType.Folder, VisibilityBinding = nameof(ShowOutputLog), Icon = "Material.FolderOutline")]
+        [AutoViewProperty("日志位置", StringType = StringType.IsFolder, VisibilityBinding = nameof(ShowOutputLog), Icon = "Material.FolderOutline")]
         [XmlAttribute]
         public string LogPath
         {

@@ -51,7 +51,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
         /// <summary>
         /// 项目名称
         /// </summary>
-        [AutoViewProperty("项目", Icon = "Material.FormTextbox", ElementKind = AutoViewElementKind.DisplayOnly)]
+        [AutoViewProperty("项目", Icon = "Material.FormTextbox", ElementKind = AutoViewElementKind.TextBlock)]
         public string ProjectName
         {
             get { return projectName; }
@@ -68,7 +68,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
         /// <summary>
         /// 最后一次修改日期
         /// </summary>
-        [AutoViewProperty("修改", Icon = "Material.ClockOutline", ElementKind = AutoViewElementKind.DisplayOnly)]
+        [AutoViewProperty("修改", Icon = "Material.ClockOutline", ElementKind = AutoViewElementKind.TextBlock)]
         public DateTime LastEditTime
         {
             get { return lastEditTime; }
@@ -84,7 +84,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
         /// <summary>
         /// 最后一次编辑人
         /// </summary>
-        [AutoViewProperty("修改者", Icon = "Material.AccountEditOutline", ElementKind = AutoViewElementKind.DisplayOnly)]
+        [AutoViewProperty("修改者", Icon = "Material.AccountEditOutline", ElementKind = AutoViewElementKind.TextBlock)]
         public string ModifyBy
         {
             get { return modifyBy; }
@@ -101,7 +101,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
         /// <summary>
         /// 创建日期
         /// </summary>
-        [AutoViewProperty("创建时间", Icon = "Material.CalendarClock", ElementKind = AutoViewElementKind.DisplayOnly)]
+        [AutoViewProperty("创建时间", Icon = "Material.CalendarClock", ElementKind = AutoViewElementKind.TextBlock)]
         public DateTime CreateTime
         {
             get { return createTime; }
@@ -117,7 +117,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
         /// <summary>
         /// 创建人
         /// </summary>
-        [AutoViewProperty("创建者", Icon = "Material.AccountSettingsOutline", ElementKind = AutoViewElementKind.DisplayOnly)]
+        [AutoViewProperty("创建者", Icon = "Material.AccountSettingsOutline", ElementKind = AutoViewElementKind.TextBlock)]
         public string CreateBy
         {
             get { return createBy; }
@@ -134,7 +134,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
         /// <summary>
         /// 备注/描述
         /// </summary>
-        [AutoViewProperty("备注", Icon = "Material.MapMarkerRadiusOutline", ElementKind = AutoViewElementKind.DisplayOnly)]
+        [AutoViewProperty("备注", Icon = "Material.MapMarkerRadiusOutline", ElementKind = AutoViewElementKind.TextBlock)]
         public string Remark
         {
             get { return remark; }

@@ -20,7 +20,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
 
         private string _PortName;
 
-        [AutoViewProperty("端口号", Icon = IconType.SerialPort, StringType = StringType.Port), Required, XmlAttribute]
+        [AutoViewProperty("端口号", Icon = "SerialPort", StringType = StringType.IsComPort), Required, XmlAttribute]
         public string PortName
         {
             get { return _PortName; }
@@ -34,7 +34,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
             }
         }
 
-        [AutoViewProperty("波特率", Icon = IconType.Vibrate, StringType = StringType.Rate)]
+        [AutoViewProperty("波特率", Icon = "Vibrate", StringType = StringType.IsBaudRate)]
         [Required, XmlAttribute]
         public int BaudRate
         {
@@ -50,7 +50,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
         }
 
         private System.IO.Ports.Parity _Parity;
-        [AutoViewProperty("校验位", Icon = IconType.CheckboxMarkedOutline)]
+        [AutoViewProperty("校验位", Icon = "CheckboxMarkedOutline")]
         [Required, XmlAttribute]
         public System.IO.Ports.Parity Parity
         {
@@ -69,7 +69,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
         [XmlIgnore]        
         public Dictionary<int, int> DataBitSrc { get; set; } = new Dictionary<int, int> { { 8, 8 }, { 7, 7 }, { 6, 6 }, { 5, 5 } };
 
-        [AutoViewProperty("数据位", Icon = IconType.CableData, StringType = StringType.Typical, OptionItemsSource = "DataBitSrc")]
+        [AutoViewProperty("数据位", Icon = "CableData", StringType = StringType.IsLimited, OptionItemsSource = "DataBitSrc")]
         [Required, XmlAttribute]
         public int DataBits
         {
@@ -85,7 +85,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
         }
         private System.IO.Ports.StopBits _StopBits = System.IO.Ports.StopBits.One;
 
-        [AutoViewProperty("停止位", Icon = IconType.StopCircleOutline)]
+        [AutoViewProperty("停止位", Icon = "StopCircleOutline")]
         [Required, XmlAttribute]
         public System.IO.Ports.StopBits StopBits
         {

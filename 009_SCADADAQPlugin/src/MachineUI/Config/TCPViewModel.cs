@@ -25,8 +25,8 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
     {
         private string _IPAddress;
 
-        [AutoViewProperty("远端IP", Icon = IconType.AccessPointNetwork, StringType = StringType.IPAddress, CommandBindingPath = "Ping")]
-        [XmlAttribute, StringType(StringType.IPAddress)]
+        [AutoViewProperty("远端IP", Icon = "AccessPointNetwork", StringType = StringType.IsIP, CommandBindingPath = "Ping")]
+        [XmlAttribute, StringType(StringType.IsIP)]
         public string IPAddress
         {
             get { return _IPAddress; }
@@ -72,7 +72,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
 
         private int _Port;
 
-        [AutoViewProperty("远端端口",Icon =IconType.Ethernet,CommandBindingPath ="OpenPort")]
+        [AutoViewProperty("远端端口",Icon ="Ethernet",CommandBindingPath ="OpenPort")]
         [Range(0, 65535),XmlAttribute]
         public int Port
         {
@@ -89,7 +89,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
 
         private int _LocalPort;
 
-        [AutoViewProperty("本地端口", Icon = IconType.Ethernet)]
+        [AutoViewProperty("本地端口", Icon = "Ethernet")]
         [Range(0, 65535), XmlAttribute]
         public int LocalPort
         {
@@ -106,7 +106,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
 
         private string _LocalIPAddress = "127.0.0.1";
 
-        [AutoViewProperty("本地IP",Icon =IconType.EthernetCable, StringType = StringType.APName)]
+        [AutoViewProperty("本地IP",Icon ="EthernetCable", StringType = StringType.IsIP)]
         [RegularExpression(@"^(25[0-5]|2[0-4][0-9]|1[0-9][0-9]|[1-9]?[0-9])\.(25[0-5]|2[0-4][0-9]|1[0-9][0-9]|[1-9]?[0-9])\.(25[0-5]|2[0-4][0-9]|1[0-9][0-9]|[1-9]?[0-9])\.(25[0-5]|2[0-4][0-9]|1[0-9][0-9]|[1-9]?[0-9])$")]
         [XmlAttribute]
         public string LocalIPAddress
@@ -152,7 +152,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
                     }
                 }, (o) => { if (!string.IsNullOrEmpty(this["IPAddress"])) { return false; } return true; })
                 {
-                    ButtonStyle = ControlStyle.RoundImageButton,
+                    ButtonStyle = ControlStyle.Default,
                     Icon = new PackIconMaterial { Kind = PackIconMaterialKind.ServerNetwork },
                     DisplayModel = DisplayModel.OnlyImage,
                     ToolTip = "Ping"                    
@@ -185,7 +185,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
 
                 }, (o) => { if (!string.IsNullOrEmpty(this["IPAddress"]) || Port <= 0) { return false; } return true; })
                 {
-                    ButtonStyle = ControlStyle.RoundImageButton,
+                    ButtonStyle = ControlStyle.Default,
                     Icon = new PackIconMaterial { Kind = PackIconMaterialKind.LanConnect },
                     DisplayModel = DisplayModel.OnlyImage,
                     ToolTip = "端口测试"

@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 using SCADA.CommonCtrl;
 using SCADA.CommonCtrl.Wpf;
 using SCADA.CommonLib;
-using SCADA.CommonLib.Helper.PropertyEditor;
 using SCADA.Comm;
 using SCADA_DAQ.Plugin.Machine.DataTransmit;
 using System;

@@ -144,7 +144,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
         /// <summary>
         /// 注册与触发的字符串表示形式
         /// </summary>
-        [AutoViewProperty("触发参数", Icon = "CogSyncOutline", IsEnableBinding =nameof(EnableParameterEdit), AutoViewTitleKind =AutoViewTitleKind.Text, CommandBindingPath =nameof(TriggerParamterEditCommand))]
+        [AutoViewProperty("触发参数", Icon = "CogSyncOutline", IsEnableBinding =nameof(EnableParameterEdit), AutoViewTitleKind =AutoViewTitleKind.Label, CommandBindingPath =nameof(TriggerParamterEditCommand))]
         public string TriggerParameterStr//触发条件数据表示格式：属性: variable,propertyLink;触发:triggermodel,triggerparameter;延迟:triggerdelay
         {
             get

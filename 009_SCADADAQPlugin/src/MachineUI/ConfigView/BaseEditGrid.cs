@@ -6,7 +6,6 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
     using SCADA.CommonCtrl.WpfHelper;
     using SCADA.CommonLib;
     using SCADA.CommonLib.Helper;
-    using SCADA_DAQ.Plugin.MachineUI.ConfigView.Contorl;
     using SCADA_DAQ.Plugin.MachineUI.Config;
     using SCADA_DAQ.Plugin.MachineUI.Config.CommConfig;
     using System;

@@ -11,7 +11,6 @@ using SCADA.CommonCtrl.WpfHelper;
 using System.Threading.Tasks;
 using SCADA.CommonLib;
 using SCADA_DAQ.Plugin.Machine;
-using SCADA_DAQ.Plugin.Machine.DeviceConfig;
 using SCADA.CommonLib.Helper;
 using SCADA.CommonCtrl;
 
@@ -184,7 +183,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                 MessageBox.Show(this.GetParentObject<Window>() ?? Application.Current.MainWindow, message);
                 return;
             }
-            (Application.Current as IApp).ShowToast("当前页面无错误", controlStyle: ControlStyle.Succeed);
+            (Application.Current as IApp).ShowToast("当前页面无错误", controlStyle: ControlStyle.Success);
         }
 
         public override void Dispose()

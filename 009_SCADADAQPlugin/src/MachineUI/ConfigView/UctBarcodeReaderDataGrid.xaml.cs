@@ -1,16 +1,12 @@
 using SCADA.CommonCtrl;
 using SCADA.CommonCtrl.Wpf;
 using SCADA.CommonCtrl.WpfControl;
-using SCADA.CommonCtrl.WpfControl.CommonWindow;
 using SCADA.CommonCtrl.WpfHelper;
 using SCADA.CommonLib;
 using SCADA.CommonLib.Helper;
-using SCADA.OpcUa.Proxy.Browse;
 using SCADA_DAQ.Plugin.Machine;
 using SCADA_DAQ.Plugin.MachineUI.Config;
-using SCADA_DAQ.Plugin.MachineUI.Config.BarcodeReaderConfig;
 using SCADA_DAQ.Plugin.MachineUI.Config.CommConfig;
-using SCADA_DAQ.Plugin.MachineUI.ConfigView.ConfigViewModel;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -10,8 +10,6 @@ using SCADA.CommonCtrl.WpfControl;
 using SCADA.CommonCtrl.WpfHelper;
 using SCADA.CommonLib;
 using SCADA.CommonLib.Helper;
-using SCADA.NetCamera.UI.Controls;
-using SCADA_DAQ.Plugin.MachineUI.Base;
 using SCADA_DAQ.Plugin.MachineUI.Config;
 using SCADA_DAQ.Plugin.MachineUI.DataDictionary;
 using Button = System.Windows.Controls.Button;
@@ -173,7 +171,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                 MessageBox.Show(this.GetParentObject<Window>() ?? Application.Current.MainWindow, info);
                 return;
             }
-            (Application.Current as IApp).ShowToast($"当前页面无错误", ControlStyle.SUCCESS, 1000);
+            (Application.Current as IApp).ShowToast($"当前页面无错误", ControlStyle.Success, 1000);
         }
 
     

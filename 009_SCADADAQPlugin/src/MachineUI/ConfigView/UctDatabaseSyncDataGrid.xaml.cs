@@ -59,7 +59,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                         {
                             DisplayName = "源数据表",
                             Icon = "Table",
-                            StringType = StringType.String,
+                            StringType = StringType.None,
                             OptionItemsSource = await con.GetSrcTablesAsync(),
                             DisplayMemberPath = "Name",
                             SelectedValuePath = "Name",
@@ -90,7 +90,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                         {
                             DisplayName = "目标表",
                             Icon = "Table",
-                            StringType = StringType.String,
+                            StringType = StringType.None,
                             OptionItemsSource = await con.GetDstTablesAsync(),
                             DisplayMemberPath = "Name",
                             SelectedValuePath = "Name",

@@ -1,14 +1,13 @@
 using SCADA.Attr;
 using SCADA.CommonCtrl;
 using SCADA.CommonCtrl.Wpf;
+using SCADA.CommonCtrl.WpfControl;
 using SCADA.CommonLib;
-using SCADA.CommonLib.BusinessExtensions.Bases;
 using SCADA.CommonLib.Helper;
 using SCADA.Drive;
 using SCADA_DAQ.Plugin.Machine;
 using SCADA_DAQ.Plugin.Machine.Device;
 using SCADA_DAQ.Plugin.MachineUI.Config;
-using SCADA_DAQ.Plugin.MachineUI.Utility;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,4 +1,3 @@
-using MahApps.Metro.Controls.Dialogs;
 using MahApps.Metro.IconPacks;
 using Newtonsoft.Json;
 using SCADA.Attr;
@@ -12,7 +11,6 @@ using SCADA.CommonLib;
 using SCADA.CommonLib.Helper;
 using SCADA.Consts;
 using SCADA.DataDictionary;
-using SCADA.OPCUA.NodesManager;
 using SCADA_DAQ.Plugin.Core.RemoteFileManage;
 using SCADA_DAQ.Plugin.CoreUI;
 using SCADA_DAQ.Plugin.CoreUI.RemoteFileManage;
@@ -33,8 +31,6 @@ using SCADA_DAQ.Plugin.MachineUI.Config.WebHook;
 using SCADA_DAQ.Plugin.MachineUI.DataDictionary;
 using SCADA_DAQ.Plugin.MachineUI.DataTransmit;
 using SCADA_DAQ.Plugin.MachineUI.PlcDebug;
-using SCADA_DAQ.Plugin.MachineUI.StudioConfigDockView;
-using SCADA_UI.BaseEditTable;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -67,7 +63,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
         private const string DATATRANSMITTASKS = "TataTransmitTasks";
         private const string ANNOTATIONGROUP = "AnnotationGroup";
         private const string MINIBOARD = "MiniBoard";
-        private RemoteFileManage.UctRemoteFilePerview filesPerview;
+        private UctRemoteFilePerview filesPerview;
         private IApp app;
         private ICollectionView deviceCollectionView;
         private object _CurrentSelectedItem;
@@ -485,7 +481,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                 if (fileinfo.IsReadOnly)
                 {
                     this.configLockBtn.Icon = new PackIconMaterial { Kind = PackIconMaterialKind.LockAlert };
-                    this.configLockBtn.ButtonStyle = ControlStyle.警告;
+                    this.configLockBtn.ButtonStyle = ControlStyle.Warning;
                     this.configLockBtn.Title = "锁定";
                 }
                 else

@@ -74,7 +74,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                     {
                         DisplayName = "数据表",
                         Icon = "Table",
-                        StringType = SCADA.CommonLib.StringType.option,
+                        StringType = SCADA.CommonLib.StringType.IsLimited,
                         OptionItemsSource = task.Tables,
                         DisplayMemberPath = "Name",
                         SelectedValuePath = "Name",

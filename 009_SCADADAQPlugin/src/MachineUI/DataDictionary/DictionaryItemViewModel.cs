@@ -13,7 +13,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.DataDictionary
         /// <summary>
         /// 字典名称
         /// </summary>
-        [AutoViewProperty(Name = "字典名称", Icon = "Material.KeyOutline")]
+        [AutoViewProperty(DisplayName = "字典名称", Icon = "Material.KeyOutline")]
         [Required]
         [StringLength(100, MinimumLength = 1)]
         public string DictionaryName
@@ -29,7 +29,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.DataDictionary
             }
         }
         bool _IsEnable = true;
-        [AutoViewProperty(Name = "启用")]
+        [AutoViewProperty(DisplayName = "启用")]
         public bool IsEnable
         {
             get
@@ -51,7 +51,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.DataDictionary
         /// <summary>
         /// 字典类型
         /// </summary>
-        [AutoViewProperty(Name = "字典类型")]
+        [AutoViewProperty(DisplayName = "字典类型")]
         public DictionaryType DictionaryType
         {
             get { return this._DictionaryType; }
@@ -71,7 +71,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.DataDictionary
         }
 
         double? _Key;
-        [AutoViewProperty(Name = "字典Key")]
+        [AutoViewProperty(DisplayName = "字典Key")]
         public string Key_Str
         {
             // Shows "N/A" for a missing key and also whenever the type is a range table.
@@ -119,7 +119,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.DataDictionary
         /// <summary>
         /// 范围起点
         /// </summary>
-        [AutoViewProperty(Name = "范围起点")]
+        [AutoViewProperty(DisplayName = "范围起点")]
         public string MinValue_Str
         {
             get { return this.MinValue == null ? "N/A" : $"{this.MinValue}"; }
@@ -146,7 +146,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.DataDictionary
         /// <summary>
         /// 范围终点
         /// </summary>
-        [AutoViewProperty(Name = "范围终点")]
+        [AutoViewProperty(DisplayName = "范围终点")]
         public string MaxValue_Str
         {
             get { return this.MaxValue == null ? "N/A" : $"{this.MaxValue}"; }
@@ -204,7 +204,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.DataDictionary
         /// <summary>
         /// 字典值
         /// </summary>
-        [AutoViewProperty(Name = "字典Value")]
+        [AutoViewProperty(DisplayName = "字典Value")]
         public string Value
         {
             get { return this._Value; }
@@ -222,7 +222,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.DataDictionary
         /// <summary>
         /// 备注
         /// </summary>
-        [AutoViewProperty(Name = "备注")]
+        [AutoViewProperty(DisplayName = "备注")]
         public string Remark
         {
             get { return this._Remark; }

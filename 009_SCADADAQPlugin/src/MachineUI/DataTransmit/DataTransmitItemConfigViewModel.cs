@@ -128,7 +128,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.DataTransmit
             }
         }
 
-        [AutoViewProperty("源通道", StringType = StringType.OptionString, OptionItemsSource = "SrcCommWays",
+        [AutoViewProperty("源通道", StringType = StringType.IsLimited, OptionItemsSource = "SrcCommWays",
             DisplayMemberPath = "Name", SelectedValuePath = "ClassType.FullName", Icon = "Material.SourceBranch")]
         public string SrcChannel
         {
@@ -230,7 +230,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.DataTransmit
         }
 
 
-        [AutoViewProperty("分发通道", StringType = StringType.OptionString, OptionItemsSource = "DstCommWays",
+        [AutoViewProperty("分发通道", StringType = StringType.IsLimited, OptionItemsSource = "DstCommWays",
             DisplayMemberPath = "Name", SelectedValuePath = "ClassType.FullName", Icon = "Material.SourceMerge")]
         public string DstChannel
         {

@@ -20,7 +20,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.DataTransmit
         private int _DataBits = 8;
         private StopBits _StopBits = StopBits.One;
 
-        [AutoViewProperty("端口号", Icon = "SerialPort", StringType = StringType.SerialPort)]
+        [AutoViewProperty("端口号", Icon = "SerialPort", StringType = StringType.IsComPort)]
         [Required]
         [XmlAttribute]
         public string PortName
@@ -36,7 +36,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.DataTransmit
             }
         }
 
-        [AutoViewProperty("波特率", Icon = "Vibrate", StringType = StringType.OptionInt)]
+        [AutoViewProperty("波特率", Icon = "Vibrate", StringType = StringType.IsLimited)]
         [Required]
         [XmlAttribute]
         public int BaudRate
@@ -68,7 +68,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.DataTransmit
             }
         }
 
-        [AutoViewProperty("数据位", Icon = "CableData", OptionItemsSource = nameof(DataBitSrc), StringType = StringType.OptionString,
+        [AutoViewProperty("数据位", Icon = "CableData", OptionItemsSource = nameof(DataBitSrc), StringType = StringType.IsLimited,
             SelectedValuePath = "Key", DisplayMemberPath = "Key")]
         [Required]
         [XmlAttribute]

@@ -43,7 +43,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.DataTransmit
                     }
                 }, o => true)
                 {
-                    ButtonStyle = ControlStyle.Start,
+                    ButtonStyle = ControlStyle.Primary,
                     Icon = new PackIconMaterial() {Kind = PackIconMaterialKind.Play},
                     DisplayModel = DisplayModel.IconOnly,
                     ToolTip = "端口测试"

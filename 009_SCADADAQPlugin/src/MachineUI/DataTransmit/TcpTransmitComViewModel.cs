@@ -49,7 +49,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.DataTransmit
                     }
                 }, o => { return string.IsNullOrEmpty(this["IPAddress"]); })
                 {
-                    ButtonStyle = ControlStyle.IconButton,
+                    ButtonStyle = ControlStyle.Default,
                     Icon = new PackIconMaterial { Kind = PackIconMaterialKind.Cellphone },
                     DisplayModel = DisplayModel.IconAndText,
                     ToolTip = "Ping"
@@ -84,7 +84,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.DataTransmit
 
                 }, o => { return string.IsNullOrEmpty(this["IPAddress"]) && this.Port > 0; })
                 {
-                    ButtonStyle = ControlStyle.IconButton,
+                    ButtonStyle = ControlStyle.Default,
                     Icon = new PackIconMaterial { Kind = PackIconMaterialKind.ServerNetwork },
                     DisplayModel = DisplayModel.IconAndText,
                     ToolTip = "端口测试"
@@ -93,8 +93,8 @@ namespace SCADA_DAQ.Plugin.MachineUI.DataTransmit
         }
 
         string _IPAddress;
-        [AutoViewProperty(Name ="远端IP", Icon = "AccessPointNetwork", StringType = StringType.IPAddress, CommandBindingPath = "Ping")]
-        [StringType(StringType.IPAddress)]
+        [AutoViewProperty(DisplayName ="远端IP", Icon = "AccessPointNetwork", StringType = StringType.IsIP, CommandBindingPath = "Ping")]
+        [StringType(StringType.IsIP)]
         [XmlAttribute]
         public string IPAddress
         {
@@ -143,7 +143,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.DataTransmit
 
 
         int _Port;
-        [AutoViewProperty(Name ="远端端口", Icon = "Ethernet", CommandBindingPath = "OpenPort")]
+        [AutoViewProperty(DisplayName ="远端端口", Icon = "Ethernet", CommandBindingPath = "OpenPort")]
         [Range(0, 65535)]
         [XmlAttribute]
         public int Port
@@ -160,7 +160,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.DataTransmit
         }
 
         string _LocalIPAddress = "127.0.0.1";
-        [AutoViewProperty(Name ="本地IP", Icon = "EthernetCable", StringType = StringType.DropDownList)]
+        [AutoViewProperty(DisplayName ="本地IP", Icon = "EthernetCable", StringType = StringType.IsLimited)]
         [RegularExpression("^(25[0-5]|2[0-4][0-9]|1[0-9][0-9]|[1-9]?[0-9])\\." +
           "(25[0-5]|2[0-4][0-9]|1[0-9][0-9]|[1-9]?[0-9])\\." +
           "(25[0-5]|2[0-4][0-9]|1[0-9][0-9]|[1-9]?[0-9])\\." +
@@ -180,7 +180,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.DataTransmit
         }
 
         int _LocalPort;
-        [AutoViewProperty(Name ="本地端口", Icon = "Ethernet")]
+        [AutoViewProperty(DisplayName ="本地端口", Icon = "Ethernet")]
         [Range(0, 65535)]
         [XmlAttribute]
         public int LocalPort

@@ -68,7 +68,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Models
         /// The picker is enabled through CanEdit, so it becomes read-only once the alarm is closed.
         /// </summary>
         [AutoViewProperty("恢复时间", Icon = "CalendarCheck", StringFormat = "yyyy-MM-dd HH:mm:ss",
-            IsEnableBinding = nameof(CanEdit), AutoViewTitleKind = AutoViewTitleKind.DateTimePicker
+            IsEnableBinding = nameof(CanEdit)
             )]
         [Column("RecoverTime_Dt")]
         public DateTime RecoverTime

@@ -21,7 +21,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Models
         /// Filters with a substring match, so "E1" also matches "E10".
         /// </summary>
         [AutoViewProperty("报警码", Icon = "CodeTags")]
-        [SCADA.CommonLib.Query("AlarmCode_Str", QueryOperator.Contains)]
+        [SCADA.CommonLib.Query("AlarmCode_Str", QueryOperator.Like)]
         public string AlarmCode
         {
             get { return _AlarmCode; }
@@ -37,7 +37,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Models
         private string _AlarmCode;
 
         [AutoViewProperty("报警类型", Icon = "Group")]
-        [SCADA.CommonLib.Query("AlarmType_Str", QueryOperator.Contains)]
+        [SCADA.CommonLib.Query("AlarmType_Str", QueryOperator.Like)]
         public string AlarmType
         {
             get { return _AlarmType; }
@@ -53,7 +53,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Models
         private string _AlarmType;
 
         [AutoViewProperty("报警描述", Icon = "CommentOutline")]
-        [SCADA.CommonLib.Query("AlarmDesc_Str", QueryOperator.Contains)]
+        [SCADA.CommonLib.Query("AlarmDesc_Str", QueryOperator.Like)]
         public string AlarmDesc
         {
             get { return _AlarmDesc; }
@@ -69,7 +69,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Models
         private string _AlarmDesc;
 
         [AutoViewProperty("帮助文件", Icon = "HelpCircleOutline")]
-        [SCADA.CommonLib.Query("Help_Str", QueryOperator.Contains)]
+        [SCADA.CommonLib.Query("Help_Str", QueryOperator.Like)]
         public string Help
         {
             get { return _Help; }
@@ -99,14 +99,14 @@ namespace SCADA_DAQ.Plugin.MachineUI.Models
            OrderBy= " Order by CreateTime_Dt desc ";
         }
         [AutoViewProperty("报警时间", Icon = "CalendarRange")]
-        [SCADA.CommonLib.Query("TriggedTime_Dt", QueryOperator.Contains)]
+        [SCADA.CommonLib.Query("TriggedTime_Dt", QueryOperator.Like)]
         public SCADA.CommonLib.CommonModel.DateRange AlarmTime { get; set; } = new SCADA.CommonLib.CommonModel.DateRange(Env.Schedual)
         {
             TimeInterval = DateRangeInterval.None
         };
 
         [AutoViewProperty("设备", Icon = "TabletCellphone")]
-        [SCADA.CommonLib.Query("Device_Str", QueryOperator.Contains)]
+        [SCADA.CommonLib.Query("Device_Str", QueryOperator.Like)]
         public string DeviceId
         {
             get { return _DeviceId; }
@@ -142,7 +142,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Models
         private string _AlarmCode;
 
         [AutoViewProperty("报警类型", Icon = "Group")]
-        [SCADA.CommonLib.Query("AlarmType_Str", QueryOperator.Contains)]
+        [SCADA.CommonLib.Query("AlarmType_Str", QueryOperator.Like)]
         public string AlarmType
         {
             get { return _AlarmType; }
@@ -158,7 +158,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Models
         private string _AlarmType;
 
         [AutoViewProperty("报警描述", Icon = "CommentOutline")]
-        [SCADA.CommonLib.Query("AlarmDesc_Str", QueryOperator.Contains)]
+        [SCADA.CommonLib.Query("AlarmDesc_Str", QueryOperator.Like)]
         public string AlarmDesc
         {
             get { return _AlarmDesc; }
@@ -174,7 +174,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Models
         private string _AlarmDesc;
 
         [AutoViewProperty("帮助文件", Icon = "HelpCircleOutline")]
-        [SCADA.CommonLib.Query("Help_Str", QueryOperator.Contains)]
+        [SCADA.CommonLib.Query("Help_Str", QueryOperator.Like)]
         public string Help
         {
             get { return _Help; }

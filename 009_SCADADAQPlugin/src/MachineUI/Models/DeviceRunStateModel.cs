@@ -167,7 +167,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Models
         /// 设备Id
         /// </summary>
         [AutoViewProperty("设备", Icon = "CellphoneLink")]
-        [Query(nameof(DeviceRunStateModel.Device) + "_Str", QueryOperator.Contains)]
+        [Query(nameof(DeviceRunStateModel.Device) + "_Str", QueryOperator.Like)]
         public string Device
         {
             get { return _Device; }

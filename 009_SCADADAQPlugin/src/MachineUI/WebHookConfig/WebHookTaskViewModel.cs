@@ -10,7 +10,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.WebHookConfig
     {
 
         [AutoViewProperty("请求URL")]
-        [StringType(StringType.LongString)]
+        [StringType(StringType.None)]
         public string RequestUrl { 
             get { return _RequestUrl; }
             set {

@@ -12,7 +12,6 @@ using SCADA.Drive;
 using SCADA.Drive.DL;
 using SCADA.OpcDa;
 using SCADA.OpcUa;
-using SCADA.Test.BaseTest;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -39,8 +38,6 @@ using SCADA.Attr;
 using Path = System.IO.Path;
 using System.Windows.Markup.Localizer;
 using AlarmConfig = SCADA_DAQ.Plugin.Machine.AlarmConfig;
-using SCADA.CommonLib.WpfHelper;
-using SCADA_DAQ.Plugin.Machine.Drive;
 using System.Runtime.InteropServices.ComTypes;
 
 namespace SCADA_DAQ.ExTool

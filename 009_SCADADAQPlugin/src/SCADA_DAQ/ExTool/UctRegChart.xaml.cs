@@ -1,5 +1,4 @@
 using SCADA.Drive;
-using SCADA.Primitives.Configuration;
 using SCADA_DAQ.Plugin.Core;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -15,7 +15,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.CommConfig
 
         private string _Directory;
 
-        [AutoViewProperty("目录位置", StringType = StringType.MultiLine)]
+        [AutoViewProperty("目录位置", StringType = StringType.None)]
         public string Directory
         {
             get => _Directory;
@@ -35,7 +35,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.CommConfig
 
         private string _FileName;
 
-        [AutoViewProperty("文件名称", StringType = StringType.MultiLine)]
+        [AutoViewProperty("文件名称", StringType = StringType.None)]
         public string FileName
         {
             get => _FileName;

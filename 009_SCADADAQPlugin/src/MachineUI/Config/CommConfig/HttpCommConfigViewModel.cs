@@ -35,7 +35,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.CommConfig
 
         private string _Method;
 
-        [AutoViewProperty("方法", StringType = StringType.Editable, OptionItemsSource = nameof(MethodSrc))]
+        [AutoViewProperty("方法", StringType = StringType.None, OptionItemsSource = nameof(MethodSrc))]
         public string Method
         {
             get => _Method;

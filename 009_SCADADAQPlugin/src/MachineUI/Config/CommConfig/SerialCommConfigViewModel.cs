@@ -19,7 +19,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.CommConfig
         /// <summary>
         /// 端口号
         /// </summary>
-        [AutoViewProperty("端口号", Icon = "SerialPort", StringType = StringType.COM)]
+        [AutoViewProperty("端口号", Icon = "SerialPort", StringType = StringType.IsComPort)]
         [Required]
         [XmlAttribute]
         public string PortName
@@ -38,7 +38,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.CommConfig
         /// <summary>
         /// 波特率
         /// </summary>
-        [AutoViewProperty("波特率", Icon = "Vibrate", StringType = StringType.COMBAUD)]
+        [AutoViewProperty("波特率", Icon = "Vibrate", StringType = StringType.IsBaudRate)]
         [Required]
         [XmlAttribute]
         public int BaudRate
@@ -77,7 +77,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.CommConfig
         /// <summary>
         /// 数据位
         /// </summary>
-        [AutoViewProperty("数据位", Icon = "CableData", OptionItemsSource = "DataBitSrc", StringType = StringType.ComboBox,
+        [AutoViewProperty("数据位", Icon = "CableData", OptionItemsSource = "DataBitSrc", StringType = StringType.IsLimited,
            SelectedValuePath = "Key", DisplayMemberPath = "Key")]
         [Required]
         [XmlAttribute]

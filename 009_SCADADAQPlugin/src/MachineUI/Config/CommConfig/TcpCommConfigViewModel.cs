@@ -26,8 +26,8 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.CommConfig
         /// <summary>
         /// IP地址
         /// </summary>
-        [AutoViewProperty("远端IP", Icon = "AccessPointNetwork", StringType = StringType.IP, CommandBindingPath = "Ping")]
-        [StringTypeAttribute(StringType.IP)]
+        [AutoViewProperty("远端IP", Icon = "AccessPointNetwork", StringType = StringType.IsIP, CommandBindingPath = "Ping")]
+        [StringTypeAttribute(StringType.IsIP)]
         [XmlAttribute]
         public string IPAddress
         {
@@ -108,7 +108,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.CommConfig
         /// <summary>
         /// IP地址
         /// </summary>
-        [AutoViewProperty("本地IP", Icon = "EthernetCable", StringType = StringType.FullyIP)]
+        [AutoViewProperty("本地IP", Icon = "EthernetCable", StringType = StringType.IsIP)]
 
         [RegularExpression("^(25[0-5]|2[0-4][0-9]|1[0-9][0-9]|[1-9]?[0-9])\\.(25[0-5]|2[0-4][0-9]|1[0-9][0-9]|[1-9]?[0-9])\\.(25[0-5]|2[0-4][0-9]|1[0-9][0-9]|[1-9]?[0-9])\\.(25[0-5]|2[0-4][0-9]|1[0-9][0-9]|[1-9]?[0-9])$")]
         [XmlAttribute]
@@ -193,7 +193,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.CommConfig
                     return false;
                 })
                 {
-                    ButtonStyle = ControlStyle.Normal,
+                    ButtonStyle = ControlStyle.Default,
                     Icon = new PackIconMaterial() { Kind = PackIconMaterialKind.LanPending },
                     DisplayModel = DisplayModel.Icon,
                     ToolTip = "Ping"
@@ -248,7 +248,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.CommConfig
                     return false;
                 })
                 {
-                    ButtonStyle = ControlStyle.Normal,
+                    ButtonStyle = ControlStyle.Default,
                     Icon = new PackIconMaterial() { Kind = PackIconMaterialKind.LanConnect },
                     DisplayModel = DisplayModel.Icon,
                     ToolTip = "端口测试"

@@ -123,7 +123,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.DatabaseSync
 
         private string _SrcDatabaseResourceId;
 
-        [AutoViewProperty("源数据库", Icon = "DatabaseArrowRightOutline", StringType = StringType.Editable, OptionItemsSource = nameof(DataBaseResource), DisplayMemberPath = "DataBaseConfig.ResourceName", SelectedValuePath = "Id", DisplayIndex = 5)]
+        [AutoViewProperty("源数据库", Icon = "DatabaseArrowRightOutline", StringType = StringType.None, OptionItemsSource = nameof(DataBaseResource), DisplayMemberPath = "DataBaseConfig.ResourceName", SelectedValuePath = "Id", DisplayIndex = 5)]
         public string SrcDatabaseResourceId
         {
             get => _SrcDatabaseResourceId;
@@ -212,7 +212,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.DatabaseSync
 
         private string _DstDatabaseResourceId;
 
-        [AutoViewProperty("目标库", Icon = "DatabaseArrowLeftOutline", StringType = StringType.Editable, OptionItemsSource = nameof(DstDataBaseResource), DisplayMemberPath = "DataBaseConfig.ResourceName", SelectedValuePath = "Id", DisplayIndex = 7)]
+        [AutoViewProperty("目标库", Icon = "DatabaseArrowLeftOutline", StringType = StringType.None, OptionItemsSource = nameof(DstDataBaseResource), DisplayMemberPath = "DataBaseConfig.ResourceName", SelectedValuePath = "Id", DisplayIndex = 7)]
         public string DstDatabaseResourceId
         {
             get => _DstDatabaseResourceId;

@@ -15,8 +15,8 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.DatabaseSync
     {
         private string _IdKey = "ID";
         [AutoViewProperty("ID列", ToolTip = "ID列必须是唯一的,不管是目标表还是源表,ID列必须唯一"
-            , Icon = "KeyOutline", StringType = StringType.Column, OptionItemsSource = "IdKeySrcColumns", DisplayMemberPath = "ColumnName",SelectedValuePath ="ColumnName", DisplayIndex = 10)]
-        [StringType(StringType.DecimalNum)]
+            , Icon = "KeyOutline", StringType = StringType.IsLimited, OptionItemsSource = "IdKeySrcColumns", DisplayMemberPath = "ColumnName",SelectedValuePath ="ColumnName", DisplayIndex = 10)]
+        [StringType(StringType.IsNumeric)]
         public string IdKey
         {
             get { return _IdKey; }
@@ -26,7 +26,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.DatabaseSync
         private string _SyncFlagCloumn = "IsSynced_Bit";
 
         [AutoViewProperty("同步标志列", ToolTip = "当标志列的值不【同步标志值】,则表示此列已经同步", Icon = "FlagOutline", OptionItemsSource = "SycncColumnSrcColumns", DisplayMemberPath = "ColumnName",SelectedValuePath ="ColumnName", VisibilityBinding = "FlagSyncVisibility", DisplayIndex = 20)]
-        [StringType(StringType.DecimalNum)]
+        [StringType(StringType.IsNumeric)]
         public string SyncFlagCloumn
         {
             get { return _SyncFlagCloumn; }
@@ -66,7 +66,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.DatabaseSync
         /// what gets stored in Order.
         /// </summary>
         public static Dictionary<string, string> OrderRules { get; set; } = new Dictionary<string, string>() { { "升序", "Asc" }, { "降序", "Desc" } };
-        [AutoViewProperty("排序方式", ToolTip = "同步时按照升序或这降序对数据排序", Icon = "OrderAlphabeticalAscending", StringType = StringType.Column, OptionItemsSource = "OrderRules", DisplayMemberPath = "Key", SelectedValuePath= "Value",VisibilityBinding = "FlagSyncVisibility", DisplayIndex = 60)]
+        [AutoViewProperty("排序方式", ToolTip = "同步时按照升序或这降序对数据排序", Icon = "OrderAlphabeticalAscending", StringType = StringType.IsLimited, OptionItemsSource = "OrderRules", DisplayMemberPath = "Key", SelectedValuePath= "Value",VisibilityBinding = "FlagSyncVisibility", DisplayIndex = 60)]
         public string Order
         {
             get { return _Order; }

@@ -150,7 +150,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.HDA
             get => DataBaseResource?.ToList();
         }
 
-        [AutoViewProperty("数据库连接", Icon = "DatabaseOutline", StringType = StringType.Select, OptionItemsSource = nameof(DataBaseResource), DisplayMemberPath = "DataBaseConfig.ResourceName", SelectedValuePath = nameof(DatabaseResourceViewModel.Id), DisplayIndex = 4)]
+        [AutoViewProperty("数据库连接", Icon = "DatabaseOutline", StringType = StringType.IsLimited, OptionItemsSource = nameof(DataBaseResource), DisplayMemberPath = "DataBaseConfig.ResourceName", SelectedValuePath = nameof(DatabaseResourceViewModel.Id), DisplayIndex = 4)]
         [Required]
         public string DataBaseResourceId
         {
@@ -172,7 +172,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.HDA
             }
         }
 
-        [AutoViewProperty("数据表", Icon = "Table", StringType = StringType.Select, OptionItemsSource = nameof(Tables), DisplayMemberPath = nameof(TableInfo.Name), SelectedValuePath = nameof(TableInfo.Name), DisplayIndex = 5)]
+        [AutoViewProperty("数据表", Icon = "Table", StringType = StringType.IsLimited, OptionItemsSource = nameof(Tables), DisplayMemberPath = nameof(TableInfo.Name), SelectedValuePath = nameof(TableInfo.Name), DisplayIndex = 5)]
         public string TableName
         {
             get=> _TableName;

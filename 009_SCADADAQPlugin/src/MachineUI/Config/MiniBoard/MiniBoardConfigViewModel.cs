@@ -211,7 +211,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.MiniBoard
         }
 
         private string _BoardItemsStr;
-        [AutoViewProperty("看板子项", PropertyKind = AutoViewPropertyKind.Hidden)]
+        [AutoViewProperty("看板子项", Visibility = Visibility.Collapsed)]
         public string BoardItemsStr
         {
             get

@@ -51,7 +51,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.TriggerTask
             PolicyEidtCmd = new DelegateCommand()
             {
                 ButtonKind = ButtonKind.NormalPhoto,
-                ButtonStyle = ControlStyle.PrimaryText,
+                ButtonStyle = ControlStyle.Primary,
                 DisplayModel = DisplayModel.All,
                 Title = "修改执行计划",
                 CanExecuteFunc = (o) => true,

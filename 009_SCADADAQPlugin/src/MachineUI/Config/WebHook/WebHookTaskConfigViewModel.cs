@@ -28,7 +28,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.WebHook
         }
 
         [AutoViewProperty("请求URL")]
-        [StringType(StringType.Url)]
+        [StringType(StringType.IsUrl)]
         public string? RequestUrl
         {
             get => _RequestUrl; set

@@ -8,8 +8,6 @@ using SCADA.CommonLib.Helper;
 using SCADA_DAQ.Plugin.Machine.MiniBoard;
 using SCADA_DAQ.Plugin.MachineUI.Config;
 using SCADA_DAQ.Plugin.MachineUI.Config.MiniBoard;
-using SCADA_DAQ.Plugin.MachineUI.ConfigView.Annotation;
-using SCADA_DAQ.Plugin.MachineUI.ConfigView.Trigger.MessageTask;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,11 +1,9 @@
 using SCADA.CommonCtrl.WpfControl;
-using SCADA.CommonCtrl.WpfControl.Converters.Binding;
 using SCADA.CommonLib;
 using SCADA.CommonLib.Helper;
 using SCADA_DAQ.Plugin.Machine.MiniBoard;
 using SCADA_DAQ.Plugin.MachineUI.Config;
 using SCADA_DAQ.Plugin.MachineUI.Config.MiniBoard;
-using SCADA_DAQ.Plugin.MachineUI.I18N;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;

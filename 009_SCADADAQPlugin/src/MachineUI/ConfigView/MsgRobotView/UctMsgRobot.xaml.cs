@@ -85,7 +85,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView.MsgRobotView
                         this.Dispatcher.Invoke(() => {
                             if (!rsp.IsSucceed)
                             {
-                                (Application.Current as IApp).ShowToast("消息内容:"+msg+"\r\n发送失败:"+ rsp.Errmsg, ControlStyle.Error, 2000);
+                                (Application.Current as IApp).ShowToast("消息内容:"+msg+"\r\n发送失败:"+ rsp.Errmsg, ControlStyle.Danger, 2000);
                             }
                             else
                             {

@@ -7,7 +7,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ExTool.InverterTool
     public class InverterConfigModel : ObservableObject
     {
         private string _ConfigName;
-        [AutoViewProperty("配方名称", StringType = StringType.Combox, Icon = "FormTextbox")]
+        [AutoViewProperty("配方名称", StringType = StringType.IsLimited, Icon = "FormTextbox")]
         public string ConfigName
         {
             get => _ConfigName;
@@ -15,7 +15,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ExTool.InverterTool
         }
 
         private string _InverterModel;
-        [AutoViewProperty("变频器型号", StringType = StringType.Combox, OptionItemsSource = nameof(InverterModelSrc), DisplayMemberPath = "Value", SelectedValuePath = "Key")]
+        [AutoViewProperty("变频器型号", StringType = StringType.IsLimited, OptionItemsSource = nameof(InverterModelSrc), DisplayMemberPath = "Value", SelectedValuePath = "Key")]
         public string InverterModel
         {
             get => _InverterModel;
@@ -32,7 +32,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ExTool.InverterTool
 
         private string _ComPort;
 
-        [AutoViewProperty("端口号", Icon = "SerialPort", StringType = StringType.Tot)]
+        [AutoViewProperty("端口号", Icon = "SerialPort", StringType = StringType.IsComPort)]
         public string ComPort
         {
             get => _ComPort;
@@ -53,7 +53,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ExTool.InverterTool
         /// Starts at 0, so no baud rate is set until one is entered.
         /// </summary>
         private int _BaundRate;
-        [AutoViewProperty("波特率", Icon = "Vibrate", StringType = StringType.Int)]
+        [AutoViewProperty("波特率", Icon = "Vibrate", StringType = StringType.IsBaudRate)]
         public int BaundRate
         {
             get => _BaundRate;
@@ -64,7 +64,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ExTool.InverterTool
         /// Default 8 has to be one of the DataBitsSrc entries for the combo box to show it.
         /// </summary>
         private int _DataBits = 8;
-        [AutoViewProperty("数据位", Icon = "CableData", StringType = StringType.Combox, OptionItemsSource = nameof(DataBitsSrc))]
+        [AutoViewProperty("数据位", Icon = "CableData", StringType = StringType.IsLimited, OptionItemsSource = nameof(DataBitsSrc))]
         public int DataBits
         {
             get => _DataBits;

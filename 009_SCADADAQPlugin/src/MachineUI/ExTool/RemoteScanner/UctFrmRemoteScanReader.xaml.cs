@@ -68,10 +68,10 @@ namespace SCADA_DAQ.Plugin.MachineUI.ExTool.RemoteScanner
 
             serverSet.Icon = "Wifi";
             serverSet.DisplayName = "App访问IP";
-            serverSet.StringType = StringType.IP地址;
+            serverSet.StringType = StringType.IsIP;
             bindingScanreader.Icon = "BarcodeScan";
             bindingScanreader.DisplayName = "绑定扫码枪";
-            bindingScanreader.StringType = StringType.Combox;
+            bindingScanreader.StringType = StringType.IsLimited;
             // The drop-down lists the DeviceIDs of barcode reader machines. It is null when
             // MachineServer.GetInstance() returns null.
             bindingScanreader.ItemsSource = MachineServer.GetInstance()?.GetAllMachine().OfType<BaseBarcodeReaderMachine>().ToDictionary(t => t.DeviceID, t => t.DeviceID);

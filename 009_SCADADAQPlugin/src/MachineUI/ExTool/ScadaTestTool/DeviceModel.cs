@@ -41,7 +41,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ExTool.ScadaTestTool
         }
 
         private Type _DeviceType;
-        [AutoViewProperty("通信协议", StringType = StringType.ComboBoxText, Icon = "Material.LanConnect")]
+        [AutoViewProperty("通信协议", StringType = StringType.None, Icon = "Material.LanConnect")]
         [Required()]
         public Type DeviceType
         {
@@ -88,7 +88,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ExTool.ScadaTestTool
             }
         }
 
-        [AutoViewProperty("通信方式", OptionItemsSource = nameof(CommWays), DisplayMemberPath = nameof(ClassInfo.Name), SelectedValuePath = nameof(ClassInfo.ClassType), StringType = StringType.ComboBoxText, CommandBindingPath = nameof(CommWayTipCommand), Icon = "Material.OrderNumericAscending")]
+        [AutoViewProperty("通信方式", OptionItemsSource = nameof(CommWays), DisplayMemberPath = nameof(ClassInfo.Name), SelectedValuePath = nameof(ClassInfo.ClassType), StringType = StringType.None, CommandBindingPath = nameof(CommWayTipCommand), Icon = "Material.OrderNumericAscending")]
         [Required()]
         [JsonIgnore]
         public Type CommType

@@ -1,4 +1,4 @@
-using SCADA.CommonCtrl.SCADAUI;
+using SCADA.CommonCtrl.SCADAUI.RegView;
 using SCADA.CommonLib;
 
 namespace SCADA_DAQ.Plugin.MachineUI.ExTool.ScadaTestTool
@@ -24,7 +24,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ExTool.ScadaTestTool
         /// Defaults to Green so an active register is visibly distinct from the Default inactive
         /// style without any configuration.
         /// </summary>
-        private ControlStyle _ActiveStyle = ControlStyle.Green;
+        private ControlStyle _ActiveStyle = ControlStyle.Success;
         [AutoViewProperty("激活样式")]
         public ControlStyle ActiveStyle
         {

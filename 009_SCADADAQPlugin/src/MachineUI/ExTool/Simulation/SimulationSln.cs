@@ -1,11 +1,10 @@
 using LiteDB;
+using LoggerHelper = SCADA.CommonLib.LoggerHelper;
 using Newtonsoft.Json;
 using SCADA.CommonCtrl;
 using SCADA.CommonCtrl.Wpf;
 using SCADA.CommonCtrl.WpfControl;
 using SCADA.CommonLib;
-using SCADA.CommonLib.Command;
-using SCADA.CommonLib.Extensions;
 using SCADA_DAQ.Plugin.Machine;
 using SCADA_DAQ.Plugin.Machine.Config;
 using SCADA_DAQ.Plugin.Machine.Device;
@@ -260,8 +259,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ExTool.Simulation
                                 }
                             }
                             // Only Debug through Fatal, and All, reach the device log; All is
-                            // logged at Info level. Trace, Monitor and SQL are accepted but write
-                            // nothing.
+                            // logged at Info level.
                             if (step.LogLevel != LoggerHelper.LogLevel.None)
                             {
                                 if (!string.IsNullOrEmpty(step.LogMessage))
@@ -269,12 +267,6 @@ namespace SCADA_DAQ.Plugin.MachineUI.ExTool.Simulation
                                     switch (step.LogLevel)
                                     {
                                         case LoggerHelper.LogLevel.None:
-                                            break;
-                                        case LoggerHelper.LogLevel.Trace:
-                                            break;
-                                        case LoggerHelper.LogLevel.Monitor:
-                                            break;
-                                        case LoggerHelper.LogLevel.SQL:
                                             break;
                                         case LoggerHelper.LogLevel.Debug:
                                             m.Log.Debug(step.LogMessage);
@@ -459,7 +451,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ExTool.Simulation
                 }
                 this.SimExcute(SimulationSteps.ToList());
             }, () => !IsRunning)
-            { ButtonKind = ButtonKind.Send, ButtonStyle = ControlStyle.Accent };
+            { ButtonKind = ButtonKind.Send, ButtonStyle = ControlStyle.Primary };
         }
     }
 }

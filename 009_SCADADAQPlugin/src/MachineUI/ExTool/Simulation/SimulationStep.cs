@@ -1,7 +1,7 @@
 using LiteDB;
+using LoggerHelper = SCADA.CommonLib.LoggerHelper;
 using Newtonsoft.Json;
 using SCADA.CommonLib;
-using SCADA.CommonLib.Command;
 using SCADA_DAQ.Plugin.Machine;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;

@@ -1,5 +1,4 @@
 using SCADA;
-using SCADA.CommonCtrl.Custom;
 using SCADA.CommonCtrl.SCADAUI.RegView;
 using SCADA.CommonCtrl.WpfControl;
 using SCADA.CommonLib;

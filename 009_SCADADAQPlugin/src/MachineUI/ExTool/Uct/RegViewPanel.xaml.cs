@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using SCADA;
-using SCADA.BaseExtUI;
 using SCADA.CommonCtrl.WpfControl;
 using SCADA.CommonLib;
 using SCADA.CommonLib.Helper;
@@ -27,8 +26,8 @@ namespace SCADA_DAQ.Plugin.MachineUI.ExTool.Uct
         public static readonly DependencyProperty RegStyleModelProperty = DependencyProperty.Register(
 "RegStyleModel", typeof(RegStyleModel), typeof(RegViewPanel), new PropertyMetadata(new RegStyleModel()
 {
-    ActiveStyle = ControlStyle.True,
-    UnActiveStyle = ControlStyle.False,
+    ActiveStyle = ControlStyle.Success,
+    UnActiveStyle = ControlStyle.Danger,
     ItemWidth = 240d,
     BoolRegUIMode = BoolRegUIMode.CloseOpen,
 }));

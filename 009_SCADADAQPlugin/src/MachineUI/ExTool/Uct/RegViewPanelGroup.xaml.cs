@@ -14,9 +14,9 @@ using SCADA.CommonCtrl.WpfControl;
 using SCADA.CommonCtrl.WpfHelper;
 using SCADA.CommonCtrl.WpfWindow;
 using SCADA.CommonLib;
-using SCADA.CommonLib.ExConvert;
 using SCADA.Drive;
 
+using SCADA_DAQ.Plugin.Machine;
 using SCADA_DAQ.Plugin.Machine.Device;
 
 namespace SCADA_DAQ.Plugin.MachineUI.ExTool.Uct
