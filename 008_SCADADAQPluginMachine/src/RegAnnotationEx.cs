@@ -13,7 +13,7 @@ namespace SCADA_DAQ.Plugin.Machine
         /// <summary>
         /// 编号
         /// </summary>
-        public int ID { get; set; }
+        public string ID { get; set; }
         /// <summary>
         /// 连接的寄存器
         /// </summary>

@@ -2,11 +2,7 @@
 // It draws no glyph: it shows the kind's name as text, turned by RotationAngle, in the control's Foreground.
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Markup;
 using System.Windows.Media;
-
-// The package's XAML namespace, as the screens name it (xmlns:iconPacks="http://metro.mahapps.com/winfx/xaml/iconpacks").
-[assembly: XmlnsDefinition("http://metro.mahapps.com/winfx/xaml/iconpacks", "MahApps.Metro.IconPacks")]
 
 namespace MahApps.Metro.IconPacks
 {

@@ -63,6 +63,25 @@ namespace OPC.Data
 
         public void Unregister() => Servers.TryRemove(ProgId, out _);
 
+        /// <summary>
+        /// The ProgramIds of the servers running in this process (what a server enumeration finds).
+        /// </summary>
+        public static string[] ServerNames => Servers.Keys.OrderBy(t => t).ToArray();
+
+        /// <summary>
+        /// The item IDs of this server (a flat address space: what a browse finds).
+        /// </summary>
+        public string[] ItemIds
+        {
+            get
+            {
+                lock (_items)
+                {
+                    return _items.Keys.OrderBy(t => t).ToArray();
+                }
+            }
+        }
+
         public object this[string itemId]
         {
             get
@@ -136,6 +155,11 @@ namespace OPC.Data
             _server = InProcessOpcServer.Find(key);
             return _server != null;
         }
+
+        /// <summary>
+        /// Browses the connected server's address space: every item ID.
+        /// </summary>
+        public string[] BrowseItemIds() => CheckServer().ItemIds;
 
         public void DisConnect()
         {

@@ -318,7 +318,7 @@ namespace SCADA.Comm
 
         protected virtual void OnConnectStateChanged(ConnectStates state, ConnectStates oldState, string reason)
         {
-            ConnectStateChanged?.Invoke(this, new ConnectStateChangedEventArgs { ConnectState = state, Reason = reason });
+            ConnectStateChanged?.Invoke(this, new ConnectStateChangedEventArgs { ConnectState = state, OldState = oldState, Reason = reason });
         }
 
         internal Dictionary<int, string> _ErrorDic = new Dictionary<int, string>();

@@ -12,6 +12,11 @@ namespace SCADA.Comm
     {
         public ConnectStates ConnectState { get; set; }
 
+        /// <summary>
+        /// 改变前的状态
+        /// </summary>
+        public ConnectStates OldState { get; set; }
+
         public string Reason { get; set; }
     }
 

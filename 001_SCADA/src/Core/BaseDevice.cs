@@ -122,10 +122,11 @@ namespace SCADA
             {
                 if (value != _connectState)
                 {
+                    var oldState = _connectState;
                     _connectState = value;
                     SetSystemReg("Sys_ConnectState", (int)value);
                     OnPropertyChanged(nameof(ConnectState));
-                    ConnectStateChanged?.Invoke(this, new ConnectStateChangedEventArgs { ConnectState = value });
+                    ConnectStateChanged?.Invoke(this, new ConnectStateChangedEventArgs { ConnectState = value, OldState = oldState });
                 }
             }
         }

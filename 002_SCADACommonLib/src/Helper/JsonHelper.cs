@@ -12,7 +12,7 @@ namespace SCADA.CommonLib.Helper
         /// <summary>
         /// 序列化
         /// </summary>
-        public static string JsonSerialize<T>(T obj, bool format = false)
+        public static string JsonSerialize<T>(this T obj, bool format = false)
         {
             return JsonConvert.SerializeObject(obj, format ? Formatting.Indented : Formatting.None);
         }
@@ -52,13 +52,25 @@ namespace SCADA.CommonLib.Helper
         /// <summary>
         /// 通过序列化深度复制对象
         /// </summary>
-        public static T JsonClone<T>(T obj)
+        public static T JsonClone<T>(this T obj)
         {
             if (obj == null)
             {
                 return default(T);
             }
             return (T)JsonConvert.DeserializeObject(JsonConvert.SerializeObject(obj), obj.GetType());
+        }
+
+        /// <summary>
+        /// 通过序列化深度复制为指定类型(如基类引用下的实际类型)
+        /// </summary>
+        public static object JsonClone(this object obj, Type type)
+        {
+            if (obj == null)
+            {
+                return null;
+            }
+            return JsonConvert.DeserializeObject(JsonConvert.SerializeObject(obj), type);
         }
 
         /// <summary>

@@ -119,7 +119,7 @@ namespace SCADA.CommonLib.Helper
         /// <summary>
         /// 名称递增: 末尾数字加 step(保留位数),没有数字时在末尾追加;结果与 exists 中的名称重复时继续递增
         /// </summary>
-        public static string Increase(string src, IEnumerable<string> exists = null, int step = 1)
+        public static string Increase(this string src, IEnumerable<string> exists = null, int step = 1)
         {
             src = src ?? "";
             var existSet = new HashSet<string>(exists ?? Enumerable.Empty<string>());

@@ -577,7 +577,7 @@ namespace SCADA_DAQ.Plugin.MachineUI
                     TriggerParameter.TriggerParameterModel = (TriggerParameterModel)((int)value % 100);
                     // A Constant trigger starts with "1" when no value has been entered, so that
                     // the parameter string is never empty.
-                    if (TriggerParameter.TriggerParameterModel == TriggerParameterModel.Constant && string.IsNullOrEmpty(TriggerParameter.ConstantValue))
+                    if (TriggerParameter.TriggerParameterModel == TriggerParameterModel.ConstantValue && string.IsNullOrEmpty(TriggerParameter.ConstantValue))
                     {
                         TriggerParameter.ConstantValue = "1";
                     }

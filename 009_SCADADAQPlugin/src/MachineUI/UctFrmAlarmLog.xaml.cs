@@ -48,8 +48,8 @@ namespace SCADA_DAQ.Plugin.MachineUI
                 // "00.00:01:30.500". Returning false keeps the window open.
                 var res = Env.Base_AlarmLog.Update($"{nameof(AlarmAckedModel.ID)}={alarm.ID}",
               new UpdateItem("RecoverTime_Dt", alarm.RecoverTime),
-              new UpdateItem(nameof(AlarmAckedModel.Duration_Str), (alarm.RecoverTime - alarm.TriggerdTime).ToString(@"dd\.hh\:mm\:ss\.fff")),
-              new UpdateItem(nameof(AlarmAckedModel.Duration_Int), (alarm.RecoverTime - alarm.TriggerdTime).TotalSeconds),
+              new UpdateItem("Duration_Str", (alarm.RecoverTime - alarm.TriggerdTime).ToString(@"dd\.hh\:mm\:ss\.fff")),
+              new UpdateItem("Duration_Int", (alarm.RecoverTime - alarm.TriggerdTime).TotalSeconds),
               new UpdateItem("Remark_Str", alarm.Remark),
               new UpdateItem("IsClosed_Bit", true));
                 // Reporting the result and re-running the query are marshalled onto the UI thread.

@@ -111,9 +111,9 @@ namespace SCADA_DAQ.Plugin.Machine.ExTool
             });
         }
 
-        public override void Setup()
+        protected override void OnSetup()
         {
-            base.Setup();
+            base.OnSetup();
         }
     }
 }

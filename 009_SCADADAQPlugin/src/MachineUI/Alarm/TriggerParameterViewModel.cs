@@ -64,7 +64,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Alarm
             {
                 return;
             }
-            if (this.TriggerParameterModel == TriggerParameterModel.HighLimit)
+            if (this.TriggerParameterModel == TriggerParameterModel.High)
             {
                 if (decimal.TryParse(Regex.Match(parameterStr2, "(?<=上限\\:)[0-9|\\.]+?(?=;)").Value, out var hightLimit))
                 {
@@ -73,14 +73,14 @@ namespace SCADA_DAQ.Plugin.MachineUI.Alarm
                     _HighLimit = hightLimit;
                 }
             }
-            else if (this.TriggerParameterModel == TriggerParameterModel.LowLimit)
+            else if (this.TriggerParameterModel == TriggerParameterModel.Low)
             {
                 if (decimal.TryParse(Regex.Match(parameterStr2, "(?<=下限\\:)[0-9|\\.]+?(?=;)").Value, out var lowLimit))
                 {
                     _LowLimit = lowLimit;
                 }
             }
-            else if (this.TriggerParameterModel == TriggerParameterModel.BandLimit)
+            else if (this.TriggerParameterModel == TriggerParameterModel.Range)
             {
                 if (decimal.TryParse(Regex.Match(parameterStr2, "(?<=上限\\:)[0-9|\\.]+?(?=;)").Value, out var hightLimit))
                 {
@@ -91,18 +91,18 @@ namespace SCADA_DAQ.Plugin.MachineUI.Alarm
                     _LowLimit = lowLimit;
                 }
             }
-            else if (this.TriggerParameterModel == TriggerParameterModel.Timeout)
+            else if (this.TriggerParameterModel == TriggerParameterModel.TimeOut)
             {
                 if (decimal.TryParse(Regex.Match(parameterStr2, "(?<=超时\\:)[0-9|\\.]+?(?=;)").Value, out var timeout))
                 {
                     _Timeout = timeout;
                 }
             }
-            else if (this.TriggerParameterModel == TriggerParameterModel.Constant)
+            else if (this.TriggerParameterModel == TriggerParameterModel.ConstantValue)
             {
                 _ConstantValue = Regex.Match(parameterStr2, "(?<=定值\\:)\\S+?(?=;)").Value;
             }
-            else if (this.TriggerParameterModel == TriggerParameterModel.Reset)
+            else if (this.TriggerParameterModel == TriggerParameterModel.ValueChanged)
             {
                 _ResetValue = Regex.Match(parameterStr2, "(?<=复位值\\:)\\S+?(?=;)").Value;
             }
@@ -341,7 +341,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Alarm
         {
             get
             {
-                if (this.EventExcuteType != EventExcuteType.EventHandle)
+                if (this.EventExcuteType != EventExcuteType.Handle)
                 {
                     return Visibility.Collapsed;
                 }
@@ -515,27 +515,27 @@ namespace SCADA_DAQ.Plugin.MachineUI.Alarm
             {
                 result = "None";
             }
-            else if (this.TriggerParameterModel == TriggerParameterModel.HighLimit)
+            else if (this.TriggerParameterModel == TriggerParameterModel.High)
             {
                 result = $"上限:{this.HighLimit}";
             }
-            else if (this.TriggerParameterModel == TriggerParameterModel.LowLimit)
+            else if (this.TriggerParameterModel == TriggerParameterModel.Low)
             {
                 result = $"下限:{this.LowLimit}";
             }
-            else if (this.TriggerParameterModel == TriggerParameterModel.BandLimit)
+            else if (this.TriggerParameterModel == TriggerParameterModel.Range)
             {
                 result = $"上限:{this.HighLimit};下限:{this.LowLimit}";
             }
-            else if (this.TriggerParameterModel == TriggerParameterModel.Timeout)
+            else if (this.TriggerParameterModel == TriggerParameterModel.TimeOut)
             {
                 result = $"超时:{this.Timeout}";
             }
-            else if (this.TriggerParameterModel == TriggerParameterModel.Constant)
+            else if (this.TriggerParameterModel == TriggerParameterModel.ConstantValue)
             {
                 result = $"定值:{this.ConstantValue}";
             }
-            else if (this.TriggerParameterModel == TriggerParameterModel.Reset)
+            else if (this.TriggerParameterModel == TriggerParameterModel.ValueChanged)
             {
                 result = $"复位值:{this.ResetValue}";
             }

@@ -33,7 +33,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
             }
         }
 
-        EndFlag _EndChar = EndFlag.Enter;
+        EndFlag _EndChar = EndFlag.CR;
         [AutoViewProperty(DisplayName = "结束符", Icon = "Material.PageLast")]
         [XmlAttribute]
         public EndFlag EndChar

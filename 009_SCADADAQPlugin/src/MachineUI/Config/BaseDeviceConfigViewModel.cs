@@ -381,7 +381,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
                             };
                         }
                     }
-                    else if (_CommWay == typeof(HttpComm).FullName)
+                    else if (_CommWay == "SCADA.Comm.HttpComm")
                     {
                         if (!(ComInfo is HttpCommConfigViewModel))
                         {
@@ -480,7 +480,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
             {
                 return (SerialCommConfig)(SerialCommConfigViewModel)ComInfo;
             }
-            else if (CommWay == typeof(HttpComm).FullName)
+            else if (CommWay == "SCADA.Comm.HttpComm")
             {
                 return (HttpCommConfig)(HttpCommConfigViewModel)ComInfo;
             }

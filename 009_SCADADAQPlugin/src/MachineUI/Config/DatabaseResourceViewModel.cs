@@ -43,7 +43,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
             {
                 if (_DataBaseConfig == null)
                 {
-                    _DataBaseConfig = new DataBaseConfigViewModel();
+                    _DataBaseConfig = new DataBaseConfigViewModel(new DataBaseConfig());
                     _DataBaseConfig.PropertyChanged += _DataBaseConfig_PropertyChanged;
                 }
                 return _DataBaseConfig;
@@ -80,7 +80,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
                     // "server;name;user"; a fourth masked field is ignored, so editing never
                     // changes the password, and text with too few parts only sets the fields
                     // before the missing one.
-                    if (_DataBaseConfig.DBType == DatabaseType.Access || _DataBaseConfig.DBType == DatabaseType.SQLite)
+                    if (_DataBaseConfig.DBType == DatabaseType.Access || _DataBaseConfig.DBType == DatabaseType.Sqlite)
                     {
                         _DataBaseConfig.FilePath = value;
                     }

@@ -264,10 +264,10 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
                         return rst;
                     }
                 }
-                // This covers trigger models from p_OnEval up to, but not including,
-                // r_OnCodeTableChange, and only when they run asynchronously. Only those carry an
+                // This covers the event trigger models (ChangedEvent up to, but not including,
+                // ChangedAlarm), and only when they execute an expression. Only those carry an
                 // expression and a write-back target.
-                if (ann.TriggerModel >= TriggerModel.p_OnEval && ann.TriggerModel < TriggerModel.r_OnCodeTableChange && ann.TriggerParameter.EventExcuteType == EventExcuteType.Async)
+                if (ann.TriggerModel >= Machine.AlarmConfig.TriggerModel.ChangedEvent && ann.TriggerModel < Machine.AlarmConfig.TriggerModel.ChangedAlarm && ann.TriggerParameter.EventExcuteType == EventExcuteType.Expression)
                 {
                     //事件触表达式
                     var rst2 = ExpressionCheck(groupName, annDic, ann, ann.TriggerParameter.Expression, "事件触发表达式");
@@ -432,7 +432,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
             {
                 if (rstrc is TriggerTaskConfigViewModel triggerTaskViewModel)
                 {
-                    if (triggerTaskViewModel.TriggerConfig.TriggerModel == TriggerModel.p_OnWrite)
+                    if (triggerTaskViewModel.TriggerConfig.TriggerModel == Machine.TriggerTask.TriggerModel.Reg)
                     {
 
                         var vm = Devices.FirstOrDefault(t => t.DeviceID == triggerTaskViewModel.MachineId);

@@ -89,7 +89,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
             {
                 ButtonStyle = ControlStyle.Primary,
                 Icon = new PackIconMaterial { Kind = PackIconMaterialKind.Memory },
-                DisplayModel = DisplayModel.大图模式,
+                DisplayModel = DisplayModel.Image,
                 ToolTip = "枚举服务器"
             };
         }

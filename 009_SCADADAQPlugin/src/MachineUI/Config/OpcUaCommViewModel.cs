@@ -46,7 +46,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
                     // reflects what is on screen, not what was last saved.
                     OpcUaConfig uaConfig = new OpcUaConfig()
                     {
-                        LoginMode = UaLoginModel,
+                        LoginMode = (LoginMode)UaLoginModel,
                         CertKey = CertKey,
                         CertPath = CertPath,
                         Password = Password,
@@ -149,11 +149,11 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
                             ShowUser = Visibility.Collapsed;
                             ShowCert = Visibility.Collapsed;
                             break;
-                        case UaLoginModel.UserPassword:
+                        case UaLoginModel.User:
                             ShowUser = Visibility.Visible;
                             ShowCert = Visibility.Collapsed;
                             break;
-                        case UaLoginModel.CertPath:
+                        case UaLoginModel.CertifiCate:
                             ShowUser = Visibility.Collapsed;
                             ShowCert = Visibility.Visible;
                             break;

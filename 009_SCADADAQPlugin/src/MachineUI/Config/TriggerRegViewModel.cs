@@ -136,8 +136,8 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
             {
                 // Only threshold-style triggers take parameters; codes 204 to 207 are tested as
                 // raw numbers because they have no named member here.
-                return TriggerModel == TriggerModel.FallOver || TriggerModel == TriggerModel.RisingOver ||TriggerModel == TriggerModel.SwithOverBoth
-                    ||TriggerModel==TriggerModel.RangeOver || (int)TriggerModel == 204 || (int)TriggerModel == 205 || (int)TriggerModel == 207 || (int)TriggerModel == 206;
+                return TriggerModel == TriggerModel.LowEvent || TriggerModel == TriggerModel.HighEvent ||TriggerModel == TriggerModel.ValueEvent
+                    ||TriggerModel==TriggerModel.RangeEvent || (int)TriggerModel == 204 || (int)TriggerModel == 205 || (int)TriggerModel == 207 || (int)TriggerModel == 206;
             }
         }
 

@@ -35,7 +35,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
         {
             TriggerTaskConfigViewModel task = (TriggerTaskConfigViewModel)obj;
             BaseUctFrm parent = VisualHelper.GetParentObject<BaseUctFrm>(this);
-            if (task.TriggerConfig.TriggerModel == TriggerModel.Event)
+            if (task.TriggerConfig.TriggerModel == TriggerModel.Reg)
             {
                 // The edit works on a clone so that cancelling the register dialog leaves the task
                 // untouched. Changes are copied back only in the confirm callback below.
@@ -74,13 +74,13 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                            triggerParameter = triggerRegModel.TriggerParameter.JsonClone();
                        }
                        List<string> Visibles = new List<string>();
-                       // UintUpperAndLower shows both limits, UpperAndLower shows only the high
-                       // limit, and LowerlLimit shows only the low limit.
-                       if (triggerParameter.TriggerParameterModel == TriggerParameterModel.UpperAndLower || triggerParameter.TriggerParameterModel == TriggerParameterModel.UintUpperAndLower)
+                       // Range shows both limits, High shows only the high limit, and Low shows
+                       // only the low limit.
+                       if (triggerParameter.TriggerParameterModel == TriggerParameterModel.High || triggerParameter.TriggerParameterModel == TriggerParameterModel.Range)
                        {
                            Visibles.Add(nameof(triggerParameter.HighLimit));
                        }
-                       if (triggerParameter.TriggerParameterModel == TriggerParameterModel.LowerlLimit || triggerParameter.TriggerParameterModel == TriggerParameterModel.UintUpperAndLower)
+                       if (triggerParameter.TriggerParameterModel == TriggerParameterModel.Low || triggerParameter.TriggerParameterModel == TriggerParameterModel.Range)
                        {
                            Visibles.Add(nameof(triggerParameter.LowLimit));
                        }
@@ -155,7 +155,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                 });
 
             }
-            else if (task.TriggerConfig.TriggerModel == TriggerModel.HighFrequency)
+            else if (task.TriggerConfig.TriggerModel == TriggerModel.Cyc)
             {
                 // Cycle and cron edits go through a throwaway view model that holds just the one
                 // field. Only that field is copied back on confirm.
@@ -178,7 +178,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                     return true;
                 });
             }
-            else if (task.TriggerConfig.TriggerModel == TriggerModel.Scheduled)
+            else if (task.TriggerConfig.TriggerModel == TriggerModel.Cron)
             {
                 HDATaskConfigViewModel hdaTaskModel = new HDATaskConfigViewModel()
                 {

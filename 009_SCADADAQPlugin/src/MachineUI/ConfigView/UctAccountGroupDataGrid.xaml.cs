@@ -1,5 +1,6 @@
 using LiveCharts.Helpers;
 using MahApps.Metro.IconPacks;
+using SCADA.CommonCtrl;
 using SCADA.CommonCtrl.WpfControl;
 using SCADA.CommonLib.Helper;
 using SCADA_DAQ.Plugin.MachineUI.AccountManagement;

@@ -183,7 +183,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                 MessageBox.Show(this.GetParentObject<Window>() ?? Application.Current.MainWindow, message);
                 return;
             }
-            (Application.Current as IApp).ShowToast("当前页面无错误", controlStyle: ControlStyle.Success);
+            (Application.Current as IApp).ShowToast("当前页面无错误", toastType: ControlStyle.Success);
         }
 
         public override void Dispose()

@@ -198,12 +198,12 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                 displayProps.Add(nameof(parameter.TriggerType));
             }
 
-            if (parameter.TriggerParameterModel == Machine.AlarmConfig.TriggerParameterModel.HIHI || parameter.TriggerParameterModel == Machine.AlarmConfig.TriggerParameterModel.HIHI_LL)
+            if (parameter.TriggerParameterModel == Machine.AlarmConfig.TriggerParameterModel.High || parameter.TriggerParameterModel == Machine.AlarmConfig.TriggerParameterModel.Range)
             {
                 displayProps.Add(nameof(parameter.HighLimit));
             }
 
-            if (parameter.TriggerParameterModel == Machine.AlarmConfig.TriggerParameterModel.LL || parameter.TriggerParameterModel == Machine.AlarmConfig.TriggerParameterModel.HIHI_LL)
+            if (parameter.TriggerParameterModel == Machine.AlarmConfig.TriggerParameterModel.Low || parameter.TriggerParameterModel == Machine.AlarmConfig.TriggerParameterModel.Range)
             {
                 displayProps.Add(nameof(parameter.LowLimit));
             }
@@ -425,7 +425,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
             var browser = new UctUaBrowse(new SCADA.OpcUa.OpcUaConfig()
             {
                 UAUrl = comInfo.ServerAddress,
-                LoginMode = comInfo.UaLoginModel,
+                LoginMode = (SCADA.OpcUa.LoginMode)comInfo.UaLoginModel,
                 UserName = comInfo.UserName,
                 Password = comInfo.Password,
                 CertKey = comInfo.CertKey,
@@ -580,9 +580,9 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
         /// <returns></returns>
         private bool CheckRegExists(RegAnnotationExViewModel regAnn)
         {
-            // Virtual and CIP devices, and rows whose register kind is not the default, skip the
-            // address check and always count as defined.
-            if (typeof(VirtualDevice).IsAssignableFrom(baseDeviceType) || regAnn.RegKind != default(RegKind) || typeof(SCADA.Drive.CIP.BaseCIP).IsAssignableFrom(baseDeviceType))
+            // Virtual devices, and rows whose register kind is not the default, skip the
+            // address check and always count as defined (this build has no CIP drivers).
+            if (typeof(VirtualDevice).IsAssignableFrom(baseDeviceType) || regAnn.RegKind != default(RegKind))
             {
                 return true;
             }

@@ -64,7 +64,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
         {
             // Device choices show "DeviceID(Desc)", or just DeviceID when Desc is empty, and store
             // the device UID as the value.
-            this.Col_TargetDevice.ItemsSource = this.DeviceItems.Select(t => { return new c<string, string>(string.IsNullOrEmpty(t.Desc) ? (t.DeviceID ?? "") : t.DeviceID + "(" + t.Desc + ")", t.UID); });
+            this.Col_TargetDevice.ItemsSource = this.DeviceItems.Select(t => { return new { DeviceID = string.IsNullOrEmpty(t.Desc) ? (t.DeviceID ?? "") : t.DeviceID + "(" + t.Desc + ")", t.UID }; });
         }
 
         private void UctAnnotationGroupDataGrid_BeginRowDelete(object sender, DataGridRowDeletedEventArgsEx e)
@@ -126,7 +126,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                 newGroup.GroupName = copysource.GroupName.Increase((from t in AnnotationGroups select t.GroupName).ToList(), 1);
             }
             var newItemFrm = new SCADA.CommonCtrl.WpfControl.AutoView(newGroup, new string[] { "ID", "GroupName", "TargetDeviceID", "Desc" }) { Title = "添加注释组" };
-            newItemFrm.SetDataContext("TargetDeviceID", this.DeviceItems.Select(t => { return new c<string, string>(string.IsNullOrEmpty(t.Desc) ? (t.DeviceID ?? "") : t.DeviceID + "(" + t.Desc + ")", t.UID); }), "DeviceID", "UID");
+            newItemFrm.SetDataContext("TargetDeviceID", this.DeviceItems.Select(t => { return new { DeviceID = string.IsNullOrEmpty(t.Desc) ? (t.DeviceID ?? "") : t.DeviceID + "(" + t.Desc + ")", t.UID }; }), "DeviceID", "UID");
             // The new ID is one more than the highest existing ID, or 1 when the list is empty or
             // null; IDs of rows marked deleted still count, so an ID is not reused while they
             // remain.

@@ -117,8 +117,8 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                     var task = (DataSyncConfigViewModel)obj;
                     VisualHelper.GetParentObject<BaseUctFrm>(this).ShowChildWindow(new AutoView(task.DatabaseSyncConfig), true, true, "同步参数配置");
                 }, task => true);
-                // Only trigger modes below TriggerModel.TimeSpan are offered for sync tasks.
-                Col_TriggerModel.ItemsSource = EnumHelper.GetDisplayDictionary(typeof(TriggerModel)).Where(t => (TriggerModel)t.Key < TriggerModel.TimeSpan);
+                // Every task trigger mode (None to Cron) is offered for sync tasks.
+                Col_TriggerModel.ItemsSource = EnumHelper.GetDisplayDictionary(typeof(TriggerModel)).Where(t => (TriggerModel)t.Key <= TriggerModel.Cron);
                 Col_TriggerParameter.OperateCommand = new DelegateCommand(TriggerParameterEditHandle, task =>
                 {
                     var config = task as DataSyncConfigViewModel;

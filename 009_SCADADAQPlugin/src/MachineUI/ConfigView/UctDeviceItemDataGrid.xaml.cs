@@ -2,6 +2,7 @@ using SCADA.Attr;
 using SCADA.CommonCtrl;
 using SCADA.CommonCtrl.Wpf;
 using SCADA.CommonCtrl.WpfControl;
+using SCADA.CommonCtrl.WpfHelper;
 using SCADA.CommonLib;
 using SCADA.CommonLib.Helper;
 using SCADA.Drive;

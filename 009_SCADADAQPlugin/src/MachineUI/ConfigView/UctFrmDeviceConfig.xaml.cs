@@ -190,7 +190,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                     }
                     else if (_CurrentSelectedItem is ObservableCollection<DataSyncConfigViewModel>)
                     {
-                        DG_Grid = new Plugin.MachineUI.DataSync.UctDatabaseSyncDataGrid(DeviceCfgViewModel);
+                        DG_Grid = new UctDatabaseSyncDataGrid(DeviceCfgViewModel);
                     }
                     else if (_CurrentSelectedItem is ObservableCollection<WebHookTaskConfigViewModel>)
                     {
@@ -247,7 +247,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                         var key = "AccountGroup";
                         if (!gridBuff.TryGetValue(key, out var grid))
                         {
-                            grid = new ConfigView.AccountView.UctAccountGroupDataGrid(DeviceCfgViewModel, IsReadOnly);
+                            grid = new UctAccountGroupDataGrid(DeviceCfgViewModel, IsReadOnly);
 
                             gridBuff["AccountGroup"] = grid;
                         }
@@ -258,7 +258,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                         var key = "AccountData";
                         if (!gridBuff.TryGetValue(key, out var grid))
                         {
-                            grid = new ConfigView.AccountView.UctAccountDataGrid(DeviceCfgViewModel, IsReadOnly);
+                            grid = new UctAccountDataGrid(DeviceCfgViewModel, IsReadOnly);
 
                             gridBuff[key] = grid;
                         }
@@ -291,7 +291,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                     }
                     else
                     {
-                        this.Sp_GroupFilter = null;
+                        this.Sp_GroupFilter.Content = null;
                     }
 
                 }
@@ -393,7 +393,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
             // button controls them.
             bt2.SetBinding(ToolBarButton.IsEnabledProperty, new Binding("IsEnabled") { Source = this.ToolBar.Items[1] });
             // * 这个是导入的按钮;
-            ToolBarOpenFile bt3 = new ToolBarOpenFile { FileType = SCADA.CommonLib.FileType.EXCEL文件 };
+            ToolBarOpenFile bt3 = new ToolBarOpenFile { FileType = SCADA.CommonLib.FileType.Excel07 };
             bt3.SetBinding(ToolBarOpenFile.IsEnabledProperty, new Binding("IsEnabled") { Source = this.ToolBar.Items[1] });
             bt3.Click += ImportButton_Click;
 
@@ -623,7 +623,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                     Title = "比较"
                 };
             }
-            filesPerview = new RemoteFileManage.UctRemoteFilePerview() { DataContext = fileViewModels };
+            filesPerview = new UctRemoteFilePerview() { DataContext = fileViewModels };
             // Handlers are detached when the preview closes, so the view models no longer call
             // back into this screen.
             filesPerview.Closed += (e1, s1) =>
@@ -635,7 +635,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                     file.DownloadFileCompleted -= Vm_DownloadFileCompleted;
                 }
             };
-            this.ShowChildWindow(filesPerview, content: "服务器文件");
+            this.ShowChildWindow(filesPerview, "服务器文件");
         }
 
         /// <summary>
@@ -725,7 +725,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
             var view = new AutoView(new List<AutoViewProperty> { filegropuProperty, fileRemark });
             // Saves before checking the remark. The configuration is therefore written to disk
             // even when an empty remark stops the upload.
-            this.ShowChildWindow(view, content: "准备上传文件", func: () =>
+            this.ShowChildWindow(view, "准备上传文件", () =>
             {
                 this.DeviceCfgViewModel.ProjectInfo.Remark = fileRemark.Value;
                 if (DeviceCfgViewModel.Save(out var msg))
@@ -1056,10 +1056,9 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                         }
                     }
 
-                    // ToDictionary throws if two matching types share a simple name.
-                    var types = Assembly.GetExecutingAssembly().GetTypes().Where(t => typeof(Machine.Device.BasePLCMachine).IsAssignableFrom(t)
-                                                                                          ||
-                                                                                          typeof(Machine.Device.BaseInstrumentMachine).IsAssignableFrom(t))
+                    // The machine types come from 008 (DeviceHelper), not from this assembly. ToDictionary throws if
+                    // two matching types share a simple name.
+                    var types = DeviceHelper.GetPLCMachineTypes().Concat(DeviceHelper.GetInstruments())
                                                                   .OrderBy(t => t.Name)
                                                                   .ToDictionary(t => t.Name,
                                                                                 t => t);
@@ -1440,7 +1439,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                     // parts, and selecting the group then reports the error.
                     var device = DeviceCfgViewModel.Devices.FirstOrDefault(d => d.UID == t.TargetDeviceID);
 
-                    var deviceProtocol = DeviceHelper.GetMachines<Machine.Device.BaseMachine>().FirstOrDefault(P => P.FullName == device?.DeviceType);
+                    var deviceProtocol = DeviceHelper.GetMachines<Machine.BaseMachine>().FirstOrDefault(P => P.FullName == device?.DeviceType);
 
 
                     Txt_Title.Text = $"注释/" + t.GroupName + $" 【{device?.DeviceID} ( {deviceProtocol?.GetCustomAttribute<DisplayNameAttribute>()?.DisplayName} ) 】";
@@ -1589,7 +1588,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
             var runCfg = SaveRunConfig();
             var cloundPath = Path.GetTempFileName();
             await obj.AsyncDown(cloundPath);
-            CompareHelper.CompreFile("运行值", runCfg, "本地值", this.app.SystemConfig.DeviceCfgFile, "云端值", cloundPath);
+            CompareHelper.CompareFile("运行值", runCfg, "本地值", this.app.SystemConfig.DeviceCfgFile, "云端值", cloundPath);
             this.AnimationConfig.Hide();
         }
 

@@ -57,7 +57,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                     var t = task as TriggerTaskConfigViewModel;
                     // Parameters can only be edited when the trigger mode is something other than
                     // Normal.
-                    return t is { TriggerConfig.TriggerModel: not TriggerModel.Normal };
+                    return t is { TriggerConfig.TriggerModel: not TriggerModel.None };
                 });
                 // Only enabled devices can be picked as the trigger device; the list is captured
                 // once at construction.

@@ -102,7 +102,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Models
         [SCADA.CommonLib.Query("TriggedTime_Dt", QueryOperator.Like)]
         public SCADA.CommonLib.CommonModel.DateRange AlarmTime { get; set; } = new SCADA.CommonLib.CommonModel.DateRange(Env.Schedual)
         {
-            TimeInterval = DateRangeInterval.None
+            TimeInterval = DateRangeInterval.All
         };
 
         [AutoViewProperty("设备", Icon = "TabletCellphone")]

@@ -160,7 +160,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Models
         [Query(nameof(DeviceRunStateModel.StartTime) + "_Dt", QueryOperator.Equal)]
         public DateRange StartTime { get; set; } = new DateRange(Env.Schedual)
         {
-            TimeInterval = DateRangeInterval.None
+            TimeInterval = DateRangeInterval.All
         };
 
         /// <summary>

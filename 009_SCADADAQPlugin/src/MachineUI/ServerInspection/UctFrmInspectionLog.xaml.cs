@@ -14,7 +14,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ServerInspection
             // The DAL and the source table both come from GlobalDB, so queries and rows use one
             // database.
             this.DAL = Env.AppRunTime.GlobalDB as BaseDB;
-            QueryModel.SourceTable = this.Env.AppRunTime.GlobalDB.CreateTable("ID", "SVR_InspectionLog");
+            QueryModel.SourceTable = Env.AppRunTime.GlobalDB.CreateTable("ID", "SVR_InspectionLog");
             // The log is read-only here and offers no new-row entry.
             this.CanAddNewItem = false;
         }

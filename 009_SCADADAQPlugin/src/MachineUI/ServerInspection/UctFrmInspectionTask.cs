@@ -43,8 +43,8 @@ namespace SCADA_DAQ.Plugin.MachineUI.ServerInspection
         {
             // The data layer and source table point at the global database's SVR_Inspection table,
             // keyed by ID. The base query form uses these for listing and deleting.
-            DAL = SCADA.CommonLib.Env.AppRunTime.GlobalDB as SCADA.CommonLib.Data.DIL.BaseDB;
-            QueryModel.SourceTable = SCADA.CommonLib.Env.AppRunTime.GlobalDB.CreateTable("ID", "SVR_Inspection");
+            DAL = Env.AppRunTime.GlobalDB as SCADA.CommonLib.Data.DIL.BaseDB;
+            QueryModel.SourceTable = Env.AppRunTime.GlobalDB.CreateTable("ID", "SVR_Inspection");
             inspectionServer = (Application.Current as SCADA.CommonLib.IApp).ServiceHost.GetService<InspectionServer>() as InspectionServer;
             machineServer = (Application.Current as SCADA.CommonLib.IApp).ServiceHost.GetService<MachineServer>() as MachineServer;
             if (inspectionServer == null)
@@ -137,7 +137,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ServerInspection
             // Rows are read from the sheet named after the main grid's export sheet, starting at
             // row index 1. An export from this screen can therefore be imported back.
             var ListData = ExcelHelper.GetImportData<SVRInspectionTask>(fileName, MainDataGrid.ExportSheetName, 1);
-            inspectionServer.AddOrUpdateSVRInspectionTask(ListData, ref msg);
+            inspectionServer.AddOrUpdateSVRInspectionTask(ListData, out msg);
             await Query();
             if (!string.IsNullOrEmpty(msg))
             {
@@ -424,7 +424,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ServerInspection
                                     ID = item.ID,
                                     InspectionTask = curInspection,
                                     IsNewItem = false,
-                                    ResType = AccountType.Account,
+                                    ResType = AccountType.User,
                                     ResName = item.ResName,
                                     Status = "未验证"
                                 });
@@ -561,7 +561,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ServerInspection
                 {
                     _selectNotificationSource.Add(new NotificationViewModel
                     {
-                        ResType = AccountType.Account,
+                        ResType = AccountType.User,
                         IsNewItem = false,
                         ResName = tmp2.Name,
                         Detail = tmp2.WxID + "," + tmp2.DingDingID + "," + tmp2.FeiShuID,

@@ -267,7 +267,7 @@ namespace SCADA_DAQ.ExTool
                     deviceModel.CommInfo = daVm;
                     gb_CommSet.Content = autoView;
                 }
-                else if (deviceModel.CommType == typeof(HttpComm))
+                else if (deviceModel.CommType?.FullName == "SCADA.Comm.HttpComm")
                 {
                     var tcVm = new SCADA_DAQ.Plugin.MachineUI.Config.CommConfig.HttpCommConfigViewModel { CommType = deviceModel.CommType };
                     var autoView = new AutoView(tcVm, ModelDisplayNames[typeof(SCADA_DAQ.Plugin.MachineUI.Config.CommConfig.HttpCommConfigViewModel)]);
@@ -390,6 +390,103 @@ namespace SCADA_DAQ.ExTool
         /// Stops listening. It removes the device from MachineServer, disposes the driver, detaches
         /// its events, marks every listened register as stopped, and re-enables device selection.
         /// </summary>
+        /// <summary>
+        /// Starts listening: the current settings go to the history (history.json) and become the
+        /// device restored next time; the driver is created on a link built from the comm panel,
+        /// registered with MachineServer under its device ID and polls the listened registers.
+        /// Device selection stays disabled until Stop.
+        /// </summary>
+        private void Btn_Listen_Click(object sender, RoutedEventArgs e)
+        {
+            if (deviceModel?.DeviceType == null || deviceModel.CommType == null)
+            {
+                ShowChildWindow("请选择设备驱动和通信方式!", "警告");
+                return;
+            }
+            try
+            {
+                var history = HistoryDeviceList.FirstOrDefault(t => t.UID == deviceModel.UID);
+                if (history == null)
+                {
+                    history = new DeviceConfigViewModel { UID = deviceModel.UID };
+                    HistoryDeviceList.Insert(0, history);
+                }
+                history.DeviceID = deviceModel.DeviceID;
+                history.Protocol = deviceModel.DeviceType.FullName;
+                history.ListenReg = deviceModel.ListenReg;
+                history.PollRate = deviceModel.PollRate;
+                history.DeviceAddress = deviceModel.DeviceAddress;
+                history.CommWay = deviceModel.CommType.FullName;
+                history.ComInfo = deviceModel.CommInfo;
+                history.LastEditTime = DateTime.Now;
+                Save(HistoryDeviceList);
+                XmlUserConfig.SetUserCfg("ExTool.CurrentDeviceID", history.UID);
+
+                baseProtocol = (BaseDevice)Activator.CreateInstance(deviceModel.DeviceType, CreateComm(), deviceModel.DeviceAddress);
+                baseProtocol.DeviceID = deviceModel.DeviceID;
+                baseProtocol.RegReadValueChanged += BaseProtocol_RegReadValueChanged;
+                baseProtocol.ConnectStateChanged += BaseProtocol_ConnectStateChanged;
+                MachineServer.GetInstance()?.AddDevice(deviceModel.DeviceID, baseProtocol);
+                baseProtocol.BeginListen(deviceModel.ListenReg, deviceModel.PollRate);
+                Btn_Listen.IsEnabled = false;
+                lst_history.IsEnabled = false;
+                Lst_Device.IsEnabled = false;
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex);
+                ShowChildWindow(ex.Message, "警告");
+            }
+        }
+
+        /// <summary>
+        /// The link for the chosen comm way from the comm panel's settings; a TCP server link is
+        /// kept in tcpServer so Stop and closing dispose it.
+        /// </summary>
+        private IComm CreateComm()
+        {
+            BaseComm comm;
+            var info = deviceModel.CommInfo;
+            if (info is TcpCommConfigViewModel tcp)
+            {
+                var net = new NetConfig { RemoteIPAddress = tcp.IPAddress, RemotePort = tcp.Port, LocalIPAddress = tcp.LocalIPAddress ?? "0.0.0.0", LocalPort = tcp.LocalPort };
+                if (deviceModel.CommType == typeof(TcpServer))
+                {
+                    comm = tcpServer = new TcpServer(net);
+                }
+                else if (deviceModel.CommType == typeof(UdpComm))
+                {
+                    comm = new UdpComm(net);
+                }
+                else
+                {
+                    comm = new TcpComm(net);
+                }
+            }
+            else if (info is SerialCommConfigViewModel serial)
+            {
+                comm = new SerialComm(new System.IO.Ports.SerialPort(serial.PortName, serial.BaudRate, serial.Parity, serial.DataBits, serial.StopBits));
+            }
+            else if (info is OpcUaCommViewModel ua)
+            {
+                comm = new OpcUaComm(new OpcUaConfig { UAUrl = ua.ServerAddress, LoginMode = (LoginMode)ua.UaLoginModel, UserName = ua.UserName, Password = ua.Password, CertKey = ua.CertKey, CertPath = ua.CertPath, Timeout = ua.Timeout });
+            }
+            else if (info is OpcDaCommViewModel da)
+            {
+                comm = new OpcDaComm(new OpcDaConfig { ServerHost = da.ServerAddress, Name = da.Name, CLSID = da.CLSID });
+            }
+            else
+            {
+                comm = (BaseComm)Activator.CreateInstance(deviceModel.CommType);
+            }
+            if (info != null)
+            {
+                comm.RespondTimeOut = info.Timeout;
+                comm.MinInterval = info.MinInterval;
+            }
+            return comm;
+        }
+
         private void Btn_Stop_Click(object sender, RoutedEventArgs e)
         {
             if (deviceModel.DeviceID != null)
@@ -406,7 +503,7 @@ namespace SCADA_DAQ.ExTool
                 {
                     reg.State = RegState.Stop;
                 }
-                baseProtocol.ConnectState = ConnectStates.DisConnected;
+                baseProtocol.ConnectState = ConnectStates.UnConnected;
             }
 
             // Handlers are removed only from the first annotation group before all groups are
@@ -732,7 +829,7 @@ namespace SCADA_DAQ.ExTool
                 var browser = new UctUaBrowse(new OpcUaConfig
                 {
                     UAUrl = uaInfo.ServerAddress,
-                    LoginMode = uaInfo.UaLoginModel,
+                    LoginMode = (LoginMode)uaInfo.UaLoginModel,
                     UserName = uaInfo.UserName,
                     Password = uaInfo.Password,
                     CertKey = uaInfo.CertKey,

@@ -451,8 +451,8 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.DatabaseSync
         /// </summary>
         protected void Value_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            if (e.PropertyName != nameof(DatabaseSyncMappingItem.IsModified) &&
-                e.PropertyName != nameof(DatabaseSyncMappingItem.IsNewItem))
+            if (e.PropertyName != nameof(ObservableObject.IsModified) &&
+                e.PropertyName != nameof(ObservableObject.IsNewItem))
             {
                 OnPropertyChanged(nameof(Mapping));
             }

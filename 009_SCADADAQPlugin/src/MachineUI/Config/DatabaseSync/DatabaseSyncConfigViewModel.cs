@@ -78,7 +78,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.DatabaseSync
         /// </summary>
         public override string ToString()
         {
-            if (SyncType == SyncType.FlagCloumn)
+            if (SyncType == SyncType.Flag)
             {
                 return $"ID列:{IdKey},同步模式:按标志位,标志列:{SyncFlagCloumn},标志值:{SyncFlagValue},批次大小:{BatchSize},排序列:{OrderCloumn},排序规则:{Order}";
             }
@@ -100,7 +100,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.DatabaseSync
                 // Splitting on ',' assumes that no value, such as a column name, contains a comma.
                 var strs = str.Split(',');
                 var idKey = strs[0].Replace("ID列:", "");
-                if (SyncType == SyncType.FlagCloumn)
+                if (SyncType == SyncType.Flag)
                 {
 
                     var syncFlagCloumn = strs[1].Replace("标志列:", "");
@@ -172,7 +172,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.DatabaseSync
         public List<SCADA.CommonLib.Data.DIL.ColumnInfo> SycncColumnSrcColumns { get => SrcColumns?.ToList(); }
 
 
-        private SyncType _SyncType = SyncType.FlagCloumn;
+        private SyncType _SyncType = SyncType.Flag;
         [AutoViewProperty("同步模式", Icon = "OrderNumericAscending", DisplayIndex = 11)]
         public SyncType SyncType
         {
@@ -190,7 +190,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.DatabaseSync
         }
 
         public System.Windows.Visibility TimeSyncVisibility => SyncType == SyncType.Time ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
-        public System.Windows.Visibility FlagSyncVisibility => SyncType == SyncType.FlagCloumn ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+        public System.Windows.Visibility FlagSyncVisibility => SyncType == SyncType.Flag ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
 
 
         private DateTime _LastSyncTime = new DateTime(1970, 1, 1);

@@ -202,9 +202,9 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.MiniBoard
             List<MiniBoardItemParameterViewModel> miniBoardItemParameters = new List<MiniBoardItemParameterViewModel>();
             switch (boardItemType)
             {
-                case MiniBoardItemType.Simple:
+                case MiniBoardItemType.Device:
                     break;
-                case MiniBoardItemType.Simple_UInt:
+                case MiniBoardItemType.BarcodeReader:
                     {
                         // The default variable names are only starting points; each can be changed
                         // per parameter in the editor.
@@ -213,13 +213,13 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.MiniBoard
                         miniBoardItemParameters.Add(new MiniBoardItemParameterViewModel { ParaName = "成功率", Variable = "Min" });
                     }
                     break;
-                case MiniBoardItemType.Simple_Single:
+                case MiniBoardItemType.PorgressBar:
                     {
                         miniBoardItemParameters.Add(new MiniBoardItemParameterViewModel { ParaName = "最大值", Variable = "Max" });
                         miniBoardItemParameters.Add(new MiniBoardItemParameterViewModel { ParaName = "最小值", Variable = "Min" });
                     }
                     break;
-                case MiniBoardItemType.Meter:
+                case MiniBoardItemType.ElectricityMeter:
                     {
                         miniBoardItemParameters.Add(new MiniBoardItemParameterViewModel { ParaName = "电压", Variable = "Voltage" });
                         miniBoardItemParameters.Add(new MiniBoardItemParameterViewModel { ParaName = "电流", Variable = "Amps" });
@@ -228,7 +228,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.MiniBoard
                         miniBoardItemParameters.Add(new MiniBoardItemParameterViewModel { ParaName = "功率因素", Variable = "Factor" });
                     }
                     break;
-                case MiniBoardItemType.ThreePhaseMeter:
+                case MiniBoardItemType.ThreePhaseElectricityMeter:
                     {
                         miniBoardItemParameters.Add(new MiniBoardItemParameterViewModel { ParaName = "A相电压", Variable = "Va" });
                         miniBoardItemParameters.Add(new MiniBoardItemParameterViewModel { ParaName = "B相电压", Variable = "Vb" });
@@ -244,18 +244,13 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.MiniBoard
                         miniBoardItemParameters.Add(new MiniBoardItemParameterViewModel { ParaName = "功率因素", Variable = "Factor" });
                     }
                     break;
-                case MiniBoardItemType.Flow:
+                case MiniBoardItemType.GasMeter:
                     {
                         miniBoardItemParameters.Add(new MiniBoardItemParameterViewModel { ParaName = "气体流量", Variable = "Flow" });
                         miniBoardItemParameters.Add(new MiniBoardItemParameterViewModel { ParaName = "气体总量", Variable = "Total" });
                     }
                     break;
-                case MiniBoardItemType.Script:
-                    {
-                        miniBoardItemParameters.Add(new MiniBoardItemParameterViewModel { ParaName = "时间", Variable = "Unit" });
-                    }
-                    break;
-                case MiniBoardItemType.SmartCanbusQuick:
+                case MiniBoardItemType.WeighterWithSate:
                     {
                         miniBoardItemParameters.Add(new MiniBoardItemParameterViewModel { ParaName = "稳态", Variable = "State" });
                         miniBoardItemParameters.Add(new MiniBoardItemParameterViewModel { ParaName = "模式", Variable = "Model" });

@@ -87,7 +87,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ExTool.RemoteScanner
             Imag_Phone.Source = VisualHelper.ImageToImageSource("Content//Img//服务器地址设置.jpg");
 
             IApp mainApp = Application.Current as IApp;
-            Img_DownLoad.Source = VisualHelper.ImageToImageSource(BarCode.GetQRImage($"{mainApp.SystemConfig.WebHost}/ActivityCode/Details/{urlIndex}", false, 4));
+            Img_DownLoad.Source = VisualHelper.ImageToImageSource(QRHelper.GetQRImage($"{mainApp.SystemConfig.WebHost}/ActivityCode/Details/{urlIndex}", 4));
 
             service = mainApp.ServiceHost.GetService<RemoteScanerServer>("远程扫码服务");
             if (service != null)
@@ -141,7 +141,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ExTool.RemoteScanner
         {
             string url = $"JalvevikConfig:{new { IP = serverSet.Value, Port = 7888, ScanId = string.IsNullOrEmpty(bindingScanreader.Value) ? null : bindingScanreader.Value }.JsonSerialize()}";
 
-            Img_Barcode.Source = VisualHelper.ImageToImageSource(BarCode.GetQRImage(url, false, 2));
+            Img_Barcode.Source = VisualHelper.ImageToImageSource(QRHelper.GetQRImage(url, 2));
         }
 
         async void RadarBtn_Click(object sender, RoutedEventArgs e)

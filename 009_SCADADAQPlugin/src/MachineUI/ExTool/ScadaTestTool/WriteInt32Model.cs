@@ -13,6 +13,6 @@ namespace SCADA_DAQ.Plugin.MachineUI.ExTool.ScadaTestTool
         /// </summary>
         [AutoViewProperty("写入值(int32)", DisplayIndex = 3)]
         [Range(-2147483648, 2147483647)]
-        public override int NewValue { get => _NewValue; set => Set(ref _NewValue, value, new string[]{ nameof(NewValue), nameof(NewValueHex) }); }
+        public override int NewValue { get => _NewValue; set { if (Set(ref _NewValue, value, nameof(NewValue))) OnPropertyChanged(nameof(NewValueHex)); } }
     }
 }

@@ -22,7 +22,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ExTool.ScadaTestTool
             get => _CurrentValue;
             // CurrentValueHex has no backing field, so it only updates when this setter raises its
             // change too.
-            set => Set(ref _CurrentValue, value, nameof(CurrentValue), nameof(CurrentValueHex));
+            set { if (Set(ref _CurrentValue, value, nameof(CurrentValue))) OnPropertyChanged(nameof(CurrentValueHex)); }
         }
 
         [AutoViewProperty("当前值(HEX)")]

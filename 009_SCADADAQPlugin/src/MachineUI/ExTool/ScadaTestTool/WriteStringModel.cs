@@ -22,7 +22,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ExTool.ScadaTestTool
         {
             get => _CurrentValue;
             // Raises CurrentValueHex too, because that property just mirrors this value.
-            set => Set(ref _CurrentValue, value, new string[]{nameof(CurrentValue), nameof(CurrentValueHex) });
+            set { if (Set(ref _CurrentValue, value, nameof(CurrentValue))) OnPropertyChanged(nameof(CurrentValueHex)); }
         }
 
         [AutoViewProperty("当前值")]
@@ -43,7 +43,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ExTool.ScadaTestTool
         public string NewValue
         {
             get => _NewValue;
-            set => Set(ref _NewValue, value, new string[] { nameof(NewValue), nameof(NewValueHex) });
+            set { if (Set(ref _NewValue, value, nameof(NewValue))) OnPropertyChanged(nameof(NewValueHex)); }
         }
 
         [AutoViewProperty("写入值(HEX)")]

@@ -27,7 +27,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ExTool.ScadaTestTool
             get => _CurrentValue;
             // CurrentValueHex is computed, so it has to be notified here together with
             // CurrentValue.
-            set => Set(ref _CurrentValue, value, nameof(CurrentValue), nameof(CurrentValueHex));
+            set { if (Set(ref _CurrentValue, value, nameof(CurrentValue))) OnPropertyChanged(nameof(CurrentValueHex)); }
         }
 
         [AutoViewProperty("当前值(HEX)", DisplayIndex = 2)]
@@ -45,7 +45,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ExTool.ScadaTestTool
         public virtual int NewValue
         {
             get => _NewValue;
-            set => Set(ref _NewValue, value, new string[] { nameof(NewValue), nameof(NewValueHex) });
+            set { if (Set(ref _NewValue, value, nameof(NewValue))) OnPropertyChanged(nameof(NewValueHex)); }
         }
 
         [AutoViewProperty("写入值(HEX)", DisplayIndex = 4)]

@@ -240,14 +240,14 @@ namespace SCADA_DAQ.Plugin.MachineUI.ExTool.Simulation
                                 // value is looked up as a device ID.
                                 if (step.Target == "this" || string.IsNullOrEmpty(step.Target))
                                 {
-                                    isok = m?.GetListenReg(step.Variable, caller: "SimExcute")?.WriteReg(excuteparameter) is true;
+                                    isok = m?.GetListenReg(step.Variable)?.WriteReg(excuteparameter) is true;
                                 }
                                 else
                                 {
                                     var arm = MachineServer.GetInstance().GetMachine<BaseMachine>(step.Target);
                                     // An unknown target device or variable produces NG instead of
                                     // an exception.
-                                    isok = arm?.GetListenReg(step.Variable, caller: "SimExcute")?.WriteReg(excuteparameter) is true;
+                                    isok = arm?.GetListenReg(step.Variable)?.WriteReg(excuteparameter) is true;
                                 }
                                 if (isok)
                                 {

@@ -58,7 +58,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ExTool.Simulation
                },
                (s, e) =>
                {
-                   e.CanExecute = this.AccessType >= Helper.AuthorityEnum.Manage;
+                   e.CanExecute = this.AccessType >= AccessTypes.ReadWrite;
                })
                );
             // Deletes are intercepted before rows leave the grid so that saved scenarios can be

@@ -32,19 +32,19 @@ namespace SCADA_DAQ.Plugin.MachineUI.ExTool.Uct
             {
                 // The group label is the enum's description text, and it is what the filter
                 // grouping and the group header show.
-                RegShowKind = RegKind.Bool.GetDescription();
+                RegShowKind = RegKind.Bool.Display();
             }
             else if (regInfo.RegKind == RegKind.Value)
             {
-                RegShowKind = RegKind.Value.GetDescription();
+                RegShowKind = RegKind.Value.Display();
             }
             else if (regInfo.RegKind == RegKind.Memory)
             {
-                RegShowKind = RegKind.Memory.GetDescription();
+                RegShowKind = RegKind.Memory.Display();
             }
             else if (regInfo.RegKind == RegKind.Hold)
             {
-                RegShowKind = RegKind.Hold.GetDescription();
+                RegShowKind = RegKind.Hold.Display();
             }
         }
         private string _RegShowKind;

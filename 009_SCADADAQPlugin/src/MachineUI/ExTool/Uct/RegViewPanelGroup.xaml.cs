@@ -14,6 +14,8 @@ using SCADA.CommonCtrl.WpfControl;
 using SCADA.CommonCtrl.WpfHelper;
 using SCADA.CommonCtrl.WpfWindow;
 using SCADA.CommonLib;
+using SCADA.CommonLib.Helper;
+using Loggerhelper = SCADA.CommonCtrl.Loggerhelper;
 using SCADA.Drive;
 
 using SCADA_DAQ.Plugin.Machine;
@@ -345,7 +347,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ExTool.Uct
                         {
                             var str = new AutoViewProperty<string>()
                             {
-                                DisplayName = Title ?? reg.Comment.Annotation,
+                                DisplayName = (Header as string) ?? reg.Comment.Annotation,
                                 Value = reg.Reading==null?"": reg.Reading.Substring(0, reg.Reading.Length - reg.Comment.Unit.Length)
                             };
                             value = str;
@@ -357,7 +359,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ExTool.Uct
                         {
                             var num = new AutoViewProperty<double>()
                             {
-                                DisplayName = Title ?? reg.Comment.Annotation,
+                                DisplayName = (Header as string) ?? reg.Comment.Annotation,
                                 Value = reg.ScaleValue??0
                             };
                             value = num;
@@ -381,7 +383,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ExTool.Uct
 
                             // The write is done from the dialog's confirm callback; returning
                             // false keeps the dialog open after a failed write.
-                            if (!reg.WriteReg($"{value.Value}"))
+                            if (!reg.WriteReg($"{ReflectionHelper.GetValueByPath(value, "Value")}"))
                             {
                                 // The message box is marshalled to this control's dispatcher
                                 // because the callback may run off the UI thread.

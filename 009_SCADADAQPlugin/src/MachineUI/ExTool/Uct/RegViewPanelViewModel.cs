@@ -72,9 +72,9 @@ namespace SCADA_DAQ.Plugin.MachineUI.ExTool.Uct
             {
                 // Case-insensitive match on register name, annotation or variable; any one
                 // matching keeps the item.
-                return RegView.RegInfo.RegName.Contains(FilterString, StringComparison.OrdinalIgnoreCase)
-             || RegView.RegInfo.Comment.Annotation.Contains(FilterString, StringComparison.OrdinalIgnoreCase)
-             || RegView.RegInfo.Comment.Variable.Contains(FilterString, StringComparison.OrdinalIgnoreCase);
+                return RegView.RegInfo.RegName.IndexOf(FilterString, StringComparison.OrdinalIgnoreCase) >= 0
+             || RegView.RegInfo.Comment.Annotation.IndexOf(FilterString, StringComparison.OrdinalIgnoreCase) >= 0
+             || RegView.RegInfo.Comment.Variable.IndexOf(FilterString, StringComparison.OrdinalIgnoreCase) >= 0;
             }
             // Items of any other type are hidden while a filter is active.
             return false;
