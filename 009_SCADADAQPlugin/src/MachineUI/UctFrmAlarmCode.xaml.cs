@@ -14,6 +14,8 @@ namespace SCADA_DAQ.Plugin.MachineUI
         public UctFrmAlarmCode()
         {
             InitializeComponent();
+            FrmQuery.QueryModel = QueryModel;
+            FrmQuery.ResultGrid = DG_AlarmCode;
             // The sheet name set here is reused as the sheet to read when importing, so export and
             // import use the same sheet.
             DAL = Env.AlarmDB;

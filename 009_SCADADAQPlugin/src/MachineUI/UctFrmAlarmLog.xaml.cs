@@ -23,6 +23,8 @@ namespace SCADA_DAQ.Plugin.MachineUI
         public UctFrmAlarmLog()
         {
             InitializeComponent();
+            FrmQuery.QueryModel = QueryModel;
+            FrmQuery.ResultGrid = DG_AlarmCode;
             DG_AlarmCode.ExportSheetName = "报警记录";
             DG_AlarmCode.SourceTable = Env.Base_AlarmLog;
             QueryModel.SourceTable = Env.Base_AlarmLog;

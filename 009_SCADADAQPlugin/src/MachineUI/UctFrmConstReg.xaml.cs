@@ -13,6 +13,8 @@ namespace SCADA_DAQ.Plugin.MachineUI
         public UctFrmConstReg()
         {
             InitializeComponent();
+            FrmQuery.QueryModel = QueryModel;
+            FrmQuery.ResultGrid = DG_AlarmCode;
             // Grid and query model share Env.Base_ConstReg, so a search filters the same table the
             // grid shows.
             DG_AlarmCode.SourceTable = Env.Base_ConstReg;

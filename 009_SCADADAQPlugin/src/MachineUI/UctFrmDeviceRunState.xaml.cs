@@ -13,6 +13,7 @@ namespace SCADA_DAQ.Plugin.MachineUI
         public UctFrmDeviceRunState()
         {
             InitializeComponent();
+            FrmQuery.ResultGrid = DG_DeviceState;
             FrmQuery.QueryModel = QueryModel;
             QueryModel.SourceTable = Env.AlarmDB.CreateTable("ID", "Base_DeviceStateResume");
             this.DG_DeviceState.IsAutoUpdate = true;
