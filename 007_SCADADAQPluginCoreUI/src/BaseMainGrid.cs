@@ -34,7 +34,7 @@ namespace SCADA_DAQ.Plugin.CoreUI
         public static readonly DependencyProperty MenuIsExpandedProperty =
            DependencyProperty.Register("MenuIsExpanded", typeof(bool),
            typeof(BaseMainGrid),
-           new PropertyMetadata(null));
+           new PropertyMetadata(false));
 
         /// <summary>
         /// 消息是否展开
@@ -42,7 +42,7 @@ namespace SCADA_DAQ.Plugin.CoreUI
         public static readonly DependencyProperty MsgIsExpandedProperty =
            DependencyProperty.Register("MsgIsExpanded", typeof(bool),
            typeof(BaseMainGrid),
-           new PropertyMetadata(null));
+           new PropertyMetadata(false, (d, e) => ((BaseMainGrid)d).app.SystemConfig.MsgIsExpanded = (bool)e.NewValue));
 
         /// <summary>
         /// 菜单当前打开
@@ -72,6 +72,8 @@ namespace SCADA_DAQ.Plugin.CoreUI
             // The binding must exist before this assignment so that the TwoWay binding pushes the
             // saved menu state into UserMenu.MenuOpen.
             MenuOpen = MenuIsExpanded;
+            // The message pane's expander binds the dependency property; it starts from the saved state.
+            MsgIsExpanded = MsgIsExpanded;
         }
         /// <summary>
         /// 增加子界面
@@ -298,9 +300,9 @@ namespace SCADA_DAQ.Plugin.CoreUI
             {
                 return;
             }
-            // Index 0 is left out of the cycle. With 4 tabs, going back from index 1 wraps to
-            // index 3.
-            if (MainTabControl.SelectedIndex == 1)
+            // A home tab that cannot close (tab-navigation shells) is left out of the cycle.
+            // With 4 tabs and a home tab, going back from index 1 wraps to index 3.
+            if (MainTabControl.SelectedIndex == FirstPageIndex)
             {
                 MainTabControl.SelectedIndex = MainTabControl.Items.Count - 1;
             }
@@ -320,15 +322,19 @@ namespace SCADA_DAQ.Plugin.CoreUI
             }
             if (MainTabControl.SelectedIndex == MainTabControl.Items.Count - 1)
             {
-                // Going forward from the last tab wraps to index 1, never to the first tab at
-                // index 0.
-                MainTabControl.SelectedIndex = 1;
+                // Going forward from the last tab wraps to the first page, past a home tab.
+                MainTabControl.SelectedIndex = FirstPageIndex;
             }
             else
             {
                 MainTabControl.SelectedIndex += 1;
             }
         }
+        /// <summary>
+        /// 第一个可切换的界面:不可关闭的首页标签(菜单)不参与切换
+        /// </summary>
+        private int FirstPageIndex => Childrens.FirstOrDefault()?.CanClosed == false ? 1 : 0;
+
         /// <summary>
         /// 获取当前界面
         /// </summary>
@@ -342,8 +348,8 @@ namespace SCADA_DAQ.Plugin.CoreUI
         /// </summary>
         public void CloseCurrentPage()
         {
-            // The first tab, and any tab with CanClosed false, is never closed by this.
-            if (MainTabControl.SelectedIndex > 0 && (MainTabControl.Items[MainTabControl.SelectedIndex] is CloseTabItem tabItem) && tabItem.CanClosed)
+            // A tab with CanClosed false (such as the home menu tab) is never closed by this.
+            if (MainTabControl.SelectedIndex >= 0 && (MainTabControl.Items[MainTabControl.SelectedIndex] is CloseTabItem tabItem) && tabItem.CanClosed)
             {
                 tabItem.Close(ChildCloseModel.Self);
             }

@@ -1,6 +1,5 @@
 using SCADA.CommonCtrl.WpfControl;
 using SCADA.CommonLib;
-using SCADA.CommonLib.Messaging;
 
 namespace SCADA_DAQ.Plugin.CoreUI
 {

@@ -1,9 +1,7 @@
 using SCADA.CommonLib;
 using SCADA.CommonLib.Data.DIL;
 using SCADA.CommonLib.License;
-using SCADA.CommonLib.Security;
 using System;
-using System.Net.Sockets;
 
 namespace SCADA_DAQ.Plugin.CoreUI
 {

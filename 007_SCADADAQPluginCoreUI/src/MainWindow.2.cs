@@ -1,6 +1,5 @@
 using SCADA.CommonCtrl.WpfControl;
 using SCADA_DAQ.Plugin.Core;
-using SCADA_DAQ.Plugin.RESTful;
 using System.Windows;
 
 

@@ -1,9 +1,8 @@
 using System;
 using System.Runtime.InteropServices;
 using SCADA.CommonLib;
+using SCADA.CommonLib.Runtime;
 using System.Windows;
-using Microsoft.DwayneNeed.Win32;
-using Microsoft.DwayneNeed.Win32.User32;
 using SCADA;
 
 using SCADA_DAQ.Plugin.Core;

@@ -26,6 +26,7 @@ namespace SCADA_DAQ.Plugin.CoreUI
             {
                 var item = new MenuItem() { Header = "全屏" };
                 item.Click += MenuItem_Click;
+                (Lsb_Main.ContextMenu ?? (Lsb_Main.ContextMenu = new ContextMenu())).Items.Add(item);
                 // Registers Lsb_Main with the logger helper as the target for log output.
                 SCADA.CommonCtrl.Loggerhelper.LoggerEx.CreatLogger("", Lsb_Main);
                 this.CreateBackGroundTask(() =>

@@ -4,16 +4,12 @@ using SCADA.CommonCtrl.WpfControl;
 using SCADA.CommonCtrl.WpfHelper;
 using SCADA.CommonLib;
 using SCADA.CommonLib.Data;
-using SCADA.CommonLib.Data.BLL;
 using SCADA.CommonLib.Data.DIL;
 using SCADA.CommonLib.Helper;
-using SCADA.CommonLib.Model;
-using SCADA.Plugin.Core.MenuManage.FileUpdater;
 using SCADA_DAQ.Plugin.Core;
 using SCADA_DAQ.Plugin.Core.MenuManage;
 using SCADA_DAQ.Plugin.CoreUI.Menu;
 using SCADA_DAQ.Plugin.CoreUI.Model;
-using SCADA_DAQ.Plugin.CoreUI.Share;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -65,7 +61,7 @@ namespace SCADA_DAQ.Plugin.CoreUI.Menu
             {
                 this.myDataGrid.SourceTable = Env.Sys_Menu_Info;
             }
-            this.AccessType = AccessTypes.User;
+            this.AccessType = AccessTypes.ReadWrite;
             this.IsAdmin = true;
             var app = Application.Current;
             this.OnAdd = o => { AddItem(); };
@@ -139,7 +135,7 @@ namespace SCADA_DAQ.Plugin.CoreUI.Menu
             });
             // Extended editing follows the control's read-only state, while the column itself
             // always stays editable.
-            Col_StartParameter.CanExtendEdit = !IsReadOnly;
+            Loaded += (s, e) => Col_StartParameter.CanExtendEdit = !IsReadOnly;
             Col_StartParameter.IsReadOnly = false;
         }
 
@@ -333,7 +329,7 @@ namespace SCADA_DAQ.Plugin.CoreUI.Menu
             else
             {
                 // For non-admins, only rows with at least user-level access are shown.
-                myDataGrid.DataSource.DefaultView.RowFilter = $"AccessType_Int>={(int)AccessTypes.User}";
+                myDataGrid.DataSource.DefaultView.RowFilter = $"AccessType_Int>={(int)AccessTypes.ReadWrite}";
             }
             ParentMenuInfo = Env.V_Sys_F_MenuInfo.GetData($"ParentMenuID_Str is null AND MenuType_Int={(int)MenuType}").DefaultView;
             var app = Application.Current;

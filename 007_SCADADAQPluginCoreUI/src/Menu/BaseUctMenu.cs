@@ -96,9 +96,10 @@ namespace SCADA_DAQ.Plugin.CoreUI.Menu
                 // Sorting by AccessType ascending and taking the last keeps the highest right,
                 // e.g. rows with 1 and 3 leave 3.
                 src = src.ToLookup(t => t.MenuID).Select(t => t.OrderBy(p => p.AccessType).Last()).ToList();
-                // Only plugin types whose name starts with "UctFrm" can be bound. ActionName must
-                // equal the type's FullName to get an Action.
-                var actions = (Application.Current as IApp).ServiceHost.GetPluginTypes<BaseUctFrm>().Where(t => t.Name.StartsWith("UctFrm"))
+                // Only plugin types whose name starts with the runtime MenuNameMatch prefix can be
+                // bound, as in menu management. ActionName must equal the type's FullName to get an Action.
+                var app = Application.Current as IApp;
+                var actions = app.ServiceHost.GetPluginTypes<BaseUctFrm>().Where(t => t.Name.StartsWith(app.RuntimeInfo.MenuNameMatch))
                     .ToLookup(t => t.FullName, t => t);
                 foreach (var item in src)
                 {
@@ -149,7 +150,7 @@ namespace SCADA_DAQ.Plugin.CoreUI.Menu
         protected virtual void ShowItem(MenuInfoModel menuModel)
         {
             var model = menuModel;
-            if (model.Action != null)
+            if (model?.Action != null)
             {
                 // Tag must hold the main window. Null makes the call a no-op.
                 var mainwd = (BaseMainWindow)Tag;
@@ -215,31 +216,31 @@ namespace SCADA_DAQ.Plugin.CoreUI.Menu
                         };
                         window.Closed += (s, e) =>
                         {
-                            if (Content is BaseUctFrm frm)
+                            if (window.Content is BaseUctFrm frm)
                             {
                                 frm.Close();
                             }
                         };
                         if (model.IsFullScreen)
                         {
-                            window.WindowState = WindowState.Minimized;
+                            window.WindowState = WindowState.Maximized;
                         }
                         window.Show();
                         return;
                     }
                     // View gives a read-only screen and any higher right gives an editable one.
                     // Admin also sets IsAdmin. Rights below View leave the screen's own defaults.
-                    if (uctFrm.AccessType == AccessTypes.View)
+                    if (uctFrm.AccessType == AccessTypes.Read)
                     {
                         uctFrm.IsReadOnly = true;//参数窗体设为只读
                         uctFrm.IsEditable = false;
                     }
-                    else if (uctFrm.AccessType > AccessTypes.View)
+                    else if (uctFrm.AccessType > AccessTypes.Read)
                     {
                         uctFrm.IsReadOnly = false;
                         uctFrm.IsEditable = true;
                     }
-                    if (uctFrm.AccessType == AccessTypes.Admin)
+                    if (uctFrm.AccessType == AccessTypes.Administrator)
                     {
                         uctFrm.IsAdmin = true;
                     }
@@ -305,7 +306,7 @@ namespace SCADA_DAQ.Plugin.CoreUI.Menu
                     Namespace = item.ClassType.Namespace,
                     Action = item.ClassType,
                     Icon = att?.Icon,
-                    DefaultAccess = att?.DefaultAccess ?? AccessTypes.NotAllow
+                    DefaultAccess = att?.DefaultAccess ?? AccessTypes.NoVisible
                 });
             }
             return menuSource;

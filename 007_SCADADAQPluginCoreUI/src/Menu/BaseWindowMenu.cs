@@ -13,7 +13,7 @@ namespace SCADA_DAQ.Plugin.CoreUI.Menu
     /// </summary>
     public enum MenuTriggerModel
     {
-        DobuleClick,
+        DoubleClick,
         Click
     }
 }

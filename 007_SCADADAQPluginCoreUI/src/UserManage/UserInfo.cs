@@ -51,7 +51,7 @@ namespace SCADA_DAQ.Plugin.CoreUI.UserManage
         /// The picker lists OrgSrc by OrgName but stores OrgCode, so OrgCode values must fit this
         /// int column.
         /// </summary>
-        [AutoViewProperty("组织", LanguageSourceKey = "SysCfg_Org", Icon = "组织", StringType = StringType.AllText, OptionItemsSource = "OrgSrc", DisplayMemberPath = "OrgName", SelectedValuePath = "OrgCode"), Column("OrgID_Int")]
+        [AutoViewProperty("组织", LanguageSourceKey = "SysCfg_Org", Icon = "组织", StringType = StringType.None, OptionItemsSource = "OrgSrc", DisplayMemberPath = "OrgName", SelectedValuePath = "OrgCode"), Column("OrgID_Int")]
         public int OrgId
         {
             get => 
@@ -80,7 +80,7 @@ namespace SCADA_DAQ.Plugin.CoreUI.UserManage
             }
         }
 
-        [AutoViewProperty("用户", LanguageSourceKey="SysCfg_User", Icon="用户"), StringType(StringType.Identity), Column("UserName_Str")]
+        [AutoViewProperty("用户", LanguageSourceKey="SysCfg_User", Icon="用户"), StringType(StringType.IsNotNullOrEmpty), Column("UserName_Str")]
         public string UserName
         {
             get => 
