@@ -3,6 +3,7 @@ using log4net.Config;
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading;
 
 namespace SCADA_DAQ
@@ -20,8 +21,16 @@ namespace SCADA_DAQ
             XmlConfigurator.ConfigureAndWatch(new FileInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "log4net.config")));
             if (!args.Any(t => string.Equals(t, "-service", StringComparison.OrdinalIgnoreCase)))
             {
-                log.Error("此版本不含界面程序,请使用 -service 参数运行服务");
-                return 1;
+                try
+                {
+                    return RunWindow(args);
+                }
+                catch (Exception ex) when (ex is TypeLoadException || ex is FileNotFoundException || ex is FileLoadException)
+                {
+                    // Mono 没有 WPF: 界面程序的类型无法加载
+                    log.Error("本机无法运行界面程序(缺少 WPF),请使用 -service 参数运行服务", ex);
+                    return 1;
+                }
             }
             var exit = new ManualResetEvent(false);
             var restart = new AutoResetEvent(false);
@@ -52,6 +61,18 @@ namespace SCADA_DAQ
             // 服务停止后仍在运行的前台线程(如调度器)不再阻止进程退出
             Environment.Exit(0);
             return 0;
+        }
+
+        /// <summary>
+        /// 界面程序: 单独的方法(不内联), 使 -service 的路径不涉及 WPF 类型
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static int RunWindow(string[] args)
+        {
+            var code = new App(args).Run();
+            // 界面关闭后仍在运行的前台线程(如调度器)不再阻止进程退出
+            Environment.Exit(code);
+            return code;
         }
 
         /// <summary>
