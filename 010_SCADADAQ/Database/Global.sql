@@ -270,10 +270,12 @@ FROM Sys_User_UserRole UR
 JOIN V_Sys_F_RoleMenu RM ON RM.RoleID_Str = UR.RoleID_Str
 WHERE UR.IsEnable_Bit = 1;
 -- 默认管理员(登录所需):用户 admin,初始密码 123456(首次登录须修改),角色 admin;
--- 授予"菜单管理"全部权限,其余菜单由此界面建立
+-- 授予"系统管理"分组下的"菜单管理"全部权限(菜单界面只列出分组内的菜单),其余菜单由此界面建立
 INSERT INTO Sys_User_RoleInfo (RoleID_Str, RoleName_Str) VALUES ('admin', 'admin');
 INSERT INTO Sys_User_UserInfo (UserID_Str, UserName_Str, PassWord_Str) VALUES ('admin', 'admin', '123456');
 UPDATE Sys_User_UserRole SET IsEnable_Bit = 1 WHERE UserID_Str = 'admin' AND RoleID_Str = 'admin';
-INSERT INTO Sys_Menu_Info (MenuID_Str, MenuName_Str, MenuType_Int, ActionName_Str, ShowOrder_Int)
-VALUES ('8d7f3c2a-0b5e-4f1d-9a6c-3e2b1f0a4c7d', '菜单管理', 0, 'SCADA_DAQ.Plugin.CoreUI.Menu.UctFrmMenuManage', 100);
+INSERT INTO Sys_Menu_Info (MenuID_Str, MenuName_Str, MenuType_Int, ShowOrder_Int)
+VALUES ('3b9e6d41-7c2f-4a58-b0e3-5f1d8c2a9e60', '系统管理', 0, 100);
+INSERT INTO Sys_Menu_Info (MenuID_Str, MenuName_Str, MenuType_Int, ActionName_Str, ShowOrder_Int, ParentMenuID_Str)
+VALUES ('8d7f3c2a-0b5e-4f1d-9a6c-3e2b1f0a4c7d', '菜单管理', 0, 'SCADA_DAQ.Plugin.CoreUI.Menu.UctFrmMenuManage', 100, '3b9e6d41-7c2f-4a58-b0e3-5f1d8c2a9e60');
 UPDATE Sys_User_RoleMenu SET AccessType_Int = 5 WHERE RoleID_Str = 'admin';

@@ -30,7 +30,7 @@ namespace SCADA_DAQ.Tests.Core
                 Assert.Null(db.UserLogin("admin", "Admin@2024").ErrorMessage);
 
                 var menu = db.CreateTable("ID", "V_Sys_F_UserMenu").GetData($"UserID_Str='{user.UserID}' AND AccessType_Int>0 AND MenuType_Int=0 order by ParentMenuShowOrder_Int,OrderOnly_Int");
-                var row = Assert.Single(menu.Rows.Cast<DataRow>());
+                var row = Assert.Single(menu.Rows.Cast<DataRow>(), r => r["ActionName_Str"] != System.DBNull.Value);
                 Assert.Equal("SCADA_DAQ.Plugin.CoreUI.Menu.UctFrmMenuManage", row["ActionName_Str"]);
             }
         }

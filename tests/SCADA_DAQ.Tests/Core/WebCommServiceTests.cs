@@ -67,8 +67,8 @@ namespace SCADA_DAQ.Tests.Core
                     Succeeded("EditMenu", new { MenuType = 1, MenuId = "m1", MenuName = "系统", UrlPath = "system", ShowOrder = 1 });
                     Succeeded("EditMenu", new { MenuType = 1, MenuId = "m2", ParentMenuId = "m1", MenuName = "用户", ActionName = "/rbac/UctFrmUser.vue", UrlPath = "user", ShowOrder = 1 });
                     Assert.Equal(2, Data("GetMenuList", new { MenuType = 1 })["Datas"].Count());
-                    // besides the shipped desktop menu "菜单管理"
-                    var roleMenus = new JArray(Data("GetRoleMenuList", roleId)["Datas"].Where(t => (string)t["MenuName"] != "菜单管理"));
+                    // besides the shipped desktop menus "系统管理" / "菜单管理"
+                    var roleMenus = new JArray(Data("GetRoleMenuList", roleId)["Datas"].Where(t => (string)t["MenuName"] != "菜单管理" && (string)t["MenuName"] != "系统管理"));
                     Assert.Equal(2, roleMenus.Count());
                     foreach (var roleMenu in roleMenus)
                         Succeeded("UpdateRoleMenu", new { ID = (long)roleMenu["ID"], AccessType = 1, CanClose = true });
