@@ -1,6 +1,5 @@
 using SCADA.CommonCtrl.WpfHelper;
 using SCADA.CommonLib;
-using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -20,10 +19,8 @@ namespace SCADA_DAQ.Plugin.CoreUI
         public TitleBackground(string image)
         {
             var grid = new Grid();
-            if (!string.IsNullOrEmpty(image) && File.Exists(image))
-            {
-                grid.Children.Add(new Image { Source = image.ImageToImageSource(), Stretch = Stretch.UniformToFill });
-            }
+            // 图片不存在时只显示文字
+            grid.Children.Add(new Image { Source = image.ImageToImageSource(), Stretch = Stretch.UniformToFill });
             var panel = new StackPanel { VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(8, 0, 8, 0) };
             var title = new TextBlock { FontSize = 20, FontWeight = FontWeights.Bold };
             title.SetBinding(TextBlock.TextProperty, new Binding("Title") { RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor, typeof(Window), 1) });

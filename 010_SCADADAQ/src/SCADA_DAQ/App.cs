@@ -3,15 +3,14 @@ using SCADA.CommonLib;
 using SCADA.CommonLib.Data.DIL;
 using SCADA.CommonLib.Runtime;
 using SCADA.CommonLib.Service;
+using SCADA.CommonCtrl.WpfHelper;
 using SCADA_DAQ.Plugin.CoreUI;
 using SysManage.User;
 using System;
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media.Imaging;
 
 namespace SCADA_DAQ
 {
@@ -71,10 +70,7 @@ namespace SCADA_DAQ
                 return;
             }
             var shell = CreateMainWindow();
-            if (File.Exists(SystemConfig.Icon))
-            {
-                shell.Icon = new BitmapImage(new Uri(Path.GetFullPath(SystemConfig.Icon)));
-            }
+            shell.Icon = SystemConfig.Icon.ImageToImageSource() ?? shell.Icon;
             MainWindow = shell;
             ShutdownMode = ShutdownMode.OnMainWindowClose;
             shell.Show();
