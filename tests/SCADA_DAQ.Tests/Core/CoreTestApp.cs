@@ -3,11 +3,13 @@ using SCADA.CommonLib.Helper;
 using SCADA.CommonLib.Runtime;
 using SCADA.CommonLib.Service;
 using SCADA_DAQ.Plugin.Core;
+using Host = SCADA_DAQ.Plugin.Core.Service.ServiceHost;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 
 namespace SCADA_DAQ.Tests.Core
 {
@@ -86,6 +88,8 @@ namespace SCADA_DAQ.Tests.Core
 
         public void Dispose()
         {
+            // the ServiceHost singleton keeps the Sys_Service table of the app it first started with; the next test's app brings its own
+            typeof(Host).GetField("_sys_Service", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Host.Instance, null);
             System.Data.SQLite.SQLiteConnection.ClearAllPools();
             try { Directory.Delete(Folder, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
         }
