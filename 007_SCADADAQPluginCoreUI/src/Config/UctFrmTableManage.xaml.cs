@@ -1,3 +1,4 @@
+using SCADA.CommonCtrl;
 using SCADA.CommonCtrl.Wpf;
 using SCADA.CommonCtrl.WpfControl;
 using SCADA.CommonLib;
@@ -98,7 +99,7 @@ namespace SCADA_DAQ.Plugin.CoreUI.Config
                                 // Clicking one object filters the grid to its rows by exact name
                                 // match.
                                 DG_TableColumnInfo.FilterString =t.Name;
-                                DG_TableColumnInfo.FilterModel = SCADA.CommonLib.QueryOperator.Eqauls;
+                                DG_TableColumnInfo.FilterModel = SCADA.CommonLib.QueryOperator.Equal;
                             }),
                             DoubleClickCommand = new DelegateCommand(s =>
                             {
@@ -151,7 +152,7 @@ namespace SCADA_DAQ.Plugin.CoreUI.Config
                             ClickCommand=new DelegateCommand(s =>
                             {
                                 DG_TableColumnInfo.FilterString = t.Name;
-                                DG_TableColumnInfo.FilterModel=SCADA.CommonLib.QueryOperator.Eqauls;
+                                DG_TableColumnInfo.FilterModel=SCADA.CommonLib.QueryOperator.Equal;
                             }),
                             DoubleClickCommand = new DelegateCommand(s =>
                             {

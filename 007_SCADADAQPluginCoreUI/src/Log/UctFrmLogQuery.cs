@@ -1,5 +1,4 @@
 using LiveCharts;
-using LiveCharts.Events;
 using LiveCharts.Wpf;
 using Microsoft.Win32;
 using SCADA.CommonCtrl.WpfControl;

@@ -21,7 +21,7 @@ namespace SCADA_DAQ.Plugin.CoreUI.NodeManage
         public NodeModel()
         {
             this.UpdateCommand =new DelegateCommand(async ()=> await this.SoftwareUpdate(),()=>!IsReadOnly)
-            { ButtonStyle = ControlStyle.Material };
+            { ButtonStyle = ControlStyle.Default };
             this.MstscCommand = new DelegateCommand(() => 
             {
                 System.Diagnostics.ProcessStartInfo psi = new System.Diagnostics.ProcessStartInfo
@@ -35,12 +35,12 @@ namespace SCADA_DAQ.Plugin.CoreUI.NodeManage
                 }
                 System.Diagnostics.Process.Start(psi);
             }, () => !IsReadOnly)
-            { ButtonKind = ButtonKind.PathIcon, ButtonStyle = ControlStyle.Material };
+            { ButtonKind = ButtonKind.PathIcon, ButtonStyle = ControlStyle.Default };
             this.WebpageComamnd = new DelegateCommand(() =>
             {
                 Process.Start($"http://{this.Host}:{this.Port}/{this.WWWRoot}/");
             }, () => !IsReadOnly)
-            { ButtonKind = ButtonKind.PathIcon, ButtonStyle = ControlStyle.Material };
+            { ButtonKind = ButtonKind.PathIcon, ButtonStyle = ControlStyle.Default };
         }
 
         /// <summary>

@@ -1,15 +1,10 @@
 using SCADA.CommonLib;
 using SCADA.CommonLib.CommonModel;
-using SCADA.CommonLib.ExpressionUtil;
-using SCADA.CommonLib.GroupStatistics;
-using SCADA.CommonLib.SimpleView;
-using SCADA.CommonLib.Validate;
 using SCADA_DAQ.Plugin.Core;
 using System;
 using System.Windows;
 using SCADA.CommonLib.Helper;
 using SCADA.CommonLib.Data.DIL;
-using SCADA.CommonLib.CommonModel.SetColumnToolItemModel;
 using SCADA.CommonCtrl;
 using SCADA.CommonCtrl.WpfControl;
 using SCADA_DAQ.Plugin.Core.NodeManage;
@@ -33,7 +28,7 @@ namespace SCADA_DAQ.Plugin.CoreUI.NodeManage
         /// null or empty value is expected to leave that condition out of the search.
         /// </summary>
         [AutoViewProperty("节点名称", Icon = "Material.FormTextbox")]
-        [Query("NodeName_Str", QueryOperator.Contain)]
+        [Query("NodeName_Str", QueryOperator.Like)]
         public string NodeName
         {
             get
@@ -53,7 +48,7 @@ namespace SCADA_DAQ.Plugin.CoreUI.NodeManage
         private string _NodeName = default(string);
 
         [AutoViewProperty("节点ID", Icon = "Material.Identifier")]
-        [Query("NodeId_Str", QueryOperator.Contain)]
+        [Query("NodeId_Str", QueryOperator.Like)]
         public string NodeId
         {
             get
@@ -73,7 +68,7 @@ namespace SCADA_DAQ.Plugin.CoreUI.NodeManage
         private string _NodeId = default(string);
 
         [AutoViewProperty("节点地址", Icon = "Material.MapMarkerOutline")]
-        [Query("Host_Str", QueryOperator.Contain)]
+        [Query("Host_Str", QueryOperator.Like)]
         public string Host
         {
             get

@@ -3,11 +3,8 @@ using Newtonsoft.Json.Serialization;
 using SCADA.CommonCtrl;
 using SCADA.CommonCtrl.Wpf;
 using SCADA.CommonCtrl.WpfControl;
-using SCADA.CommonCtrl.WpfControl.MetroWindow;
 using SCADA.CommonCtrl.WpfHelper;
 using SCADA.CommonLib;
-using SCADA.CommonLib.Controls;
-using SCADA.CommonLib.Exceptions;
 using SCADA.CommonLib.Helper;
 using SCADA.CommonLib.Service;
 using SCADA_DAQ.Plugin.Core;
@@ -27,7 +24,7 @@ namespace SCADA_DAQ.Plugin.CoreUI.NodeManage
     /// <summary>
     /// UctFrmNodeManage.xaml 的交互逻辑
     /// </summary>
-    [UctMenu("节点管理", Icon = "Material.DotsGrid", DefaultAccess = AccessTypes.Public)]
+    [UctMenu("节点管理", Icon = "Material.DotsGrid", DefaultAccess = AccessTypes.ReadWrite)]
     public partial class UctFrmNodeManage : BaseUctFrm<NodeQueryModel, NodeModel>
     {
         /// <summary>
@@ -116,7 +113,7 @@ namespace SCADA_DAQ.Plugin.CoreUI.NodeManage
             {
                 Value = "广播",
                 DisplayName = "模式",
-                StringType = StringType.IconComboBox,
+                StringType = StringType.None,
                 OptionItemsSource = new List<string>() { "广播", "扫描" }
             };
 
@@ -220,7 +217,7 @@ namespace SCADA_DAQ.Plugin.CoreUI.NodeManage
                             {
                                 // New rows need the same command icons that Query sets, and
                                 // IsNewItem marks them for the next save.
-                                item.UpdateCommand.Icon = NormalIcon.CreateIcon("Material.Cached", ControlStyle.Colorful);
+                                item.UpdateCommand.Icon = NormalIcon.CreateIcon("Material.Cached", ControlStyle.Primary);
                                 item.MstscCommand.Icon = NormalIcon.CreateIcon("Material.RemoteDesktop");
                                 item.WebpageComamnd.Icon = NormalIcon.CreateIcon("Material.Web");
                                 item.IsNewItem = true;
@@ -348,7 +345,7 @@ namespace SCADA_DAQ.Plugin.CoreUI.NodeManage
             _nodes = nodes;
             foreach (NodeModel item in nodes)
             {
-                item.UpdateCommand.Icon = NormalIcon.CreateIcon("Material.Cached", ControlStyle.Colorful);
+                item.UpdateCommand.Icon = NormalIcon.CreateIcon("Material.Cached", ControlStyle.Primary);
                 item.MstscCommand.Icon = NormalIcon.CreateIcon("Material.RemoteDesktop");
                 item.WebpageComamnd.Icon = NormalIcon.CreateIcon("Material.Web");
                 // Rows take on the form's read-only state.

@@ -39,21 +39,21 @@ namespace SCADA_DAQ.Plugin.CoreUI.RemoteFileManage
                     System.Diagnostics.Trace.TraceError("请设定下载保存路径");
                 }
             }, () => true)
-            { ButtonStyle = ControlStyle.Material, Icon = NormalIcon.CreateIcon("Material.CloudDownloadOutline", ControlStyle.Material) };
+            { ButtonStyle = ControlStyle.Default, Icon = NormalIcon.CreateIcon("Material.CloudDownloadOutline", ControlStyle.Default) };
             SaveAsCommand = new DelegateCommand(() => {
                 var savePath = this.SaveAsPath;
                 // An empty SaveAsPath makes the user pick a location. If the dialog is cancelled,
                 // the path stays empty and no download starts.
                 if(string.IsNullOrEmpty(savePath))
                 {
-                    savePath = DialogHelper.GetSaveFilePath(this.FileName, FileType.AllType);
+                    savePath = DialogHelper.GetSaveFilePath(this.FileName, SCADA.CommonLib.FileType.AllFile);
                 }
                 if (!string.IsNullOrEmpty(savePath))
                 {
                     Down(savePath);
                 }
             }, () => true)
-            { ButtonStyle = ControlStyle.Material, Icon = NormalIcon.CreateIcon("Material.ContentSaveAllOutline", ControlStyle.Material) };
+            { ButtonStyle = ControlStyle.Default, Icon = NormalIcon.CreateIcon("Material.ContentSaveAllOutline", ControlStyle.Default) };
             _app = app;
         }
 

@@ -1,11 +1,7 @@
 using System;
-using System.Diagnostics.Eventing;
-using System.Security.AccessControl;
 using System.Windows;
 using System.Windows.Controls;
 using SCADA.CommonCtrl.WpfControl;
-using SCADA.CommonLib.Utility;
-using MahApps.Metro.IconPacks;
 namespace SCADA_DAQ.Plugin.CoreUI.RemoteFileManage
 {
     /// <summary>

@@ -56,7 +56,7 @@ namespace SCADA_DAQ.Plugin.CoreUI.Role
             }
             // Only administrators may open this view, and IsAdmin is forced to true, so the
             // non-admin filters below never run from this constructor.
-            base.AccessType = AccessTypes.Admin;
+            base.AccessType = AccessTypes.Administrator;
             this.IsAdmin = true;
             this.OnAdd = new Action<object>(o =>
             {

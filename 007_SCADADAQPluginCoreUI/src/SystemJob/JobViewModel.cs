@@ -5,6 +5,7 @@ namespace SCADA_DAQ.Plugin.CoreUI.SystemJob
     using SCADA.CommonCtrl.WpfControl;
     using SCADA.CommonCtrl.WpfWindow;
     using SCADA.CommonLib;
+    using SCADA.CommonLib.Helper;
     using SCADA.CommonLib.Scheduler;
     using System;
     using System.Collections.Generic;
@@ -45,7 +46,7 @@ namespace SCADA_DAQ.Plugin.CoreUI.SystemJob
             this.PolicyEidtCmd = new DelegateCommand
             {
                 ButtonKind = ButtonKind.Setting,
-                ButtonStyle = ControlStyle.Rect,
+                ButtonStyle = ControlStyle.Default,
                 DisplayModel = DisplayModel.Text,
                 Title = "修改执行计划",
                 CanExecuteFunc = o => true,
@@ -74,13 +75,13 @@ namespace SCADA_DAQ.Plugin.CoreUI.SystemJob
                 }
                 else
                 {
-                    fromObj = (ObservableObject) Helper.JsonHelper.JsonDeserialize(this.JobParameter, this.ConfigType);
+                    fromObj = (ObservableObject) JsonHelper.JsonDeserialize(this.JobParameter, this.ConfigType);
                 }
                 if (new AutoView(fromObj).ShowDialog("任务参数设置").GetValueOrDefault())
                 {
                     // The parameters are serialized back only on confirm. A cancelled dialog keeps
                     // the previous JSON, even though fromObj may already have been edited.
-                    this.JobParameter = Helper.JsonHelper.JsonSerialize<ObservableObject>(fromObj);
+                    this.JobParameter = JsonHelper.JsonSerialize<ObservableObject>(fromObj);
                 }
             }, () => this.ConfigType != null) { 
                 ButtonKind = ButtonKind.Parameter,
@@ -158,7 +159,7 @@ namespace SCADA_DAQ.Plugin.CoreUI.SystemJob
             }
         }
 
-        [AutoViewProperty("任务类型", StringType=StringType.AllText, Icon="CallMerge"), Required]
+        [AutoViewProperty("任务类型", StringType=StringType.None, Icon="CallMerge"), Required]
         public Type Type
         {
             get => 
@@ -195,7 +196,7 @@ namespace SCADA_DAQ.Plugin.CoreUI.SystemJob
                         // The parameter model type is read from a second fresh instance through
                         // the "JobParameterType" path. A null result disables ParaEditCommand,
                         // because its can-execute check requires ConfigType.
-                        this.ConfigType = (Type) Helper.ReflectionHelper.GetValueByPath(Activator.CreateInstance(this._Type), "JobParameterType");
+                        this.ConfigType = (Type) ReflectionHelper.GetValueByPath(Activator.CreateInstance(this._Type), "JobParameterType");
                     }
                 }
             }

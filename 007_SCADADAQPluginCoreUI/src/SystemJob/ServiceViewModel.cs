@@ -4,6 +4,7 @@ namespace SCADA_DAQ.Plugin.CoreUI.SystemJob
     using SCADA.CommonCtrl.Wpf;
     using SCADA.CommonCtrl.WpfControl;
     using SCADA.CommonLib;
+    using SCADA.CommonLib.Helper;
     using SCADA.CommonLib.Service;
     using System;
     using System.ComponentModel;
@@ -36,7 +37,7 @@ namespace SCADA_DAQ.Plugin.CoreUI.SystemJob
                 // A null deserialized result means there is no usable saved config. A default
                 // instance is then edited and marked as changed, so confirming the dialog stores
                 // it even if the user edits nothing.
-                ObservableObject target = (ObservableObject) Helper.JsonHelper.JsonDeserialize(this.ServiceConfig, this.ConfigType);
+                ObservableObject target = (ObservableObject) JsonHelper.JsonDeserialize(this.ServiceConfig, this.ConfigType);
                 if (target == null)
                 {
                     target = (ObservableObject) Activator.CreateInstance(this.ConfigType);
@@ -45,7 +46,7 @@ namespace SCADA_DAQ.Plugin.CoreUI.SystemJob
                 if (new AutoView(target) { IsValueChanged = isValueChanged }.ShowDialog("服务参数设置").GetValueOrDefault())
                 {
                     // The config is written back only when the dialog returns true.
-                    this.ServiceConfig = Helper.JsonHelper.JsonSerialize<ObservableObject>(target);
+                    this.ServiceConfig = JsonHelper.JsonSerialize<ObservableObject>(target);
                 }
             }, () => this.ConfigType != null) { 
                 ButtonKind = ButtonKind.Parameter,
@@ -95,7 +96,7 @@ namespace SCADA_DAQ.Plugin.CoreUI.SystemJob
             }
         }
 
-        [AutoViewProperty("服务类型", StringType=StringType.AllText, Icon="CallMerge"), Required]
+        [AutoViewProperty("服务类型", StringType=StringType.None, Icon="CallMerge"), Required]
         public Type Type
         {
             get => 
@@ -175,7 +176,7 @@ namespace SCADA_DAQ.Plugin.CoreUI.SystemJob
                     base.OnPropertyChanged("ClassName");
                     if (this.ConfigType != null)
                     {
-                        this.ServiceConfig = Helper.JsonHelper.JsonSerialize<object>(Activator.CreateInstance(this.ConfigType));
+                        this.ServiceConfig = JsonHelper.JsonSerialize<object>(Activator.CreateInstance(this.ConfigType));
                     }
                     else
                     {

@@ -11,7 +11,6 @@ using SCADA.CommonCtrl.WpfControl;
 using SCADA.CommonLib;
 using SCADA.CommonLib.Data.DIL;
 using SCADA.CommonLib.Helper;
-using SCADA.CommonLib.Log;
 using SCADA.CommonLib.Scheduler;
 using SCADA_DAQ.Plugin.Core.SystemJob;
 
@@ -76,7 +75,7 @@ namespace SCADA_DAQ.Plugin.CoreUI.SystemJob
 
             var importButton = new ToolBarOpenFile()
             {
-                FileType = FileType.Xlsx | FileType.Xls
+                FileType = FileType.Excel07 | FileType.Excel
             };
             importButton.Click += ImportButton_Click;
             ToolBar.Items.Add(importButton);

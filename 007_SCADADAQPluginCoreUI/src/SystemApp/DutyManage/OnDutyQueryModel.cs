@@ -18,7 +18,7 @@ namespace SCADA_DAQ.Plugin.CoreUI.SystemApp.DutyManage
 		/// 值班人
 		/// </summary>
 		[AutoViewProperty("值班人", Icon = "Material.AccountCircleOutline")]
-		[Query("DutyPerson_Str", QueryOperator.Contains)]
+		[Query("DutyPerson_Str", QueryOperator.Like)]
 		public string DutyPerson
 		{
 			get { return _DutyPerson; }
@@ -54,7 +54,7 @@ namespace SCADA_DAQ.Plugin.CoreUI.SystemApp.DutyManage
 		/// 联系方式
 		/// </summary>
 		[AutoViewProperty("联系方式", Icon = "Material.CellphoneBasic")]
-		[Query("Contact_Str", QueryOperator.Contains)]
+		[Query("Contact_Str", QueryOperator.Like)]
 		public string Contact
 		{
 			get { return _Contact; }
