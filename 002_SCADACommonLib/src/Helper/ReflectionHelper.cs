@@ -1018,9 +1018,12 @@ namespace SCADA.CommonLib.Helper
                 try
                 {
                     // Only public types are scanned. Abstract types, and therefore interfaces, are
-                    // excluded, and T itself is included when it is concrete.
-                    item.GetExportedTypes()
-                    .Where(t => typeof(T).IsAssignableFrom(t) && !t.IsAbstract)
+                    // excluded, and T itself is included when it is concrete. A plug-in with public
+                    // types that cannot load here (a WPF screen under Mono) keeps its loadable ones.
+                    Type[] types;
+                    try { types = item.GetExportedTypes(); }
+                    catch (Exception) { try { types = item.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types; } }
+                    types.Where(t => { try { return t != null && t.IsVisible && typeof(T).IsAssignableFrom(t) && !t.IsAbstract; } catch (TypeLoadException) { return false; } })
                     .OrderBy(t => t.FullName).ToList().ForEach(t =>
                     {
                         typeList.Add(t);

@@ -76,7 +76,7 @@ namespace SCADA_DAQ.Plugin.CoreUI.Config
                 var topOneRes = Env.Base_Org.GetTopOne("1=1", "INVORGID_INT", "INVORGID_INT desc");
                 // GetTopOne returns null or a null value when no row exists, and both fall back to
                 // 1.
-                org.OrgId = topOneRes?.ReturnValue == null ? 1 : (int)topOneRes.ReturnValue + 1;
+                org.OrgId = topOneRes?.ReturnValue == null ? 1 : Convert.ToInt32(topOneRes.ReturnValue) + 1;
 
                 ShowChildWindow(new AutoView(org), LanguageHelper.Instance.GetStringByKey("SysCfg_AddOrg"), () =>
                 {

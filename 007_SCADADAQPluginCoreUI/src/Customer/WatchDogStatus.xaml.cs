@@ -24,12 +24,13 @@ namespace SCADA_DAQ.Plugin.CoreUI.Customer
         {
             InitializeComponent();
             base.ToolBar.Visibility = Visibility.Collapsed;
+            // Assigned before the 0-delay poll below can read it.
+            monitorConfig = (Application.Current as IApp).MonitorConfig;
             // Query is polled every 10 seconds under the task name WatchDogStatus.
             base.CreateBackGroundTask(() =>
             {
                 Query();
             }, 10000,0 , false, "WatchDogStatus");
-            monitorConfig = (Application.Current as IApp).MonitorConfig;
             WatchDogInfoInit();
             watchDogStatusGrid.ItemsSource = WatchDogMinitorItems;
             this.FirstLoaded += UctFrmWatchDogStatus_FirstLoaded;

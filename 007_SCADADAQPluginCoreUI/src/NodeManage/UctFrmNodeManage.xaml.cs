@@ -39,6 +39,7 @@ namespace SCADA_DAQ.Plugin.CoreUI.NodeManage
             this.DAL = Env.DAL;
             DG_NodeManage.ExportSheetName = "节点管理";
             DG_NodeManage.SourceTable = QueryModel.SourceTable;
+            FrmQuery.QueryModel = QueryModel;
             OnNewItemCreated += UctFrmNodeManage_OnNewItemCreated;
 
 

@@ -32,7 +32,7 @@ namespace SCADA_DAQ.Plugin.CoreUI.RemoteFileManage
         /// </summary>
         public bool Close()
         {
-            Closed?.Invoke(_contentLoaded, EventArgs.Empty);
+            Closed?.Invoke(this, EventArgs.Empty);
             return true;
         }
     }

@@ -27,10 +27,11 @@ namespace SCADA_DAQ.Plugin.CoreUI.Role
     public partial class UctFrmRoleMange : BaseUctFrm
     {
         /// <summary>
-        /// Nullable so that null can mean "no access type chosen". Every change, including one made
-        /// from a binding, runs AllAccessTypeChanged and writes to the database.
+        /// Nullable so that null can mean "no access type chosen". Every change to a value, including
+        /// one made from a binding, runs AllAccessTypeChanged and writes to the database. Named apart
+        /// from BaseUctFrm.AccessType, which the tab reads for this screen's own access.
         /// </summary>
-        public static readonly DependencyProperty AccessTypeProperty = DependencyProperty.Register("AccessType",
+        public static readonly DependencyProperty AllAccessTypeProperty = DependencyProperty.Register("AllAccessType",
           typeof(AccessTypes?), typeof(UctFrmRoleMange), new PropertyMetadata(null, AllAccessTypeChanged));
 
         public List<Sys_Enum_AccessType> AccessTypeInfo { get; set; }
@@ -84,9 +85,8 @@ namespace SCADA_DAQ.Plugin.CoreUI.Role
         public void GetRoleMenu(string RoleID, MenuType menuType, SmartGrid targetGrdi)
         {
             // Cleared before loading so that a value chosen for the previous role does not carry
-            // over. Setting null also fires AllAccessTypeChanged, which writes null to every menu
-            // row of the current RoleID.
-            this.AccessType = null;
+            // over; null is not written to the menu rows.
+            this.AllAccessType = null;
             // Single quotes are doubled because RoleID is placed into the SQL text. For example
             // O'Neil becomes 'O''Neil'. A null RoleID gives RoleID_Str='' and returns no rows.
             var rows = Env.V_Sys_F_RoleMenu.GetData($"RoleID_Str='{RoleID?.Replace("'", "''")}' AND MenuType_Int={(int)menuType} order by ParentMenuShowOrder_Int asc,ShowOrder_Int asc");
@@ -100,34 +100,36 @@ namespace SCADA_DAQ.Plugin.CoreUI.Role
             targetGrdi.DataSource.DefaultView.Sort = "ParentMenuShowOrder_Int asc,ShowOrder_Int asc";
         }
 
-        public AccessTypes? AccessType
+        public AccessTypes? AllAccessType
         {
             get
             {
-                return (AccessTypes?)GetValue(AccessTypeProperty);
+                return (AccessTypes?)GetValue(AllAccessTypeProperty);
             }
             set
             {
-                SetValue(AccessTypeProperty, value);
+                SetValue(AllAccessTypeProperty, value);
             }
         }
 
         /// <summary>
         /// Applies one access type to all menu rows of the selected role in a single update. With
-        /// no role selected nothing is written, and the value is reset to null.
+        /// no role selected nothing is written, and the value is reset to null; null itself (the
+        /// reset on a role switch) is never written.
         /// </summary>
         private static void AllAccessTypeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var m = (UctFrmRoleMange)d;
             if (!string.IsNullOrWhiteSpace(m.RoleID))
             {
-                Env.Sys_User_RoleMenu.Update($"RoleID_Str='{m.RoleID.Replace("'", "''")}'", new UpdateItem("AccessType_Int", e.NewValue));
+                if (e.NewValue != null)
+                    Env.Sys_User_RoleMenu.Update($"RoleID_Str='{m.RoleID.Replace("'", "''")}'", new UpdateItem("AccessType_Int", e.NewValue));
             }
             else
             {
                 // Resetting to null runs this handler again. RoleID is still empty, and null
                 // equals null, so it stops there with no loop.
-                m.AccessType = null;
+                m.AllAccessType = null;
             }
         }
 

@@ -38,7 +38,7 @@ namespace SCADA_DAQ.Plugin.CoreUI.SystemJob
                 // table is empty; with 4 stored the default is 5.
                 var iid = Env.Sys_Service.GetTopOne("1=1", "StartSquence_Int", " StartSquence_Int desc")?.ReturnValue;
 
-                model.StartSquence = iid == null ? 1 : (int)iid + 1;
+                model.StartSquence = iid == null ? 1 : Convert.ToInt32(iid) + 1;
                 // Default start delay for new services.
                 model.StartDelay = 100;
 

@@ -44,7 +44,7 @@ namespace SCADA_DAQ.Plugin.MellariaManagement.Uct
             {
                 ButtonKind = SCADA.CommonCtrl.ButtonKind.上传,
                 Title = "导入",
-                FileType = SCADA.CommonLib.FileType.table,
+                FileType = SCADA.CommonLib.FileType.Excel07 | SCADA.CommonLib.FileType.Excel,
                 Margin = new Thickness(10, 0, 0, 0)
             };
 

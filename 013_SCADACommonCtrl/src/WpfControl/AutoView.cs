@@ -102,6 +102,19 @@ namespace SCADA.CommonCtrl.WpfControl
         }
 
         /// <summary>
+        /// propertyNames 中的属性; itemOrientation 为标题与编辑控件的排列方向,
+        /// panelOrientation 为 Vertical 时各项逐行排列(一列), Horizontal 时每行 columns 项
+        /// </summary>
+        public AutoView(object source, IEnumerable<string> propertyNames, int columns, Orientation panelOrientation, Orientation itemOrientation) : this(source, propertyNames?.ToArray(), columns)
+        {
+            if (panelOrientation == Orientation.Vertical)
+            {
+                this.columns = 1;
+            }
+            this.itemOrientation = itemOrientation;
+        }
+
+        /// <summary>
         /// 编辑一组独立的 AutoViewProperty 项, orientation 为标题与编辑控件的排列方向
         /// </summary>
         public AutoView(List<AutoViewProperty> properties, int columns, Orientation orientation)

@@ -110,6 +110,35 @@ namespace SCADA.CommonCtrl.WpfControl
             set => SetValue(ShowFooterProperty, value);
         }
 
+        /// <summary>
+        /// 表格上方附加的内容(如按钮栏)
+        /// </summary>
+        public static readonly DependencyProperty HeaderExControlProperty =
+            DependencyProperty.Register("HeaderExControl", typeof(object), typeof(SmartGrid), new PropertyMetadata(null));
+
+        public object HeaderExControl
+        {
+            get => GetValue(HeaderExControlProperty);
+            set => SetValue(HeaderExControlProperty, value);
+        }
+
+        /// <summary>
+        /// 可多行编辑: 可选多行, 提交的单元格值同时写入其余选中行的同一列
+        /// </summary>
+        public bool CanMulEdit
+        {
+            get => SelectionMode == DataGridSelectionMode.Extended && canMulEdit;
+            set
+            {
+                canMulEdit = value;
+                if (value)
+                {
+                    SelectionMode = DataGridSelectionMode.Extended;
+                }
+            }
+        }
+        private bool canMulEdit;
+
         private static void OnDataSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var grid = (SmartGrid)d;
@@ -302,6 +331,19 @@ namespace SCADA.CommonCtrl.WpfControl
                         }
                         var res = SourceTable.Update("ID", drv.Row["ID"], path, dbValue);
                         error = res.IsSucceed ? null : $"{res.ErrorMessage}";
+                        if (error == null && CanMulEdit)
+                        {
+                            foreach (var other in SelectedItems.OfType<DataRowView>().Where(t => t != drv).ToList())
+                            {
+                                res = SourceTable.Update("ID", other.Row["ID"], path, dbValue);
+                                if (!res.IsSucceed)
+                                {
+                                    error = $"{res.ErrorMessage}";
+                                    break;
+                                }
+                                other.Row[path] = dbValue;
+                            }
+                        }
                     }
                     catch (Exception ex)
                     {

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
+using SCADA.CommonLib;
 using System.Windows.Controls;
 
 namespace SCADA.CommonCtrl.WpfControl
@@ -65,5 +67,31 @@ namespace SCADA.CommonCtrl.WpfControl
         public string Header { get; set; }
 
         public bool IsReadOnly { get; set; }
+
+        /// <summary>
+        /// 列对应的实体属性名(CreateMapping 填写)
+        /// </summary>
+        public string PropertyName { get; set; }
+
+        /// <summary>
+        /// 按 T 的 AutoViewProperty 特性生成映射: 键为数据表列名(Column 特性, 否则属性名),
+        /// 列头为显示名, [ReadOnly(true)] 的属性只读
+        /// </summary>
+        public static Dictionary<string, SmartGridHeaderMapping> CreateMapping<T>()
+        {
+            var mapping = new Dictionary<string, SmartGridHeaderMapping>();
+            foreach (var p in typeof(T).GetProperties())
+            {
+                var attr = p.GetCustomAttribute<AutoViewPropertyAttribute>();
+                if (attr == null)
+                {
+                    continue;
+                }
+                var column = p.GetCustomAttribute<ColumnAttribute>()?.Name ?? p.Name;
+                var readOnly = p.GetCustomAttribute<System.ComponentModel.ReadOnlyAttribute>()?.IsReadOnly ?? false;
+                mapping[column] = new SmartGridHeaderMapping(attr.DisplayName ?? p.Name, readOnly) { PropertyName = p.Name };
+            }
+            return mapping;
+        }
     }
 }
