@@ -1,4 +1,6 @@
+using SCADA.CommonLib.CommonModel;
 using SCADA.CommonLib.Data.DIL.Sqlite;
+using SCADA_DAQ.Plugin.CoreUI.Log;
 using System;
 using System.Data;
 using System.Diagnostics;
@@ -113,6 +115,23 @@ namespace SCADA_DAQ.Tests.Start
             var hour = DateTime.Parse(DateTime.Now.ToString("yyyy-MM-dd HH:00:00"));
             Assert.True(logTable.Count<LogRow>(t => t.TimeStamp >= hour.AddHours(-1) && t.TimeStamp < hour.AddHours(1)) > 0);
             Assert.Equal(0, logTable.Count<LogRow>(t => t.TimeStamp >= hour.AddHours(1)));
+            // the log query screen's query model (time range, level, text) over the same file
+            var query = new LogQueryModel(new SQLiteDB(Path.Combine(dir, "Data"), "logdb.db"))
+            {
+                CreateDate = new DateRange { StartDate = hour.AddHours(-1), EndDate = hour.AddHours(1) },
+                Level = "INFO",
+                Message = "服务已",
+                OrderBy = " order by TimeStamp Desc",
+                TopN = 50000
+            };
+            var found = query.Query().Result;
+            Assert.True(found.IsSucceed, $"{found.ErrorMessage}");
+            Assert.Equal(new[] { "服务已停止", "服务已启动,按 Ctrl+C 退出" }, found.ReturnValue.Rows.Cast<DataRow>().Select(r => r["Message"].ToString()).ToArray());
+            query.Level = "ERROR";
+            Assert.Empty(query.Query().Result.ReturnValue.Rows);
+            query.Level = "INFO";
+            query.CreateDate = new DateRange { StartDate = hour.AddHours(1), EndDate = hour.AddHours(2) };
+            Assert.Empty(query.Query().Result.ReturnValue.Rows);
             var services = Services();
             Assert.Equal("启动成功", StateOf(services, "SCADA_DAQ.Plugin.Core.SystemJob.JobService"));
             // a disabled row is not started
