@@ -191,11 +191,11 @@ namespace SCADA_DAQ.Plugin.CoreUI.Config
             {
                 var db = Env.DAL as BaseDB;
                 // Only SQLite is synchronised; a SQL Server database passes through with no
-                // change.
+                // change. The engine is told by its helper: Env.DAL is the DILDBV1 wrapper.
                 if (db is SQLDB)
                 {
                 }
-                else if (db is SQLiteDB)
+                else if (db?.SO is SQLiteHelper)
                 {
                     SQLiteUpdate();
                 }

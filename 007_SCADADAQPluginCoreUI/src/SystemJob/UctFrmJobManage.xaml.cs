@@ -43,7 +43,9 @@ namespace SCADA_DAQ.Plugin.CoreUI.SystemJob
                 av.SetDataContext("Type", serviceClasses, "Name", "ClassType");
                 ShowChildWindow(av, "新建任务", () =>
                 {
-                    var res = Env.Sys_JobScheduler.Insert(model, t => new { t.JobDesc, t.JobName, t.ExcutePolicy, t.ClassName, t.NextExcuteTime, t.JobParameter, t.TriggerWhenStart });
+                    var res = Env.Sys_JobScheduler.Insert(model, t => new { t.JobDesc, t.JobName, t.ExcutePolicy, t.ClassName, t.NextExcuteTime, t.JobParameter, t.TriggerWhenStart }, out object id);
+                    // The new row's ID is the job key below (and for trigger/delete later).
+                    model.ID = Convert.ToInt64(id);
                     Dispatcher.Invoke(() =>
                     {
                         if (res)
