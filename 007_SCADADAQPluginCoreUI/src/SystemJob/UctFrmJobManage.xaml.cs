@@ -11,7 +11,6 @@ using SCADA.CommonCtrl.WpfControl;
 using SCADA.CommonLib;
 using SCADA.CommonLib.Data.DIL;
 using SCADA.CommonLib.Helper;
-using SCADA.CommonLib.Log;
 using SCADA.CommonLib.Scheduler;
 using SCADA_DAQ.Plugin.Core.SystemJob;
 
@@ -44,7 +43,9 @@ namespace SCADA_DAQ.Plugin.CoreUI.SystemJob
                 av.SetDataContext("Type", serviceClasses, "Name", "ClassType");
                 ShowChildWindow(av, "新建任务", () =>
                 {
-                    var res = Env.Sys_JobScheduler.Insert(model, t => new { t.JobDesc, t.JobName, t.ExcutePolicy, t.ClassName, t.NextExcuteTime, t.JobParameter, t.TriggerWhenStart });
+                    var res = Env.Sys_JobScheduler.Insert(model, t => new { t.JobDesc, t.JobName, t.ExcutePolicy, t.ClassName, t.NextExcuteTime, t.JobParameter, t.TriggerWhenStart }, out object id);
+                    // The new row's ID is the job key below (and for trigger/delete later).
+                    model.ID = Convert.ToInt64(id);
                     Dispatcher.Invoke(() =>
                     {
                         if (res)
@@ -76,7 +77,7 @@ namespace SCADA_DAQ.Plugin.CoreUI.SystemJob
 
             var importButton = new ToolBarOpenFile()
             {
-                FileType = FileType.Xlsx | FileType.Xls
+                FileType = FileType.Excel07 | FileType.Excel
             };
             importButton.Click += ImportButton_Click;
             ToolBar.Items.Add(importButton);
