@@ -791,7 +791,7 @@ namespace SCADA_DAQ.Plugin.Machine
         /// <returns></returns>
         private bool BarcodReaderConfigIsModify(BarcodeReaderConfig device1, BarcodeReaderConfig device2)
         {
-            return device1.CommWay == device2.CommWay;
+            return device1.CommWay != device2.CommWay;
         }
 
     }

@@ -746,12 +746,20 @@ namespace SCADA_DAQ.Plugin.Machine
             // The diff is taken against the running configuration. Deletions run first, then the
             // remaining machines are renumbered, then new machines take the numbers after them.
             var diff = this.Config.Compare(newDeviceCfg);
+            // Machines read their settings from Config when they are built, so the new
+            // configuration is in place before any machine is created.
+            this.Config = newDeviceCfg;
 
             //处理要删除的设备
-            foreach (var delItem in diff.DeviceDiff.DelItems)
+            foreach (var delItem in diff.DeviceDiff.DelItems.Concat<BaseDeviceConfig>(diff.BarcodeReaderDiff.DelItems))
             {
                 var machine = GetMachine(delItem.DeviceID);
                 ClearMachine(machine);
+            }
+            // A barcode reader counts as modified only when its link changed; it is built again on the new link.
+            foreach (var modifyItem in diff.BarcodeReaderDiff.ModifyItems)
+            {
+                ClearMachine(GetMachineByUid(modifyItem.UID));
             }
 
             int deviceIndex = 1;
@@ -762,22 +770,21 @@ namespace SCADA_DAQ.Plugin.Machine
                 item.Value.DeviceConfig.Index = deviceIndex;
                 deviceIndex++;
             }
-            foreach (var newItem in diff.DeviceDiff.NewItems)
+            foreach (var newItem in diff.DeviceDiff.NewItems.Concat<BaseDeviceConfig>(diff.BarcodeReaderDiff.NewItems).Concat(diff.BarcodeReaderDiff.ModifyItems))
             {
-                // The indexer throws if a new device's type is not known; this differs from Start,
-                // which logs and skips it.
-                CreateMachine(deviceTypes[newItem.DeviceType], deviceIndex, newItem);
+                // An unknown type is logged and skipped by CreateMachine, as in Start.
+                deviceTypes.TryGetValue(newItem.DeviceType, out var machineType);
+                CreateMachine(machineType, deviceIndex, newItem);
                 deviceIndex++;
             }
             foreach (var modifyItem in diff.DeviceDiff.ModifyItems)
             {
                 var machine = GetMachineByUid(modifyItem.UID);
                 // Modified devices are matched by UID rather than DeviceID; a modified device with
-                // no running machine gives null here.
-                machine.HotReload(modifyItem);
+                // no running machine (its creation failed) is skipped.
+                machine?.HotReload(modifyItem);
             }
 
-            this.Config = newDeviceCfg;
             OnStarted();
         }
 

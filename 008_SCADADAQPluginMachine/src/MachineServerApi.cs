@@ -1,4 +1,4 @@
-using Newtonsoft.Json;
+﻿using Newtonsoft.Json;
 using SCADA;
 using SCADA.CommonLib;
 using SCADA.CommonLib.CommonModel;
@@ -36,9 +36,10 @@ namespace SCADA_DAQ.Plugin.Machine
 
         private RuntimeInfo RuntimeInfo => MachineServer.AppRuntime.RuntimeInfo;
 
-        private Dictionary<string, BaseDevice> devices { get; set; }
+        // Read from the server on each call, so machines added or removed by HotReload are seen.
+        private Dictionary<string, BaseDevice> devices => MachineServer.GetAllDevice().ToDictionary(t => t.DeviceID);
 
-        private Dictionary<string, BaseMachine> machines { get; set; }
+        private Dictionary<string, BaseMachine> machines => MachineServer.GetAllMachine().ToDictionary(t => t.DeviceConfig.DeviceID);
 
         private log4net.ILog Log { get; set; }
 
@@ -47,8 +48,6 @@ namespace SCADA_DAQ.Plugin.Machine
             this.MachineServer = server;
             ComputerStartTime = server.ComputerStartTime;
             RunTimeStopWatch = server.RunTimeStopWatch;
-            devices = MachineServer.GetAllDevice().ToDictionary(t => t.DeviceID);
-            machines = MachineServer.GetAllMachine().ToDictionary(t => t.DeviceConfig.DeviceID);
             Log = log;
         }
 
@@ -559,7 +558,7 @@ namespace SCADA_DAQ.Plugin.Machine
         public CommonQueryPage GetDatabaseSyncQueryPage()
         {
             var result =
-                CommonQueryPage.CreatePage<DatabaseSyncTaskQuery, DataTransmitQuery>();
+                CommonQueryPage.CreatePage<DatabaseSyncTaskQuery, DatabaseSyncTaskQuery>();
 
             result.MainTableColumns.Clear();
             result.MainTableColumns.Add(new VxeGridColumn()
@@ -1090,7 +1089,7 @@ namespace SCADA_DAQ.Plugin.Machine
             return new RpcResponse<Dictionary<string, object>>()
             {
                 IsSucceed = false,
-                Error = new Error($"{regNames} 读取错误", 11)
+                Error = new Error($"{string.Join(",", regNames)} 读取错误", 11)
             };
         }
 
@@ -1140,7 +1139,7 @@ namespace SCADA_DAQ.Plugin.Machine
                 MachineServer.Log.Error($"{deviceId}.{regName}  寄存器置位败");
             }
 
-            checkResult.Data = r;
+            checkResult.IsSucceed = checkResult.Data = r;
             return checkResult;
         }
 
@@ -1162,7 +1161,7 @@ namespace SCADA_DAQ.Plugin.Machine
                 Log.Error($"{deviceId}.{regName}  寄存器置位败");
             }
 
-            checkResult.Data = r;
+            checkResult.IsSucceed = checkResult.Data = r;
             return checkResult;
         }
 
@@ -1187,7 +1186,7 @@ namespace SCADA_DAQ.Plugin.Machine
                 Log.Error($"{deviceId}.{regName} 数据写入错误,值是 {value}");
             }
 
-            rsp.Data = r;
+            rsp.IsSucceed = rsp.Data = r;
 
             return rsp;
         }
@@ -1210,7 +1209,7 @@ namespace SCADA_DAQ.Plugin.Machine
                 Log.Error($"{devcieId} 数据写入错误,写入内容是:{SCADA.CommonLib.Helper.JsonHelper.JsonSerialize(values)}");
             }
 
-            checkResult.Data = r;
+            checkResult.IsSucceed = checkResult.Data = r;
             return checkResult;
         }
 
@@ -1271,10 +1270,10 @@ namespace SCADA_DAQ.Plugin.Machine
                 Log.Error($"{devcieId} 数据写入错误,寄存器是{regName},数据长度 {paras.Length}");
             }
 
-            checkResult = r.ReturnValue;
+            checkResult.IsSucceed = checkResult.Data = r.ReturnValue;
             if (!checkResult.Data)
             {
-                checkResult.Error = new Error() { Message = checkResult.Message };
+                checkResult.Error = new Error() { Message = $"{r.ErrorMessage}" };
             }
 
             return checkResult;
@@ -1326,7 +1325,7 @@ namespace SCADA_DAQ.Plugin.Machine
 
         public RpcResponse<MiniBoardDto> GetMiniBoard(string boardId, string password)
         {
-            var result = new RpcResponse<MiniBoardDto>();
+            var result = new RpcResponse<MiniBoardDto>() { IsSucceed = true };
             var miniBoardConfig = MachineServer.GetMiniBoard(boardId);
             if (miniBoardConfig != null)
             {

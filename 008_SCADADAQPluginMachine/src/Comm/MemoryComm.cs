@@ -72,10 +72,11 @@ namespace SCADA_DAQ.Plugin.Machine.Comm
                 case "SetBit":
                     var setBitResp = SCADA.CommonLib.Helper.JsonHelper.JsonDeserialize<SCADA.CommonLib.RpcResponse<T>>(SCADA.CommonLib.Helper.JsonHelper.JsonSerialize(GetMachineServerApi().SetBit((string)paras[0], (string)paras[1])));
                     return setBitResp.Data;
+                case "ReadNRegByCount":
+                    var readNRegResp = SCADA.CommonLib.Helper.JsonHelper.JsonDeserialize<SCADA.CommonLib.RpcResponse<T>>(SCADA.CommonLib.Helper.JsonHelper.JsonSerialize(GetMachineServerApi().ReadNRegByCount((string)paras[0], (string)paras[1], (int)paras[2])));
+                    return readNRegResp.Data;
                 case "WriteReg":
-                    // Only the first int of paras[2] is written, as a string. An empty array
-                    // throws IndexOutOfRangeException.
-                    var writeSignalRegResp = SCADA.CommonLib.Helper.JsonHelper.JsonDeserialize<SCADA.CommonLib.RpcResponse<T>>(SCADA.CommonLib.Helper.JsonHelper.JsonSerialize(GetMachineServerApi().WriteSignalReg((string)paras[0], (string)paras[1], $"{((int[])paras[2])[0]}")));
+                    var writeSignalRegResp = SCADA.CommonLib.Helper.JsonHelper.JsonDeserialize<SCADA.CommonLib.RpcResponse<T>>(SCADA.CommonLib.Helper.JsonHelper.JsonSerialize(GetMachineServerApi().WriteReg((string)paras[0], (string)paras[1], (int[])paras[2])));
                     return writeSignalRegResp.Data;
                 case "WriteMulReg":
                     var writeMulRegResp = SCADA.CommonLib.Helper.JsonHelper.JsonDeserialize<SCADA.CommonLib.RpcResponse<T>>(SCADA.CommonLib.Helper.JsonHelper.JsonSerialize(GetMachineServerApi().WriteMulReg((string)paras[0], (Dictionary<string, string>)paras[1])));

@@ -438,9 +438,9 @@ namespace SCADA.Drive.Remote
 
         public override Dictionary<string, RegInfo> ReadNReg(string regName, int length = 1)
         {
-            // This call sends no DeviceAddress, unlike the other remote calls. A null reply throws
+            // The server's method is ReadNRegByCount(deviceId, regName, dataLen). A null reply throws
             // in ToDictionary.
-            var result = this.RpcComm.RpcCall<Dictionary<string, RegInfoDto>>("ReadNReg", new object[] { regName, length }, 3000).ToDictionary(t => t.Key, t => t.Value.ToRegInfo());
+            var result = this.RpcComm.RpcCall<Dictionary<string, RegInfoDto>>("ReadNRegByCount", new object[] { DeviceAddress, regName, length }, 3000).ToDictionary(t => t.Key, t => t.Value.ToRegInfo());
             foreach (var item in result)
             {
                 item.Value.Protocol = this;
@@ -487,8 +487,8 @@ namespace SCADA.Drive.Remote
         public override bool WriteMulReg(Dictionary<string, string> values, Encoding encoding = null)
         {
             // The cast to bool relies on a conversion that ExecuteResult defines; a null reply
-            // would fail here.
-            return (bool)this.RpcComm.RpcCall<ExecuteResult<bool>>("WriteMulReg", new object[] { DeviceAddress, values, encoding }, 3000);
+            // would fail here. The server's WriteMulReg takes (deviceId, values); the encoding is not sent.
+            return (bool)this.RpcComm.RpcCall<ExecuteResult<bool>>("WriteMulReg", new object[] { DeviceAddress, values }, 3000);
         }
 
 
