@@ -14,6 +14,7 @@ using SCADA;
 using SCADA.CommonLib;
 using DataDictionary = SCADA.DataDictionary;
 using SCADA.CommonLib.Data.DIL;
+using SCADA.CommonLib.Helper;
 using SCADA.CommonLib.Service;
 using SCADA.Comm;
 using SCADA.Drive;
@@ -780,6 +781,15 @@ namespace SCADA_DAQ.Plugin.Machine
             foreach (var modifyItem in diff.DeviceDiff.ModifyItems)
             {
                 var machine = GetMachineByUid(modifyItem.UID);
+                // A device moved to another link or address is built again on it; the machine's
+                // HotReload only updates the settings of a device that keeps its link.
+                if (machine != null && (machine.DeviceConfig.CommWay != modifyItem.CommWay || machine.DeviceConfig.DeviceAddress != modifyItem.DeviceAddress
+                    || JsonHelper.JsonSerialize(machine.DeviceConfig.ComInfo) != JsonHelper.JsonSerialize(modifyItem.ComInfo)))
+                {
+                    ClearMachine(machine);
+                    CreateMachine(machine.GetType(), machine.DeviceConfig.Index, modifyItem);
+                    continue;
+                }
                 // Modified devices are matched by UID rather than DeviceID; a modified device with
                 // no running machine (its creation failed) is skipped.
                 machine?.HotReload(modifyItem);

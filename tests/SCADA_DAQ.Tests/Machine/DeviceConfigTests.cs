@@ -122,7 +122,7 @@ namespace SCADA_DAQ.Tests.Machine
                 ghost["DeviceType"] = "No.Such.Machine";
                 var cfg = new JObject
                 {
-                    ["Devices"] = new JArray(Device("sim", "SimDevice"), Device("slave", "SlaveDevice", slavePort), ghost),
+                    ["Devices"] = new JArray(Device("sim", "SimDevice"), Device("slave", "SlaveDevice", slavePort), ghost, Device("moved", "Moved")),
                     ["BarcodeReaders"] = new JArray(),
                 };
                 File.WriteAllText(cfgFile, cfg.ToString());
@@ -146,22 +146,29 @@ namespace SCADA_DAQ.Tests.Machine
                     Assert.Equal(new int?[] { 7, 8, 5 }, new[] { read["4X2"].Value, read["4X3"].Value, read["4X4"].Value });
                     remote.Dispose();
 
-                    // hot reload: a device removed, one added, one modified, an unknown type, a modified device with
-                    // no machine, a barcode reader added
+                    // hot reload: a device removed, one added, one modified, one moved to another link, an unknown
+                    // type, a modified device with no machine, a barcode reader added
+                    var simMachine = server.GetMachine("SimDevice");
+                    var movedMachine = server.GetMachine("Moved");
+                    var moved = Device("moved", "Moved");
+                    moved["CommWay"] = moved["ComInfo"]["CommType"] = "SCADA.Comm.UdpComm";
                     var sim2 = Device("sim2", "SimDevice2");
                     var unknown = Device("unknown", "Unknown");
                     unknown["DeviceType"] = "No.Such.Machine";
                     ghost["PollRate"] = 300;
                     var sim = Device("sim", "SimDevice");
                     sim["PollRate"] = 300;
-                    cfg["Devices"] = new JArray(sim, sim2, ghost, unknown);
+                    cfg["Devices"] = new JArray(sim, sim2, ghost, unknown, moved);
                     cfg["BarcodeReaders"] = new JArray(Reader("SCADA.Comm.VirtualComm"));
                     File.WriteAllText(cfgFile, cfg.ToString());
                     server.HotReload();
 
                     Assert.Null(server.GetMachine("SlaveDevice"));
                     Assert.Null(server.GetMachine("Unknown"));
-                    Assert.Equal(300, server.GetMachine("SimDevice").BaseDevice.PollRate);
+                    Assert.Same(simMachine, server.GetMachine("SimDevice"));
+                    Assert.Equal(300, simMachine.BaseDevice.PollRate);
+                    Assert.True(movedMachine.IsDisposed);
+                    Assert.IsType<UdpComm>(server.GetMachine("Moved").BaseDevice.Comm);
                     Assert.NotNull(server.GetMachine("SimDevice2").BaseDevice);
                     Assert.True((bool)CoreTestApp.Call("WriteSignalReg", "SimDevice2", "4X1", "9").Data);
                     Assert.Equal("9", (string)JToken.FromObject(CoreTestApp.Call("GetListenReg", "SimDevice2").Data)["4X1"]["Reading"]);
@@ -181,9 +188,9 @@ namespace SCADA_DAQ.Tests.Machine
                     Assert.True(server.SaveConfig(saved, out var msg), msg);
                     var loaded = new DeviceCfg();
                     loaded.Load(saved);
-                    Assert.Equal(new[] { "SimDevice", "SimDevice2", "Ghost", "Unknown" }, loaded.Devices.Select(t => t.DeviceID));
+                    Assert.Equal(new[] { "SimDevice", "SimDevice2", "Ghost", "Unknown", "Moved" }, loaded.Devices.Select(t => t.DeviceID));
                     var diff = server.GetRunConfig().Compare(loaded);
-                    Assert.Equal("设备,新增:0,删除:0,修改:4;扫码枪,新增:0,删除:0,修改:0;", diff.ToString());
+                    Assert.Equal("设备,新增:0,删除:0,修改:5;扫码枪,新增:0,删除:0,修改:0;", diff.ToString());
                 }
                 finally
                 {
