@@ -153,7 +153,7 @@ namespace SCADA_DAQ.Plugin.Machine.ModbusSlave
 
                 //tcp转RTU
                 var newRtuData = data.Skip(6).ToList();
-                newRtuData.AddRange(BitConverter.GetBytes((ushort)ScadaExtersion.CheckCRC(data)));
+                newRtuData.AddRange(BitConverter.GetBytes((ushort)ScadaExtersion.CheckCRC(newRtuData)));
 
                 try
                 {
@@ -381,9 +381,12 @@ namespace SCADA_DAQ.Plugin.Machine.ModbusSlave
 
         public override bool Stop()
         {
-            // Stop assumes Start created comm, and throws if it did not.
-            comm.DataReceived -= Comm_DataReceived;
-            comm.Dispose();
+            // comm is null when Start did not create it (setup threw or the protocol is unknown).
+            if (comm != null)
+            {
+                comm.DataReceived -= Comm_DataReceived;
+                comm.Dispose();
+            }
             return base.Stop();
         }
     }
