@@ -45,12 +45,12 @@ namespace SCADA_DAQ.Plugin.Machine.Device
                 // raising an update.
                 var arr = e.ReceivedData.ListToString().Split(',');
                 var msgPayload = arr[0].Substring(5);
-                // The update carries the raw message text and a new list built from the received
+                // The update carries the payload and a new list built from the received
                 // data, so later changes to that list do not reach it.
                 OnBarcodeUpdate(new SCADA.BarcodeReader.BarcodeReceivedEventArgs()
                 {
                     TimeStamp = DateTime.Now,
-                    Barcode = e.ReceiveMsg,
+                    Barcode = msgPayload,
                     OriginalData = e.ReceivedData.Select(t => t).ToList(),
                     DeviceId = this.DeviceID
                 });
