@@ -77,11 +77,12 @@ namespace SCADA_DAQ.Plugin.Machine.ServerInspection
             {
                 return this.AppRuntime.RuntimeInfo.GlobalDB.Insert(inspectionTask, null, null, "ID");
             }
-            // Only these five columns are written on edit; NotifyUser and RelationRobot keep their
+            // Only these six columns are written on edit; NotifyUser and RelationRobot keep their
             // stored values and change only through the relation methods.
             return this.AppRuntime.RuntimeInfo.GlobalDB.Update(new List<SVRInspectionTask> { inspectionTask }, t => new
             {
                 t.IsEnable,
+                t.TaskName,
                 t.ServerName,
                 t.ServerType,
                 t.ServerUrl,
@@ -109,14 +110,18 @@ namespace SCADA_DAQ.Plugin.Machine.ServerInspection
             foreach (var item in inspectionTasks)
             {
                 (AppRuntime.RuntimeInfo.GlobalDB as BaseDB).Insert(out outID, item, null, null, "ID");
-
+                // A new task's relations and the update below key on the new row's ID.
+                if (item.ID == 0)
+                {
+                    item.ID = Convert.ToInt64(outID);
+                }
             }
 
             // This rewrites RelationRobot and NotifyUser on each task in place, so the update
             // below saves the marked names.
             CheckRobotAndUser(inspectionTasks, out var relations, out var noRelationStrList);
             //添加关联任务
-            this.AppRuntime.RuntimeInfo.GlobalDB.Insert(relations, null, null, "ID");
+            this.AppRuntime.RuntimeInfo.GlobalDB.Insert<SVRInspectionRelation>(relations, null, null, "ID");
             this.AppRuntime.RuntimeInfo.GlobalDB.Update(inspectionTasks, t => new
             {
                 t.NotifyUser,
@@ -264,10 +269,8 @@ namespace SCADA_DAQ.Plugin.Machine.ServerInspection
         public CommonQueryPage GetSVRInspectionLogQueryPage()
         {
             SVRInspectionLogQuery query = new SVRInspectionLogQuery();
-            // Only the second assignment takes effect, so the default range is Tomorrow.
             query.InspectionTime = new DateRange(Schedual.Instance);
             query.InspectionTime.TimeInterval = DateRangeInterval.LastWeek;
-            query.InspectionTime.TimeInterval = DateRangeInterval.Tomorrow;
             var pageInfo = CommonQueryPage.CreatePage<SVRInspectionLogQuery, SVRInspectionLog>(query, new SVRInspectionLog());
             pageInfo.PageConfig.PageTitle = "巡检记录";
             pageInfo.PageConfig.CanImport = true;
@@ -312,7 +315,7 @@ namespace SCADA_DAQ.Plugin.Machine.ServerInspection
             relations.ForEach(t => { if (string.IsNullOrEmpty(t.ID)) { t.ID = Guid.NewGuid().ToString("N"); } });
             RpcResponse<bool> outPut = new RpcResponse<bool>();
             // This cast throws if Insert returns something other than a boolean.
-            bool r = (bool)this.AppRuntime.RuntimeInfo.GlobalDB.Insert(relations, null, null, "ID");
+            bool r = (bool)this.AppRuntime.RuntimeInfo.GlobalDB.Insert<SVRInspectionRelation>(relations, null, null, "ID");
             outPut.Data = r;
             return outPut;
         }
