@@ -19,6 +19,8 @@ namespace SCADA_DAQ.Plugin.Machine.MsgRobot
         /// </summary>
         public static MsgSendResult SendMsg(RobotConfig config, string txt, List<string> mentionedMobileList = null)
         {
+            // Without a list from the caller the robot's own 消息提醒 list is mentioned.
+            mentionedMobileList = mentionedMobileList ?? config.MentionedMobileList;
             switch (config.RobotType)
             {
                 case RobotType.WeCom:
