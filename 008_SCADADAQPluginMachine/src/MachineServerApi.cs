@@ -559,7 +559,7 @@ namespace SCADA_DAQ.Plugin.Machine
         public CommonQueryPage GetDatabaseSyncQueryPage()
         {
             var result =
-                CommonQueryPage.CreatePage<DatabaseSyncTaskQuery, DataTransmitQuery>();
+                CommonQueryPage.CreatePage<DatabaseSyncTaskQuery, DatabaseSyncTaskQuery>();
 
             result.MainTableColumns.Clear();
             result.MainTableColumns.Add(new VxeGridColumn()

@@ -74,6 +74,10 @@ namespace SCADA_DAQ.Tests.Machine
                 Assert.False((bool)broken["Monitor"]["IsSucceed"]);
                 Assert.True((long)broken["Monitor"]["ExcuteFailCount"] > 0);
                 Assert.Equal(0L, (long)broken["Monitor"]["ExcuteSucceedCount"]);
+                // the monitor page's form is the sync task's
+                var page = program.Rpc("GetDatabaseSyncQueryPage")["Data"];
+                Assert.Equal("数据库同步监控", (string)page["pageConfig"]["pageTitle"]);
+                Assert.Equal(new[] { "分组", "任务名称", "源数据库", "源表", "目标库", "目标表" }, page["formItems"].Select(t => (string)t["label"]));
             }
         }
     }
