@@ -29,7 +29,8 @@ namespace SCADA_DAQ.Tests.Machine
                 var dst = Path.Combine(program.Dir, "dst.db");
                 Func<int, string> minutesAgo = m => DateTime.Now.AddMinutes(-m).ToString("yyyy-MM-dd HH:mm:ss");
                 SqliteFile.Exec(src, "CREATE TABLE S(Id INTEGER PRIMARY KEY, Name TEXT, Synced INTEGER, CreateTime_Dt DATETIME);" +
-                    $"INSERT INTO S VALUES(1,'a',0,'{minutesAgo(3)}'),(2,'b',NULL,'{minutesAgo(2)}'),(3,'c',1,'{minutesAgo(1)}'),(4,'old',0,'2019-06-01 00:00:00')");
+                    $"INSERT INTO S VALUES(1,'a',0,'{minutesAgo(3)}'),(2,'b',NULL,'{minutesAgo(2)}'),(3,'c',1,'{minutesAgo(1)}'),(4,'old',0,'2019-06-01 00:00:00');" +
+                    $"CREATE TABLE S2(Id INTEGER PRIMARY KEY, Name TEXT, Synced INTEGER, CreateTime_Dt DATETIME); INSERT INTO S2 VALUES(1,'x',0,'{minutesAgo(1)}')");
                 SqliteFile.Exec(dst, "CREATE TABLE D(Id INTEGER PRIMARY KEY, Name TEXT, CreateTime_Dt DATETIME, Origin TEXT);" +
                     "CREATE TABLE T(Id INTEGER PRIMARY KEY, Name TEXT, CreateTime_Dt DATETIME, Origin TEXT)");
                 var cfgFile = Path.Combine(program.Dir, "DeviceCfg.json");
@@ -44,7 +45,7 @@ namespace SCADA_DAQ.Tests.Machine
    'DatabaseSyncConfig':{'SyncType':'Flag','SyncFlagCloumn':'Synced','SyncFlagValue':1,'IdKey':'Id','BatchSize':100,'OrderCloumn':'Id'},'Mapping':" + Mapping + @"},
   {'TaskId':'time','TaskName':'按时间','GroupName':'同步','TriggerConfig':{'TriggerModel':'Cyc','CycleTime':1},'SrcDatabaseResourceId':'src','DstDatabaseResourceId':'dst','SrcTableName':'S','DstTableName':'T',
    'DatabaseSyncConfig':{'SyncType':'Time','SyncTimeColumn':'CreateTime_Dt','IdKey':'Id','BatchSize':2,'LastSyncTime':'2020-01-01T00:00:00'},'Mapping':" + Mapping + @"},
-  {'TaskId':'broken','TaskName':'源表不存在','TriggerConfig':{'TriggerModel':'Cyc','CycleTime':1},'SrcDatabaseResourceId':'src','DstDatabaseResourceId':'dst','SrcTableName':'Missing','DstTableName':'D',
+  {'TaskId':'broken','TaskName':'目标表不存在','TriggerConfig':{'TriggerModel':'Cyc','CycleTime':1},'SrcDatabaseResourceId':'src','DstDatabaseResourceId':'dst','SrcTableName':'S2','DstTableName':'Missing',
    'DatabaseSyncConfig':{'SyncType':'Flag','SyncFlagCloumn':'Synced','IdKey':'Id','BatchSize':100},'Mapping':" + Mapping + @"}]");
                 File.WriteAllText(cfgFile, cfg.ToString());
                 program.Start();
@@ -63,17 +64,19 @@ namespace SCADA_DAQ.Tests.Machine
                 Assert.Equal("new", SqliteFile.WaitFor(dst, "SELECT Name FROM D WHERE Id=5", 1).Rows[0][0]);
                 Assert.Equal("new", SqliteFile.WaitFor(dst, "SELECT Name FROM T WHERE Id=5", 1).Rows[0][0]);
 
-                // the sync monitor over RPC: counts for the working tasks, the failure for the broken one
+                // the sync monitor over RPC: counts for the working tasks, the failure for the one whose target is missing
                 var tasks = ((JArray)program.Rpc("GetDatabaseSyncTask", new JObject { ["GroupName"] = "同步" })["Data"]).ToDictionary(t => (string)t["Config"]["TaskName"]);
                 Assert.Equal(new[] { "按时间", "按标志" }, tasks.Keys.OrderBy(t => t));
                 Assert.Equal("SrcDb", (string)tasks["按标志"]["Config"]["SrcDatabase"]);
                 Assert.Equal("DstDb", (string)tasks["按标志"]["Config"]["DstDatabase"]);
                 Assert.True((long)tasks["按标志"]["Monitor"]["ExcuteSucceedCount"] > 0);
                 Assert.True((bool)tasks["按时间"]["Monitor"]["IsSucceed"]);
-                var broken = (JObject)((JArray)program.Rpc("GetDatabaseSyncTask", new JObject { ["TaskName"] = "源表不存在" })["Data"]).Single();
+                var broken = (JObject)((JArray)program.Rpc("GetDatabaseSyncTask", new JObject { ["TaskName"] = "目标表不存在" })["Data"]).Single();
                 Assert.False((bool)broken["Monitor"]["IsSucceed"]);
                 Assert.True((long)broken["Monitor"]["ExcuteFailCount"] > 0);
                 Assert.Equal(0L, (long)broken["Monitor"]["ExcuteSucceedCount"]);
+                // rows that did not reach the target stay unflagged
+                Assert.Equal(new[] { "0" }, Ids(src, "SELECT Synced FROM S2"));
                 // the monitor page's form is the sync task's
                 var page = program.Rpc("GetDatabaseSyncQueryPage")["Data"];
                 Assert.Equal("数据库同步监控", (string)page["pageConfig"]["pageTitle"]);

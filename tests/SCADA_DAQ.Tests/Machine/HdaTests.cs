@@ -60,5 +60,38 @@ namespace SCADA_DAQ.Tests.Machine
                 Assert.Equal(0, SqliteFile.Query(dbFile, "SELECT * FROM H WHERE Task='nodb'").Rows.Count);
             }
         }
+
+        [Fact]
+        public void RegisterConditionsDecideWhichValuesInsertARow()
+        {
+            using (var program = new MachineProgram())
+            {
+                var dbFile = Path.Combine(program.Dir, "hda.db");
+                SqliteFile.Exec(dbFile, "CREATE TABLE H(Id INTEGER PRIMARY KEY AUTOINCREMENT, Task TEXT, Val TEXT)");
+                var cfgFile = Path.Combine(program.Dir, "DeviceCfg.json");
+                var cfg = JObject.Parse(File.ReadAllText(cfgFile));
+                cfg["DataBaseResources"] = JArray.FromObject(new[] { new { Id = "hda", DataBaseConfig = new { ResourceName = "HdaDb", DBType = "Sqlite", FilePath = dbFile } } });
+                var tasks = new JArray();
+                foreach (var condition in new[] { "HighEvent:{'HighLimit':10}", "LowEvent:{'LowLimit':-2}", "RangeEvent:{'LowLimit':3,'HighLimit':6}", "ValueEvent:{'ConstantValue':'8'}" })
+                {
+                    var name = condition.Split(':')[0];
+                    tasks.Add(JObject.Parse($@"{{'TaskName':'{name}','MachineId':'SimDevice','DataBaseResourceId':'hda','TableName':'H',
+   'TriggerConfig':{{'TriggerModel':'Reg','TriggerRegInfo':{{'Variable':'4X5','TriggerModel':'{name}','TriggerParameter':{condition.Substring(name.Length + 1)}}}}},
+   'Mapping':{{'Task':{{'ConstValue':'{name}'}},'Val':{{'LinkReg':{{'Variable':'4X5'}}}}}}}}"));
+                }
+                cfg["HDATasks"] = tasks;
+                File.WriteAllText(cfgFile, cfg.ToString());
+                program.Start();
+
+                // limits are strict: 10 is not high, 3 not in range
+                foreach (var value in new[] { "5", "10", "11", "8", "-3", "3" })
+                {
+                    program.Rpc("WriteSignalReg", "SimDevice", "4X5", value);
+                    Thread.Sleep(700);
+                }
+                var rows = SqliteFile.Query(dbFile, "SELECT Task, Val FROM H ORDER BY Id").Rows.Cast<System.Data.DataRow>().Select(t => $"{t[0]}={t[1]}");
+                Assert.Equal(new[] { "RangeEvent=5", "HighEvent=11", "ValueEvent=8", "LowEvent=-3" }, rows);
+            }
+        }
     }
 }
