@@ -84,11 +84,16 @@ namespace SCADA_DAQ.Tests.Machine
                 program.Start();
 
                 // limits are strict: 10 is not high, 3 not in range
+                var rowCount = 0;
                 foreach (var value in new[] { "5", "10", "11", "8", "-3", "3" })
                 {
                     program.Rpc("WriteSignalReg", "SimDevice", "4X5", value);
-                    Thread.Sleep(700);
+                    if (value == "10" || value == "3")
+                        Thread.Sleep(1500);
+                    else
+                        SqliteFile.WaitFor(dbFile, "SELECT Id FROM H", ++rowCount);
                 }
+                Thread.Sleep(500);
                 var rows = SqliteFile.Query(dbFile, "SELECT Task, Val FROM H ORDER BY Id").Rows.Cast<System.Data.DataRow>().Select(t => $"{t[0]}={t[1]}");
                 Assert.Equal(new[] { "RangeEvent=5", "HighEvent=11", "ValueEvent=8", "LowEvent=-3" }, rows);
             }
