@@ -1,11 +1,7 @@
 using System;
-using System.Diagnostics.Eventing;
-using System.Security.AccessControl;
 using System.Windows;
 using System.Windows.Controls;
 using SCADA.CommonCtrl.WpfControl;
-using SCADA.CommonLib.Utility;
-using MahApps.Metro.IconPacks;
 namespace SCADA_DAQ.Plugin.CoreUI.RemoteFileManage
 {
     /// <summary>
@@ -36,7 +32,7 @@ namespace SCADA_DAQ.Plugin.CoreUI.RemoteFileManage
         /// </summary>
         public bool Close()
         {
-            Closed?.Invoke(_contentLoaded, EventArgs.Empty);
+            Closed?.Invoke(this, EventArgs.Empty);
             return true;
         }
     }
