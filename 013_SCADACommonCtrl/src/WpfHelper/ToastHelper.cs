@@ -8,6 +8,11 @@ namespace SCADA.CommonCtrl.WpfHelper
     /// </summary>
     public static class ToastHelper
     {
+        public static void Success(string message, int showTime = 2000)
+        {
+            (Application.Current as IApp)?.ShowToast(message, ControlStyle.Success, showTime);
+        }
+
         public static void Error(string message, int showTime = 2000)
         {
             (Application.Current as IApp)?.ShowToast(message, ControlStyle.Danger, showTime);
