@@ -241,7 +241,11 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                     }
                 }
             }
-            base.MoveDown();
+            // The base moves rows in ItemsSource; when that is the full list it was moved above already.
+            if (!ReferenceEquals(ItemsSource, AccountGroupList))
+            {
+                base.MoveDown();
+            }
         }
 
         public override void MoveUp()
@@ -271,7 +275,11 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                     }
                 }
             }
-            base.MoveUp();
+            // The base moves rows in ItemsSource; when that is the full list it was moved above already.
+            if (!ReferenceEquals(ItemsSource, AccountGroupList))
+            {
+                base.MoveUp();
+            }
         }
 
         bool Validate(out string errMsg)

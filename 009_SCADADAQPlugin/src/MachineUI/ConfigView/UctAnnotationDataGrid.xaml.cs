@@ -880,7 +880,11 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                     }
                 }
             }
-            base.MoveDown();
+            // The base moves rows in ItemsSource; when that is the full list it was moved above already.
+            if (!ReferenceEquals(ItemsSource, regAnnotations))
+            {
+                base.MoveDown();
+            }
         }
 
         public override void MoveUp()
@@ -914,7 +918,11 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                     }
                 }
             }
-            base.MoveUp();
+            // The base moves rows in ItemsSource; when that is the full list it was moved above already.
+            if (!ReferenceEquals(ItemsSource, regAnnotations))
+            {
+                base.MoveUp();
+            }
         }
 
         private void Btn_OK_Click(object sender, RoutedEventArgs e)
