@@ -968,9 +968,25 @@ namespace SCADA_DAQ.ExTool
         }
 
 
+        /// <summary>
+        /// Shows the recent value changes (RegInfo.HistoryValues) of the selected listened registers,
+        /// or of all of them when none is selected, as a chart.
+        /// </summary>
         private void Btn_Chart_Click(object sender, RoutedEventArgs e)
         {
-
+            if (baseProtocol == null)
+            {
+                ShowChildWindow("请先开始监听!", "警告");
+                return;
+            }
+            var regs = DG_Listen.SelectedItems.OfType<RegInfo>().ToList();
+            if (regs.Count == 0)
+            {
+                regs = baseProtocol.ListenReg.Values.ToList();
+            }
+            var chart = new UctRegChart { Width = this.ActualWidth * 0.7, Height = this.ActualHeight * 0.7, Titles = regs.Select(t => t.RegName).ToList() };
+            chart.Regs = regs.Select(t => t.HistoryValues).ToList();
+            ShowChildWindow(chart, "寄存器曲线");
         }
 
         private void SmartTextBox_TextChanged(object sender, TextChangedEventArgs e)
