@@ -7,7 +7,9 @@ using SCADA;
 using SCADA.Comm;
 using SCADA.CommConfig;
 using SCADA.CommonLib;
+using SCADA.CommonLib.Helper;
 using SCADA.Drive;
+using SCADA_DAQ.Plugin.Machine.AlarmConfig;
 using SCADA_DAQ.Plugin.Machine.Config;
 using SCADA_DAQ.Plugin.Machine.Device;
 
@@ -301,15 +303,17 @@ namespace SCADA_DAQ.Plugin.Machine
         {
             var group = Parent.Config.AnnotationGroups?.FirstOrDefault(t => t.ID == DeviceConfig.AnnotationGroup);
             var annotations = group?.RegAnnotations ?? new List<RegAnnotationEx>();
-            BaseDevice.SetRegAnnotation(annotations.Where(t => t.RegKind != RegKind.Holding_Register_residentMemory && t.RegKind != RegKind.Input_Resistor_residentMemory));
-            foreach (var item in annotations.Where(t => t.RegKind == RegKind.Holding_Register_residentMemory || t.RegKind == RegKind.Input_Resistor_residentMemory))
+            // 常量没有设备地址(RegName 为空),与常驻内存变量一样按变量名建为内存寄存器
+            Func<RegAnnotationEx, bool> isMemonry = t => t.RegKind == RegKind.Holding_Register_residentMemory || t.RegKind == RegKind.Input_Resistor_residentMemory || t.RegKind == RegKind.Const;
+            BaseDevice.SetRegAnnotation(annotations.Where(t => !isMemonry(t)));
+            foreach (var item in annotations.Where(isMemonry))
             {
-                MemonryReg[item.Variable] = new RegInfo { Protocol = BaseDevice, RegName = item.Variable, RegKind = RegKind.Memnory, Comment = item };
+                MemonryReg[item.Variable] = new RegInfo { Protocol = BaseDevice, RegName = item.Variable, RegKind = item.RegKind == RegKind.Const ? RegKind.Const : RegKind.Memnory, Comment = item };
             }
         }
 
         /// <summary>
-        /// 开始监听后调用:恢复常量寄存器和内存默认值,并把常量的变化交给服务保存
+        /// 开始监听后调用:恢复常量寄存器和内存默认值,把常量的变化交给服务保存,按触发模式监视报警
         /// </summary>
         protected void RestoreRegValues()
         {
@@ -336,6 +340,71 @@ namespace SCADA_DAQ.Plugin.Machine
                     GetListenReg(item.Key)?.WriteReg(item.Value);
                 }
             }
+            var group = Parent.Config.AnnotationGroups?.FirstOrDefault(t => t.ID == DeviceConfig.AnnotationGroup);
+            foreach (var item in group?.RegAnnotations.Where(t => t.TriggerModel > TriggerModel.TimeOutEvent) ?? Enumerable.Empty<RegAnnotationEx>())
+            {
+                var reg = GetListenReg(item.RegName ?? item.Variable);
+                if (reg != null)
+                {
+                    WatchAlarm(reg, item);
+                }
+            }
+        }
+
+        /// <summary>
+        /// 报警(触发模式 201~208):寄存器的值满足条件时触发报警,不再满足时恢复
+        /// </summary>
+        private void WatchAlarm(RegInfo reg, RegAnnotationEx annotation)
+        {
+            Alarm<RegInfo> alarm = null;
+            void Check()
+            {
+                var para = annotation.TriggerParameter ?? new TriggerParameter();
+                var value = reg.ScaleValue;
+                bool triggered;
+                switch (annotation.TriggerModel)
+                {
+                    case TriggerModel.ChangedAlarm:
+                        triggered = reg.Reading != null && (reg.Comment.ViewType == RegViewType.String ? reg.StringValue != para.ResetValue : value != (double.TryParse(para.ResetValue, out double reset) ? reset : 0));
+                        break;
+                    case TriggerModel.HighAlarm:
+                        triggered = value > (double)para.HighLimit;
+                        break;
+                    case TriggerModel.LowAlarm:
+                        triggered = value < (double)para.LowLimit;
+                        break;
+                    case TriggerModel.RangeAlarm:
+                        triggered = value > (double)para.LowLimit && value < (double)para.HighLimit;
+                        break;
+                    case TriggerModel.ValueAlarm:
+                        string reading = string.IsNullOrEmpty(reg.Comment.Unit) ? reg.Reading : reg.Reading?.Replace(reg.Comment.Unit, " ").Trim();
+                        triggered = reading != null && reading == para.ConstantValue?.Trim();
+                        break;
+                    default:
+                        return;
+                }
+                lock (annotation)
+                {
+                    if (triggered && alarm == null)
+                    {
+                        alarm = new Alarm<RegInfo>() { Tag = reg, AlarmCode = annotation.Variable, AlarmType = annotation.TriggerModel.Display(), Desc = $"{annotation.Annotation} {para}".Trim() };
+                        BaseDevice.OnAlarmTriggered(alarm);
+                    }
+                    else if (!triggered && alarm != null)
+                    {
+                        BaseDevice.OnAlarmReset(alarm);
+                        alarm = null;
+                    }
+                }
+            }
+            reg.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == nameof(RegInfo.Reading) && !IsDisposed)
+                {
+                    Check();
+                }
+            };
+            Check();
         }
 
         /// <summary>

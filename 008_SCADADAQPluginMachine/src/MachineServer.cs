@@ -926,11 +926,11 @@ namespace SCADA_DAQ.Plugin.Machine
             }
             if (tableCheckRes.TryGetValue(BASE_DEVICESTATERESUME, out var table))
             {
-                // Closed states shorter than 3 seconds are dropped, while open states are always
-                // kept. Grouping by StateId and taking the last keeps only the newest record per
-                // state. For example, an open row followed by its closing row leaves just the
-                // closing row.
-                var datas = machineRunstate.Where(t => t.IsOpen || t.Duration_Int >= 3).ToLookup(t => t.StateId).Select(t => t.LastOrDefault()).ToList();
+                // Grouping by StateId and taking the last keeps only the newest record per state.
+                // A state shorter than 3 seconds is dropped when its open row is in the same
+                // batch (never written); a short closing row whose open row went out in an earlier
+                // batch is written, so that row does not stay open.
+                var datas = machineRunstate.ToLookup(t => t.StateId).Where(t => t.Last().IsOpen || t.Last().Duration_Int >= 3 || !t.Any(p => p.IsOpen)).Select(t => t.Last()).ToList();
                 return AlarmDB.BatchUpdateOrInsert(datas, t => new
                 {
                     t.StateId,

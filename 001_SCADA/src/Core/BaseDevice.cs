@@ -305,7 +305,7 @@ namespace SCADA
         /// <summary>
         /// 触发报警
         /// </summary>
-        protected virtual void OnAlarmTriggered(Alarm alarm)
+        public virtual void OnAlarmTriggered(Alarm alarm)
         {
             lock (_alarms)
             {
@@ -318,7 +318,7 @@ namespace SCADA
         /// <summary>
         /// 恢复报警
         /// </summary>
-        protected virtual void OnAlarmReset(Alarm alarm)
+        public virtual void OnAlarmReset(Alarm alarm)
         {
             lock (_alarms)
             {

@@ -798,8 +798,10 @@ namespace SCADA.Drive
                     if (RegKind != default(RegKind) || (Protocol?.Simulated ?? false))
                     {
                         // Math.Round rounds halves to even, so 2.5 is stored as 2 and 3.5 as 4.
-                        Value = (int)Math.Round(scaleNumber);
+                        // LastUpdateTime is stamped first: the Value setter copies it into
+                        // LastValueChangeTime and its Reading change is handled with it.
                         LastUpdateTime = DateTime.Now;
+                        Value = (int)Math.Round(scaleNumber);
                         return true;
                     }
 

@@ -96,6 +96,20 @@ namespace SCADA_DAQ.Tests.Machine
             }
         }
 
+        /// <summary>Reads until the condition holds (at most the given seconds); the last value read.</summary>
+        public static T WaitFor<T>(Func<T> read, Func<T, bool> condition, int seconds = 10)
+        {
+            var until = DateTime.Now.AddSeconds(seconds);
+            var value = read();
+            while (!condition(value))
+            {
+                Assert.True(DateTime.Now < until, "condition not reached in time, last value: " + value);
+                Thread.Sleep(200);
+                value = read();
+            }
+            return value;
+        }
+
         /// <summary>SIGINT, as Ctrl+C; the program stops its services and exits.</summary>
         public void Stop()
         {
