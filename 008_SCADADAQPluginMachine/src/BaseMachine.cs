@@ -329,7 +329,7 @@ namespace SCADA_DAQ.Plugin.Machine
                 {
                     if (e.PropertyName == nameof(RegInfo.Reading))
                     {
-                        Parent.AddConstRegValue(reg, reg.Reading);
+                        Parent.AddConstRegValue(reg, reg.ReadingWithoutUnit);
                     }
                 };
             }
