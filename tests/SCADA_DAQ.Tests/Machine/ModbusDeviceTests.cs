@@ -49,6 +49,15 @@ namespace SCADA_DAQ.Tests.Machine
                 slave.Dispose();
                 info = MachineProgram.WaitFor(() => (JObject)program.Rpc("GetMachineRunInfo", new JObject())["Data"][0], t => (int)t["DeviceRunState"] == 1, 20); // Offline
                 Assert.NotEqual(1, (int)info["ConnectState"]); // no longer Connected
+
+                // the slave back on its port: the device connects again and runs
+                using (var again = new LoopbackModbusSlave(slave.Port))
+                {
+                    again.Registers[3] = 5;
+                    info = MachineProgram.WaitFor(() => (JObject)program.Rpc("GetMachineRunInfo", new JObject())["Data"][0], t => (int)t["DeviceRunState"] == 2, 30);
+                    Assert.Equal(1, (int)info["ConnectState"]);
+                    MachineProgram.WaitFor(() => (JObject)program.Rpc("GetListenReg", "Plc1")["Data"], t => (string)t["4X3"]["Reading"] == "5");
+                }
             }
         }
     }
@@ -61,12 +70,14 @@ namespace SCADA_DAQ.Tests.Machine
     {
         public ushort[] Registers { get; } = new ushort[100];
         public int Port { get; }
-        private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        private readonly TcpListener listener;
         private readonly List<TcpClient> clients = new List<TcpClient>();
         private volatile bool disposed;
 
-        public LoopbackModbusSlave()
+        public LoopbackModbusSlave(int port = 0)
         {
+            listener = new TcpListener(IPAddress.Loopback, port);
+            listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             listener.Start();
             Port = ((IPEndPoint)listener.LocalEndpoint).Port;
             new Thread(() =>
