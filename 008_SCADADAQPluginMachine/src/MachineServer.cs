@@ -842,6 +842,11 @@ namespace SCADA_DAQ.Plugin.Machine
                         {
                             machine.BaseDevice.AlarmTriggered += BaseDevice_AlarmTriggered;
                             machine.BaseDevice.AlarmReset += BaseDevice_AlarmReset;
+                            // alarms raised while the machine was built, before these handlers were attached
+                            foreach (var alarm in machine.BaseDevice.GetAlarms())
+                            {
+                                BaseDevice_AlarmTriggered(machine.BaseDevice, new AlarmTriggedEventArgs() { Alarm = alarm });
+                            }
                         }
                         machine.DeviceRunStateChanged += Machine_DeviceRunStateChanged;
                         AddMachine(item.DeviceID, machine);

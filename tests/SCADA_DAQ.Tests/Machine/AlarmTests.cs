@@ -56,7 +56,7 @@ namespace SCADA_DAQ.Tests.Machine
                 Assert.Equal("温度过高 上限:50", (string)alarm["Desc"]);
                 Assert.Equal(32, (int)program.Rpc("GetMachineRunInfo", new JObject())["Data"][0]["DeviceRunState"]); // Breakdown
 
-                var row = MachineProgram.WaitFor(() => program.Rpc("GetHistoryAlarms", new JObject())["Data"]["Datas"], t => t.Count() == 1).Single();
+                var row = MachineProgram.WaitFor(() => program.Rpc("GetHistoryAlarms", new JObject())["Data"]["Datas"], t => t.Count() == 2).Single(t => (string)t["Variable_Str"] == "Temp");
                 Assert.Equal((string)alarm["Id"], (string)row["AlarmId_Str"]);
                 Assert.Equal("SimDevice", (string)row["DeviceId_Str"]);
                 Assert.Equal("Temp", (string)row["Variable_Str"]);
@@ -66,9 +66,11 @@ namespace SCADA_DAQ.Tests.Machine
                 program.Rpc("WriteSignalReg", "SimDevice", "4X2", "20");
                 Assert.Empty(ActiveAlarms(program));
                 Assert.Equal(2, (int)program.Rpc("GetMachineRunInfo", new JObject())["Data"][0]["DeviceRunState"]); // Auto
-                row = MachineProgram.WaitFor(() => program.Rpc("GetHistoryAlarms", new JObject())["Data"]["Datas"].Single(), t => (bool)t["IsClosed_Bit"]);
+                row = MachineProgram.WaitFor(() => program.Rpc("GetHistoryAlarms", new JObject())["Data"]["Datas"].Single(t => (string)t["Variable_Str"] == "Temp"), t => (bool)t["IsClosed_Bit"]);
                 Assert.Equal((string)alarm["Id"], (string)row["AlarmId_Str"]);
                 Assert.NotNull((string)row["RecoverTime_Dt"]);
+                // the level alarm, active from the start until 4X3 was written, is logged and closed too
+                Assert.True((bool)program.Rpc("GetHistoryAlarms", new JObject())["Data"]["Datas"].Single(t => (string)t["Variable_Str"] == "Level")["IsClosed_Bit"]);
             }
         }
 

@@ -44,24 +44,28 @@ namespace SCADA_DAQ.Tests.Machine
                 Thread.Sleep(4000);
                 program.Rpc("WriteSignalReg", "SimDevice", "4X2", "80"); // an alarm: Breakdown
 
-                var rows = MachineProgram.WaitFor(() => (JArray)program.Rpc("GetDeviceStateResume", new JObject())["Data"]["Datas"],
-                    t => t.Count == 2 && t.Any(r => (int)r["DeviceRunState"] == 32) && t.Any(r => (int)r["DeviceRunState"] == 2 && r["EndTime"].Type != JTokenType.Null));
-                var auto = rows.Single(r => (int)r["DeviceRunState"] == 2);
+                // (at the start the level alarm holds the device in Breakdown until 4X3 is written)
+                var rows = MachineProgram.WaitFor(() => new JArray(program.Rpc("GetDeviceStateResume", new JObject())["Data"]["Datas"].OrderBy(r => (DateTime)r["StartTime"])),
+                    t => t.Count >= 2 && (int)t.Last()["DeviceRunState"] == 32 && t.Last()["EndTime"].Type == JTokenType.Null && t[t.Count - 2]["EndTime"].Type != JTokenType.Null);
+                var auto = rows[rows.Count - 2];
+                Assert.Equal(2, (int)auto["DeviceRunState"]);
                 Assert.True((int)auto["Duration"] >= 3);
                 Assert.Equal("SimDevice", (string)auto["Device"]);
                 // one open row, the current state; the short offline state before the first scan is not kept open
                 Assert.Equal(1L, Sql(program, "Alarm.db", "select count(*) from Base_DeviceStateResume where IsOpen_Bit=1"));
-                Assert.Equal(32L, Sql(program, "Alarm.db", "select StateCode_Int from Base_DeviceStateResume where IsOpen_Bit=1"));
+                Assert.Equal(0L, Sql(program, "Alarm.db", "select count(*) from Base_DeviceStateResume where StateCode_Int=1"));
 
-                MachineProgram.WaitFor(() => Sql(program, "Alarm.db", "select count(*) from Base_AlarmLog"), t => (long)t == 1);
+                MachineProgram.WaitFor(() => Sql(program, "Alarm.db", "select count(*) from Base_AlarmLog where IsClosed_Bit=0"), t => (long)t == 1);
+                var states = Sql(program, "Alarm.db", "select count(*) from Base_DeviceStateResume");
+                var alarms = Sql(program, "Alarm.db", "select count(*) from Base_AlarmLog");
                 Sql(program, "Alarm.db", "insert into Base_DeviceStateResume (StateId_Str, DeviceId_Str, StateCode_Int, CreateTime_Dt) values ('old', 'SimDevice', 2, '2020-01-01 00:00:00')");
                 Sql(program, "Alarm.db", "insert into Base_AlarmLog (AlarmId_Str, DeviceId_Str, CreateTime_Dt) values ('old', 'SimDevice', '2020-01-01 00:00:00')");
 
                 Assert.True(RunJob(program, "SCADA_DAQ.Customer.Jobs.MachineRunStateClear"));
                 Assert.Equal(0L, Sql(program, "Alarm.db", "select count(*) from Base_DeviceStateResume where StateId_Str='old'"));
                 Assert.Equal(0L, Sql(program, "Alarm.db", "select count(*) from Base_AlarmLog where AlarmId_Str='old'"));
-                Assert.Equal(2L, Sql(program, "Alarm.db", "select count(*) from Base_DeviceStateResume"));
-                Assert.Equal(1L, Sql(program, "Alarm.db", "select count(*) from Base_AlarmLog"));
+                Assert.Equal(states, Sql(program, "Alarm.db", "select count(*) from Base_DeviceStateResume"));
+                Assert.Equal(alarms, Sql(program, "Alarm.db", "select count(*) from Base_AlarmLog"));
             }
         }
 
