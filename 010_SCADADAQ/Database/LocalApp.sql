@@ -100,10 +100,6 @@ CREATE TABLE IF NOT EXISTS Sys_LocalRunReport (
 );
 INSERT INTO Sys_JobScheduler (JobName_Str, JobType_Str, ExcutePolicy_Str, JobDescribe_Str, TriggerWhenStart_bit, IsEnable_Bit)
 VALUES ('日志清理', 'SCADA_DAQ.Plugin.Core.SystemJob.LogClearJob', '0 0 12 * * ?', '删除30天前的日志文件', 0, 1);
--- 008 设备服务的任务
-INSERT INTO Sys_JobScheduler (JobName_Str, JobType_Str, ExcutePolicy_Str, JobDescribe_Str, TriggerWhenStart_bit, IsEnable_Bit) VALUES
-('清理设备报警和运行记录', 'SCADA_DAQ.Customer.Jobs.MachineRunStateClear', '0 0 12 * * ?', '删除3个月前的报警和运行记录', 0, 1),
-('采集服务复位', 'SCADA_DAQ.Customer.Jobs.MachineReset', '0 10 0 * * ?', '每天重启设备通信服务', 0, 1);
 -- 006 核心服务的默认服务行 (MqttService 先于 VersionCheckService 启动)
 INSERT INTO Sys_Service (ServiceName_Str, ServiceType_Str, StartSquence_Int, ServiceDescribe_Str, ServiceConfig_Str, IsEnable_Bit) VALUES
 ('Mqtt Broker', 'SCADA_DAQ.Plugin.Core.Service.MqttBroker', 10, '提供Mqtt Broker服务', '{"Port":1883}', 1),

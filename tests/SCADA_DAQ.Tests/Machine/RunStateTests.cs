@@ -10,7 +10,7 @@ namespace SCADA_DAQ.Tests.Machine
 {
     /// <summary>
     /// Device run-state history in Base_DeviceStateResume, and the scheduled jobs that purge it (with the alarm log)
-    /// and restart the device service, started from their Sys_JobScheduler rows and triggered over RPC.
+    /// and restart the device service, added as Sys_JobScheduler rows and triggered over RPC.
     /// </summary>
     public class RunStateTests
     {
@@ -24,9 +24,15 @@ namespace SCADA_DAQ.Tests.Machine
             }
         }
 
-        /// <summary>Triggers the job of this type over RPC and waits for its run in the job log; whether it succeeded.</summary>
-        internal static bool RunJob(MachineProgram program, string jobType)
+        /// <summary>
+        /// Adds a job row of this type over RPC (as the job screen does), restarts the job service so that it schedules
+        /// the row, triggers the job and waits for its run in the job log; whether it succeeded.
+        /// </summary>
+        internal static bool RunJob(MachineProgram program, string jobType, string policy)
         {
+            var added = program.Rpc("EidtJob", new JObject { ["JobName_Str"] = jobType, ["JobType_Str"] = jobType, ["ExcutePolicy_Str"] = policy, ["IsEnable_Bit"] = true });
+            Assert.True((bool)added["Data"]["IsSucceed"], added.ToString());
+            Assert.True((bool)program.Rpc("RestartJobService")["Data"]);
             var id = Convert.ToInt32(MachineProgram.WaitFor(() => Sql(program, "LocalApp.db", $"select ID from Sys_JobScheduler where JobType_Str='{jobType}' and JobState_Str='启动成功'"), t => t != null));
             Assert.True((bool)program.Rpc("TriggerJob", new JObject { ["ID"] = id })["IsSucceed"]);
             var result = MachineProgram.WaitFor(() => Sql(program, "LocalApp.db", $"select ExcuteResult_Bit from Sys_JobSchedulerExcuteLog where JobId_Int={id}"), t => t != null, 30);
@@ -61,7 +67,7 @@ namespace SCADA_DAQ.Tests.Machine
                 Sql(program, "Alarm.db", "insert into Base_DeviceStateResume (StateId_Str, DeviceId_Str, StateCode_Int, CreateTime_Dt) values ('old', 'SimDevice', 2, '2020-01-01 00:00:00')");
                 Sql(program, "Alarm.db", "insert into Base_AlarmLog (AlarmId_Str, DeviceId_Str, CreateTime_Dt) values ('old', 'SimDevice', '2020-01-01 00:00:00')");
 
-                Assert.True(RunJob(program, "SCADA_DAQ.Customer.Jobs.MachineRunStateClear"));
+                Assert.True(RunJob(program, "SCADA_DAQ.Customer.Jobs.MachineRunStateClear", "0 0 12 * * ?"));
                 Assert.Equal(0L, Sql(program, "Alarm.db", "select count(*) from Base_DeviceStateResume where StateId_Str='old'"));
                 Assert.Equal(0L, Sql(program, "Alarm.db", "select count(*) from Base_AlarmLog where AlarmId_Str='old'"));
                 Assert.Equal(states, Sql(program, "Alarm.db", "select count(*) from Base_DeviceStateResume"));
@@ -79,7 +85,7 @@ namespace SCADA_DAQ.Tests.Machine
                 var started = (string)program.Rpc("GetListenReg", "SimDevice")["Data"]["Sys_StartTime"]["Reading"];
                 Thread.Sleep(1100); // the start time has whole seconds
 
-                Assert.True(RunJob(program, "SCADA_DAQ.Customer.Jobs.MachineReset"));
+                Assert.True(RunJob(program, "SCADA_DAQ.Customer.Jobs.MachineReset", "0 10 0 * * ?"));
                 // a new device: its simulated registers start again from 0, the service answers again
                 var regs = MachineProgram.WaitFor(() => (JObject)program.Rpc("GetListenReg", "SimDevice")["Data"], t => t != null && (string)t["Sys_StartTime"]["Reading"] != started);
                 Assert.Equal("0", (string)regs["4X1"]["Reading"]);
