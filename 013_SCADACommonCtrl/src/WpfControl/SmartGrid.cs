@@ -4,6 +4,7 @@ using SCADA.CommonLib.Data.DIL;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Data;
 using System.Linq;
@@ -110,6 +111,74 @@ namespace SCADA.CommonCtrl.WpfControl
             set => SetValue(ShowFooterProperty, value);
         }
 
+        /// <summary>
+        /// 表头区(过滤栏右侧)的附加控件, 如按钮组
+        /// </summary>
+        public static readonly DependencyProperty HeaderExControlProperty =
+            DependencyProperty.Register("HeaderExControl", typeof(object), typeof(SmartGrid), new PropertyMetadata(null));
+
+        public object HeaderExControl
+        {
+            get => GetValue(HeaderExControlProperty);
+            set => SetValue(HeaderExControlProperty, value);
+        }
+
+        /// <summary>
+        /// 表格右侧的子内容(如当前行的明细表)
+        /// </summary>
+        public static readonly DependencyProperty ChildContentProperty =
+            DependencyProperty.Register("ChildContent", typeof(object), typeof(SmartGrid), new PropertyMetadata(null));
+
+        public object ChildContent
+        {
+            get => GetValue(ChildContentProperty);
+            set => SetValue(ChildContentProperty, value);
+        }
+
+        /// <summary>
+        /// 选中多行时, 一个单元格的修改同时写入其它选中行的同一列
+        /// </summary>
+        public bool CanMulEdit { get; set; } = true;
+
+        /// <summary>
+        /// 行头显示行号
+        /// </summary>
+        public static readonly DependencyProperty ShowRowTipsProperty =
+            DependencyProperty.Register("ShowRowTips", typeof(bool), typeof(SmartGrid), new PropertyMetadata(true, (d, e) => ((SmartGrid)d).UpdateRowHeaders()));
+
+        public bool ShowRowTips
+        {
+            get => (bool)GetValue(ShowRowTipsProperty);
+            set => SetValue(ShowRowTipsProperty, value);
+        }
+
+        /// <summary>
+        /// 表头区显示 "列设置" 按钮(勾选显示哪些列)
+        /// </summary>
+        public static readonly DependencyProperty ShowPageConfigProperty =
+            DependencyProperty.Register("ShowPageConfig", typeof(bool), typeof(SmartGrid), new PropertyMetadata(true));
+
+        public bool ShowPageConfig
+        {
+            get => (bool)GetValue(ShowPageConfigProperty);
+            set => SetValue(ShowPageConfigProperty, value);
+        }
+
+        /// <summary>
+        /// 设置 SourceTable 时, 单元格修改立即写回数据库
+        /// </summary>
+        public bool IsAutoUpdate { get; set; } = true;
+
+        /// <summary>
+        /// 正在编辑单元格
+        /// </summary>
+        public bool IsEditing { get; private set; }
+
+        /// <summary>
+        /// 拖入文件时以文件名调用
+        /// </summary>
+        public Action<string> FileDragDropHander { get; set; }
+
         private static void OnDataSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var grid = (SmartGrid)d;
@@ -166,6 +235,10 @@ namespace SCADA.CommonCtrl.WpfControl
                 {
                     e.Column.Header = mapping.Header;
                     e.Column.IsReadOnly = mapping.IsReadOnly;
+                    if (mapping.CellStyle != null)
+                    {
+                        e.Column.CellStyle = mapping.CellStyle;
+                    }
                 }
                 else
                 {
@@ -284,7 +357,7 @@ namespace SCADA.CommonCtrl.WpfControl
             {
                 path = GetBindingPath(e.Column);
                 value = GetEditingValue(e.EditingElement);
-                if (path != null && SourceTable != null && e.Row.Item is DataRowView drv
+                if (path != null && SourceTable != null && IsAutoUpdate && e.Row.Item is DataRowView drv
                     && drv.Row.Table.Columns.Contains("ID") && drv.Row.Table.Columns.Contains(path) && drv.Row.RowState != DataRowState.Detached)
                 {
                     var column = drv.Row.Table.Columns[path];
@@ -316,10 +389,190 @@ namespace SCADA.CommonCtrl.WpfControl
                 }
             }
             base.OnCellEditEnding(e);
+            if (!e.Cancel)
+            {
+                IsEditing = false;
+            }
             if (!e.Cancel && path != null)
             {
+                if (CanMulEdit && SelectedItems.Count > 1 && !(e.Row.Item is DataRowView))
+                {
+                    foreach (var item in SelectedItems.Cast<object>().Where(t => t != e.Row.Item && t != CollectionView.NewItemPlaceholder).ToList())
+                    {
+                        SetPathValue(item, path, value);
+                    }
+                }
                 CellValueChange?.Invoke(this, new DataGridCellEditEndingEventArgsEx(e.Row, path, value));
             }
+        }
+
+        /// <summary>
+        /// 按属性路径(如 "A.B")写值, 类型不同时转换; 写不进的项跳过
+        /// </summary>
+        private static void SetPathValue(object item, string path, object value)
+        {
+            var names = path.Split('.');
+            for (int i = 0; i < names.Length - 1 && item != null; i++)
+            {
+                item = item.GetType().GetProperty(names[i])?.GetValue(item);
+            }
+            var prop = item?.GetType().GetProperty(names[names.Length - 1]);
+            if (prop == null || !prop.CanWrite)
+            {
+                return;
+            }
+            try
+            {
+                var type = Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType;
+                object v = value;
+                if (v is string s && s.Length == 0 && type != typeof(string))
+                {
+                    v = null;
+                }
+                else if (v != null && !type.IsInstanceOfType(v))
+                {
+                    v = type.IsEnum ? (v is string es ? Enum.Parse(type, es) : Enum.ToObject(type, v)) : Convert.ChangeType(v, type);
+                }
+                prop.SetValue(item, v);
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        protected override void OnBeginningEdit(DataGridBeginningEditEventArgs e)
+        {
+            base.OnBeginningEdit(e);
+            if (!e.Cancel)
+            {
+                IsEditing = true;
+            }
+        }
+
+        protected override void OnRowEditEnding(DataGridRowEditEndingEventArgs e)
+        {
+            base.OnRowEditEnding(e);
+            if (!e.Cancel)
+            {
+                IsEditing = false;
+            }
+        }
+
+        protected override void OnLoadingRow(DataGridRowEventArgs e)
+        {
+            base.OnLoadingRow(e);
+            e.Row.Header = ShowRowTips ? (object)(e.Row.GetIndex() + 1) : null;
+        }
+
+        private void UpdateRowHeaders()
+        {
+            foreach (var item in Items)
+            {
+                if (ItemContainerGenerator.ContainerFromItem(item) is DataGridRow row)
+                {
+                    row.Header = ShowRowTips ? (object)(row.GetIndex() + 1) : null;
+                }
+            }
+        }
+
+        public override void OnApplyTemplate()
+        {
+            base.OnApplyTemplate();
+            if (GetTemplateChild("PART_PageConfig") is Button button)
+            {
+                button.Click += (s, e) => ShowColumnMenu(button);
+            }
+        }
+
+        /// <summary>
+        /// 列设置: 勾选的列显示
+        /// </summary>
+        private void ShowColumnMenu(Button button)
+        {
+            var menu = new ContextMenu { PlacementTarget = button };
+            foreach (var column in Columns)
+            {
+                var item = new MenuItem { Header = column.Header, IsCheckable = true, IsChecked = column.Visibility == Visibility.Visible, StaysOpenOnClick = true };
+                item.Click += (s, e) => column.Visibility = item.IsChecked ? Visibility.Visible : Visibility.Collapsed;
+                menu.Items.Add(item);
+            }
+            menu.IsOpen = true;
+        }
+
+        /// <summary>
+        /// 滚动到第 index 行
+        /// </summary>
+        public void ScrollTo(int index)
+        {
+            if (index >= 0 && index < Items.Count)
+            {
+                ScrollIntoView(Items[index]);
+            }
+        }
+
+        /// <summary>
+        /// 选中行在数据源(列表)中上移一行, 仍保持选中
+        /// </summary>
+        public virtual void MoveUp()
+        {
+            Move(-1);
+        }
+
+        /// <summary>
+        /// 选中行在数据源(列表)中下移一行, 仍保持选中
+        /// </summary>
+        public virtual void MoveDown()
+        {
+            Move(1);
+        }
+
+        private void Move(int step)
+        {
+            if (!(ItemsSource is IList list) || list.IsReadOnly || list.IsFixedSize)
+            {
+                return;
+            }
+            var selected = SelectedItems.Cast<object>().Where(t => t != CollectionView.NewItemPlaceholder).ToList();
+            var current = GetCurrentItem();
+            if (selected.Count == 0 && current != null)
+            {
+                selected.Add(current);
+            }
+            var indexes = selected.Select(t => list.IndexOf(t)).Where(i => i >= 0).OrderBy(i => i).ToList();
+            if (indexes.Count == 0 || indexes[0] + step < 0 || indexes[indexes.Count - 1] + step >= list.Count)
+            {
+                return;
+            }
+            if (step > 0)
+            {
+                indexes.Reverse();
+            }
+            // ObservableCollection 用 Move, 行容器不重建; 其它列表先移除再插入
+            var move = list.GetType().GetMethod("Move", new[] { typeof(int), typeof(int) });
+            foreach (var index in indexes)
+            {
+                if (move != null)
+                {
+                    move.Invoke(list, new object[] { index, index + step });
+                }
+                else
+                {
+                    var item = list[index];
+                    list.RemoveAt(index);
+                    list.Insert(index + step, item);
+                }
+            }
+            if (!(ItemsSource is INotifyCollectionChanged))
+            {
+                Items.Refresh();
+            }
+            SelectedItems.Clear();
+            foreach (var item in selected)
+            {
+                SelectedItems.Add(item);
+            }
+            ScrollIntoView(selected[0]);
+            UpdateRowHeaders();
         }
 
         private static string GetBindingPath(DataGridColumn column)
@@ -383,6 +636,7 @@ namespace SCADA.CommonCtrl.WpfControl
                 foreach (var file in files)
                 {
                     FileDragDrop?.Invoke(this, new FileDragEventArgs { FileName = file });
+                    FileDragDropHander?.Invoke(file);
                 }
                 e.Handled = true;
             }

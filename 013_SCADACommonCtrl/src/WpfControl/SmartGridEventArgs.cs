@@ -1,5 +1,8 @@
 using System;
+using SCADA.CommonLib;
 using System.Collections.Generic;
+using System.Reflection;
+using System.Windows;
 using System.Windows.Controls;
 
 namespace SCADA.CommonCtrl.WpfControl
@@ -65,5 +68,34 @@ namespace SCADA.CommonCtrl.WpfControl
         public string Header { get; set; }
 
         public bool IsReadOnly { get; set; }
+
+        /// <summary>
+        /// 列对应的实体属性名(CreateMapping 填写)
+        /// </summary>
+        public string PropertyName { get; set; }
+
+        /// <summary>
+        /// 列的单元格样式, 为空时用表格默认样式
+        /// </summary>
+        public Style CellStyle { get; set; }
+
+        /// <summary>
+        /// 按实体的 Column 特性(列名, 无特性时不映射)与 AutoViewProperty 特性(表头, 无时用属性名)建立映射
+        /// </summary>
+        public static Dictionary<string, SmartGridHeaderMapping> CreateMapping<T>()
+        {
+            var mapping = new Dictionary<string, SmartGridHeaderMapping>();
+            foreach (var p in typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Instance))
+            {
+                var column = p.GetCustomAttribute<ColumnAttribute>();
+                if (column == null)
+                {
+                    continue;
+                }
+                var header = p.GetCustomAttribute<AutoViewPropertyAttribute>()?.DisplayName;
+                mapping[string.IsNullOrEmpty(column.Name) ? p.Name : column.Name] = new SmartGridHeaderMapping(string.IsNullOrEmpty(header) ? p.Name : header) { PropertyName = p.Name };
+            }
+            return mapping;
+        }
     }
 }
