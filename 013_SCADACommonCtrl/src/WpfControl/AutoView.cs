@@ -10,6 +10,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
+using System.Windows.Media;
 
 namespace SCADA.CommonCtrl.WpfControl
 {
@@ -144,6 +145,11 @@ namespace SCADA.CommonCtrl.WpfControl
         public bool IsValueChanged { get; set; }
 
         /// <summary>
+        /// 表单下方的数据校验提示(对象的 IDataErrorInfo.Error)是否显示
+        /// </summary>
+        public Visibility VerificationVisibility { get; set; } = Visibility.Visible;
+
+        /// <summary>
         /// 把属性改为从 itemsSource 中选择: displayPath 为显示的成员, valuePath 为写入属性的成员
         /// </summary>
         public void SetDataContext(string propertyName, IEnumerable itemsSource, string displayPath, string valuePath)
@@ -237,6 +243,21 @@ namespace SCADA.CommonCtrl.WpfControl
             for (int i = 0; i < used.Count; i++)
             {
                 grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            }
+            if (source is IDataErrorInfo errorInfo && VerificationVisibility == Visibility.Visible)
+            {
+                // 校验提示随属性修改刷新
+                var verification = new TextBlock { Foreground = Brushes.Red, TextWrapping = TextWrapping.Wrap, Margin = new Thickness(4, 2, 4, 2), Text = errorInfo.Error };
+                if (source is INotifyPropertyChanged notify)
+                {
+                    notify.PropertyChanged += (s, e) => verification.Dispatcher.BeginInvoke(new Action(() => verification.Text = errorInfo.Error));
+                }
+                var panel = new DockPanel();
+                DockPanel.SetDock(verification, Dock.Bottom);
+                panel.Children.Add(verification);
+                panel.Children.Add(grid);
+                Content = panel;
+                return;
             }
             Content = grid;
         }

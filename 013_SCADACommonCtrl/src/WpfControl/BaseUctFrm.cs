@@ -193,6 +193,23 @@ namespace SCADA.CommonCtrl.WpfControl
         /// </summary>
         public virtual void Setup()
         {
+            OnSetup();
+        }
+
+        /// <summary>
+        /// 参数设置时调用(Setup 的默认实现)
+        /// </summary>
+        protected virtual void OnSetup()
+        {
+        }
+
+        /// <summary>
+        /// 页面内容(即 Content)
+        /// </summary>
+        public object PageContent
+        {
+            get { return Content; }
+            set { Content = value; }
         }
 
         /// <summary>

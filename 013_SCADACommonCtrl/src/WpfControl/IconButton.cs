@@ -6,29 +6,27 @@ using System.Windows.Controls;
 namespace SCADA.CommonCtrl.WpfControl
 {
     /// <summary>
-    /// 图标按钮: 图标 + 标题(无标题时显示 Content); ButtonKind 给出默认图标与标题
+    /// 图标按钮的公共属性: 标题、图标、ButtonKind(给出默认图标与标题)、样式、显示方式、实心(选中)
     /// </summary>
-    public class IconButton : Button
+    public class BaseIconButton : Button
     {
         public static readonly DependencyProperty TitleProperty = DependencyProperty.Register(nameof(Title),
-            typeof(string), typeof(IconButton), new PropertyMetadata(null));
+            typeof(string), typeof(BaseIconButton), new PropertyMetadata(null));
 
         public static readonly DependencyProperty IconProperty = DependencyProperty.Register(nameof(Icon),
-            typeof(object), typeof(IconButton), new PropertyMetadata(null));
+            typeof(object), typeof(BaseIconButton), new PropertyMetadata(null));
 
         public static readonly DependencyProperty ButtonKindProperty = DependencyProperty.Register(nameof(ButtonKind),
-            typeof(ButtonKind), typeof(IconButton), new PropertyMetadata(ButtonKind.None, OnButtonKindChanged));
+            typeof(ButtonKind), typeof(BaseIconButton), new PropertyMetadata(ButtonKind.None, OnButtonKindChanged));
 
         public static readonly DependencyProperty ButtonStyleProperty = DependencyProperty.Register(nameof(ButtonStyle),
-            typeof(ControlStyle), typeof(IconButton), new PropertyMetadata(ControlStyle.Default));
+            typeof(ControlStyle), typeof(BaseIconButton), new PropertyMetadata(ControlStyle.Default));
 
         public static readonly DependencyProperty DisplayModelProperty = DependencyProperty.Register(nameof(DisplayModel),
-            typeof(DisplayModel), typeof(IconButton), new PropertyMetadata(DisplayModel.All));
+            typeof(DisplayModel), typeof(BaseIconButton), new PropertyMetadata(DisplayModel.All));
 
-        static IconButton()
-        {
-            DefaultStyleKeyProperty.OverrideMetadata(typeof(IconButton), new FrameworkPropertyMetadata(typeof(IconButton)));
-        }
+        public static readonly DependencyProperty IsSolidProperty = DependencyProperty.Register(nameof(IsSolid),
+            typeof(bool), typeof(BaseIconButton), new PropertyMetadata(false));
 
         public string Title
         {
@@ -60,9 +58,18 @@ namespace SCADA.CommonCtrl.WpfControl
             set { SetValue(DisplayModelProperty, value); }
         }
 
+        /// <summary>
+        /// 实心显示(强调底色), 如分组过滤按钮的选中状态
+        /// </summary>
+        public bool IsSolid
+        {
+            get { return (bool)GetValue(IsSolidProperty); }
+            set { SetValue(IsSolidProperty, value); }
+        }
+
         private static void OnButtonKindChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var button = (IconButton)d;
+            var button = (BaseIconButton)d;
             var (title, icon) = NormalIcon.GetButtonKindInfo((ButtonKind)e.NewValue);
             // A title or icon set by the caller stays; the kind only fills what is missing.
             if (button.Title == null || button.Title == NormalIcon.GetButtonKindInfo((ButtonKind)e.OldValue).Title)
@@ -74,6 +81,63 @@ namespace SCADA.CommonCtrl.WpfControl
                 var element = NormalIcon.CreateIcon(icon);
                 element.Tag = e.NewValue;
                 button.Icon = element;
+            }
+        }
+    }
+
+    /// <summary>
+    /// 图标按钮: 图标 + 标题(无标题时显示 Content)
+    /// </summary>
+    public class IconButton : BaseIconButton
+    {
+        static IconButton()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(IconButton), new FrameworkPropertyMetadata(typeof(IconButton)));
+        }
+    }
+
+    /// <summary>
+    /// "打开文件"按钮: 点击后选择文件, 选定后触发 Click
+    /// </summary>
+    public class OpenFileButton : IconButton
+    {
+        static OpenFileButton()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(OpenFileButton), new FrameworkPropertyMetadata(typeof(OpenFileButton)));
+        }
+
+        public OpenFileButton()
+        {
+            ButtonKind = ButtonKind.Import;
+        }
+
+        public class OpenFileButtonMouseEventArgs : RoutedEventArgs
+        {
+            public OpenFileButtonMouseEventArgs(string openFileName)
+            {
+                OpenFileName = openFileName;
+            }
+
+            public string OpenFileName { get; }
+        }
+
+        /// <summary>
+        /// 文件类型(对话框的过滤器)
+        /// </summary>
+        public FileType FileType { get; set; } = FileType.AllFile;
+
+        /// <summary>
+        /// 选定文件后触发
+        /// </summary>
+        public new event System.EventHandler<OpenFileButtonMouseEventArgs> Click;
+
+        protected override void OnClick()
+        {
+            base.OnClick();
+            var dialog = new Microsoft.Win32.OpenFileDialog { Filter = DialogHelper.GetFilter(FileType), Title = Title ?? $"{Content}" };
+            if (dialog.ShowDialog(Window.GetWindow(this)) == true)
+            {
+                Click?.Invoke(this, new OpenFileButtonMouseEventArgs(dialog.FileName));
             }
         }
     }

@@ -1,4 +1,5 @@
 using SCADA.CommonLib;
+using System;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -46,15 +47,111 @@ namespace SCADA.CommonCtrl.WpfControl
         /// </summary>
         public object Item { get; set; }
 
+        public string Id { get; set; }
+
+        /// <summary>
+        /// 调用者附带的数据
+        /// </summary>
+        public object Tag { get; set; }
+
+        public object ToolTip { get; set; }
+
+        private string _Remark;
+        /// <summary>
+        /// 名称后附加显示的说明(如数量)
+        /// </summary>
+        public string Remark
+        {
+            get { return _Remark; }
+            set
+            {
+                if (value != _Remark)
+                {
+                    _Remark = value;
+                    OnPropertyChanged("Remark");
+                }
+            }
+        }
+
+        private bool _IsEnable = true;
+        public bool IsEnable
+        {
+            get { return _IsEnable; }
+            set
+            {
+                if (value != _IsEnable)
+                {
+                    _IsEnable = value;
+                    OnPropertyChanged("IsEnable");
+                }
+            }
+        }
+
+        private bool _IsExpanded;
+        public bool IsExpanded
+        {
+            get { return _IsExpanded; }
+            set
+            {
+                if (value != _IsExpanded)
+                {
+                    _IsExpanded = value;
+                    OnPropertyChanged("IsExpanded");
+                }
+            }
+        }
+
         public bool CanChecked { get; set; }
 
-        public object Icon { get; set; }
+        private object _Icon;
+        public object Icon
+        {
+            get { return _Icon; }
+            set
+            {
+                if (value != _Icon)
+                {
+                    _Icon = value;
+                    OnPropertyChanged("Icon");
+                }
+            }
+        }
 
         public ICommand ClickCommand { get; set; }
 
         public ICommand DoubleClickCommand { get; set; }
 
-        public ObservableCollection<MyTreeModel> Children { get; set; } = new ObservableCollection<MyTreeModel>();
+        private ObservableCollection<MyTreeModel> _Children = new ObservableCollection<MyTreeModel>();
+        public ObservableCollection<MyTreeModel> Children
+        {
+            get { return _Children; }
+            set
+            {
+                if (value != _Children)
+                {
+                    _Children = value;
+                    OnPropertyChanged("Children");
+                }
+            }
+        }
+
+        public void AddChild(MyTreeModel child)
+        {
+            Children.Add(child);
+        }
+    }
+
+    /// <summary>
+    /// 点击了树节点
+    /// </summary>
+    public class MyTreeViewItemClickEventArgs : EventArgs
+    {
+        public MyTreeViewItemClickEventArgs(MyTreeModel clickedItem)
+        {
+            ClickedItem = clickedItem;
+        }
+
+        public MyTreeModel ClickedItem { get; }
     }
 
     /// <summary>
@@ -81,9 +178,24 @@ namespace SCADA.CommonCtrl.WpfControl
             text.SetBinding(TextBlock.TextProperty, new Binding("Name"));
             text.SetValue(VerticalAlignmentProperty, VerticalAlignment.Center);
             panel.AppendChild(text);
+            var remark = new FrameworkElementFactory(typeof(TextBlock));
+            remark.SetBinding(TextBlock.TextProperty, new Binding("Remark"));
+            remark.SetValue(VerticalAlignmentProperty, VerticalAlignment.Center);
+            remark.SetValue(OpacityProperty, 0.7);
+            panel.AppendChild(remark);
             template.VisualTree = panel;
             ItemTemplate = template;
+            var itemStyle = new Style(typeof(TreeViewItem));
+            itemStyle.Setters.Add(new Setter(TreeViewItem.IsExpandedProperty, new Binding("IsExpanded") { Mode = BindingMode.TwoWay }));
+            itemStyle.Setters.Add(new Setter(IsEnabledProperty, new Binding("IsEnable")));
+            itemStyle.Setters.Add(new Setter(ToolTipProperty, new Binding("ToolTip")));
+            ItemContainerStyle = itemStyle;
         }
+
+        /// <summary>
+        /// 单击节点(在 ClickCommand 之后)
+        /// </summary>
+        public event EventHandler<MyTreeViewItemClickEventArgs> ItemClicked;
 
         private static MyTreeModel NodeFrom(object originalSource)
         {
@@ -103,6 +215,10 @@ namespace SCADA.CommonCtrl.WpfControl
             {
                 var node = NodeFrom(e.OriginalSource);
                 Execute(node?.ClickCommand, node);
+                if (node != null)
+                {
+                    ItemClicked?.Invoke(this, new MyTreeViewItemClickEventArgs(node));
+                }
             }
         }
 
