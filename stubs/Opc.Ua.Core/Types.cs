@@ -30,7 +30,7 @@ namespace Opc.Ua
         public override string ToString() => Identifier;
     }
 
-    public class ExpandedNodeId
+    public partial class ExpandedNodeId
     {
         public ExpandedNodeId(NodeId nodeId)
         {
@@ -123,7 +123,7 @@ namespace Opc.Ua
         public uint StatusCode { get; }
     }
 
-    public class DataValue
+    public partial class DataValue
     {
         public DataValue()
         {
