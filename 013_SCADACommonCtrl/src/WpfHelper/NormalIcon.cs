@@ -117,7 +117,7 @@ namespace SCADA.CommonCtrl.WpfHelper
             return Kinds.TryGetValue(kind, out var info) ? info : (null, null);
         }
 
-        private static Brush StyleBrush(ControlStyle? controlStyle)
+        internal static Brush StyleBrush(ControlStyle? controlStyle)
         {
             switch (controlStyle)
             {
