@@ -63,5 +63,6 @@ namespace SCADA.CommonCtrl
         Border,
         BeltAndImage,
         CommandLabel,
+        大图模式,
     }
 }

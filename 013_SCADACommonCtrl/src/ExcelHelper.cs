@@ -1,5 +1,6 @@
 using NPOI.SS.UserModel;
 using SCADA.CommonLib.Helper;
+using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
@@ -25,8 +26,17 @@ namespace SCADA.CommonCtrl
 
         public static DataTable GetImportDataTable(ISheet sheet)
         {
+            return GetImportDataTable(sheet, 1, 1);
+        }
+
+        /// <summary>
+        /// titleRowNumber: 表头所在行(从 1 起, 按工作表的第一行数); dataRowOffset: 第一条数据在表头之后第几行(1 为紧接表头)
+        /// </summary>
+        public static DataTable GetImportDataTable(ISheet sheet, int titleRowNumber, int dataRowOffset)
+        {
             var dt = new DataTable(sheet.SheetName);
-            var header = sheet.GetRow(sheet.FirstRowNum);
+            int titleRow = sheet.FirstRowNum + Math.Max(1, titleRowNumber) - 1;
+            var header = sheet.GetRow(titleRow);
             if (header == null)
             {
                 return dt;
@@ -39,7 +49,7 @@ namespace SCADA.CommonCtrl
                 dt.Columns.Add(name);
                 columns.Add(c);
             }
-            for (int r = sheet.FirstRowNum + 1; r <= sheet.LastRowNum; r++)
+            for (int r = titleRow + Math.Max(1, dataRowOffset); r <= sheet.LastRowNum; r++)
             {
                 var row = sheet.GetRow(r);
                 if (row == null) continue;
@@ -69,6 +79,11 @@ namespace SCADA.CommonCtrl
         public static List<T> GetImportData<T>(string fileName, string sheetName = null)
         {
             return GetImportDataTable(fileName, sheetName).DtToList<T>();
+        }
+
+        public static List<T> GetImportData<T>(string fileName, string sheetName, int titleRowNumber, int dataRowOffset = 1)
+        {
+            return GetImportDataTable(GetSheet(fileName, sheetName), titleRowNumber, dataRowOffset).DtToList<T>();
         }
     }
 }

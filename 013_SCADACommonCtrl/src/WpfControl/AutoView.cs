@@ -33,6 +33,7 @@ namespace SCADA.CommonCtrl.WpfControl
             public IEnumerable Options;
             public string DisplayMemberPath;
             public string SelectedValuePath;
+            public string Icon;
         }
 
         private readonly List<Item> items = new List<Item>();
@@ -121,6 +122,7 @@ namespace SCADA.CommonCtrl.WpfControl
                     Options = p.OptionItemsSource,
                     DisplayMemberPath = p.DisplayMemberPath,
                     SelectedValuePath = p.SelectedValuePath,
+                    Icon = p.Icon,
                 });
                 p.PropertyChanged += (s, e) => IsValueChanged = true;
             }
@@ -289,7 +291,20 @@ namespace SCADA.CommonCtrl.WpfControl
                 cell.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
                 Grid.SetRow(editor, 1);
             }
-            cell.Children.Add(title);
+            if (!string.IsNullOrEmpty(item.Icon))
+            {
+                var header = new StackPanel { Orientation = Orientation.Horizontal };
+                var icon = WpfHelper.NormalIcon.CreateIcon(item.Icon);
+                icon.VerticalAlignment = VerticalAlignment.Center;
+                icon.Margin = new Thickness(4, 0, 0, 0);
+                header.Children.Add(icon);
+                header.Children.Add(title);
+                cell.Children.Add(header);
+            }
+            else
+            {
+                cell.Children.Add(title);
+            }
             cell.Children.Add(editor);
             if (!string.IsNullOrEmpty(item.Attr.VisibilityBinding))
             {

@@ -32,6 +32,11 @@ namespace SCADA.CommonCtrl.WpfControl
 
         public string DisplayMemberPath { get; set; }
 
+        /// <summary>
+        /// 标题前的图标名(NormalIcon), 为空时不显示
+        /// </summary>
+        public string Icon { get; set; }
+
         public string SelectedValuePath { get; set; }
 
         public abstract Type ValueType { get; }

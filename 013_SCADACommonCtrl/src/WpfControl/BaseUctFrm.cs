@@ -247,8 +247,18 @@ namespace SCADA.CommonCtrl.WpfControl
                     OnCancleSave();
                 }
             }
-            return base.Close();
+            if (!base.Close())
+            {
+                return false;
+            }
+            Closed?.Invoke(this, new HandledEventArgs());
+            return true;
         }
+
+        /// <summary>
+        /// 界面已关闭
+        /// </summary>
+        public event EventHandler<HandledEventArgs> Closed;
 
         public void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
