@@ -39,6 +39,8 @@ namespace SCADA.CommonCtrl.WpfControl
         private readonly List<Item> items = new List<Item>();
         private readonly int columns;
         private readonly Orientation itemOrientation = Orientation.Horizontal;
+        /// <summary>项的排列方向: Horizontal 逐行填满各列, Vertical 逐列自上而下</summary>
+        private readonly Orientation flowOrientation = Orientation.Horizontal;
         private readonly object source;
 
         public AutoView(object source) : this(source, null, 0)
@@ -55,6 +57,23 @@ namespace SCADA.CommonCtrl.WpfControl
 
         public AutoView(object source, int columns) : this(source, null, columns)
         {
+        }
+
+        /// <summary>
+        /// orientation 为项的排列方向, innerOrientation 为每项标题与编辑控件的排列方向
+        /// </summary>
+        public AutoView(object source, int columns, Orientation orientation, Orientation innerOrientation) : this(source, (string[])null, columns, orientation, innerOrientation)
+        {
+        }
+
+        public AutoView(object source, List<string> propertyNames, int columns, Orientation orientation, Orientation innerOrientation) : this(source, propertyNames?.ToArray(), columns, orientation, innerOrientation)
+        {
+        }
+
+        private AutoView(object source, string[] propertyNames, int columns, Orientation orientation, Orientation innerOrientation) : this(source, propertyNames, columns)
+        {
+            flowOrientation = orientation;
+            itemOrientation = innerOrientation;
         }
 
         /// <summary>
@@ -123,6 +142,38 @@ namespace SCADA.CommonCtrl.WpfControl
                     DisplayMemberPath = p.DisplayMemberPath,
                     SelectedValuePath = p.SelectedValuePath,
                     Icon = p.Icon,
+                });
+                p.PropertyChanged += (s, e) => IsValueChanged = true;
+            }
+            Loaded += (s, e) => Build();
+        }
+
+        /// <summary>
+        /// 编辑一组自动保存的参数项(AutoSaveParameterItem&lt;T&gt;.Value), orientation 为标题与编辑控件的排列方向
+        /// </summary>
+        public AutoView(List<AutoSaveParameterItem> parameters, int columns, Orientation orientation)
+        {
+            this.columns = Math.Max(1, columns);
+            itemOrientation = orientation;
+            foreach (var p in parameters)
+            {
+                var valueProperty = p.GetType().GetProperty("Value");
+                if (valueProperty == null)
+                {
+                    continue;
+                }
+                bool isDictionary = p.ItemsSource is IDictionary;
+                items.Add(new Item
+                {
+                    Source = p,
+                    Path = "Value",
+                    Type = valueProperty.PropertyType,
+                    CanWrite = !p.IsReadOnly,
+                    Attr = new AutoViewPropertyAttribute(p.DisplayName) { StringType = p.StringType, RowSpan = p.RowSpan, ColumnSpan = p.ColumnSpan },
+                    Options = p.ItemsSource,
+                    DisplayMemberPath = isDictionary ? "Value" : null,
+                    SelectedValuePath = isDictionary ? "Key" : null,
+                    Icon = p.Icon as string,
                 });
                 p.PropertyChanged += (s, e) => IsValueChanged = true;
             }
@@ -221,7 +272,23 @@ namespace SCADA.CommonCtrl.WpfControl
             // 按顺序放入第一个空位, RowSpan/ColumnSpan 占用多格
             var used = new List<bool[]>();
             int row = 0, col = 0;
-            foreach (var item in items)
+            if (flowOrientation == Orientation.Vertical)
+            {
+                // 逐列排列: 每列 rows 项, 不占多格
+                int rows = Math.Max(1, (items.Count + columns - 1) / columns);
+                for (int i = 0; i < items.Count; i++)
+                {
+                    var cell = CreateCell(items[i]);
+                    Grid.SetRow(cell, i % rows);
+                    Grid.SetColumn(cell, i / rows);
+                    grid.Children.Add(cell);
+                }
+                for (int i = 0; i < rows; i++)
+                {
+                    used.Add(new bool[columns]);
+                }
+            }
+            foreach (var item in flowOrientation == Orientation.Vertical ? Enumerable.Empty<Item>() : items)
             {
                 int colSpan = Math.Min(Math.Max(1, item.Attr.ColumnSpan), columns);
                 int rowSpan = Math.Max(1, item.Attr.RowSpan);

@@ -86,6 +86,15 @@ namespace SCADA.CommonCtrl.WpfHelper
             return null;
         }
 
+        /// <summary>
+        /// element 上 point 处(相对 element)的元素, 或其最近的指定类型的父级; 没有时为 null
+        /// </summary>
+        public static T GetElementFromPoint<T>(this UIElement element, System.Windows.Point point) where T : DependencyObject
+        {
+            var hit = element.InputHitTest(point) as DependencyObject;
+            return hit as T ?? hit.GetParentObject<T>();
+        }
+
         private static DependencyObject GetParent(DependencyObject obj)
         {
             return (obj is Visual || obj is System.Windows.Media.Media3D.Visual3D ? VisualTreeHelper.GetParent(obj) : null)
