@@ -10,6 +10,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
+using System.Windows.Media;
 
 namespace SCADA.CommonCtrl.WpfControl
 {
@@ -32,11 +33,14 @@ namespace SCADA.CommonCtrl.WpfControl
             public IEnumerable Options;
             public string DisplayMemberPath;
             public string SelectedValuePath;
+            public string Icon;
         }
 
         private readonly List<Item> items = new List<Item>();
         private readonly int columns;
         private readonly Orientation itemOrientation = Orientation.Horizontal;
+        /// <summary>项的排列方向: Horizontal 逐行填满各列, Vertical 逐列自上而下</summary>
+        private readonly Orientation flowOrientation = Orientation.Horizontal;
         private readonly object source;
 
         public AutoView(object source) : this(source, null, 0)
@@ -53,6 +57,23 @@ namespace SCADA.CommonCtrl.WpfControl
 
         public AutoView(object source, int columns) : this(source, null, columns)
         {
+        }
+
+        /// <summary>
+        /// orientation 为项的排列方向, innerOrientation 为每项标题与编辑控件的排列方向
+        /// </summary>
+        public AutoView(object source, int columns, Orientation orientation, Orientation innerOrientation) : this(source, (string[])null, columns, orientation, innerOrientation)
+        {
+        }
+
+        public AutoView(object source, List<string> propertyNames, int columns, Orientation orientation, Orientation innerOrientation) : this(source, propertyNames?.ToArray(), columns, orientation, innerOrientation)
+        {
+        }
+
+        private AutoView(object source, string[] propertyNames, int columns, Orientation orientation, Orientation innerOrientation) : this(source, propertyNames, columns)
+        {
+            flowOrientation = orientation;
+            itemOrientation = innerOrientation;
         }
 
         /// <summary>
@@ -133,6 +154,39 @@ namespace SCADA.CommonCtrl.WpfControl
                     Options = p.OptionItemsSource,
                     DisplayMemberPath = p.DisplayMemberPath,
                     SelectedValuePath = p.SelectedValuePath,
+                    Icon = p.Icon,
+                });
+                p.PropertyChanged += (s, e) => IsValueChanged = true;
+            }
+            Loaded += (s, e) => Build();
+        }
+
+        /// <summary>
+        /// 编辑一组自动保存的参数项(AutoSaveParameterItem&lt;T&gt;.Value), orientation 为标题与编辑控件的排列方向
+        /// </summary>
+        public AutoView(List<AutoSaveParameterItem> parameters, int columns, Orientation orientation)
+        {
+            this.columns = Math.Max(1, columns);
+            itemOrientation = orientation;
+            foreach (var p in parameters)
+            {
+                var valueProperty = p.GetType().GetProperty("Value");
+                if (valueProperty == null)
+                {
+                    continue;
+                }
+                bool isDictionary = p.ItemsSource is IDictionary;
+                items.Add(new Item
+                {
+                    Source = p,
+                    Path = "Value",
+                    Type = valueProperty.PropertyType,
+                    CanWrite = !p.IsReadOnly,
+                    Attr = new AutoViewPropertyAttribute(p.DisplayName) { StringType = p.StringType, RowSpan = p.RowSpan, ColumnSpan = p.ColumnSpan },
+                    Options = p.ItemsSource,
+                    DisplayMemberPath = isDictionary ? "Value" : null,
+                    SelectedValuePath = isDictionary ? "Key" : null,
+                    Icon = p.Icon as string,
                 });
                 p.PropertyChanged += (s, e) => IsValueChanged = true;
             }
@@ -155,6 +209,11 @@ namespace SCADA.CommonCtrl.WpfControl
         /// 打开之后有没有值被修改
         /// </summary>
         public bool IsValueChanged { get; set; }
+
+        /// <summary>
+        /// 表单下方的数据校验提示(对象的 IDataErrorInfo.Error)是否显示
+        /// </summary>
+        public Visibility VerificationVisibility { get; set; } = Visibility.Visible;
 
         /// <summary>
         /// 把属性改为从 itemsSource 中选择: displayPath 为显示的成员, valuePath 为写入属性的成员
@@ -226,7 +285,23 @@ namespace SCADA.CommonCtrl.WpfControl
             // 按顺序放入第一个空位, RowSpan/ColumnSpan 占用多格
             var used = new List<bool[]>();
             int row = 0, col = 0;
-            foreach (var item in items)
+            if (flowOrientation == Orientation.Vertical)
+            {
+                // 逐列排列: 每列 rows 项, 不占多格
+                int rows = Math.Max(1, (items.Count + columns - 1) / columns);
+                for (int i = 0; i < items.Count; i++)
+                {
+                    var cell = CreateCell(items[i]);
+                    Grid.SetRow(cell, i % rows);
+                    Grid.SetColumn(cell, i / rows);
+                    grid.Children.Add(cell);
+                }
+                for (int i = 0; i < rows; i++)
+                {
+                    used.Add(new bool[columns]);
+                }
+            }
+            foreach (var item in flowOrientation == Orientation.Vertical ? Enumerable.Empty<Item>() : items)
             {
                 int colSpan = Math.Min(Math.Max(1, item.Attr.ColumnSpan), columns);
                 int rowSpan = Math.Max(1, item.Attr.RowSpan);
@@ -250,6 +325,21 @@ namespace SCADA.CommonCtrl.WpfControl
             for (int i = 0; i < used.Count; i++)
             {
                 grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            }
+            if (source is IDataErrorInfo errorInfo && VerificationVisibility == Visibility.Visible)
+            {
+                // 校验提示随属性修改刷新
+                var verification = new TextBlock { Foreground = Brushes.Red, TextWrapping = TextWrapping.Wrap, Margin = new Thickness(4, 2, 4, 2), Text = errorInfo.Error };
+                if (source is INotifyPropertyChanged notify)
+                {
+                    notify.PropertyChanged += (s, e) => verification.Dispatcher.BeginInvoke(new Action(() => verification.Text = errorInfo.Error));
+                }
+                var panel = new DockPanel();
+                DockPanel.SetDock(verification, Dock.Bottom);
+                panel.Children.Add(verification);
+                panel.Children.Add(grid);
+                Content = panel;
+                return;
             }
             Content = grid;
         }
@@ -281,7 +371,20 @@ namespace SCADA.CommonCtrl.WpfControl
                 cell.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
                 Grid.SetRow(editor, 1);
             }
-            cell.Children.Add(title);
+            if (!string.IsNullOrEmpty(item.Icon))
+            {
+                var header = new StackPanel { Orientation = Orientation.Horizontal };
+                var icon = WpfHelper.NormalIcon.CreateIcon(item.Icon);
+                icon.VerticalAlignment = VerticalAlignment.Center;
+                icon.Margin = new Thickness(4, 0, 0, 0);
+                header.Children.Add(icon);
+                header.Children.Add(title);
+                cell.Children.Add(header);
+            }
+            else
+            {
+                cell.Children.Add(title);
+            }
             cell.Children.Add(editor);
             if (!string.IsNullOrEmpty(item.Attr.VisibilityBinding))
             {

@@ -1,7 +1,8 @@
 using System;
+using SCADA.CommonLib;
 using System.Collections.Generic;
 using System.Reflection;
-using SCADA.CommonLib;
+using System.Windows;
 using System.Windows.Controls;
 
 namespace SCADA.CommonCtrl.WpfControl
@@ -74,22 +75,25 @@ namespace SCADA.CommonCtrl.WpfControl
         public string PropertyName { get; set; }
 
         /// <summary>
-        /// 按 T 的 AutoViewProperty 特性生成映射: 键为数据表列名(Column 特性, 否则属性名),
-        /// 列头为显示名, [ReadOnly(true)] 的属性只读
+        /// 列的单元格样式, 为空时用表格默认样式
+        /// </summary>
+        public Style CellStyle { get; set; }
+
+        /// <summary>
+        /// 按实体的 Column 特性(列名, 无特性时不映射)与 AutoViewProperty 特性(表头, 无时用属性名)建立映射
         /// </summary>
         public static Dictionary<string, SmartGridHeaderMapping> CreateMapping<T>()
         {
             var mapping = new Dictionary<string, SmartGridHeaderMapping>();
-            foreach (var p in typeof(T).GetProperties())
+            foreach (var p in typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Instance))
             {
-                var attr = p.GetCustomAttribute<AutoViewPropertyAttribute>();
-                if (attr == null)
+                var column = p.GetCustomAttribute<ColumnAttribute>();
+                if (column == null)
                 {
                     continue;
                 }
-                var column = p.GetCustomAttribute<ColumnAttribute>()?.Name ?? p.Name;
-                var readOnly = p.GetCustomAttribute<System.ComponentModel.ReadOnlyAttribute>()?.IsReadOnly ?? false;
-                mapping[column] = new SmartGridHeaderMapping(attr.DisplayName ?? p.Name, readOnly) { PropertyName = p.Name };
+                var header = p.GetCustomAttribute<AutoViewPropertyAttribute>()?.DisplayName;
+                mapping[string.IsNullOrEmpty(column.Name) ? p.Name : column.Name] = new SmartGridHeaderMapping(string.IsNullOrEmpty(header) ? p.Name : header) { PropertyName = p.Name };
             }
             return mapping;
         }
