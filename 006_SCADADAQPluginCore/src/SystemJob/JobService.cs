@@ -153,7 +153,6 @@ namespace SCADA_DAQ.Plugin.Core.SystemJob
                     Sys_JobScheduler.DataBase.Update(jobSchedulers, t => new
                     {
                         t.JobMessage_Str,
-                        t.LastExcuteTime_Dt,
                         t.NextExcuteTime_Dt,
                         t.JobState_Str,
                         t.NeedRestart_Bit

@@ -17,7 +17,7 @@ namespace SCADA_DAQ.Tests.Core
         private static long LogRows(BaseDB db) => Convert.ToInt64(db.SO.ExecuteScalar("select count(1) from Sys_JobSchedulerExcuteLog").ReturnValue);
 
         /// <summary>
-        /// Job 6: JobService schedules the shipped LogClearJob row, which runs at start and logs; the job RPCs; a restart
+        /// JobService schedules the shipped LogClearJob row, which runs at start and logs; the job RPCs; a restart
         /// logs each later run once; a job deleted by its ID can be scheduled again.
         /// </summary>
         [Fact]
@@ -39,6 +39,8 @@ namespace SCADA_DAQ.Tests.Core
                     var log = db.SO.ReadDataTable("select * from Sys_JobSchedulerExcuteLog").Rows[0];
                     Assert.Equal(typeof(LogClearJob).FullName, log["JobType_Str"]);
                     Assert.True(WaitFor(() => db.SO.ReadDataTable("select * from Sys_JobScheduler").Rows[0]["JobState_Str"] as string == "启动成功", 5000));
+                    // The start-up write-back leaves LastExcuteTime_Dt alone: the row keeps the time of the run at start.
+                    Assert.True(WaitFor(() => Equals(db.SO.ReadDataTable("select LastExcuteTime_Dt from Sys_JobScheduler").Rows[0][0], log["ExcuteStartTime_Dt"]), 5000));
 
                     Assert.Contains(typeof(LogClearJob).FullName, JToken.FromObject(CoreTestApp.Call("GetJobQueryPage").Data).ToString());
                     var jobs = JToken.FromObject(CoreTestApp.Call("GetJobInfo", new { }).Data);

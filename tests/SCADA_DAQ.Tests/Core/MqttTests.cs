@@ -32,7 +32,7 @@ namespace SCADA_DAQ.Tests.Core
         }
 
         /// <summary>
-        /// Job 2: the broker takes only its two logins; MqttService answers an RPC request on JALVEVIK_RpcInvoke/&lt;ComputerId&gt;
+        /// The broker takes only its two logins; MqttService answers an RPC request on JALVEVIK_RpcInvoke/&lt;ComputerId&gt;
         /// with a RemoteControlResponse to the web host; Publish reaches a subscriber; VersionCheckService toasts on DAQ_Update/&lt;product&gt;.
         /// </summary>
         [Fact]

@@ -12,7 +12,7 @@ using static SCADA_DAQ.Tests.WatchDog.WatchDogFixture;
 
 namespace SCADA_DAQ.Tests.Core
 {
-    /// <summary>Job 8: the clients of the watchdog, the remote file store and the web host's reports.</summary>
+    /// <summary>The clients of the watchdog, the remote file store and the web host's reports.</summary>
     [Collection("Core")]
     public class RemoteClientTests : IClassFixture<WatchDogFixture>
     {

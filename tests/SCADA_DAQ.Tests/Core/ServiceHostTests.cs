@@ -29,7 +29,7 @@ namespace SCADA_DAQ.Tests.Core
             throw new InvalidOperationException("no free port");
         }
 
-        /// <summary>Job 1: service management RPCs — query page, edit (insert, then a type change), config, restart, delete.</summary>
+        /// <summary>Service management RPCs — query page, edit (insert, then a type change), config, restart, delete.</summary>
         [Fact]
         public void ServiceManagementRpcs()
         {

@@ -10,7 +10,7 @@ namespace SCADA_DAQ.Tests.Core
     [Collection("Core")]
     public class SystemStatisticsTests
     {
-        /// <summary>Job 7: the start writes this session (with its start time), a tick writes the day statistics, and both read back.</summary>
+        /// <summary>The start writes this session (with its start time), a tick writes the day statistics, and both read back.</summary>
         [Fact]
         public void SessionsAndDayStatistics()
         {

@@ -37,7 +37,7 @@ namespace SCADA_DAQ.Tests.Core
         }
 
         /// <summary>
-        /// Job 5: app info, icons, date ranges; an org, a role, two web menus granted to the role, a user in the role,
+        /// App info, icons, date ranges; an org, a role, two web menus granted to the role, a user in the role,
         /// and that user's web menu tree; edits and deletes.
         /// </summary>
         [Fact]

@@ -37,7 +37,7 @@ namespace SCADA_DAQ.Tests.Core
             return (result.MessageType, stream.ToArray());
         }
 
-        /// <summary>Job 3: gzip JSON RPC request in a binary frame → gzip JSON response; Publish broadcasts text.</summary>
+        /// <summary>Gzip JSON RPC request in a binary frame → gzip JSON response; Publish broadcasts text.</summary>
         [Fact]
         public async Task WebSocketRpcAndPublish()
         {
@@ -92,7 +92,7 @@ namespace SCADA_DAQ.Tests.Core
             return condition();
         }
 
-        /// <summary>Job 4: two nodes on 127.0.0.1 — the first runs, the second stands by, and takes over when the first goes.</summary>
+        /// <summary>Two nodes on 127.0.0.1 — the first runs, the second stands by, and takes over when the first goes.</summary>
         [Fact]
         public void RedundancyMasterStandbySwitch()
         {

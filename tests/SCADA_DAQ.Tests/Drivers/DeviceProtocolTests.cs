@@ -15,7 +15,7 @@ using Xunit;
 namespace SCADA_DAQ.Tests.Drivers
 {
     /// <summary>
-    /// Job 4 (robot, servo drive, testers) against scripted peers on 127.0.0.1; serial devices
+    /// Robot, servo drive and testers against scripted peers on 127.0.0.1; serial devices
     /// run over a TCP loopback link.
     /// </summary>
     [Collection("Drivers")]

@@ -7,7 +7,7 @@ using Xunit;
 namespace SCADA_DAQ.Tests.Drivers
 {
     /// <summary>
-    /// Job 4 (power-grid protocols) against scripted peers on 127.0.0.1; the serial meters run
+    /// Power-grid protocols against scripted peers on 127.0.0.1; the serial meters run
     /// over a TCP loopback link.
     /// </summary>
     [Collection("Drivers")]

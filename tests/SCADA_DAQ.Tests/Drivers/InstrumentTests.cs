@@ -19,7 +19,7 @@ using Xunit;
 namespace SCADA_DAQ.Tests.Drivers
 {
     /// <summary>
-    /// Job 5: instruments and scales decode readings from their peer's bytes (serial instruments
+    /// Instruments and scales decode readings from their peer's bytes (serial instruments
     /// over a TCP loopback link).
     /// </summary>
     [Collection("Drivers")]

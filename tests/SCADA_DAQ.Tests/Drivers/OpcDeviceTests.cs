@@ -11,7 +11,7 @@ using Xunit;
 namespace SCADA_DAQ.Tests.Drivers
 {
     /// <summary>
-    /// Job 7: the OPC UA and OPC DA devices against their in-process stand-in servers.
+    /// The OPC UA and OPC DA devices against their in-process stand-in servers.
     /// </summary>
     [Collection("Drivers")]
     public class OpcDeviceTests

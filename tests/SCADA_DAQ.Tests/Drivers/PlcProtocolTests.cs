@@ -11,7 +11,7 @@ using Xunit;
 namespace SCADA_DAQ.Tests.Drivers
 {
     /// <summary>
-    /// Job 4 (PLCs): Delta AH500 over Modbus TCP and Omron HostLink C-mode, each against a scripted
+    /// PLCs: Delta AH500 over Modbus TCP and Omron HostLink C-mode, each against a scripted
     /// peer on 127.0.0.1 (HostLink's serial frames run over a TCP loopback link).
     /// </summary>
     [Collection("Drivers")]

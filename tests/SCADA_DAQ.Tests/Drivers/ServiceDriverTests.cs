@@ -17,7 +17,7 @@ using Xunit;
 namespace SCADA_DAQ.Tests.Drivers
 {
     /// <summary>
-    /// Job 6: barcode reader, register expressions, log-file watchers and the remote device mirror.
+    /// Barcode reader, register expressions, log-file watchers and the remote device mirror.
     /// </summary>
     [Collection("Drivers")]
     public class ServiceDriverTests

@@ -742,11 +742,12 @@ namespace SCADA.CommonLib.Data.DIL
 
 
         /// <summary>
-        /// 获得某条件下某列聚合后的数值
+        /// 获得某条件下某列按分组列聚合后的数值
         /// </summary>
         /// <param name="valueColumnName">列名</param>
         /// <param name="groupByType">聚合类型</param>
-        /// <param name="selectFilterItems">条件</param>
+        /// <param name="filterStr">条件</param>
+        /// <param name="groupColumns">分组列,为空时返回整体聚合值</param>
         /// <returns>聚合后的DataTable</returns>
         public object GetGroupValue(string valueColumnName, GroupByType groupByType, string filterStr, params string[] groupColumns)
         {
@@ -773,6 +774,13 @@ namespace SCADA.CommonLib.Data.DIL
         }
 
 
+        /// <summary>
+        /// 获得某条件下某列聚合后的数值
+        /// </summary>
+        /// <param name="valueColumnName">列名</param>
+        /// <param name="groupByType">聚合类型</param>
+        /// <param name="selectFilterItems">条件</param>
+        /// <returns>聚合后的DataTable</returns>
         public DataTable GetGroupValue(string valueColumnName, GroupByType groupByType, List<UpdateItem> selectFilterItems, params string[] GroupColumns)
         {
             string group = " Group By ";
