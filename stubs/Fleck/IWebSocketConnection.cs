@@ -13,20 +13,17 @@ namespace Fleck
         Action<byte[]> OnBinary { get; set; }
         Action<byte[]> OnPing { get; set; }
         Action<byte[]> OnPong { get; set; }
-        Action<Exception> OnError { get; set; }
         Task Send(string message);
         Task Send(byte[] message);
         Task SendPing(byte[] message);
         Task SendPong(byte[] message);
         void Close();
         IWebSocketConnectionInfo ConnectionInfo { get; }
-        bool IsAvailable { get; }
     }
 
     public interface IWebSocketConnectionInfo
     {
         string ClientIpAddress { get; }
         int ClientPort { get; }
-        string Path { get; }
     }
 }

@@ -18,8 +18,7 @@ namespace Fleck
     {
         public string ClientIpAddress { get; internal set; }
         public int ClientPort { get; internal set; }
-        public string Path { get; internal set; }
-        public IDictionary<string, string> Headers { get; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        internal IDictionary<string, string> Headers { get; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
     }
 
     public class WebSocketConnection : IWebSocketConnection
@@ -35,7 +34,7 @@ namespace Fleck
         private volatile bool _closing;
         private int _closed;
 
-        public WebSocketConnection(TcpClient client)
+        internal WebSocketConnection(TcpClient client)
         {
             _client = client;
             _stream = client.GetStream();
@@ -52,7 +51,6 @@ namespace Fleck
             OnBinary = x => { };
             OnPing = x => SendPong(x);
             OnPong = x => { };
-            OnError = x => { };
         }
 
         public Action OnOpen { get; set; }
@@ -61,9 +59,8 @@ namespace Fleck
         public Action<byte[]> OnBinary { get; set; }
         public Action<byte[]> OnPing { get; set; }
         public Action<byte[]> OnPong { get; set; }
-        public Action<Exception> OnError { get; set; }
         public IWebSocketConnectionInfo ConnectionInfo => _info;
-        public bool IsAvailable => _opened && !_closing && _closed == 0;
+        private bool IsAvailable => _opened && !_closing && _closed == 0;
 
         internal void StartReceiving()
         {
@@ -165,7 +162,6 @@ namespace Fleck
                 if (_closed == 0)
                 {
                     FleckLog.Debug("Error while receiving from " + _info.ClientIpAddress + ":" + _info.ClientPort, e);
-                    OnError(e);
                 }
             }
             CloseSocket(_opened);
@@ -198,7 +194,6 @@ namespace Fleck
             var requestLine = lines[0].Split(' ');
             if (requestLine.Length < 2 || requestLine[0] != "GET")
                 return false;
-            _info.Path = requestLine[1];
             for (int i = 1; i < lines.Length; i++)
             {
                 int colon = lines[i].IndexOf(':');
@@ -331,7 +326,7 @@ namespace Fleck
             Close(1000);
         }
 
-        public void Close(int code)
+        private void Close(int code)
         {
             if (!IsAvailable)
                 return;

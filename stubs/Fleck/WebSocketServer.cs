@@ -19,15 +19,13 @@ namespace Fleck
         public WebSocketServer(string location, bool supportDualStack = true)
         {
             var uri = new Uri(location);
-            Location = location;
-            SupportDualStack = supportDualStack;
+            _location = location;
             Port = uri.Port;
             _locationIP = ParseIPAddress(uri);
         }
 
-        public string Location { get; private set; }
-        public bool SupportDualStack { get; private set; }
-        public int Port { get; private set; }
+        private readonly string _location;
+        private int Port { get; set; }
         public bool RestartAfterListenError { get; set; }
 
         private static IPAddress ParseIPAddress(Uri uri)
@@ -51,7 +49,7 @@ namespace Fleck
             _listener.Start(100);
             if (Port == 0)
                 Port = ((IPEndPoint)_listener.LocalEndpoint).Port;
-            FleckLog.Info("Server started at " + Location + " (actual port " + Port + ")");
+            FleckLog.Info("Server started at " + _location + " (actual port " + Port + ")");
             ListenForClients(_listener);
         }
 

@@ -1,6 +1,6 @@
 // Plain stand-in for LiveCharts.Wpf 0.9's CartesianChart, Axis and RowSeries (not served for net48).
 // It draws each RowSeries as plain horizontal bars, one row per value, labelled from the first Y axis'
-// Labels, and raises DataClick with the clicked bar's point (Y = row index, X = value).
+// Labels, and raises DataClick with the clicked bar's point (Y = row index).
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -121,7 +121,7 @@ namespace LiveCharts.Wpf
             if (points.Count == 0 || ActualHeight <= 0) return;
             int row = (int)(e.GetPosition(this).Y / (ActualHeight / points.Count));
             if (row < 0 || row >= points.Count) return;
-            DataClick?.Invoke(this, new ChartPoint { X = points[row], Y = row, Key = row, Instance = points[row] });
+            DataClick?.Invoke(this, new ChartPoint { Y = row });
         }
     }
 }

@@ -25,15 +25,9 @@ namespace LiveCharts
         }
     }
 
-    /// <summary>A drawn point: X and Y in chart units (for a row series Y is the row index, X the value).</summary>
+    /// <summary>A clicked point: for a row series Y is the row index.</summary>
     public class ChartPoint
     {
-        public double X { get; set; }
-
         public double Y { get; set; }
-
-        public int Key { get; set; }
-
-        public object Instance { get; set; }
     }
 }

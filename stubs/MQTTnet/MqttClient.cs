@@ -70,7 +70,6 @@ namespace MQTTnet.Client
     public enum MqttClientConnectResultCode
     {
         Success = 0,
-        UnspecifiedError = 128,
         BadUserNameOrPassword = 134
     }
 
@@ -79,7 +78,6 @@ namespace MQTTnet.Client
         public MqttClientConnectResultCode ResultCode { get; internal set; }
         public string AssignedClientIdentifier { get; internal set; }
         public ushort? ServerKeepAlive { get; internal set; }
-        public bool IsSessionPresent { get; internal set; }
     }
 
     public class MqttClientConnectedEventArgs : EventArgs
@@ -92,32 +90,20 @@ namespace MQTTnet.Client
         public MqttClientConnectResult ConnectResult { get; }
     }
 
-    public enum MqttClientDisconnectReason
-    {
-        NormalDisconnection = 0,
-        UnspecifiedError = 128,
-        ServerShuttingDown = 139,
-        SessionTakenOver = 142
-    }
-
     public class MqttClientDisconnectedEventArgs : EventArgs
     {
-        public bool ClientWasConnected { get; internal set; }
         public MqttClientConnectResult ConnectResult { get; internal set; }
         public Exception Exception { get; internal set; }
-        public MqttClientDisconnectReason Reason { get; internal set; }
         public string ReasonString { get; internal set; }
     }
 
     public class MqttApplicationMessageReceivedEventArgs : EventArgs
     {
-        public MqttApplicationMessageReceivedEventArgs(string clientId, MqttApplicationMessage applicationMessage)
+        public MqttApplicationMessageReceivedEventArgs(MqttApplicationMessage applicationMessage)
         {
-            ClientId = clientId;
             ApplicationMessage = applicationMessage;
         }
 
-        public string ClientId { get; }
         public MqttApplicationMessage ApplicationMessage { get; }
     }
 
@@ -133,8 +119,6 @@ namespace MQTTnet.Client
 
     public class MqttClientDisconnectOptions
     {
-        public MqttClientDisconnectReason Reason { get; set; } = MqttClientDisconnectReason.NormalDisconnection;
-        public string ReasonString { get; set; }
     }
 
     public enum MqttClientSubscribeResultCode
@@ -147,13 +131,11 @@ namespace MQTTnet.Client
 
     public class MqttClientSubscribeResultItem
     {
-        public MqttClientSubscribeResultItem(MqttTopicFilter topicFilter, MqttClientSubscribeResultCode resultCode)
+        public MqttClientSubscribeResultItem(MqttClientSubscribeResultCode resultCode)
         {
-            TopicFilter = topicFilter;
             ResultCode = resultCode;
         }
 
-        public MqttTopicFilter TopicFilter { get; }
         public MqttClientSubscribeResultCode ResultCode { get; }
     }
 
@@ -170,19 +152,16 @@ namespace MQTTnet.Client
     public enum MqttClientUnsubscribeResultCode
     {
         Success = 0,
-        NoSubscriptionExisted = 17,
-        UnspecifiedError = 128
+        NoSubscriptionExisted = 17
     }
 
     public class MqttClientUnsubscribeResultItem
     {
-        public MqttClientUnsubscribeResultItem(string topicFilter, MqttClientUnsubscribeResultCode resultCode)
+        public MqttClientUnsubscribeResultItem(MqttClientUnsubscribeResultCode resultCode)
         {
-            TopicFilter = topicFilter;
             ResultCode = resultCode;
         }
 
-        public string TopicFilter { get; }
         public MqttClientUnsubscribeResultCode ResultCode { get; }
     }
 
@@ -196,17 +175,8 @@ namespace MQTTnet.Client
         public IReadOnlyCollection<MqttClientUnsubscribeResultItem> Items { get; }
     }
 
-    public enum MqttClientPublishReasonCode
-    {
-        Success = 0,
-        NoMatchingSubscribers = 16,
-        UnspecifiedError = 128
-    }
-
     public class MqttClientPublishResult
     {
-        public MqttClientPublishReasonCode ReasonCode { get; internal set; }
-        public bool IsSuccess => ReasonCode == MqttClientPublishReasonCode.Success || ReasonCode == MqttClientPublishReasonCode.NoMatchingSubscribers;
     }
 
     public class MqttClientNotConnectedException : Exception
@@ -214,10 +184,9 @@ namespace MQTTnet.Client
         public MqttClientNotConnectedException() : base("The MQTT client is not connected.") { }
     }
 
-    public interface IMqttClient : IDisposable
+    public interface IMqttClient
     {
         bool IsConnected { get; }
-        MqttClientOptions Options { get; }
         event Func<MqttApplicationMessageReceivedEventArgs, Task> ApplicationMessageReceivedAsync;
         event Func<MqttClientConnectedEventArgs, Task> ConnectedAsync;
         event Func<MqttClientDisconnectedEventArgs, Task> DisconnectedAsync;
@@ -244,7 +213,6 @@ namespace MQTTnet.Client
         private MqttClientConnectResult _connectResult;
 
         public bool IsConnected => _server != null;
-        public MqttClientOptions Options { get; private set; }
         internal string ClientId { get; set; }
 
         public event Func<MqttApplicationMessageReceivedEventArgs, Task> ApplicationMessageReceivedAsync;
@@ -277,16 +245,13 @@ namespace MQTTnet.Client
             if (IsConnected)
                 throw new InvalidOperationException("It is not allowed to connect with a server after the connection is established.");
             cancellationToken.ThrowIfCancellationRequested();
-            Options = options;
             MqttServer server = IsLocalHost(options.Server) ? InProcessRegistry.Find(options.Port) : null;
             if (server == null)
             {
                 var exception = new MqttCommunicationException($"Error while connecting with host '{options.Server}:{options.Port}'.");
                 await RaiseAsync(DisconnectedAsync, new MqttClientDisconnectedEventArgs
                 {
-                    ClientWasConnected = false,
                     Exception = exception,
-                    Reason = MqttClientDisconnectReason.UnspecifiedError,
                     ReasonString = exception.Message
                 }).ConfigureAwait(false);
                 throw exception;
@@ -294,13 +259,11 @@ namespace MQTTnet.Client
             var result = await server.ConnectAsync(this, options).ConfigureAwait(false);
             if (result.ResultCode != MqttClientConnectResultCode.Success)
             {
-                var exception = new MqttConnectingFailedException($"Connecting with MQTT server failed ({result.ResultCode}).", result);
+                var exception = new MqttConnectingFailedException($"Connecting with MQTT server failed ({result.ResultCode}).");
                 await RaiseAsync(DisconnectedAsync, new MqttClientDisconnectedEventArgs
                 {
-                    ClientWasConnected = false,
                     ConnectResult = result,
                     Exception = exception,
-                    Reason = MqttClientDisconnectReason.UnspecifiedError,
                     ReasonString = exception.Message
                 }).ConfigureAwait(false);
                 throw exception;
@@ -319,10 +282,7 @@ namespace MQTTnet.Client
             await server.DisconnectAsync(this).ConfigureAwait(false);
             await RaiseAsync(DisconnectedAsync, new MqttClientDisconnectedEventArgs
             {
-                ClientWasConnected = true,
-                ConnectResult = _connectResult,
-                Reason = options?.Reason ?? MqttClientDisconnectReason.NormalDisconnection,
-                ReasonString = options?.ReasonString
+                ConnectResult = _connectResult
             }).ConfigureAwait(false);
         }
 
@@ -332,10 +292,8 @@ namespace MQTTnet.Client
                 return;
             await RaiseAsync(DisconnectedAsync, new MqttClientDisconnectedEventArgs
             {
-                ClientWasConnected = true,
                 ConnectResult = _connectResult,
                 Exception = new MqttCommunicationException(reason),
-                Reason = MqttClientDisconnectReason.ServerShuttingDown,
                 ReasonString = reason
             }).ConfigureAwait(false);
         }
@@ -372,7 +330,7 @@ namespace MQTTnet.Client
                 {
                     try
                     {
-                        await RaiseAsync(ApplicationMessageReceivedAsync, new MqttApplicationMessageReceivedEventArgs(ClientId, message)).ConfigureAwait(false);
+                        await RaiseAsync(ApplicationMessageReceivedAsync, new MqttApplicationMessageReceivedEventArgs(message)).ConfigureAwait(false);
                     }
                     catch (Exception ex)
                     {
@@ -390,11 +348,6 @@ namespace MQTTnet.Client
             {
                 await handler(args).ConfigureAwait(false);
             }
-        }
-
-        public void Dispose()
-        {
-            DisconnectAsync(new MqttClientDisconnectOptions()).GetAwaiter().GetResult();
         }
     }
 }

@@ -29,7 +29,6 @@ namespace MQTTnet
     {
         public string Topic { get; set; }
         public ArraySegment<byte> PayloadSegment { get; set; } = new ArraySegment<byte>(new byte[0]);
-        public MqttQualityOfServiceLevel QualityOfServiceLevel { get; set; }
         public bool Retain { get; set; }
 
         internal MqttApplicationMessage Copy(bool retain)
@@ -41,7 +40,6 @@ namespace MQTTnet
             {
                 Topic = Topic,
                 PayloadSegment = new ArraySegment<byte>(payload),
-                QualityOfServiceLevel = QualityOfServiceLevel,
                 Retain = retain
             };
         }
@@ -58,21 +56,9 @@ namespace MQTTnet
             return this;
         }
 
-        public MqttTopicFilterBuilder WithAtMostOnceQoS()
-        {
-            _qos = MqttQualityOfServiceLevel.AtMostOnce;
-            return this;
-        }
-
         public MqttTopicFilterBuilder WithAtLeastOnceQoS()
         {
             _qos = MqttQualityOfServiceLevel.AtLeastOnce;
-            return this;
-        }
-
-        public MqttTopicFilterBuilder WithExactlyOnceQoS()
-        {
-            _qos = MqttQualityOfServiceLevel.ExactlyOnce;
             return this;
         }
 
@@ -138,14 +124,12 @@ namespace MQTTnet.Protocol
     public enum MqttQualityOfServiceLevel
     {
         AtMostOnce = 0,
-        AtLeastOnce = 1,
-        ExactlyOnce = 2
+        AtLeastOnce = 1
     }
 
     public enum MqttConnectReasonCode
     {
         Success = 0,
-        UnspecifiedError = 128,
         BadUserNameOrPassword = 134
     }
 }
@@ -163,16 +147,8 @@ namespace MQTTnet.Formatter
 
 namespace MQTTnet.Adapter
 {
-    using MQTTnet.Client;
-
     public class MqttConnectingFailedException : Exception
     {
-        public MqttConnectingFailedException(string message, MqttClientConnectResult result) : base(message)
-        {
-            Result = result;
-        }
-
-        public MqttClientConnectResult Result { get; }
-        public MqttClientConnectResultCode ResultCode => Result?.ResultCode ?? MqttClientConnectResultCode.UnspecifiedError;
+        public MqttConnectingFailedException(string message) : base(message) { }
     }
 }

@@ -58,37 +58,23 @@ namespace MQTTnet.Server
         public string ClientId { get; internal set; }
         public string UserName { get; internal set; }
         public string Password { get; internal set; }
-        public string Endpoint { get; internal set; }
-        public bool CleanSession { get; internal set; }
         public MqttConnectReasonCode ReasonCode { get; set; } = MqttConnectReasonCode.Success;
     }
 
     public class ClientConnectedEventArgs : EventArgs
     {
         public string ClientId { get; internal set; }
-        public string UserName { get; internal set; }
-        public string Endpoint { get; internal set; }
-    }
-
-    public enum MqttClientDisconnectType
-    {
-        Clean,
-        NotClean,
-        Takeover
     }
 
     public class ClientDisconnectedEventArgs : EventArgs
     {
         public string ClientId { get; internal set; }
-        public string Endpoint { get; internal set; }
-        public MqttClientDisconnectType DisconnectType { get; internal set; }
     }
 
     public class InterceptingPublishEventArgs : EventArgs
     {
         public string ClientId { get; internal set; }
-        public MqttApplicationMessage ApplicationMessage { get; set; }
-        public bool ProcessPublish { get; set; } = true;
+        public MqttApplicationMessage ApplicationMessage { get; internal set; }
     }
 
     /// <summary>Where in-process brokers are found by their port.</summary>
@@ -106,7 +92,7 @@ namespace MQTTnet.Server
         public static MqttServer Find(int port) => Servers.TryGetValue(port, out var server) ? server : null;
     }
 
-    public class MqttServer : IDisposable
+    public class MqttServer
     {
         private readonly MqttServerOptions _options;
         private readonly object _sync = new object();
@@ -116,7 +102,6 @@ namespace MQTTnet.Server
         private class Session
         {
             public MqttClient Client;
-            public string UserName;
             public readonly Dictionary<string, MqttQualityOfServiceLevel> Subscriptions = new Dictionary<string, MqttQualityOfServiceLevel>();
         }
 
@@ -125,17 +110,15 @@ namespace MQTTnet.Server
             _options = options;
         }
 
-        public bool IsStarted { get; private set; }
+        private bool IsStarted { get; set; }
 
         public event Func<EventArgs, Task> StartedAsync;
-        public event Func<EventArgs, Task> StoppedAsync;
         public event Func<ValidatingConnectionEventArgs, Task> ValidatingConnectionAsync;
         public event Func<ClientConnectedEventArgs, Task> ClientConnectedAsync;
         public event Func<ClientDisconnectedEventArgs, Task> ClientDisconnectedAsync;
         public event Func<InterceptingPublishEventArgs, Task> InterceptingPublishAsync;
 
         private int Port => _options.DefaultEndpointOptions.Port;
-        private string Endpoint => "inproc:" + Port;
 
         public async Task StartAsync()
         {
@@ -164,17 +147,9 @@ namespace MQTTnet.Server
                 await session.Client.OnServerDisconnectAsync("Server is shutting down.").ConfigureAwait(false);
                 await RaiseAsync(ClientDisconnectedAsync, new ClientDisconnectedEventArgs
                 {
-                    ClientId = session.Client.ClientId,
-                    Endpoint = Endpoint,
-                    DisconnectType = MqttClientDisconnectType.NotClean
+                    ClientId = session.Client.ClientId
                 }).ConfigureAwait(false);
             }
-            await RaiseAsync(StoppedAsync, EventArgs.Empty).ConfigureAwait(false);
-        }
-
-        public void Dispose()
-        {
-            StopAsync().GetAwaiter().GetResult();
         }
 
         private static async Task RaiseAsync<T>(Func<T, Task> handlers, T args)
@@ -194,9 +169,7 @@ namespace MQTTnet.Server
             {
                 ClientId = clientId,
                 UserName = options.Credentials?.UserName,
-                Password = options.Credentials?.Password,
-                Endpoint = Endpoint,
-                CleanSession = options.CleanSession
+                Password = options.Credentials?.Password
             };
             await RaiseAsync(ValidatingConnectionAsync, validation).ConfigureAwait(false);
             var result = new MqttClientConnectResult
@@ -209,16 +182,10 @@ namespace MQTTnet.Server
                 return result;
 
             Session previous;
-            var session = new Session { Client = client, UserName = validation.UserName };
+            var session = new Session { Client = client };
             lock (_sync)
             {
                 _sessions.TryGetValue(clientId, out previous);
-                if (previous != null && !options.CleanSession)
-                {
-                    foreach (var item in previous.Subscriptions)
-                        session.Subscriptions[item.Key] = item.Value;
-                    result.IsSessionPresent = true;
-                }
                 _sessions[clientId] = session;
             }
             client.ClientId = clientId;
@@ -227,16 +194,12 @@ namespace MQTTnet.Server
                 await previous.Client.OnServerDisconnectAsync("Another client connected with the same client id.").ConfigureAwait(false);
                 await RaiseAsync(ClientDisconnectedAsync, new ClientDisconnectedEventArgs
                 {
-                    ClientId = clientId,
-                    Endpoint = Endpoint,
-                    DisconnectType = MqttClientDisconnectType.Takeover
+                    ClientId = clientId
                 }).ConfigureAwait(false);
             }
             await RaiseAsync(ClientConnectedAsync, new ClientConnectedEventArgs
             {
-                ClientId = clientId,
-                UserName = validation.UserName,
-                Endpoint = Endpoint
+                ClientId = clientId
             }).ConfigureAwait(false);
             return result;
         }
@@ -256,9 +219,7 @@ namespace MQTTnet.Server
             {
                 await RaiseAsync(ClientDisconnectedAsync, new ClientDisconnectedEventArgs
                 {
-                    ClientId = client.ClientId,
-                    Endpoint = Endpoint,
-                    DisconnectType = MqttClientDisconnectType.Clean
+                    ClientId = client.ClientId
                 }).ConfigureAwait(false);
             }
         }
@@ -281,11 +242,11 @@ namespace MQTTnet.Server
                 {
                     if (!IsValidFilter(filter.Topic))
                     {
-                        items.Add(new MqttClientSubscribeResultItem(filter, MqttClientSubscribeResultCode.TopicFilterInvalid));
+                        items.Add(new MqttClientSubscribeResultItem(MqttClientSubscribeResultCode.TopicFilterInvalid));
                         continue;
                     }
                     session.Subscriptions[filter.Topic] = filter.QualityOfServiceLevel;
-                    items.Add(new MqttClientSubscribeResultItem(filter, (MqttClientSubscribeResultCode)(int)filter.QualityOfServiceLevel));
+                    items.Add(new MqttClientSubscribeResultItem((MqttClientSubscribeResultCode)(int)filter.QualityOfServiceLevel));
                     retained.AddRange(_retained.Values.Where(m => MqttTopicFilterComparer.IsMatch(m.Topic, filter.Topic)));
                 }
             }
@@ -302,7 +263,7 @@ namespace MQTTnet.Server
                 var session = GetSession(client);
                 foreach (var filter in filters)
                 {
-                    items.Add(new MqttClientUnsubscribeResultItem(filter, session.Subscriptions.Remove(filter ?? "")
+                    items.Add(new MqttClientUnsubscribeResultItem(session.Subscriptions.Remove(filter ?? "")
                         ? MqttClientUnsubscribeResultCode.Success
                         : MqttClientUnsubscribeResultCode.NoSubscriptionExisted));
                 }
@@ -320,8 +281,6 @@ namespace MQTTnet.Server
             }
             var intercept = new InterceptingPublishEventArgs { ClientId = client.ClientId, ApplicationMessage = message.Copy(message.Retain) };
             await RaiseAsync(InterceptingPublishAsync, intercept).ConfigureAwait(false);
-            if (!intercept.ProcessPublish)
-                return new MqttClientPublishResult { ReasonCode = MqttClientPublishReasonCode.UnspecifiedError };
 
             var published = intercept.ApplicationMessage;
             List<MqttClient> receivers;
@@ -340,10 +299,7 @@ namespace MQTTnet.Server
             }
             foreach (var receiver in receivers)
                 receiver.Deliver(published.Copy(false));
-            return new MqttClientPublishResult
-            {
-                ReasonCode = receivers.Count == 0 ? MqttClientPublishReasonCode.NoMatchingSubscribers : MqttClientPublishReasonCode.Success
-            };
+            return new MqttClientPublishResult();
         }
 
         private static bool IsValidFilter(string filter)

@@ -51,6 +51,8 @@ namespace Microsoft.Owin.StaticFiles
 
     internal static class DefaultFilesMiddleware
     {
+        static readonly string[] DefaultFileNames = { "default.htm", "default.html", "index.htm", "index.html" };
+
         public static Func<AppFunc, AppFunc> Create(DefaultFilesOptions options)
         {
             return next => env =>
@@ -63,7 +65,7 @@ namespace Microsoft.Owin.StaticFiles
                     {
                         return OwinEnv.Redirect(env, OwinEnv.PathWithSlash(env));
                     }
-                    foreach (var name in options.DefaultFileNames)
+                    foreach (var name in DefaultFileNames)
                     {
                         if (contents.Any(t => !t.IsDirectory && string.Equals(t.Name, name, StringComparison.OrdinalIgnoreCase)))
                         {
@@ -140,10 +142,6 @@ namespace Microsoft.Owin.StaticFiles
                     if (contentType == "application/octet-stream" && !options.ServeUnknownFileTypes)
                     {
                         contentType = null;
-                    }
-                    else if (contentType == "application/octet-stream" && options.DefaultContentType != null)
-                    {
-                        contentType = options.DefaultContentType;
                     }
                     if (contentType != null)
                     {

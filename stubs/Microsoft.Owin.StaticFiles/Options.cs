@@ -1,7 +1,6 @@
 // Stub: stands in for the option classes of Microsoft.Owin.StaticFiles (Katana, not served for net48).
 // As in Katana, the options inside one FileServerOptions share a single FileSystem and RequestPath
 // (SharedOptions): setting them on any of the sub-options sets them for all.
-using System.Collections.Generic;
 using Microsoft.Owin.FileSystems;
 
 namespace Microsoft.Owin.StaticFiles.Infrastructure
@@ -55,8 +54,6 @@ namespace Microsoft.Owin.StaticFiles
         {
         }
 
-        public string DefaultContentType { get; set; }
-
         public bool ServeUnknownFileTypes { get; set; }
     }
 
@@ -68,10 +65,7 @@ namespace Microsoft.Owin.StaticFiles
 
         public DefaultFilesOptions(SharedOptions sharedOptions) : base(sharedOptions)
         {
-            DefaultFileNames = new List<string> { "default.htm", "default.html", "index.htm", "index.html" };
         }
-
-        public IList<string> DefaultFileNames { get; set; }
     }
 
     public class DirectoryBrowserOptions : SharedOptionsBase<DirectoryBrowserOptions>

@@ -19,15 +19,12 @@ namespace OPC.Data
     public static class HRESULTS
     {
         public const int S_OK = 0;
-        public const int S_FALSE = 1;
         public const int E_FAIL = unchecked((int)0x80004005);
         public const int OPC_E_INVALIDHANDLE = unchecked((int)0xC0040001);
         public const int OPC_E_BADTYPE = unchecked((int)0xC0040004);
         public const int OPC_E_UNKNOWNITEMID = unchecked((int)0xC0040007);
 
         public static bool Failed(int hresultcode) => hresultcode < 0;
-
-        public static bool Succeeded(int hresultcode) => hresultcode >= 0;
     }
 
     /// <summary>
@@ -189,14 +186,12 @@ namespace OPC.Data
             }
             var server = CheckServer();
             serverStatus.dwServerState = server.State;
-            serverStatus.ftCurrentTime = DateTime.Now.ToFileTime();
-            serverStatus.dwGroupCount = _groups.Count;
             return true;
         }
 
         public OPCGroup AddGroup(string groupName, int clientHandle, int requestedUpdateRate, float percentDeadband, bool setActive)
         {
-            var group = new OPCGroup(this, CheckServer(), groupName, clientHandle, requestedUpdateRate, percentDeadband, setActive);
+            var group = new OPCGroup(this, CheckServer(), clientHandle, setActive);
             _groups.Add(group);
             return group;
         }
@@ -211,22 +206,16 @@ namespace OPC.Data
         private int _transactionId;
         private bool _asyncReady;
 
-        internal OPCGroup(OPCServer owner, InProcessOpcServer server, string name, int clientHandle, int updateRate, float deadband, bool active)
+        internal OPCGroup(OPCServer owner, InProcessOpcServer server, int clientHandle, bool active)
         {
             _owner = owner;
             _server = server;
-            Name = name;
             ClientHandle = clientHandle;
-            UpdateRate = updateRate;
-            PercentDeadband = deadband;
             Active = active;
         }
 
-        public string Name { get; }
-        public int ClientHandle { get; }
-        public int UpdateRate { get; }
-        public float PercentDeadband { get; }
-        public bool Active { get; set; }
+        private int ClientHandle { get; }
+        private bool Active { get; }
 
         public event EventHandler<DataChangeEventArgs> DataChanged;
 

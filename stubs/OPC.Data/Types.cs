@@ -38,8 +38,6 @@ namespace OPC.Data.Class
     public class OPCItemResult
     {
         public int ServerId;
-        public short CanonicalDataType;
-        public int AccessRights;
         public int Error;
     }
 }
@@ -61,10 +59,6 @@ namespace OPC.Data.Struct
 
     public struct OPCSERVERSTATUS
     {
-        public long ftStartTime;
-        public long ftCurrentTime;
-        public long ftLastUpdateTime;
         public OPCSERVERSTATE dwServerState;
-        public int dwGroupCount;
     }
 }

@@ -7,17 +7,9 @@ namespace Opc.Ua.Client
 {
     public class Session : SessionClient
     {
-        public Session(InProcessServer server, string sessionName, IUserIdentity identity) : base(server)
+        public Session(InProcessServer server) : base(server)
         {
-            SessionName = sessionName;
-            Identity = identity;
         }
-
-        public string SessionName { get; }
-
-        public IUserIdentity Identity { get; }
-
-        public string Endpoint => Server.EndpointUrl;
 
         public bool Connected => Server.IsRunning;
 
@@ -34,10 +26,6 @@ namespace Opc.Ua.Client
     public class MonitoredItem
     {
         public string DisplayName { get; set; }
-
-        public NodeId StartNodeId { get; set; }
-
-        public uint AttributeId { get; set; } = Attributes.Value;
     }
 
     public class MonitoredItemNotificationEventArgs : EventArgs

@@ -196,8 +196,6 @@ namespace Opc.Ua
 
     public class MonitoredItemNotification
     {
-        public uint ClientHandle { get; set; }
-
         public DataValue Value { get; set; }
     }
 
@@ -312,7 +310,6 @@ namespace Opc.Ua
     public class BrowseResult
     {
         public StatusCode StatusCode { get; set; }
-        public byte[] ContinuationPoint { get; set; }
         public ReferenceDescriptionCollection References { get; set; } = new ReferenceDescriptionCollection();
     }
 

@@ -75,7 +75,7 @@ namespace SCADA.OpcUa
                 Utils.Trace(Utils.TraceMasks.Error, "Could not connect to {0}", serverUrl);
                 throw new ServiceResultException(StatusCodes.BadCommunicationError, "BadCommunicationError: " + serverUrl);
             }
-            Session = new Session(server, AppConfig.ApplicationName, UserIdentity ?? new UserIdentity(new AnonymousIdentityToken()));
+            Session = new Session(server);
             Connected = true;
             Utils.Trace(Utils.TraceMasks.Information, "Connected to {0}", serverUrl);
             UpdateStatus(false, "Connected");
@@ -174,7 +174,7 @@ namespace SCADA.OpcUa
                 _session = session;
                 _key = key;
                 _callback = callback;
-                _items = tags.Distinct().ToDictionary(t => new NodeId(t), t => new MonitoredItem { DisplayName = t, StartNodeId = new NodeId(t) });
+                _items = tags.Distinct().ToDictionary(t => new NodeId(t), t => new MonitoredItem { DisplayName = t });
                 _session.Notification += OnNotification;
             }
 

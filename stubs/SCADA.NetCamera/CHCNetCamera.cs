@@ -16,9 +16,9 @@ namespace SCADA.NetCamera.HCNetSDKCom
             DoubleBuffered = true;
         }
 
-        public NetCameraConfig Config { get; private set; }
+        private NetCameraConfig Config { get; set; }
 
-        public bool IsPreviewing { get; private set; }
+        private bool IsPreviewing { get; set; }
 
         public void Start(NetCameraConfig config)
         {

@@ -8,10 +8,6 @@ namespace SCADA.NetCamera
 
         public int Port { get; set; } = 8000;
 
-        public string UserName { get; set; }
-
-        public string Password { get; set; }
-
         /// <summary>
         /// Preview channel (1 = the first camera of a device)
         /// </summary>

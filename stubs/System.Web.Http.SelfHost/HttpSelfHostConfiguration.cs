@@ -21,8 +21,6 @@ namespace System.Web.Http.SelfHost
             _baseAddress = EnsureTrailingSlash(baseAddress);
         }
 
-        public Uri BaseAddress => _baseAddress;
-
         /// <summary>
         /// Exact: only requests for the base address's host name are served; StrongWildcard (the default) and
         /// WeakWildcard: any host name, on every local address.

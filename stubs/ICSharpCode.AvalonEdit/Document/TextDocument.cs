@@ -21,8 +21,6 @@ namespace ICSharpCode.AvalonEdit.Document
         public string InsertedText { get; }
 
         public int RemovalLength => RemovedText.Length;
-
-        public int InsertionLength => InsertedText.Length;
     }
 
     public class TextDocument
