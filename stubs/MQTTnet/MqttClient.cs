@@ -25,7 +25,6 @@ namespace MQTTnet.Client
         public string Server { get; set; }
         public int Port { get; set; } = 1883;
         public string ClientId { get; set; }
-        public bool CleanSession { get; set; } = true;
         public MqttClientCredentials Credentials { get; set; }
         public TimeSpan KeepAlivePeriod { get; set; } = TimeSpan.FromSeconds(15);
     }
@@ -53,9 +52,9 @@ namespace MQTTnet.Client
             return this;
         }
 
+        /// <summary>The broker keeps no sessions between connections: every session is clean.</summary>
         public MqttClientOptionsBuilder WithCleanSession(bool value = true)
         {
-            _options.CleanSession = value;
             return this;
         }
 

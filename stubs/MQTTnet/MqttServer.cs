@@ -15,9 +15,7 @@ namespace MQTTnet.Server
 {
     public class MqttServerTcpEndpointOptions
     {
-        public bool IsEnabled { get; set; }
         public int Port { get; set; } = 1883;
-        public int ConnectionBacklog { get; set; } = 100;
     }
 
     public class MqttServerOptions
@@ -29,9 +27,9 @@ namespace MQTTnet.Server
     {
         private readonly MqttServerOptions _options = new MqttServerOptions();
 
+        /// <summary>The broker listens on no socket, so the endpoint needs no switching on.</summary>
         public MqttServerOptionsBuilder WithDefaultEndpoint()
         {
-            _options.DefaultEndpointOptions.IsEnabled = true;
             return this;
         }
 
@@ -41,9 +39,9 @@ namespace MQTTnet.Server
             return this;
         }
 
+        /// <summary>No socket, so no backlog: connections are handed over in-process.</summary>
         public MqttServerOptionsBuilder WithConnectionBacklog(int value)
         {
-            _options.DefaultEndpointOptions.ConnectionBacklog = value;
             return this;
         }
 

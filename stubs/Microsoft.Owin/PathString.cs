@@ -21,8 +21,6 @@ namespace Microsoft.Owin
 
         public string Value => _value;
 
-        public bool HasValue => !string.IsNullOrEmpty(_value);
-
         public bool StartsWithSegments(PathString other, out PathString remaining)
         {
             var value1 = Value ?? string.Empty;

@@ -49,14 +49,14 @@ namespace Opc.Ua
     {
     }
 
+    /// <summary>
+    /// The in-process server checks no identity, so the policy keeps nothing of its token type.
+    /// </summary>
     public class UserTokenPolicy
     {
         public UserTokenPolicy(UserTokenType tokenType)
         {
-            TokenType = tokenType;
         }
-
-        public UserTokenType TokenType { get; }
     }
 
     public class UserTokenPolicyCollection : List<UserTokenPolicy>

@@ -110,8 +110,6 @@ namespace Opc.Ua
 
         public uint Code { get; }
 
-        public static bool IsGood(StatusCode code) => (code.Code & 0xC0000000) == 0;
-
         public static bool IsBad(StatusCode code) => (code.Code & 0x80000000) != 0;
 
         public static implicit operator StatusCode(uint code) => new StatusCode(code);
@@ -327,7 +325,6 @@ namespace Opc.Ua
 
     public class ResponseHeader
     {
-        public DateTime Timestamp { get; set; } = DateTime.UtcNow;
     }
 
     public class ReadValueId
@@ -340,48 +337,30 @@ namespace Opc.Ua
     {
     }
 
-    public interface IUserIdentityToken
+    public class AnonymousIdentityToken
     {
-    }
-
-    public class AnonymousIdentityToken : IUserIdentityToken
-    {
-    }
-
-    public class UserNameIdentityToken : IUserIdentityToken
-    {
-        public string UserName { get; set; }
-        public string Password { get; set; }
-    }
-
-    public class X509IdentityToken : IUserIdentityToken
-    {
-        public X509Certificate2 Certificate { get; set; }
     }
 
     public interface IUserIdentity
     {
-        IUserIdentityToken Token { get; }
     }
 
+    /// <summary>
+    /// The in-process server checks no identity, so the stand-in keeps none of the credentials.
+    /// </summary>
     public class UserIdentity : IUserIdentity
     {
         public UserIdentity(AnonymousIdentityToken token)
         {
-            Token = token;
         }
 
         public UserIdentity(string username, string password)
         {
-            Token = new UserNameIdentityToken { UserName = username, Password = password };
         }
 
         public UserIdentity(X509Certificate2 certificate)
         {
-            Token = new X509IdentityToken { Certificate = certificate };
         }
-
-        public IUserIdentityToken Token { get; }
     }
 
     public class TransportQuotas
@@ -457,11 +436,8 @@ namespace Opc.Ua
     {
         public static class TraceMasks
         {
-            public const int None = 0x0;
             public const int Error = 0x1;
             public const int Information = 0x2;
-            public const int StackTrace = 0x4;
-            public const int Service = 0x8;
         }
 
         public static Tracing Tracing { get; } = new Tracing();

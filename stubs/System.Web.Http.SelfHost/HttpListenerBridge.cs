@@ -38,8 +38,6 @@ namespace System.Web.Http.SelfHost
             _invoker = new HttpMessageInvoker(handler, false);
         }
 
-        public IEnumerable<string> Prefixes => _listener.Prefixes;
-
         /// <summary>Binds the prefixes (throws HttpListenerException when a port is taken) and starts accepting.</summary>
         public void Start()
         {

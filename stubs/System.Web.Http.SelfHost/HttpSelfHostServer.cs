@@ -48,19 +48,6 @@ namespace System.Web.Http.SelfHost
             });
         }
 
-        /// <summary>Stops listening; the server can be opened again.</summary>
-        public Task CloseAsync()
-        {
-            return Task.Run(() =>
-            {
-                lock (_lock)
-                {
-                    _bridge?.Dispose();
-                    _bridge = null;
-                }
-            });
-        }
-
         protected override void Dispose(bool disposing)
         {
             if (disposing)

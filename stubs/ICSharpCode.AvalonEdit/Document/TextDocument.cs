@@ -27,13 +27,6 @@ namespace ICSharpCode.AvalonEdit.Document
     {
         private readonly StringBuilder text = new StringBuilder();
 
-        public TextDocument() { }
-
-        public TextDocument(string initialText)
-        {
-            text.Append(initialText);
-        }
-
         public event EventHandler<DocumentChangeEventArgs> Changed;
 
         public string Text
