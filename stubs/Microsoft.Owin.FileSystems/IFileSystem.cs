@@ -17,8 +17,6 @@ namespace Microsoft.Owin.FileSystems
     {
         long Length { get; }
 
-        string PhysicalPath { get; }
-
         string Name { get; }
 
         DateTime LastModified { get; }

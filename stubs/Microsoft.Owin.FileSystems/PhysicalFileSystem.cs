@@ -92,8 +92,6 @@ namespace Microsoft.Owin.FileSystems
 
             public long Length => _info.Length;
 
-            public string PhysicalPath => _info.FullName;
-
             public string Name => _info.Name;
 
             public DateTime LastModified => _info.LastWriteTime;
@@ -102,7 +100,7 @@ namespace Microsoft.Owin.FileSystems
 
             public Stream CreateReadStream()
             {
-                return new FileStream(PhysicalPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete, 64 * 1024);
+                return new FileStream(_info.FullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete, 64 * 1024);
             }
         }
 
@@ -116,8 +114,6 @@ namespace Microsoft.Owin.FileSystems
             }
 
             public long Length => -1;
-
-            public string PhysicalPath => _info.FullName;
 
             public string Name => _info.Name;
 

@@ -46,10 +46,6 @@ namespace Microsoft.Owin.StaticFiles
 
     public class StaticFileOptions : SharedOptionsBase<StaticFileOptions>
     {
-        public StaticFileOptions() : this(new SharedOptions())
-        {
-        }
-
         public StaticFileOptions(SharedOptions sharedOptions) : base(sharedOptions)
         {
         }
@@ -59,10 +55,6 @@ namespace Microsoft.Owin.StaticFiles
 
     public class DefaultFilesOptions : SharedOptionsBase<DefaultFilesOptions>
     {
-        public DefaultFilesOptions() : this(new SharedOptions())
-        {
-        }
-
         public DefaultFilesOptions(SharedOptions sharedOptions) : base(sharedOptions)
         {
         }
@@ -70,10 +62,6 @@ namespace Microsoft.Owin.StaticFiles
 
     public class DirectoryBrowserOptions : SharedOptionsBase<DirectoryBrowserOptions>
     {
-        public DirectoryBrowserOptions() : this(new SharedOptions())
-        {
-        }
-
         public DirectoryBrowserOptions(SharedOptions sharedOptions) : base(sharedOptions)
         {
         }

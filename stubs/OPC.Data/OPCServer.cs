@@ -43,7 +43,7 @@ namespace OPC.Data
 
         public string ProgId { get; }
 
-        public OPCSERVERSTATE State { get; set; } = OPCSERVERSTATE.OPC_STATUS_RUNNING;
+        public OPCSERVERSTATE State { get; } = OPCSERVERSTATE.OPC_STATUS_RUNNING;
 
         internal event Action<string, object> ItemChanged;
 

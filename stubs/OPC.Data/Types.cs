@@ -8,7 +8,6 @@ namespace OPC.Data.Enum
     public enum OPCSERVERSTATE
     {
         OPC_STATUS_RUNNING = 1,
-        OPC_STATUS_FAILED = 2,
         OPC_STATUS_NOCONFIG = 3,
         OPC_STATUS_SUSPENDED = 4,
         OPC_STATUS_TEST = 5,
@@ -16,7 +15,6 @@ namespace OPC.Data.Enum
 
     public enum OPCDATASOURCE
     {
-        OPC_DS_CACHE = 1,
         OPC_DS_DEVICE = 2,
     }
 }

@@ -127,10 +127,6 @@ namespace Opc.Ua
         internal BrowseResult Browse(BrowseDescription description)
         {
             var result = new BrowseResult();
-            if (description.BrowseDirection == BrowseDirection.Inverse)
-            {
-                return result;
-            }
             foreach (var node in _nodes.Values.Where(t => t.Parent.Equals(description.NodeId)).OrderBy(t => t.NodeId.Identifier))
             {
                 bool isFolder = _nodes.Values.Any(t => t.Parent.Equals(node.NodeId));

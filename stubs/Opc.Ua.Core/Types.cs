@@ -79,10 +79,7 @@ namespace Opc.Ua
         public QualifiedName(string name, ushort namespaceIndex)
         {
             Name = name;
-            NamespaceIndex = namespaceIndex;
         }
-
-        public ushort NamespaceIndex { get; }
 
         public string Name { get; }
 
@@ -259,22 +256,16 @@ namespace Opc.Ua
     public enum BrowseDirection
     {
         Forward = 0,
-        Inverse = 1,
-        Both = 2,
     }
 
     public enum NodeClass
     {
-        Unspecified = 0,
         Object = 1,
         Variable = 2,
     }
 
     public enum TimestampsToReturn
     {
-        Source = 0,
-        Server = 1,
-        Both = 2,
         Neither = 3,
     }
 

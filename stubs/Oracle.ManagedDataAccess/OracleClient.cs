@@ -21,8 +21,6 @@ namespace Oracle.ManagedDataAccess.Client
     {
         private ConnectionState state = ConnectionState.Closed;
 
-        public OracleConnection() { }
-
         public OracleConnection(string connectionString)
         {
             ConnectionString = connectionString;
@@ -85,13 +83,12 @@ namespace Oracle.ManagedDataAccess.Client
             Value = value;
         }
 
+        /// <summary>No Oracle client here to bind the type for, so only the name is kept.</summary>
         public OracleParameter(string parameterName, OracleDbType type)
         {
             ParameterName = parameterName;
-            OracleDbType = type;
         }
 
-        public OracleDbType OracleDbType { get; set; }
         public override DbType DbType { get; set; } = DbType.Object;
         public override ParameterDirection Direction { get; set; } = ParameterDirection.Input;
         public override bool IsNullable { get; set; }

@@ -7,11 +7,6 @@ namespace System.Windows
 {
     public class PropertyPath
     {
-        public PropertyPath(string path)
-        {
-            Path = path;
-        }
-
         public string Path { get; set; }
     }
 }
@@ -27,15 +22,6 @@ namespace System.Windows.Data
 
     public class Binding
     {
-        public Binding()
-        {
-        }
-
-        public Binding(string path)
-        {
-            Path = new PropertyPath(path);
-        }
-
         public object Source { get; set; }
 
         public PropertyPath Path { get; set; }
