@@ -439,6 +439,11 @@ namespace SCADA_DAQ.Plugin.Machine
             {
                 BaseDevice?.StopListen();
                 BaseDevice?.Dispose();
+                // the link is the machine's own unless it is shared: closed with it, so it does not reconnect on its own
+                if (DeviceConfig?.ComInfo?.ShareComm != true)
+                {
+                    (BaseDevice?.Comm as IDisposable)?.Dispose();
+                }
             }
             catch (Exception ex)
             {

@@ -1011,9 +1011,11 @@ namespace SCADA.CommonLib.Helper
             var typeList = new ConcurrentBag<Type>();
             // Duplicates are removed so that no assembly is scanned twice.
             assemblys = assemblys.Distinct().ToList();
-            // Assemblies are scanned in parallel and results go into a ConcurrentBag, so the order
-            // of the final list is not defined even though each assembly's types are sorted.
-            Parallel.ForEach(assemblys, (item) =>
+            // Assemblies are scanned one after another: under Mono, loading the types of two
+            // assemblies at once, where some types cannot load (a WPF plug-in), can deadlock.
+            // The results go into a ConcurrentBag, so the order of the final list is not defined
+            // even though each assembly's types are sorted.
+            assemblys.ForEach((item) =>
             {
                 try
                 {

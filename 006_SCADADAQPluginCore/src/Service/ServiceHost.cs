@@ -217,6 +217,7 @@ namespace SCADA_DAQ.Plugin.Core.Service
         public bool Start()
         {
             #region 启动服务
+            isDisposed = false;
             try
             {
 
@@ -420,8 +421,8 @@ namespace SCADA_DAQ.Plugin.Core.Service
 
         public bool Stop()
         {
-            // The flag makes Stop dispose only once. Restart calls DisposeResource directly and
-            // neither checks nor resets this flag.
+            // The flag makes Stop dispose only once per start (Start clears it). Restart calls
+            // DisposeResource directly and neither checks nor resets this flag.
             if (!isDisposed)
             {
                 isDisposed = true;

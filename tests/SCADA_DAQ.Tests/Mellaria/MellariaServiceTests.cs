@@ -55,10 +55,16 @@ namespace SCADA_DAQ.Tests.Mellaria
                     Assert.Equal(14, tags[0].Count());
                     Assert.Equal("Tag.ProjectName", (string)tags[0][0]);
 
-                    var response = CoreTestApp.Call("GetMellariaInfos", new { PageIndex = 1, PageSize = 20 });
-                    Assert.True(response.IsSucceed, response.Message);
-                    var result = JToken.FromObject(response.Data);
-                    var row = Row(result, station.Port);
+                    // the station has the request; its answer is stored right after
+                    JToken result = null, row = null;
+                    for (var end = DateTime.Now.AddSeconds(10); DateTime.Now < end; Thread.Sleep(100))
+                    {
+                        var response = CoreTestApp.Call("GetMellariaInfos", new { PageIndex = 1, PageSize = 20 });
+                        Assert.True(response.IsSucceed, response.Message);
+                        result = JToken.FromObject(response.Data);
+                        row = Row(result, station.Port);
+                        if ((string)row["RunStatus"] == "运行中") break;
+                    }
                     Assert.Equal("运行中", (string)row["RunStatus"]);
                     Assert.Equal("Proj1", (string)row["ProjectName"]);
                     Assert.Equal("1天1小时1分1秒", (string)row["RunningTime"]);
