@@ -320,7 +320,7 @@ namespace SCADA.CommonLib.CommonModel
                     Trace.TraceWarning(e.ToString());
                     throw;
                 }
-            });
+            }).ConfigureAwait(false);
         }
 
         /// <summary>

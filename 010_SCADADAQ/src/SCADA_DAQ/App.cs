@@ -126,10 +126,14 @@ namespace SCADA_DAQ
         /// </summary>
         private void RevisePassWord(User user)
         {
-            var newPassWord = new PasswordBox();
-            var confirm = new PasswordBox();
-            while (Prompt($"修改密码:{loginName}", ("新密码", newPassWord), ("确认密码", confirm)))
+            while (true)
             {
+                var newPassWord = new PasswordBox();
+                var confirm = new PasswordBox();
+                if (!Prompt($"修改密码:{loginName}", ("新密码", newPassWord), ("确认密码", confirm)))
+                {
+                    return;
+                }
                 if (newPassWord.Password != confirm.Password)
                 {
                     MessageBox.Show("两次输入的密码不一致");

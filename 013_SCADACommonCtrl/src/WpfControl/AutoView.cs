@@ -233,6 +233,11 @@ namespace SCADA.CommonCtrl.WpfControl
         }
 
         /// <summary>
+        /// 编辑对象的数据校验结果(IDataErrorInfo.Error), 没有错误时为空
+        /// </summary>
+        internal string Error => (source as IDataErrorInfo)?.Error;
+
+        /// <summary>
         /// 在对话框中编辑, 确定且数据校验通过时返回 true
         /// </summary>
         public bool? ShowDialog(string title = null)
@@ -253,7 +258,7 @@ namespace SCADA.CommonCtrl.WpfControl
             var cancel = new Button { Content = "取消", MinWidth = 80, Margin = new Thickness(4), IsCancel = true };
             ok.Click += (s, e) =>
             {
-                string error = (source as IDataErrorInfo)?.Error;
+                string error = Error;
                 if (!string.IsNullOrEmpty(error))
                 {
                     MessageBox.Show(window, error, "数据校验", MessageBoxButton.OK, MessageBoxImage.Warning);

@@ -167,7 +167,7 @@ namespace SCADA.CommonCtrl.WpfControl
         /// <summary>
         /// 查询, 出错时记日志并提示
         /// </summary>
-        protected async Task RunQuery()
+        protected internal async Task RunQuery()
         {
             try
             {
@@ -181,11 +181,16 @@ namespace SCADA.CommonCtrl.WpfControl
         }
 
         /// <summary>
-        /// 查询(首次加载与工具栏"查询"时调用)
+        /// 界面上的查询面板(设置其 QueryModel 时登记)
+        /// </summary>
+        internal QueryFrm QueryPanel { get; set; }
+
+        /// <summary>
+        /// 查询(首次加载与工具栏"查询"时调用); 默认由查询面板按其 QueryModel 查询, 结果显示在面板的 ResultGrid
         /// </summary>
         protected virtual Task Query()
         {
-            return Task.FromResult(0);
+            return QueryPanel?.QueryAsync() ?? Task.FromResult(0);
         }
 
         /// <summary>
@@ -318,6 +323,13 @@ namespace SCADA.CommonCtrl.WpfControl
             {
                 try
                 {
+                    // 编辑的数据校验未通过时不保存, 窗口保持打开
+                    string error = (content as AutoView)?.Error;
+                    if (!string.IsNullOrEmpty(error))
+                    {
+                        MessageBox.Show(window, error, "数据校验", MessageBoxButton.OK, MessageBoxImage.Warning);
+                        return;
+                    }
                     childContent?.OkClick?.Invoke();
                     if (okFunc == null || okFunc())
                     {
@@ -354,9 +366,14 @@ namespace SCADA.CommonCtrl.WpfControl
             window.Content = panel;
             window.Closed += (s, e) =>
             {
-                // Detaches the content so it can be shown again, and lets it release its resources.
+                // Detaches the content so it can be shown again, and lets it release its resources
+                // (a BaseUctFrm raises its Closed).
                 panel.Children.Clear();
                 childContent?.Close();
+                if (childContent == null)
+                {
+                    (content as BaseUserControl)?.Close();
+                }
                 if (closedCallback != null && (okClicked || !dialogResult))
                 {
                     closedCallback();

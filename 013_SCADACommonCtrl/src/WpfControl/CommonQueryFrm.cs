@@ -90,13 +90,17 @@ namespace SCADA.CommonCtrl.WpfControl
         /// </summary>
         protected override async Task Query()
         {
-            var result = await QueryModel.Query();
+            var result = await QueryModel.Query().ConfigureAwait(false);
             if (!result.IsSucceed)
             {
                 throw new InvalidOperationException($"{result.ErrorMessage}");
             }
-            MainDataGrid.SourceTable = QueryModel.SourceTable;
-            MainDataGrid.DataSource = result.ReturnValue;
+            // 结果排到界面线程显示, 不等它: 界面线程同步等待本查询时(如新增/删除后的刷新)也不会卡死
+            _ = Dispatcher.InvokeAsync(() =>
+            {
+                MainDataGrid.SourceTable = QueryModel.SourceTable;
+                MainDataGrid.DataSource = result.ReturnValue;
+            });
         }
     }
 }

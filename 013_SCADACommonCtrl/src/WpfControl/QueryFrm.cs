@@ -1,5 +1,7 @@
+using SCADA.CommonCtrl.WpfHelper;
 using SCADA.CommonLib.CommonModel;
 using System;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -8,6 +10,7 @@ namespace SCADA.CommonCtrl.WpfControl
     /// <summary>
     /// 查询面板: 上方是 QueryModel 的查询条件(AutoView)和 "查询" 按钮, 下方是结果表格.
     /// 结果表格在第一次查询之后才显示; ResultGrid 指向别的 SmartGrid 时结果显示在那里.
+    /// 在 BaseUctFrm 中时, "查询" 按钮执行该界面的查询(与工具栏相同), 界面的默认查询由本面板执行.
     /// </summary>
     public class QueryFrm : UserControl
     {
@@ -17,7 +20,17 @@ namespace SCADA.CommonCtrl.WpfControl
         public QueryFrm()
         {
             var queryButton = new Button { Content = "查询", MinWidth = 80, Margin = new Thickness(4), VerticalAlignment = VerticalAlignment.Bottom };
-            queryButton.Click += (s, e) => OnQueryTriggered();
+            queryButton.Click += async (s, e) =>
+            {
+                if (Host == null)
+                {
+                    OnQueryTriggered();
+                }
+                else
+                {
+                    await Host.RunQuery();
+                }
+            };
             var header = new DockPanel();
             DockPanel.SetDock(queryButton, Dock.Right);
             header.Children.Add(queryButton);
@@ -44,16 +57,31 @@ namespace SCADA.CommonCtrl.WpfControl
         /// </summary>
         public SmartGrid ResultGrid { get; set; }
 
+        /// <summary>
+        /// 所在的界面(设置 QueryModel 时查找)
+        /// </summary>
+        private BaseUctFrm Host { get; set; }
+
         private static void OnQueryModelChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var frm = (QueryFrm)d;
             frm.conditions.Content = e.NewValue == null ? null : new AutoView(e.NewValue, 4);
+            frm.Host = frm.GetParentObject<BaseUctFrm>();
+            if (frm.Host != null)
+            {
+                frm.Host.QueryPanel = frm;
+            }
         }
 
         /// <summary>
         /// 按当前条件查询, 结果填入 ResultGrid
         /// </summary>
         public async void OnQueryTriggered()
+        {
+            await QueryAsync();
+        }
+
+        internal async Task QueryAsync()
         {
             var model = QueryModel;
             if (model == null)
@@ -75,6 +103,11 @@ namespace SCADA.CommonCtrl.WpfControl
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message, "查询", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+            finally
+            {
+                // 查询结束后撤下所在界面的加载遮罩
+                Host?.AnimationConfig.Hide();
             }
         }
     }

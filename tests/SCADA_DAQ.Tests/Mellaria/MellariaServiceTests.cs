@@ -2,6 +2,7 @@ using Newtonsoft.Json.Linq;
 using SCADA.CommonLib.Data.DIL;
 using SCADA.CommonLib.Data.DIL.Sqlite;
 using SCADA_DAQ.Plugin.MellariaManagement;
+using SCADA_DAQ.Plugin.MellariaManagement.Models;
 using SCADA_DAQ.Tests.Core;
 using System;
 using System.Data.SQLite;
@@ -31,6 +32,14 @@ namespace SCADA_DAQ.Tests.Mellaria
         static JToken Row(JToken result, int port)
         {
             return result["Datas"].Single(t => (int)t["Port"] == port);
+        }
+
+        /// <summary>A UI thread that is blocked: what is posted to it never runs.</summary>
+        class BlockedUiContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state)
+            {
+            }
         }
 
         [Fact]
@@ -75,6 +84,20 @@ namespace SCADA_DAQ.Tests.Mellaria
                     Assert.Equal("未运行", (string)Row(result, deadPort)["RunStatus"]);
                     var stored = db.SO.ExecuteScalar("SELECT ProjectName_Str || '|' || SN_Str FROM MELLARIA_Info WHERE Port_Int = @p", new SQLiteParameter("@p", station.Port));
                     Assert.Equal("Proj1|SN001", $"{stored.ReturnValue}");
+                    // the screen refreshes after an add or delete by waiting for its query on the UI thread;
+                    // the query must not need that (blocked) thread to finish
+                    var uiContext = SynchronizationContext.Current;
+                    SynchronizationContext.SetSynchronizationContext(new BlockedUiContext());
+                    try
+                    {
+                        var query = new MellariaInfoQueryModel().Query();
+                        Assert.True(query.Wait(10000), "the screen's query waits for the blocked UI thread");
+                        Assert.Equal(2, query.Result.ReturnValue.Rows.Count);
+                    }
+                    finally
+                    {
+                        SynchronizationContext.SetSynchronizationContext(uiContext);
+                    }
 
                     // data older than 5 s is polled again before a query answers
                     projectName = "Proj2";
