@@ -331,7 +331,7 @@ namespace SCADA_DAQ.Plugin.Machine
                         // Items sharing a DictionaryName form one dictionary; Key is the stored
                         // code and Value is the text shown for it.
                         DictionaryName="连接状态",
-                        DictionaryType= DictionaryType.Const,
+                        DictionaryType= DictionaryType.ValueTable,
                         Key = 0,
                         Value = "未知",
                         IsEnable=true,
@@ -340,7 +340,7 @@ namespace SCADA_DAQ.Plugin.Machine
                         new DictionaryItem()
                     {
                         DictionaryName="连接状态",
-                        DictionaryType= DictionaryType.Const,
+                        DictionaryType= DictionaryType.ValueTable,
                         Key = 1,
                         Value = "已连接",
                         IsEnable=true,
@@ -351,7 +351,7 @@ namespace SCADA_DAQ.Plugin.Machine
                         new DictionaryItem()
                     {
                         DictionaryName="连接状态",
-                        DictionaryType= DictionaryType.Const,
+                        DictionaryType= DictionaryType.ValueTable,
                         Key = 2,
                         Value = "已断开",
                         IsEnable=true,
@@ -361,7 +361,7 @@ namespace SCADA_DAQ.Plugin.Machine
                     new DictionaryItem()
                     {
                         DictionaryName="启用/禁用",
-                        DictionaryType= DictionaryType.Const,
+                        DictionaryType= DictionaryType.ValueTable,
                         Key = 1,
                         Value = "启用",
                         IsEnable=true,
@@ -372,7 +372,7 @@ namespace SCADA_DAQ.Plugin.Machine
                     new DictionaryItem()
                     {
                         DictionaryName="启用/禁用",
-                        DictionaryType= DictionaryType.Const,
+                        DictionaryType= DictionaryType.ValueTable,
                         Key = 0,
                         Value = "禁用",
                         IsEnable=true,
@@ -383,7 +383,7 @@ namespace SCADA_DAQ.Plugin.Machine
                     new DictionaryItem()
                     {
                         DictionaryName="禁用/禁用",
-                        DictionaryType= DictionaryType.Const,
+                        DictionaryType= DictionaryType.ValueTable,
                         Key = 1,
                         Value = "禁用",
                         IsEnable=true,
@@ -394,7 +394,7 @@ namespace SCADA_DAQ.Plugin.Machine
                     new DictionaryItem()
                     {
                         DictionaryName="禁用/启用",
-                        DictionaryType= DictionaryType.Const,
+                        DictionaryType= DictionaryType.ValueTable,
                         Key = 0,
                         Value = "启用",
                         IsEnable=true,
@@ -405,7 +405,7 @@ namespace SCADA_DAQ.Plugin.Machine
                      new DictionaryItem()
                     {
                         DictionaryName="检测结果",
-                        DictionaryType= DictionaryType.Const,
+                        DictionaryType= DictionaryType.ValueTable,
                         Key = 0,
                         Value = "未知",
                         IsEnable=true,
@@ -415,7 +415,7 @@ namespace SCADA_DAQ.Plugin.Machine
                     new DictionaryItem()
                     {
                         DictionaryName="检测结果",
-                        DictionaryType= DictionaryType.Const,
+                        DictionaryType= DictionaryType.ValueTable,
                         Key = 1,
                         Value = "OK",
                         IsEnable=true,
@@ -425,7 +425,7 @@ namespace SCADA_DAQ.Plugin.Machine
                      new DictionaryItem()
                     {
                         DictionaryName="检测结果",
-                        DictionaryType= DictionaryType.Const,
+                        DictionaryType= DictionaryType.ValueTable,
                         Key = 2,
                         Value = "NG",
                         IsEnable=true,
@@ -436,7 +436,7 @@ namespace SCADA_DAQ.Plugin.Machine
                      new DictionaryItem()
                     {
                         DictionaryName="开关",
-                        DictionaryType= DictionaryType.Const,
+                        DictionaryType= DictionaryType.ValueTable,
                         Key = 1,
                         Value = "开",
                         IsEnable=true,
@@ -446,7 +446,7 @@ namespace SCADA_DAQ.Plugin.Machine
                       new DictionaryItem()
                     {
                         DictionaryName="开关",
-                        DictionaryType= DictionaryType.Const,
+                        DictionaryType= DictionaryType.ValueTable,
                         Key = 0,
                         Value = "关",
                         IsEnable=true,

@@ -180,7 +180,7 @@ namespace SCADA_DAQ.Plugin.Machine
                         }
                         else if (this.TriggerRegInfo.TriggerModel == AlarmConfig.TriggerModel.ChangedEvent)
                         {
-                            if (TriggerReg.Comment.ViewType == RegViewType.STRING)
+                            if (TriggerReg.Comment.ViewType == RegViewType.String)
                             {
                                 // Fires whenever the value differs from the reset value, not only
                                 // on the change away from it.

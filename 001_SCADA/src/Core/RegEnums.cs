@@ -6,8 +6,6 @@ namespace SCADA
     public enum RegDataType
     {
         Bit = 1,
-        BOOL = Bit,
-        Bool = Bit,
         Byte = 8,
         Word = 16,
         DoubleWord = 32,
@@ -87,13 +85,9 @@ namespace SCADA.Drive
     public enum RegKind
     {
         IO = 0,
-        Normal = IO,
-        e_Real = IO,
         Const,
         In,
         Memnory,
-        Memory = Memnory,
-        e_Virtual = Memnory,
         Memory16,
         System,
         Statement,
@@ -138,19 +132,6 @@ namespace SCADA.Drive
         Switch02,
         p_String,
         功能使能,
-        Bool = Boolean,
-        Int16 = Short,
-        INT16 = Short,
-        UInt16 = UShort,
-        UINT16 = UShort,
-        INT32 = Int32,
-        UINT32 = UInt32,
-        Int64 = Long,
-        INT64 = Long,
-        UInt64 = ULong,
-        UINT64 = ULong,
-        Single = Float,
-        STRING = String,
     }
 
     public enum StringEncoding
@@ -208,11 +189,7 @@ namespace SCADA.DataDictionary
     public enum DictionaryType
     {
         ValueTable = 0,
-        EqualsTable = ValueTable,
-        Const = ValueTable,
-        值表 = ValueTable,
-        RangeTable = 1,
-        范围表 = RangeTable,
+        范围表 = 1,
     }
 
     /// <summary>

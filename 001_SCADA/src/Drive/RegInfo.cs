@@ -1432,7 +1432,7 @@ namespace SCADA.Drive
                     // matches no entry.
                     foreach (var dictionaryItem in Comment.DataDictionary)
                     {
-                        if (dictionaryItem.DictionaryType == DictionaryType.EqualsTable)
+                        if (dictionaryItem.DictionaryType == DictionaryType.ValueTable)
                         {
 
                             if (ScaleValue == dictionaryItem.Key)
@@ -1440,7 +1440,7 @@ namespace SCADA.Drive
                                 return dictionaryItem.Value ?? "";
                             }
                         }
-                        else if (dictionaryItem.DictionaryType == DictionaryType.RangeTable)
+                        else if (dictionaryItem.DictionaryType == DictionaryType.范围表)
                         {
                             if (dictionaryItem.MinValue != null && dictionaryItem.MaxValue != null)
                             {

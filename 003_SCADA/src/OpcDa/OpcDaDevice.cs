@@ -315,12 +315,12 @@ namespace SCADA.OpcDa
                         }
                         else if (type == typeof(Int16))
                         {
-                            tempreg.Comment.ViewType = RegViewType.Int16;
+                            tempreg.Comment.ViewType = RegViewType.Short;
                             tempreg.Short = (Int16)item.Value;
                         }
                         else if (type == typeof(UInt16))
                         {
-                            tempreg.Comment.ViewType = RegViewType.UInt16;
+                            tempreg.Comment.ViewType = RegViewType.UShort;
                             // Unsigned values are stored by reinterpreting their bits, e.g. 65535
                             // becomes -1 in Short; ViewType tells readers to treat it as unsigned.
                             tempreg.Short = BitConverter.ToInt16(BitConverter.GetBytes((UInt16)item.Value), 0);
@@ -332,7 +332,7 @@ namespace SCADA.OpcDa
                         }
                         else if (type == typeof(Single))
                         {
-                            tempreg.Comment.ViewType = RegViewType.Single;
+                            tempreg.Comment.ViewType = RegViewType.Float;
                             // Copy carries the 32-bit slot, so the float's bit pattern goes there.
                             tempreg.Int32 = BitConverter.ToInt32(BitConverter.GetBytes((Single)item.Value), 0);
                         }
@@ -350,12 +350,12 @@ namespace SCADA.OpcDa
                         }
                         else if (type == typeof(Int64))
                         {
-                            tempreg.Comment.ViewType = RegViewType.Int64;
+                            tempreg.Comment.ViewType = RegViewType.Long;
                             tempreg.Int64 = (Int64)item.Value;
                         }
                         else if (type == typeof(UInt64))
                         {
-                            tempreg.Comment.ViewType = RegViewType.UInt64;
+                            tempreg.Comment.ViewType = RegViewType.ULong;
                             tempreg.Int64 = BitConverter.ToInt64(BitConverter.GetBytes((UInt64)item.Value), 0);
                         }
                         else if (type == typeof(String))

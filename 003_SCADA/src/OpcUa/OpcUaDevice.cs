@@ -360,14 +360,14 @@ namespace SCADA.OpcUa
                 }
                 else if (type == typeof(long))
                 {
-                    reg.Comment.ViewType = RegViewType.INT64;
+                    reg.Comment.ViewType = RegViewType.Long;
                     reg.Int64 = (long)val;
 
 
                 }
                 else if (type == typeof(ulong))
                 {
-                    reg.Comment.ViewType = RegViewType.UINT64;
+                    reg.Comment.ViewType = RegViewType.ULong;
                     // The ulong bits are reinterpreted as signed. For example, ulong.MaxValue is
                     // stored as -1, and ViewType UINT64 tells readers to undo this.
                     reg.Int64 = BitConverter.ToInt64(BitConverter.GetBytes((ulong)val), 0);
@@ -381,27 +381,27 @@ namespace SCADA.OpcUa
                 }
                 else if (type == typeof(uint))
                 {
-                    reg.Comment.ViewType = RegViewType.UINT32;
+                    reg.Comment.ViewType = RegViewType.UInt32;
                     // The uint bits are reinterpreted as signed. For example, 4294967295 is stored
                     // as -1.
                     reg.Int32 = BitConverter.ToInt32(BitConverter.GetBytes((uint)val), 0);
                 }
                 else if (type == typeof(int))
                 {
-                    reg.Comment.ViewType = RegViewType.INT32;
+                    reg.Comment.ViewType = RegViewType.Int32;
                     reg.Int32 = (int)val;
 
                 }
                 else if (type == typeof(ushort))
                 {
-                    reg.Comment.ViewType = RegViewType.UINT16;
+                    reg.Comment.ViewType = RegViewType.UShort;
                     // The ushort bits are reinterpreted as signed. For example, 65535 is stored as
                     // -1.
                     reg.Short = BitConverter.ToInt16(BitConverter.GetBytes((ushort)val), 0);
                 }
                 else if (type == typeof(short))
                 {
-                    reg.Comment.ViewType = RegViewType.INT16;
+                    reg.Comment.ViewType = RegViewType.Short;
                     reg.Short = (short)val;
                 }
                 else

@@ -80,7 +80,7 @@ namespace SCADA_DAQ.Plugin.Machine.WebHookConfig
                 request.TriggerReg = this.TriggerReg?.RegName;
                 // Dereferences TriggerReg without a null check, so a register-triggered task with
                 // no register throws here.
-                if (TriggerReg.Comment.ViewType == RegViewType.STRING)
+                if (TriggerReg.Comment.ViewType == RegViewType.String)
                 {
                     request.TriggerValue = this.TriggerReg?.ScaleValue;
                 }

@@ -143,7 +143,7 @@ namespace SCADA_DAQ.Plugin.MachineUI
             {
                 // Only Normal registers expose a name; Statement and Fun kinds return null even
                 // when a name is stored, and that null is what gets exported.
-                if (RegKind != RegKind.Normal)
+                if (RegKind != RegKind.IO)
                 {
                     return null;
                 }
@@ -321,7 +321,7 @@ namespace SCADA_DAQ.Plugin.MachineUI
             {
                 // Length only applies to Normal string registers; for every other case null is
                 // returned and exported.
-                if ((ViewType == RegViewType.String && RegKind == RegKind.Normal)) return _stringLength;
+                if ((ViewType == RegViewType.String && RegKind == RegKind.IO)) return _stringLength;
                 return null;
             }
             set
@@ -357,14 +357,14 @@ namespace SCADA_DAQ.Plugin.MachineUI
                 {
                     res = new Dictionary<RegViewType, Dictionary<string, int>>();
                     res.Add(RegViewType.DEC, new Dictionary<string, int>() { { "Default", 0 } });
-                    res.Add(RegViewType.Bool, new Dictionary<string, int>() { { "Default", 0 } });
+                    res.Add(RegViewType.Boolean, new Dictionary<string, int>() { { "Default", 0 } });
                     res.Add(RegViewType.Short, new Dictionary<string, int>() { { "Default", 0 }, { "AB", 1 }, { "BA", 2 } });
                     res.Add(RegViewType.UShort, new Dictionary<string, int>() { { "Default", 0 }, { "AB", 1 }, { "BA", 2 } });
                     res.Add(RegViewType.Int32, new Dictionary<string, int>() { { "Default", 0 }, { "AB CD", 1 }, { "CD AB", 2 } });
                     res.Add(RegViewType.Int32_HEX, new Dictionary<string, int>() { { "Default", 0 }, { "AB CD", 1 }, { "CD AB", 2 } });
                     res.Add(RegViewType.UInt32, new Dictionary<string, int>() { { "Default", 0 }, { "AB CD", 1 }, { "CD AB", 2 } });
-                    res.Add(RegViewType.Int64, new Dictionary<string, int>() { { "Default", 0 }, { "ABDC EFGH", 1 }, { "EFGH ABCD", 2 } });
-                    res.Add(RegViewType.UInt64, new Dictionary<string, int>() { { "Default", 0 }, { "ABDC EFGH", 1 }, { "EFGH ABCD", 2 } });
+                    res.Add(RegViewType.Long, new Dictionary<string, int>() { { "Default", 0 }, { "ABDC EFGH", 1 }, { "EFGH ABCD", 2 } });
+                    res.Add(RegViewType.ULong, new Dictionary<string, int>() { { "Default", 0 }, { "ABDC EFGH", 1 }, { "EFGH ABCD", 2 } });
                     res.Add(RegViewType.Float, new Dictionary<string, int>() { { "Default", 0 }, { "ABDC EFGH", 1 }, { "EFGH ABCD", 2 } });
                     res.Add(RegViewType.String, new Dictionary<string, int>() { { "Default", 0 }, { "BA", 1 }, { "AB", 2 } });
                     res.Add(RegViewType.StringHEX, new Dictionary<string, int>() { { "Default", 0 }, { "BA", 1 }, { "AB", 2 } });
@@ -419,7 +419,7 @@ namespace SCADA_DAQ.Plugin.MachineUI
         {
             get
             {
-                if ((ViewType == RegViewType.String && RegKind == RegKind.Normal)) return _StringEncoding;
+                if ((ViewType == RegViewType.String && RegKind == RegKind.IO)) return _StringEncoding;
                 return null;
             }
             set

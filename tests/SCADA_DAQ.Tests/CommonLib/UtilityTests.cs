@@ -1,6 +1,7 @@
 using SCADA.CommonLib;
 using SCADA.CommonLib.CommonModel;
 using SCADA.CommonLib.Helper;
+using SCADA.Drive;
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -113,6 +114,14 @@ namespace SCADA_DAQ.Tests.CommonLib
             Assert.Equal("900150983CD24FB0D6963F7D28E17F72", "abc".ToMD5());
             Assert.Equal("A9993E364706816ABA3E25717850C26C9CD0D89D", "abc".ToSHA1());
             Assert.Equal("BA7816BF8F01CFEA414140DE5DAE2223B00361A396177A9CB410FF61F20015AD", "abc".ToSHA256());
+        }
+
+        [Fact]
+        public void RegisterGridEnumListsHaveEveryValueOnce()
+        {
+            // The annotation and device grids fill their columns with these lists.
+            foreach (var type in new[] { typeof(RegViewType), typeof(RegKind), typeof(StringSeq), typeof(StringEncoding) })
+                Assert.Equal(Enum.GetNames(type).Length, type.ToDictionary().Count);
         }
     }
 }

@@ -228,7 +228,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
                 return groupName + " 中的变量【" + repvar.Key + "】,重复定义";
             }
             //前台的寄存器映射地址 是否有重复
-            var reprealvar = ls.Where(t=>t.RegKind==RegKind.e_Real && !string.IsNullOrEmpty(t.RegName)).ToLookup(t => t.RegName).Where(t => t.Count() > 1).FirstOrDefault();
+            var reprealvar = ls.Where(t=>t.RegKind==RegKind.IO && !string.IsNullOrEmpty(t.RegName)).ToLookup(t => t.RegName).Where(t => t.Count() > 1).FirstOrDefault();
             if (reprealvar != null)
             {
                 return groupName + " 中的寄存器【" + reprealvar.Key + "】,重复分配";
@@ -256,7 +256,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
             foreach (var ann in ls)
             {
                 // Conversion expressions are checked only on virtual registers.
-                if (ann.RegKind == RegKind.e_Virtual && !string.IsNullOrEmpty(ann.Expression)) //表达式转换
+                if (ann.RegKind == RegKind.Memnory && !string.IsNullOrEmpty(ann.Expression)) //表达式转换
                 {
                     var rst = ExpressionCheck(groupName, annDic, ann, ann.Expression, "在表达式转换");
                     if (!string.IsNullOrEmpty(rst))

@@ -124,7 +124,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                 {
                     // Only Memory and Memory16 registers are listed. They are clones, so editing a
                     // start value never changes the shared annotation group itself.
-                    var annotations = group.RegAnnotations.Where(t => t.RegKind == RegKind.Memory || t.RegKind == RegKind.Memory16).Select(t => t.Clone<RegAnnotationExViewModel>()).ToList();
+                    var annotations = group.RegAnnotations.Where(t => t.RegKind == RegKind.Memnory || t.RegKind == RegKind.Memory16).Select(t => t.Clone<RegAnnotationExViewModel>()).ToList();
                     foreach (var item1 in annotations)
                     {
                         if (device.MemonryDefaultValue != null && device.MemonryDefaultValue.TryGetValue(item1.Variable, out string defValue))

@@ -238,7 +238,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.DataDictionary
 
         Dictionary<string, DictionaryType> _DictionaryTypeSource = new Dictionary<string, DictionaryType>()
         {
-            {"值表",DictionaryType.值表 },
+            {"值表",DictionaryType.ValueTable },
             {"范围表",DictionaryType.范围表 },
         };
         public Dictionary<string, DictionaryType> DictionaryTypeSource

@@ -15,7 +15,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.TemplateSelector
             {
                 // BOOL registers and registers whose comment marks them 功能使能 get the bit layout.
                 // Everything else gets the word layout, including a missing area or comment.
-                if (regViewInfo.RegInfo.RegArea?.RegDataType == SCADA.RegDataType.BOOL
+                if (regViewInfo.RegInfo.RegArea?.RegDataType == SCADA.RegDataType.Bit
                 || regViewInfo.RegInfo.Comment?.ViewType == SCADA.Drive.RegViewType.功能使能)
                     template = element.FindResource("BitRegTemplate") as DataTemplate;
                 else

@@ -27,7 +27,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ExTool.Uct
             RegInfo = regInfo;
             // The bool data type or a Switch02 view wins over RegKind, so such registers always
             // land in the Bool group.
-            if (regInfo.RegArea?.RegDataType == RegDataType.Bool ||
+            if (regInfo.RegArea?.RegDataType == RegDataType.Bit ||
                 regInfo?.Comment.ViewType == RegViewType.Switch02)
             {
                 // The group label is the enum's description text, and it is what the filter
@@ -38,9 +38,9 @@ namespace SCADA_DAQ.Plugin.MachineUI.ExTool.Uct
             {
                 RegShowKind = RegKind.Value.Display();
             }
-            else if (regInfo.RegKind == RegKind.Memory)
+            else if (regInfo.RegKind == RegKind.Memnory)
             {
-                RegShowKind = RegKind.Memory.Display();
+                RegShowKind = RegKind.Memnory.Display();
             }
             else if (regInfo.RegKind == RegKind.Hold)
             {
