@@ -1,3 +1,4 @@
+using SCADA.CommonCtrl.SCADAUI.RegView;
 using SCADA.CommonCtrl.WpfControl;
 using SCADA_DAQ.Plugin.Machine;
 using SCADA_DAQ.Plugin.MachineUI.ExTool.Uct;
@@ -18,7 +19,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.PlcDebug
             Content = tabMachines;
             foreach (var machine in MachineServer.GetInstance().GetAllMachine())
             {
-                var group = new RegViewPanelGroup();
+                var group = new RegViewPanelGroup() { RegStyleModel = new RegStyleModel() };
                 group.Init(machine);
                 tabMachines.Items.Add(new CloseTabItem { Header = machine.DeviceConfig.DeviceID, CanClosed = false, Content = group });
             }
