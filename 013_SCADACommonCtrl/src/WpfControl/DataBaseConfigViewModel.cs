@@ -11,6 +11,10 @@ namespace SCADA.CommonCtrl.WpfControl
     {
         private readonly DataBaseConfig config;
 
+        public DataBaseConfigViewModel() : this(new DataBaseConfig())
+        {
+        }
+
         public DataBaseConfigViewModel(DataBaseConfig config)
         {
             this.config = config;
