@@ -280,7 +280,20 @@ INSERT INTO Sys_Menu_Info (MenuID_Str, MenuName_Str, MenuType_Int, ActionName_St
 VALUES ('8d7f3c2a-0b5e-4f1d-9a6c-3e2b1f0a4c7d', '菜单管理', 0, 'SCADA_DAQ.Plugin.CoreUI.Menu.UctFrmMenuManage', 100, '3b9e6d41-7c2f-4a58-b0e3-5f1d8c2a9e60');
 UPDATE Sys_User_RoleMenu SET AccessType_Int = 5 WHERE RoleID_Str = 'admin';
 
--- 008 设备服务: 报警记录、设备运行状态履历、常量寄存器 (报警数据库 RuntimeInfo.AlarmDB 由本脚本建立)
+-- 008 设备服务: 报警码、报警记录、设备运行状态履历、常量寄存器 (报警数据库 RuntimeInfo.AlarmDB 由本脚本建立)
+CREATE TABLE IF NOT EXISTS Base_AlarmCode (
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    OrgID_Int INTEGER,
+    AlarmCode_Str TEXT,
+    AlarmType_Str TEXT,
+    AlarmDesc_Str TEXT,
+    Help_Str TEXT,
+    Remark_Str TEXT,
+    CreateUser_Str TEXT,
+    CreateTime_Dt DATETIME DEFAULT (datetime('now','localtime')),
+    ModifyTime_Dt DATETIME,
+    ModifyUser_Str TEXT
+);
 CREATE TABLE IF NOT EXISTS Base_AlarmLog (
     ID INTEGER PRIMARY KEY AUTOINCREMENT,
     OrgID_Int INTEGER,

@@ -1,4 +1,7 @@
 using Newtonsoft.Json.Linq;
+using SCADA_DAQ.Plugin.Machine.AlarmConfig;
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -39,6 +42,21 @@ namespace SCADA_DAQ.Tests.Machine
         private static string[] ActiveAlarms(MachineProgram program)
         {
             return ((JArray)program.Rpc("GetAlarms", "SimDevice")["Data"]).Select(t => (string)t["AlarmCode"]).OrderBy(t => t).ToArray();
+        }
+
+        [Fact]
+        public void AlarmCodesImportIntoTheAlarmDatabaseBuiltFromGlobalSql()
+        {
+            // the alarm codes screen imports with DAL.Insert<AlarmCodeModel> into the alarm database the start builds from Global.sql
+            var folder = Path.Combine(Path.GetTempPath(), "scada_alarmcode_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            var db = new DIL.DILDB(folder, "Alarm.db");
+            Assert.True(db.SO.ExecuteNonQuery(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database", "Global.sql"))).IsSucceed);
+            var res = db.Insert<AlarmCodeModel>(new List<AlarmCodeModel> { new AlarmCodeModel { AlarmCode = "E01", AlarmType = "温度", AlarmDesc = "温度过高", Help = "E01.pdf" } });
+            Assert.True(res.IsSucceed, $"{res.ErrorMessage}");
+            Assert.Equal("温度过高", db.GetData<AlarmCodeModel>(t => t.AlarmCode == "E01").Single().AlarmDesc);
+            System.Data.SQLite.SQLiteConnection.ClearAllPools();
+            Directory.Delete(folder, true);
         }
 
         [Fact]
