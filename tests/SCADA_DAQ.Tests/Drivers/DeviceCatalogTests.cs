@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using SCADA;
+using SCADA.Comm;
+using SCADA_DAQ.Plugin.Machine;
 using Xunit;
 
 namespace SCADA_DAQ.Tests.Drivers
@@ -34,6 +37,16 @@ namespace SCADA_DAQ.Tests.Drivers
                 }
             }).Select(t => t.FullName).ToList();
             Assert.Empty(failed);
+        }
+
+        /// <summary>
+        /// 009's type lists (e.g. the data-transmit channel columns) store the chosen item's ClassFullName.
+        /// </summary>
+        [Fact]
+        public void TypeDescriptionsCarryTheFullTypeName()
+        {
+            var infos = DeviceHelper.GetTypeDesc(new List<Type> { typeof(TcpComm), typeof(UdpComm) });
+            Assert.Equal(new[] { "SCADA.Comm.TcpComm", "SCADA.Comm.UdpComm" }, infos.Select(t => t.ClassFullName));
         }
     }
 }
