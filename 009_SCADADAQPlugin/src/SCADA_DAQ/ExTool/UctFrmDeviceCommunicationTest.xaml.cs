@@ -26,6 +26,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using SCADA_DAQ.Plugin.Machine;
+using SCADA_DAQ.Plugin.Machine.Comm;
 using System.Collections.ObjectModel;
 using System.Security.Policy;
 using SCADA_DAQ.Plugin.MachineUI;
@@ -457,6 +458,14 @@ namespace SCADA_DAQ.ExTool
                 else if (deviceModel.CommType == typeof(UdpComm))
                 {
                     comm = new UdpComm(net);
+                }
+                else if (deviceModel.CommType == typeof(RpcComm))
+                {
+                    comm = new RpcComm(tcp.IPAddress, tcp.Port);
+                }
+                else if (deviceModel.CommType == typeof(MemoryComm))
+                {
+                    comm = new MemoryComm(tcp.IPAddress, tcp.Port);
                 }
                 else
                 {
