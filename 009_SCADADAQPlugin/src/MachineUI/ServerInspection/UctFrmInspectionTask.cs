@@ -83,11 +83,11 @@ namespace SCADA_DAQ.Plugin.MachineUI.ServerInspection
         {
             foreach (var deletedItem in e.DeletedItems)
             {
-                if (deletedItem is DataRow row)
+                if (deletedItem is DataRowView row)
                 {
-                    // Each deleted DataRow is converted back to a task so the server can find the
-                    // relations by task ID. Items that are not DataRows are ignored.
-                    var task = row.RowToT<SVRInspectionTask>(true);
+                    // Each deleted row gives its task ID (the view reads a deleted row's original
+                    // values) so the server can find the relations. Other items are ignored.
+                    var task = new SVRInspectionTask { ID = Convert.ToInt64(row["ID"]) };
                     inspectionServer.DelSVRInspectionTaskRelation(task);
                     _notificationList.Clear();
                     _robotSource.Clear();
