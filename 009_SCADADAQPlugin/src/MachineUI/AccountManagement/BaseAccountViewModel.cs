@@ -14,6 +14,11 @@ namespace SCADA_DAQ.Plugin.MachineUI.AccountManagement
         private bool _IsEnable = true;
         private AccountType _AccountType;
 
+        public BaseAccountViewModel()
+        {
+            _AccountType = this is AccountViewModel ? AccountType.User : AccountType.Group;
+        }
+
         [AutoViewProperty("名称")]
         [Required]
         [System.Xml.Serialization.XmlAttribute]
