@@ -190,6 +190,7 @@ namespace SCADA_DAQ.Plugin.Machine.ModbusSlave
                     RegArea = receiveCmd.RegArea,
                     DataLength = receiveCmd.DataLength,
                     FunCode = receiveCmd.FunCode,
+                    WriteParams = receiveCmd.WriteParams,
                 };
                 if (receiveCmd.FunCode == ModbusFunCode.ReadCoils) //线圈
                 {

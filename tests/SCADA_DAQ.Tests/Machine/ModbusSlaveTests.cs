@@ -2,6 +2,9 @@ using SCADA.Comm;
 using SCADA.Drive.Modbus;
 using SCADA_DAQ.Plugin.Machine.ModbusSlave;
 using SCADA_DAQ.Tests.Drivers;
+using System;
+using System.Linq;
+using System.Net.Sockets;
 using Xunit;
 
 namespace SCADA_DAQ.Tests.Machine
@@ -43,6 +46,19 @@ namespace SCADA_DAQ.Tests.Machine
 
                     Assert.Equal(16, master.ReadNReg("1X0~1X15").Count); // 02
                     Assert.Equal(0, master.ReadNReg("3X0~3X1")["3X1"].Value); // 04
+                }
+                // a write-single answer echoes the request: FC 6 writing 4321 at 3, FC 5 setting and clearing coil 3
+                using (var client = new TcpClient("127.0.0.1", program.ModbusSlavePort) { ReceiveTimeout = 5000 })
+                {
+                    foreach (var request in new[] { "00 01 00 00 00 06 01 06 00 03 10 E1", "00 02 00 00 00 06 01 05 00 03 FF 00", "00 03 00 00 00 06 01 05 00 03 00 00" })
+                    {
+                        var bytes = request.Split(' ').Select(t => Convert.ToByte(t, 16)).ToArray();
+                        client.GetStream().Write(bytes, 0, bytes.Length);
+                        var answer = new byte[bytes.Length];
+                        for (int read = 0, n = 1; read < answer.Length && n > 0; read += n)
+                            n = client.GetStream().Read(answer, read, answer.Length - read);
+                        Assert.Equal(bytes, answer);
+                    }
                 }
             }
         }
