@@ -16,11 +16,10 @@ namespace SCADA.CommonLib
         /// </summary>
         public string Name { get; set; }
 
-        private string _ClassFullName;
         /// <summary>
-        /// 类型全名,未设置时为ClassType的全名
+        /// 类型全名
         /// </summary>
-        public string ClassFullName { get { return _ClassFullName ?? ClassType?.FullName; } set { _ClassFullName = value; } }
+        public string ClassFullName { get; set; }
 
         /// <summary>
         /// 描述: Description特性

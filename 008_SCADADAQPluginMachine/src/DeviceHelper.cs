@@ -111,7 +111,7 @@ namespace SCADA_DAQ.Plugin.Machine
             var classInfos = new List<ClassInfo>();
             foreach (var type in types)
             {
-                var info = new ClassInfo() { ClassType = type };
+                var info = new ClassInfo() { ClassType = type, ClassFullName = type.FullName };
                 var desc = type.GetCustomAttribute<DisplayNameAttribute>(false);
                 var des = type.GetCustomAttribute<DescriptionAttribute>(false);
                 var com = type.GetCustomAttribute<CompanyAttribute>(false);
