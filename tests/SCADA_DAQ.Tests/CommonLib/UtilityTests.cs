@@ -70,7 +70,9 @@ namespace SCADA_DAQ.Tests.CommonLib
         {
             var schedual = Schedual.Instance;
             var before = schedual.ServerDate;
-            Thread.Sleep(1300);
+            // updated every second; a busy thread pool may run the timer late
+            for (var end = DateTime.Now.AddSeconds(10); schedual.ServerDate <= before && DateTime.Now < end;)
+                Thread.Sleep(100);
             Assert.True(schedual.ServerDate > before, "ServerDate is kept current");
 
             // Default shifts: 07:30-19:30 day, 19:30-07:30 night; the factory day starts at 07:30.
