@@ -141,7 +141,7 @@ namespace SCADA_DAQ.Plugin.MachineUI
         {
             get
             {
-                // Only Normal registers expose a name; Statement and Fun kinds return null even
+                // Only IO registers expose a name; Statement and Fun kinds return null even
                 // when a name is stored, and that null is what gets exported.
                 if (RegKind != RegKind.IO)
                 {
@@ -319,7 +319,7 @@ namespace SCADA_DAQ.Plugin.MachineUI
         {
             get
             {
-                // Length only applies to Normal string registers; for every other case null is
+                // Length only applies to IO string registers; for every other case null is
                 // returned and exported.
                 if ((ViewType == RegViewType.String && RegKind == RegKind.IO)) return _stringLength;
                 return null;
@@ -433,7 +433,7 @@ namespace SCADA_DAQ.Plugin.MachineUI
                     _StringEncoding = value.Value;
 
                     // This reads the property getter, not the field. For a non-string or
-                    // non-Normal register the getter returns null, ToString gives "", and the
+                    // non-IO register the getter returns null, ToString gives "", and the
                     // default branch picks Encoding.Default.
                     switch (StringEncoding.ToString().ToUpper())
                     {

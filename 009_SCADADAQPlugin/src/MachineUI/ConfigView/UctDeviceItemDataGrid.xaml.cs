@@ -122,7 +122,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                 var group = DeviceCfgViewModel.AnnotationGroups.FirstOrDefault(t => t.ID == device.AnnotationGroup);
                 if (group != null)
                 {
-                    // Only Memory and Memory16 registers are listed. They are clones, so editing a
+                    // Only Memnory and Memory16 registers are listed. They are clones, so editing a
                     // start value never changes the shared annotation group itself.
                     var annotations = group.RegAnnotations.Where(t => t.RegKind == RegKind.Memnory || t.RegKind == RegKind.Memory16).Select(t => t.Clone<RegAnnotationExViewModel>()).ToList();
                     foreach (var item1 in annotations)
