@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO.Ports;
 using System.Linq;
+using System.Reflection;
 using log4net;
 using SCADA;
 using SCADA.Comm;
@@ -9,6 +10,7 @@ using SCADA.CommConfig;
 using SCADA.CommonLib;
 using SCADA.CommonLib.Helper;
 using SCADA.Drive;
+using SCADA.Expression;
 using SCADA_DAQ.Plugin.Machine.AlarmConfig;
 using SCADA_DAQ.Plugin.Machine.Config;
 using SCADA_DAQ.Plugin.Machine.Device;
@@ -54,9 +56,9 @@ namespace SCADA_DAQ.Plugin.Machine
         public Dictionary<string, RegInfo> ListenReg => BaseDevice?.ListenReg ?? new Dictionary<string, RegInfo>();
 
         /// <summary>
-        /// 内存寄存器(注释组中的常驻内存变量),键为变量名
+        /// 内存寄存器(注释组中的虚拟寄存器、常驻内存变量和常量),键为变量名
         /// </summary>
-        public Dictionary<string, RegInfo> MemonryReg { get; } = new Dictionary<string, RegInfo>();
+        public Dictionary<string, RegInfo> MemonryReg => BaseDevice?.MemonryReg ?? new Dictionary<string, RegInfo>();
 
         public ConnectStates ConnectState => BaseDevice?.ConnectState ?? ConnectStates.UnKnown;
 
@@ -297,14 +299,14 @@ namespace SCADA_DAQ.Plugin.Machine
         }
 
         /// <summary>
-        /// 应用注释组:注释交给驱动,常驻内存变量建为内存寄存器,恢复保存的常量和内存默认值
+        /// 应用注释组:注释交给驱动,虚拟寄存器、常驻内存变量和常量建为内存寄存器
         /// </summary>
         protected virtual void ApplyAnnotationGroup()
         {
             var group = Parent.Config.AnnotationGroups?.FirstOrDefault(t => t.ID == DeviceConfig.AnnotationGroup);
             var annotations = group?.RegAnnotations ?? new List<RegAnnotationEx>();
-            // 常量没有设备地址(RegName 为空),与常驻内存变量一样按变量名建为内存寄存器
-            Func<RegAnnotationEx, bool> isMemonry = t => t.RegKind == RegKind.Holding_Register_residentMemory || t.RegKind == RegKind.Input_Resistor_residentMemory || t.RegKind == RegKind.Const;
+            // 虚拟寄存器和常量没有设备地址(RegName 为空),与常驻内存变量一样按变量名建为内存寄存器
+            Func<RegAnnotationEx, bool> isMemonry = t => t.RegKind == RegKind.Memnory || t.RegKind == RegKind.Memory16 || t.RegKind == RegKind.Holding_Register_residentMemory || t.RegKind == RegKind.Input_Resistor_residentMemory || t.RegKind == RegKind.Const;
             BaseDevice.SetRegAnnotation(annotations.Where(t => !isMemonry(t)));
             foreach (var item in annotations.Where(isMemonry))
             {
@@ -313,7 +315,7 @@ namespace SCADA_DAQ.Plugin.Machine
         }
 
         /// <summary>
-        /// 开始监听后调用:恢复常量寄存器和内存默认值,把常量的变化交给服务保存,按触发模式监视报警
+        /// 开始监听后调用:恢复常量寄存器和内存默认值,把常量的变化交给服务保存,计算表达式转换,按触发模式监视事件和报警
         /// </summary>
         protected void RestoreRegValues()
         {
@@ -340,15 +342,121 @@ namespace SCADA_DAQ.Plugin.Machine
                     GetListenReg(item.Key)?.WriteReg(item.Value);
                 }
             }
+            // 表达式转换:内存寄存器保存表达式的值,表达式中的寄存器读数变化时重新计算
+            foreach (var reg in MemonryReg.Values.Where(t => !string.IsNullOrEmpty(t.Comment.Expression)))
+            {
+                var expression = RegExpression.CreateExpression(reg.Comment.Expression);
+                foreach (var source in expression.RegVariables.Values.Select(t => BaseDevice[t.Name]).Where(t => t != null).Distinct())
+                {
+                    source.PropertyChanged += (s, e) =>
+                    {
+                        if (e.PropertyName == nameof(RegInfo.Reading) && !IsDisposed)
+                        {
+                            expression.ExcuteExpression(BaseDevice, reg);
+                        }
+                    };
+                }
+                expression.ExcuteExpression(BaseDevice, reg);
+            }
             var group = Parent.Config.AnnotationGroups?.FirstOrDefault(t => t.ID == DeviceConfig.AnnotationGroup);
-            foreach (var item in group?.RegAnnotations.Where(t => t.TriggerModel > TriggerModel.TimeOutEvent) ?? Enumerable.Empty<RegAnnotationEx>())
+            foreach (var item in group?.RegAnnotations.Where(t => t.TriggerModel > TriggerModel.None && t.TriggerModel != TriggerModel.TimeOutEvent) ?? Enumerable.Empty<RegAnnotationEx>())
             {
                 var reg = GetListenReg(item.RegName ?? item.Variable);
-                if (reg != null)
+                if (reg != null && item.TriggerModel < TriggerModel.TimeOutEvent)
+                {
+                    WatchEvent(reg, item);
+                }
+                else if (reg != null)
                 {
                     WatchAlarm(reg, item);
                 }
             }
+        }
+
+        /// <summary>
+        /// 寄存器的值是否满足触发模式的条件(事件与报警共用),不按值判断的模式返回null
+        /// </summary>
+        private static bool? IsTriggered(RegInfo reg, TriggerModel triggerModel, TriggerParameter para)
+        {
+            var value = reg.ScaleValue;
+            switch (triggerModel)
+            {
+                case TriggerModel.ChangedEvent:
+                case TriggerModel.ChangedAlarm:
+                    return reg.Reading != null && (reg.Comment.ViewType == RegViewType.String ? reg.StringValue != para.ResetValue : value != (double.TryParse(para.ResetValue, out double reset) ? reset : 0));
+                case TriggerModel.RaiseEvent:
+                    return value > reg.OldScaleValue;
+                case TriggerModel.FallingEvent:
+                    return value < reg.OldScaleValue;
+                case TriggerModel.HighEvent:
+                case TriggerModel.HighAlarm:
+                    return value > (double)para.HighLimit;
+                case TriggerModel.LowEvent:
+                case TriggerModel.LowAlarm:
+                    return value < (double)para.LowLimit;
+                case TriggerModel.RangeEvent:
+                case TriggerModel.RangeAlarm:
+                    return value > (double)para.LowLimit && value < (double)para.HighLimit;
+                case TriggerModel.ValueEvent:
+                case TriggerModel.ValueAlarm:
+                    string reading = string.IsNullOrEmpty(reg.Comment.Unit) ? reg.Reading : reg.Reading?.Replace(reg.Comment.Unit, " ").Trim();
+                    return reading != null && reading == para.ConstantValue?.Trim();
+                default:
+                    return null;
+            }
+        }
+
+        /// <summary>
+        /// 事件(触发模式 101~107):寄存器的新读数满足条件时,延时 ExcuteDelay 毫秒后执行表达式或委托,按复位模式把寄存器写回复位值
+        /// </summary>
+        private void WatchEvent(RegInfo reg, RegAnnotationEx annotation)
+        {
+            var para = annotation.TriggerParameter ?? new TriggerParameter();
+            var expression = para.EventExcuteType == EventExcuteType.Expression ? RegExpression.CreateExpression(para.Expression) : null;
+            var resetValue = string.IsNullOrEmpty(para.ResetValue) ? "0" : para.ResetValue;
+            reg.RegReadValueChanged += (s, e) =>
+            {
+                if (IsDisposed || IsTriggered(reg, annotation.TriggerModel, para) != true)
+                {
+                    return;
+                }
+                var args = new CustomerEventTriggerEventArgs() { Reg = reg, NewValue = e.NewValue, OldValue = e.OldValue, RegName = reg.RegName, Variable = annotation.Variable, TriggerModel = (int)annotation.TriggerModel };
+                System.Threading.Tasks.Task.Run(() =>
+                {
+                    if (para.ResetModel == ResetModel.Trigging)
+                    {
+                        reg.WriteReg(resetValue);
+                    }
+                    System.Threading.Thread.Sleep(para.ExcuteDelay);
+                    if (para.ResetModel == ResetModel.AfterDelay)
+                    {
+                        reg.WriteReg(resetValue);
+                    }
+                    bool isOK = true;
+                    try
+                    {
+                        if (para.EventExcuteType == EventExcuteType.Expression)
+                        {
+                            expression.ExcuteExpression(BaseDevice, para.WriteBack);
+                        }
+                        else if (para.EventExcuteType == EventExcuteType.Handle)
+                        {
+                            reg.OnCustomEventTrigger(args);
+                            var method = GetType().GetMethod(para.EventHandle, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                            isOK = !(method.Invoke(this, new object[] { args }) is false);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        isOK = false;
+                        Log.Error($"【{DeviceID}】{annotation.Variable} 事件执行失败", ex);
+                    }
+                    if (para.ResetModel == ResetModel.AfterExcute || para.ResetModel == (isOK ? ResetModel.AfterExcuteOK : ResetModel.AfterExcuteNG))
+                    {
+                        reg.WriteReg(resetValue);
+                    }
+                });
+            };
         }
 
         /// <summary>
@@ -360,37 +468,19 @@ namespace SCADA_DAQ.Plugin.Machine
             void Check()
             {
                 var para = annotation.TriggerParameter ?? new TriggerParameter();
-                var value = reg.ScaleValue;
-                bool triggered;
-                switch (annotation.TriggerModel)
+                var triggered = IsTriggered(reg, annotation.TriggerModel, para);
+                if (triggered == null)
                 {
-                    case TriggerModel.ChangedAlarm:
-                        triggered = reg.Reading != null && (reg.Comment.ViewType == RegViewType.String ? reg.StringValue != para.ResetValue : value != (double.TryParse(para.ResetValue, out double reset) ? reset : 0));
-                        break;
-                    case TriggerModel.HighAlarm:
-                        triggered = value > (double)para.HighLimit;
-                        break;
-                    case TriggerModel.LowAlarm:
-                        triggered = value < (double)para.LowLimit;
-                        break;
-                    case TriggerModel.RangeAlarm:
-                        triggered = value > (double)para.LowLimit && value < (double)para.HighLimit;
-                        break;
-                    case TriggerModel.ValueAlarm:
-                        string reading = string.IsNullOrEmpty(reg.Comment.Unit) ? reg.Reading : reg.Reading?.Replace(reg.Comment.Unit, " ").Trim();
-                        triggered = reading != null && reading == para.ConstantValue?.Trim();
-                        break;
-                    default:
-                        return;
+                    return;
                 }
                 lock (annotation)
                 {
-                    if (triggered && alarm == null)
+                    if (triggered == true && alarm == null)
                     {
                         alarm = new Alarm<RegInfo>() { Tag = reg, AlarmCode = annotation.Variable, AlarmType = annotation.TriggerModel.Display(), Desc = $"{annotation.Annotation} {para}".Trim() };
                         BaseDevice.OnAlarmTriggered(alarm);
                     }
-                    else if (!triggered && alarm != null)
+                    else if (triggered == false && alarm != null)
                     {
                         BaseDevice.OnAlarmReset(alarm);
                         alarm = null;

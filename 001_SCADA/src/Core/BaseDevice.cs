@@ -137,6 +137,11 @@ namespace SCADA
         public Dictionary<string, RegInfo> ListenReg { get; set; } = new Dictionary<string, RegInfo>();
 
         /// <summary>
+        /// 内存寄存器(虚拟寄存器、常驻内存变量、常量),键为变量名
+        /// </summary>
+        public Dictionary<string, RegInfo> MemonryReg { get; } = new Dictionary<string, RegInfo>();
+
+        /// <summary>
         /// 系统寄存器(Sys_*)
         /// </summary>
         public Dictionary<string, RegInfo> SystemReg { get; } = new Dictionary<string, RegInfo>();
@@ -245,6 +250,8 @@ namespace SCADA
                 if (ListenReg.TryGetValue(regName, out RegInfo reg))
                     return reg;
                 if (SystemReg.TryGetValue(regName, out reg))
+                    return reg;
+                if (MemonryReg.TryGetValue(regName, out reg))
                     return reg;
                 return null;
             }
