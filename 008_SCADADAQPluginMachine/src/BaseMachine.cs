@@ -11,6 +11,8 @@ using SCADA.CommonLib;
 using SCADA.CommonLib.Helper;
 using SCADA.Drive;
 using SCADA.Expression;
+using SCADA.OpcDa;
+using SCADA.OpcUa;
 using SCADA_DAQ.Plugin.Machine.AlarmConfig;
 using SCADA_DAQ.Plugin.Machine.Config;
 using SCADA_DAQ.Plugin.Machine.Device;
@@ -277,6 +279,14 @@ namespace SCADA_DAQ.Plugin.Machine
             {
                 comm = new Comm.MemoryComm(ip, port);
             }
+            else if (commWay == typeof(OpcUaComm).FullName && cfg is OpcUaCommConfig ua)
+            {
+                comm = new OpcUaComm(new OpcUaConfig { UAUrl = ua.ServerAddress, LoginMode = (LoginMode)ua.UaLoginModel, UserName = ua.UserName, Password = ua.Password, CertKey = ua.CertKey, CertPath = ua.CertPath, Timeout = ua.Timeout });
+            }
+            else if (commWay == typeof(OpcDaComm).FullName && cfg is OpcDaCommConfig da)
+            {
+                comm = new OpcDaComm(new OpcDaConfig { ServerHost = da.ServerAddress, Name = da.Name, CLSID = Guid.TryParse(da.CLSID, out Guid clsid) ? clsid : Guid.Empty });
+            }
             else if (DeviceHelper.GetInstance().CommWays.TryGetValue(commWay, out Type commType) && commType.GetConstructor(Type.EmptyTypes) != null)
             {
                 comm = (BaseComm)Activator.CreateInstance(commType);
@@ -305,6 +315,10 @@ namespace SCADA_DAQ.Plugin.Machine
         {
             var group = Parent.Config.AnnotationGroups?.FirstOrDefault(t => t.ID == DeviceConfig.AnnotationGroup);
             var annotations = group?.RegAnnotations ?? new List<RegAnnotationEx>();
+            foreach (var item in annotations.Where(t => !string.IsNullOrEmpty(t.DataDictionaryName)))
+            {
+                item.DataDictionary = Parent.GetDictionary(item.DataDictionaryName);
+            }
             // 虚拟寄存器和常量没有设备地址(RegName 为空),与常驻内存变量一样按变量名建为内存寄存器
             Func<RegAnnotationEx, bool> isMemonry = t => t.RegKind == RegKind.Memnory || t.RegKind == RegKind.Memory16 || t.RegKind == RegKind.Holding_Register_residentMemory || t.RegKind == RegKind.Input_Resistor_residentMemory || t.RegKind == RegKind.Const;
             BaseDevice.SetRegAnnotation(annotations.Where(t => !isMemonry(t)));
@@ -477,7 +491,7 @@ namespace SCADA_DAQ.Plugin.Machine
                 {
                     if (triggered == true && alarm == null)
                     {
-                        alarm = new Alarm<RegInfo>() { Tag = reg, AlarmCode = annotation.Variable, AlarmType = annotation.TriggerModel.Display(), Desc = $"{annotation.Annotation} {para}".Trim() };
+                        alarm = new Alarm<RegInfo>() { Tag = reg, AlarmCode = annotation.Variable, AlarmType = string.IsNullOrEmpty(para.TriggerType) ? annotation.TriggerModel.Display() : para.TriggerType, Desc = $"{annotation.Annotation} {para}".Trim() };
                         BaseDevice.OnAlarmTriggered(alarm);
                     }
                     else if (triggered == false && alarm != null)

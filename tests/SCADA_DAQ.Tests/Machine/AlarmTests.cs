@@ -23,7 +23,7 @@ namespace SCADA_DAQ.Tests.Machine
             var annotations = new JArray
             {
                 Annotation("4X2", "Temp", "温度过高", 204, new JObject { ["HighLimit"] = 50 }),
-                Annotation("4X3", "Level", "液位过低", 205, new JObject { ["LowLimit"] = 10 }),
+                Annotation("4X3", "Level", "液位过低", 205, new JObject { ["LowLimit"] = 10, ["TriggerType"] = "液位" }),
                 Annotation("4X4", "Mode", "维修模式", 206, new JObject { ["ConstantValue"] = "3" }),
                 Annotation("4X5", "Pressure", "压力区间", 207, new JObject { ["LowLimit"] = 10, ["HighLimit"] = 20 }),
                 Annotation("4X6", "Door", "门打开", 201, new JObject { ["ResetValue"] = "0" }),
@@ -87,8 +87,10 @@ namespace SCADA_DAQ.Tests.Machine
                 row = MachineProgram.WaitFor(() => program.Rpc("GetHistoryAlarms", new JObject())["Data"]["Datas"].Single(t => (string)t["Variable_Str"] == "Temp"), t => (bool)t["IsClosed_Bit"]);
                 Assert.Equal((string)alarm["Id"], (string)row["AlarmId_Str"]);
                 Assert.NotNull((string)row["RecoverTime_Dt"]);
-                // the level alarm, active from the start until 4X3 was written, is logged and closed too
-                Assert.True((bool)program.Rpc("GetHistoryAlarms", new JObject())["Data"]["Datas"].Single(t => (string)t["Variable_Str"] == "Level")["IsClosed_Bit"]);
+                // the level alarm, active from the start until 4X3 was written, is logged under its 分类 and closed too
+                var level = program.Rpc("GetHistoryAlarms", new JObject())["Data"]["Datas"].Single(t => (string)t["Variable_Str"] == "Level");
+                Assert.True((bool)level["IsClosed_Bit"]);
+                Assert.Equal("液位", (string)level["AlarmType_Str"]);
             }
         }
 

@@ -8,10 +8,10 @@ using Xunit;
 namespace SCADA_DAQ.Tests.Machine
 {
     /// <summary>
-    /// The annotation group of the shipped simulated device with virtual (memory) registers, their expressions and
-    /// annotation events, in the running program.
+    /// The annotation group of the shipped simulated device with virtual (memory) registers, their expressions,
+    /// annotation events and data dictionaries, in the running program.
     /// </summary>
-    public class VirtualRegisterTests
+    public class AnnotationGroupTests
     {
         static void Configure(MachineProgram program, string annotations, string deviceType = null, string defaults = null)
         {
@@ -20,6 +20,7 @@ namespace SCADA_DAQ.Tests.Machine
             cfg["Devices"][0]["AnnotationGroup"] = 1;
             cfg["Devices"][0]["DeviceType"] = deviceType ?? (string)cfg["Devices"][0]["DeviceType"];
             cfg["Devices"][0]["MemonryDefaultValue"] = defaults == null ? null : JObject.Parse(defaults);
+            cfg["DictionaryItems"] = JArray.Parse("[{'DictionaryName':'状态','DictionaryType':0,'Key':1,'Value':'运行'},{'DictionaryName':'状态','DictionaryType':0,'Key':2,'Value':'停止'}]");
             cfg["AnnotationGroups"] = JArray.Parse($"[{{'ID':1,'GroupName':'虚拟','TargetDeviceID':'SimDevice','RegAnnotations':{annotations}}}]");
             File.WriteAllText(cfgFile, cfg.ToString());
         }
@@ -50,6 +51,18 @@ namespace SCADA_DAQ.Tests.Machine
                 program.Rpc("WriteSignalReg", "SimDevice", "4X0", "20");
                 Assert.Equal("21", Reading(program, "Sum"));
                 Assert.Equal("42", Reading(program, "Twice"));
+            }
+        }
+
+        [Fact]
+        public void RegisterShowsTheTextOfItsDataDictionary()
+        {
+            using (var program = new MachineProgram())
+            {
+                Configure(program, "[{'RegName':'4X1','Variable':'State','DataDictionaryName':'状态'}]");
+                program.Start();
+                program.Rpc("WriteSignalReg", "SimDevice", "4X1", "2");
+                Assert.Equal("停止", Reading(program, "State"));
             }
         }
 
