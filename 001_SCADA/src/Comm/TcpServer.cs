@@ -111,6 +111,8 @@ namespace SCADA.Comm
             _sessions[session.SessionID] = comm;
             comm.DataReceived += (s, e) => Session_DataReceived(comm, e);
             comm.ConnectStateChanged += Session_ConnectStateChanged;
+            // The socket is handed over only now, so the first frame finds the session's settings and handlers in place.
+            comm.Accept();
             OnPropertyChanged("SessionCount");
         }
 
@@ -247,6 +249,13 @@ namespace SCADA.Comm
             Session = session;
             CommType = "TcpServer";
             _accepted = socket;
+        }
+
+        /// <summary>
+        /// 交出接入的Socket,会话开始接收(设置和事件订阅之后调用)
+        /// </summary>
+        internal void Accept()
+        {
             _socketReady.Set();
         }
 

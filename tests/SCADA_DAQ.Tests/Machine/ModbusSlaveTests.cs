@@ -5,6 +5,7 @@ using SCADA_DAQ.Tests.Drivers;
 using System;
 using System.Linq;
 using System.Net.Sockets;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace SCADA_DAQ.Tests.Machine
@@ -47,10 +48,11 @@ namespace SCADA_DAQ.Tests.Machine
                     Assert.Equal(16, master.ReadNReg("1X0~1X15").Count); // 02
                     Assert.Equal(0, master.ReadNReg("3X0~3X1")["3X1"].Value); // 04
                 }
-                // a write-single answer echoes the request: FC 6 writing 4321 at 3, FC 5 setting and clearing coil 3
-                using (var client = new TcpClient("127.0.0.1", program.ModbusSlavePort) { ReceiveTimeout = 5000 })
+                // a write-single answer echoes the request: FC 6 writing 4321 at 3, FC 5 setting and clearing coil 3,
+                // each sent at once on a fresh connection, four rounds side by side
+                Parallel.ForEach(Enumerable.Repeat(new[] { "00 01 00 00 00 06 01 06 00 03 10 E1", "00 02 00 00 00 06 01 05 00 03 FF 00", "00 03 00 00 00 06 01 05 00 03 00 00" }, 4).SelectMany(t => t), request =>
                 {
-                    foreach (var request in new[] { "00 01 00 00 00 06 01 06 00 03 10 E1", "00 02 00 00 00 06 01 05 00 03 FF 00", "00 03 00 00 00 06 01 05 00 03 00 00" })
+                    using (var client = new TcpClient("127.0.0.1", program.ModbusSlavePort) { ReceiveTimeout = 5000 })
                     {
                         var bytes = request.Split(' ').Select(t => Convert.ToByte(t, 16)).ToArray();
                         client.GetStream().Write(bytes, 0, bytes.Length);
@@ -59,7 +61,7 @@ namespace SCADA_DAQ.Tests.Machine
                             n = client.GetStream().Read(answer, read, answer.Length - read);
                         Assert.Equal(bytes, answer);
                     }
-                }
+                });
             }
         }
     }
