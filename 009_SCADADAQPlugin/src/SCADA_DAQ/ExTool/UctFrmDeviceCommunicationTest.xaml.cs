@@ -392,17 +392,46 @@ namespace SCADA_DAQ.ExTool
         /// its events, marks every listened register as stopped, and re-enables device selection.
         /// </summary>
         /// <summary>
-        /// Starts listening: the current settings go to the history (history.json) and become the
-        /// device restored next time; the driver is created on a link built from the comm panel,
-        /// registered with MachineServer under its device ID and polls the listened registers.
-        /// Device selection stays disabled until Stop.
+        /// Starts listening: the current settings are saved to the history (SaveHistory); the driver
+        /// is created on a link built from the comm panel, registered with MachineServer under its
+        /// device ID and polls the listened registers. Device selection stays disabled until Stop.
         /// </summary>
         private void Btn_Listen_Click(object sender, RoutedEventArgs e)
+        {
+            if (!SaveHistory())
+            {
+                return;
+            }
+            try
+            {
+                baseProtocol = (BaseDevice)Activator.CreateInstance(deviceModel.DeviceType, CreateComm(), deviceModel.DeviceAddress);
+                baseProtocol.DeviceID = deviceModel.DeviceID;
+                baseProtocol.RegReadValueChanged += BaseProtocol_RegReadValueChanged;
+                baseProtocol.ConnectStateChanged += BaseProtocol_ConnectStateChanged;
+                MachineServer.GetInstance()?.AddDevice(deviceModel.DeviceID, baseProtocol);
+                baseProtocol.BeginListen(deviceModel.ListenReg, deviceModel.PollRate);
+                Btn_Listen.IsEnabled = false;
+                lst_history.IsEnabled = false;
+                Lst_Device.IsEnabled = false;
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex);
+                ShowChildWindow(ex.Message, "警告");
+            }
+        }
+
+        /// <summary>
+        /// The current device, link and listen settings go to the history (history.json) and become
+        /// the device restored next time (开始监听 and 保存). False, with a warning, when no driver or
+        /// comm way is chosen or the save throws.
+        /// </summary>
+        private bool SaveHistory()
         {
             if (deviceModel?.DeviceType == null || deviceModel.CommType == null)
             {
                 ShowChildWindow("请选择设备驱动和通信方式!", "警告");
-                return;
+                return false;
             }
             try
             {
@@ -422,21 +451,13 @@ namespace SCADA_DAQ.ExTool
                 history.LastEditTime = DateTime.Now;
                 Save(HistoryDeviceList);
                 XmlUserConfig.SetUserCfg("ExTool.CurrentDeviceID", history.UID);
-
-                baseProtocol = (BaseDevice)Activator.CreateInstance(deviceModel.DeviceType, CreateComm(), deviceModel.DeviceAddress);
-                baseProtocol.DeviceID = deviceModel.DeviceID;
-                baseProtocol.RegReadValueChanged += BaseProtocol_RegReadValueChanged;
-                baseProtocol.ConnectStateChanged += BaseProtocol_ConnectStateChanged;
-                MachineServer.GetInstance()?.AddDevice(deviceModel.DeviceID, baseProtocol);
-                baseProtocol.BeginListen(deviceModel.ListenReg, deviceModel.PollRate);
-                Btn_Listen.IsEnabled = false;
-                lst_history.IsEnabled = false;
-                Lst_Device.IsEnabled = false;
+                return true;
             }
             catch (Exception ex)
             {
                 Log.Error(ex);
                 ShowChildWindow(ex.Message, "警告");
+                return false;
             }
         }
 
@@ -1040,7 +1061,7 @@ namespace SCADA_DAQ.ExTool
 
         private void Btn_Save_Click(object sender, RoutedEventArgs e)
         {
-
+            SaveHistory();
         }
     }
 }

@@ -1,3 +1,4 @@
+using SCADA.CommonCtrl;
 using SCADA.CommonCtrl.WpfControl;
 using SCADA.CommonLib;
 using SCADA.CommonLib.Helper;
@@ -97,8 +98,14 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView.MiniBoard
 
         private void Btn_MappingImport_Click(object sender, OpenFileButton.OpenFileButtonMouseEventArgs e)
         {
-
-
+            // Each row of the chosen file becomes a parameter, joined to the board as Add does.
+            foreach (var item in ExcelHelper.GetImportData<MiniBoardItemParameterViewModel>(e.OpenFileName, ExportSheetName, 1, 1))
+            {
+                item.ParentMachineId = ParentMachine;
+                item.DeviceCfgRoot = DeviceCfgViewModel;
+                item.UpdateSource();
+                Paras.Add(item);
+            }
         }
     }
 }
