@@ -101,6 +101,12 @@ namespace SCADA_DAQ
                 MenuNameMatch = "UctFrm",
                 HelpDocPath = Path.Combine(BaseDirectory, "Content", "Help", "index.html"),
             };
+            // 班次: 系统设置的班次表中启用的班次(有时)替换默认的白班、夜班
+            var classes = ((DIL.DILDBV1)RuntimeInfo.GlobalDB).App_Classes.GetData<DBModel.App_Classes>(t => t.ClassType_Int == 2 && t.IsEnable_Bit, null);
+            if (classes.Count > 0)
+            {
+                Schedual.Instance.Classes = classes.Select(t => new WorkShift(TimeSpan.Parse(t.StartTime_Str), TimeSpan.Parse(t.EndTime_Str), t.ClassesName_Str) { ClassesType = t.ClassType_Int }).ToList();
+            }
         }
 
         /// <summary>

@@ -159,5 +159,22 @@ namespace SCADA_DAQ.Tests.Start
             Assert.Equal("启动失败", StateOf(services, "ScriptDemo.EchoService"));
             Assert.Equal("启动成功", StateOf(services, "SCADA_DAQ.Plugin.Core.SystemJob.JobService"));
         }
+
+        [Fact]
+        public void EnabledShiftsOfTheShiftTableReplaceTheDefaultShifts()
+        {
+            var global = new SQLiteDB(dir, "Global.db");
+            Assert.True(global.SO.ExecuteNonQuery(File.ReadAllText(Path.Combine(dir, "Database", "Global.sql"))).IsSucceed);
+            Assert.True(global.SO.ExecuteNonQuery("INSERT INTO App_Classes (ClassType_Int, ClassesName_Str, StartTime_Str, EndTime_Str, IsEnable_Bit) VALUES (2, '早班', '06:00', '14:00', 1), (2, '停用', '08:00', '12:00', 0), (2, '中班', '14:00', '22:00', 1), (2, '夜班', '22:00', '06:00', 1)").IsSucceed);
+            var db = new SQLiteDB(dir, "LocalApp.db");
+            Assert.True(db.SO.ExecuteNonQuery(File.ReadAllText(Path.Combine(dir, "Database", "LocalApp.sql"))).IsSucceed);
+            Assert.True(db.SO.ExecuteNonQuery("INSERT INTO Sys_Service (ServiceName_Str, ServiceType_Str, StartSquence_Int, IsEnable_Bit) VALUES ('班次', 'ScriptDemo.ShiftService', 99, 1)").IsSucceed);
+            // a script service of the program reports the shift calendar the start left
+            Directory.CreateDirectory(Path.Combine(dir, "CSScript"));
+            File.WriteAllText(Path.Combine(dir, "CSScript", "ShiftService.cs"),
+                "using SCADA.CommonLib;\nusing SCADA.CommonLib.Service;\nusing System.Linq;\nnamespace ScriptDemo\n{\n    public class ShiftService : BaseService\n    {\n        public override bool Start()\n        {\n            Log.Info(\"shifts: \" + string.Join(\",\", Schedual.Instance.Classes.Select(t => $\"{t.ClassesName} {t.StartTime}-{t.EndTime}\")));\n            return base.Start();\n        }\n    }\n}\n");
+
+            Assert.Contains("shifts: 早班 06:00:00-14:00:00,中班 14:00:00-22:00:00,夜班 22:00:00-06:00:00", RunUntilStartedThenInterrupt());
+        }
     }
 }
