@@ -10,7 +10,9 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Media;
 using System.Windows.Threading;
 
 namespace SCADA_DAQ.Plugin.CoreUI
@@ -68,6 +70,9 @@ namespace SCADA_DAQ.Plugin.CoreUI
             MainWindowViewModel.UserInfo = Env.NewUser;
             // 各主窗体在 Loaded 中建立菜单,菜单一设置就按当前用户加载
             MainWindowViewModel.PropertyChanged += MainWindowViewModel_PropertyChanged;
+            // 主题的字体: 启动时及修改后设置
+            ThemeConfig_PropertyChanged(null, null);
+            app.ThemeConfig.PropertyChanged += ThemeConfig_PropertyChanged;
 
             SystemSettingCommand = new DelegateCommand(() => ShowDialog(new UctSystemSetting(), "系统设置"));
             UserGuideCommand = new DelegateCommand(() => ShowDialog(new UctUserGuid(), "用户指南"));
@@ -96,6 +101,13 @@ namespace SCADA_DAQ.Plugin.CoreUI
             StatusTimer_Tick(null, EventArgs.Empty);
             // 派生窗体的 Loaded 处理(建立主界面与菜单)之后再收起欢迎页
             Dispatcher.BeginInvoke(new Action(AnimationConfig.Hide), DispatcherPriority.Loaded);
+        }
+
+        private void ThemeConfig_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            FontFamily = new FontFamily(app.ThemeConfig.FontName);
+            FontSize = app.ThemeConfig.FontSize;
+            FontWeight = FontWeight.FromOpenTypeWeight(app.ThemeConfig.FontWeight);
         }
 
         private void MainWindowViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -141,6 +153,12 @@ namespace SCADA_DAQ.Plugin.CoreUI
 
         private void BaseMainWindow_Closing(object sender, CancelEventArgs e)
         {
+            // 主窗体: 系统设置不允许关闭、退出密码错误或取消、退出提示未确认时取消关闭
+            if (Application.Current.MainWindow == this && !CanExit())
+            {
+                e.Cancel = true;
+                return;
+            }
             // 有界面不允许关闭(如未保存)时取消关闭
             if (MainView != null && !MainView.CloseAll(true))
             {
@@ -148,10 +166,39 @@ namespace SCADA_DAQ.Plugin.CoreUI
             }
         }
 
+        /// <summary>
+        /// 允许关闭; 退出密码不为空时输入密码; 退出时提示则确认
+        /// </summary>
+        private bool CanExit()
+        {
+            var config = app.SystemConfig;
+            if (!config.AllowClose)
+            {
+                return false;
+            }
+            if (!string.IsNullOrEmpty(config.ExitPassword))
+            {
+                var passWord = new PasswordBox { Width = 200, Margin = new Thickness(12) };
+                var window = new FrmInputForm { Title = $"{Title} - 退出密码", Content = passWord };
+                window.Loaded += (s, e) => passWord.Focus();
+                if (window.ShowDialog() != true)
+                {
+                    return false;
+                }
+                if (passWord.Password != config.ExitPassword)
+                {
+                    MessageBox.Show(this, "密码错误", Title);
+                    return false;
+                }
+            }
+            return !config.ExitTip || MessageBox.Show(this, "确定退出程序?", Title, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes;
+        }
+
         private void BaseMainWindow_Closed(object sender, EventArgs e)
         {
             statusTimer.Stop();
             cpuCounter?.Dispose();
+            app.ThemeConfig.PropertyChanged -= ThemeConfig_PropertyChanged;
             if (Env.NewUser != null)
             {
                 Env.NewUser.LoginSucess -= User_LoginSucess;

@@ -1,6 +1,8 @@
 using log4net;
 using SCADA.CommonLib;
 using SCADA.CommonLib.Data.DIL;
+using SCADA.CommonLib.Enums;
+using SCADA.CommonLib.Helper;
 using SCADA.CommonLib.Runtime;
 using SCADA.CommonLib.Service;
 using SCADA.CommonCtrl.WpfHelper;
@@ -9,6 +11,7 @@ using SysManage.User;
 using System;
 using System.Diagnostics;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -73,6 +76,29 @@ namespace SCADA_DAQ
             shell.Icon = SystemConfig.Icon.ImageToImageSource() ?? shell.Icon;
             MainWindow = shell;
             ShutdownMode = ShutdownMode.OnMainWindowClose;
+            // 窗口大小: 最大化, 按设计(Normal), 或显示文字给出的宽x高
+            var size = Regex.Match(SystemConfig.WindowSize.Display(), @"(\d+)x(\d+)");
+            if (size.Success)
+            {
+                shell.Width = int.Parse(size.Groups[1].Value);
+                shell.Height = int.Parse(size.Groups[2].Value);
+            }
+            else if (SystemConfig.WindowSize == WindowSize.MaxSize)
+            {
+                shell.WindowState = WindowState.Maximized;
+            }
+            // 托盘模式: 主窗体先隐藏, 双击托盘图标显示
+            if (SystemConfig.StartupModel == StartupModel.Tary)
+            {
+                var trayIcon = new System.Windows.Forms.NotifyIcon { Icon = System.Drawing.Icon.ExtractAssociatedIcon(Process.GetCurrentProcess().MainModule.FileName), Visible = true };
+                trayIcon.DoubleClick += (s, ev) =>
+                {
+                    shell.Show();
+                    shell.Activate();
+                };
+                Exit += (s, ev) => trayIcon.Dispose();
+                return;
+            }
             shell.Show();
         }
 
@@ -185,6 +211,8 @@ namespace SCADA_DAQ
                 Verb = runAsAdmin ? "runas" : null,
             };
             Shutdown();
+            // 先停止服务(释放单例模式的锁), 新的进程才能启动
+            serviceApp.Stop();
             Process.Start(start);
         }
 

@@ -1,8 +1,10 @@
 using log4net;
+using log4net.Repository.Hierarchy;
 using SCADA.CommonLib;
 using SCADA.CommonLib.Data.DIL;
 using SCADA.CommonLib.Data.DIL.Sqlite;
 using SCADA.CommonLib.Helper;
+using SCADA.CommonLib.LoggerHelper;
 using SCADA.CommonLib.Runtime;
 using SCADA.CommonLib.Service;
 using SCADA_DAQ.Plugin.Core;
@@ -25,6 +27,11 @@ namespace SCADA_DAQ
         private static readonly ILog log = LogManager.GetLogger(typeof(ServiceApp));
 
         public const string ProductKey = "SCADA_DAQ";
+
+        /// <summary>
+        /// 单例模式的锁: 程序目录下的锁文件, 服务停止或进程结束时释放
+        /// </summary>
+        private FileStream instanceLock;
 
         public ThemeConfig ThemeConfig { get; private set; }
 
@@ -60,12 +67,21 @@ namespace SCADA_DAQ
         /// </summary>
         public void Init()
         {
-            SystemConfig = LoadConfig("SystemConfig", new SystemConfig() { ProductName = ProductKey, ProductTitle = ProductKey, WebServer = "127.0.0.1", WebServerPort = 7888 });
+            SystemConfig = LoadConfig("SystemConfig", new SystemConfig() { ProductName = ProductKey, ProductTitle = ProductKey, WebServer = "127.0.0.1", WebServerPort = 7888, LogLevel = LogLevel.Info });
             ThemeConfig = LoadConfig("ThemeConfig", new ThemeConfig());
             MonitorConfig = LoadConfig("MonitorConfig", new MonitorConfig());
             if (string.IsNullOrEmpty(SystemConfig.ComputerTag))
             {
                 SystemConfig.ComputerTag = Environment.MachineName;
+            }
+            // 日志级别: 启动时及修改后设置
+            SetLogLevel();
+            SystemConfig.PropertyChanged += (s, e) => SetLogLevel();
+            // 单例模式: 本目录的程序已在运行时,再次启动立即结束(运行中的程序不受影响)
+            if (!LockInstance() && SystemConfig.SingleModel)
+            {
+                log.Warn("程序已在运行,本次启动结束");
+                Environment.Exit(0);
             }
 
             // 日志数据库: log4net 的 LogDB 写入 Log 表,日志查询界面读取,两者都按工作目录下的 Data/logdb.db
@@ -106,6 +122,32 @@ namespace SCADA_DAQ
             if (classes.Count > 0)
             {
                 Schedual.Instance.Classes = classes.Select(t => new WorkShift(TimeSpan.Parse(t.StartTime_Str), TimeSpan.Parse(t.EndTime_Str), t.ClassesName_Str) { ClassesType = t.ClassType_Int }).ToList();
+            }
+        }
+
+        /// <summary>
+        /// 设置的日志级别作为 log4net 根日志的级别(None 为 OFF)
+        /// </summary>
+        private void SetLogLevel()
+        {
+            var hierarchy = (Hierarchy)LogManager.GetRepository();
+            hierarchy.Root.Level = hierarchy.LevelMap[SystemConfig.LogLevel == LogLevel.None ? "OFF" : SystemConfig.LogLevel.ToString()];
+        }
+
+        /// <summary>
+        /// 锁定程序目录下的锁文件; 另一进程已锁定时返回 false
+        /// </summary>
+        private bool LockInstance()
+        {
+            try
+            {
+                instanceLock = new FileStream(Path.Combine(BaseDirectory, ProductKey + ".lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+                instanceLock.Lock(0, 1);
+                return true;
+            }
+            catch (IOException)
+            {
+                return false;
             }
         }
 
@@ -159,6 +201,7 @@ namespace SCADA_DAQ
         public void Stop()
         {
             ServiceHost?.Stop();
+            instanceLock?.Dispose();
         }
 
         public void Restart(bool runAsAdmin)

@@ -43,9 +43,9 @@ namespace SCADA_DAQ.Tests.Start
         }
 
         /// <summary>
-        /// Runs the program until it reports its services started, then sends SIGINT; returns its output.
+        /// Runs the program until it reports its services started, (runs whileRunning,) then sends SIGINT; returns its output.
         /// </summary>
-        private string RunUntilStartedThenInterrupt()
+        private string RunUntilStartedThenInterrupt(Action whileRunning = null)
         {
             var output = new StringBuilder();
             var started = new ManualResetEventSlim();
@@ -71,6 +71,7 @@ namespace SCADA_DAQ.Tests.Start
                 process.BeginErrorReadLine();
                 process.StandardInput.Close();
                 var isStarted = started.Wait(TimeSpan.FromSeconds(90));
+                if (isStarted) whileRunning?.Invoke();
                 Process.Start("kill", "-INT " + process.Id).WaitForExit();
                 var exited = process.WaitForExit(30000);
                 if (!exited) process.Kill();
@@ -175,6 +176,29 @@ namespace SCADA_DAQ.Tests.Start
                 "using SCADA.CommonLib;\nusing SCADA.CommonLib.Service;\nusing System.Linq;\nnamespace ScriptDemo\n{\n    public class ShiftService : BaseService\n    {\n        public override bool Start()\n        {\n            Log.Info(\"shifts: \" + string.Join(\",\", Schedual.Instance.Classes.Select(t => $\"{t.ClassesName} {t.StartTime}-{t.EndTime}\")));\n            return base.Start();\n        }\n    }\n}\n");
 
             Assert.Contains("shifts: 早班 06:00:00-14:00:00,中班 14:00:00-22:00:00,夜班 22:00:00-06:00:00", RunUntilStartedThenInterrupt());
+        }
+
+        [Fact]
+        public void SecondStartEndsAtOnceAndTheLogTakesTheLevelOfTheSettings()
+        {
+            string second = null;
+            RunUntilStartedThenInterrupt(() =>
+            {
+                var psi = new ProcessStartInfo("mono", "SCADA_DAQ.exe -service") { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true };
+                psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+                using (var process = Process.Start(psi))
+                {
+                    if (!process.WaitForExit(20000)) process.Kill();
+                    second = process.StandardOutput.ReadToEnd();
+                }
+            });
+            Assert.Contains("程序已在运行", second);
+            Assert.DoesNotContain("服务已启动", second);
+
+            // the saved settings' LogLevel (Info for a new configuration, as log4net.config) set to Debug
+            var config = Path.Combine(dir, "UserConfig.xml");
+            File.WriteAllText(config, File.ReadAllText(config).Replace("<LogLevel>Info</LogLevel>", "<LogLevel>Debug</LogLevel>"));
+            Assert.Contains(" DEBUG ", RunUntilStartedThenInterrupt());
         }
     }
 }
