@@ -43,9 +43,9 @@ namespace SCADA_DAQ.Tests.Start
         }
 
         /// <summary>
-        /// Runs the program until it reports its services started, then sends SIGINT; returns its output.
+        /// Runs the program until it reports its services started, (runs whileRunning,) then sends SIGINT; returns its output.
         /// </summary>
-        private string RunUntilStartedThenInterrupt()
+        private string RunUntilStartedThenInterrupt(Action whileRunning = null)
         {
             var output = new StringBuilder();
             var started = new ManualResetEventSlim();
@@ -71,6 +71,7 @@ namespace SCADA_DAQ.Tests.Start
                 process.BeginErrorReadLine();
                 process.StandardInput.Close();
                 var isStarted = started.Wait(TimeSpan.FromSeconds(90));
+                if (isStarted) whileRunning?.Invoke();
                 Process.Start("kill", "-INT " + process.Id).WaitForExit();
                 var exited = process.WaitForExit(30000);
                 if (!exited) process.Kill();
@@ -158,6 +159,46 @@ namespace SCADA_DAQ.Tests.Start
             var services = Services();
             Assert.Equal("启动失败", StateOf(services, "ScriptDemo.EchoService"));
             Assert.Equal("启动成功", StateOf(services, "SCADA_DAQ.Plugin.Core.SystemJob.JobService"));
+        }
+
+        [Fact]
+        public void EnabledShiftsOfTheShiftTableReplaceTheDefaultShifts()
+        {
+            var global = new SQLiteDB(dir, "Global.db");
+            Assert.True(global.SO.ExecuteNonQuery(File.ReadAllText(Path.Combine(dir, "Database", "Global.sql"))).IsSucceed);
+            Assert.True(global.SO.ExecuteNonQuery("INSERT INTO App_Classes (ClassType_Int, ClassesName_Str, StartTime_Str, EndTime_Str, IsEnable_Bit) VALUES (2, '早班', '06:00', '14:00', 1), (2, '停用', '08:00', '12:00', 0), (2, '中班', '14:00', '22:00', 1), (2, '夜班', '22:00', '06:00', 1)").IsSucceed);
+            var db = new SQLiteDB(dir, "LocalApp.db");
+            Assert.True(db.SO.ExecuteNonQuery(File.ReadAllText(Path.Combine(dir, "Database", "LocalApp.sql"))).IsSucceed);
+            Assert.True(db.SO.ExecuteNonQuery("INSERT INTO Sys_Service (ServiceName_Str, ServiceType_Str, StartSquence_Int, IsEnable_Bit) VALUES ('班次', 'ScriptDemo.ShiftService', 99, 1)").IsSucceed);
+            // a script service of the program reports the shift calendar the start left
+            Directory.CreateDirectory(Path.Combine(dir, "CSScript"));
+            File.WriteAllText(Path.Combine(dir, "CSScript", "ShiftService.cs"),
+                "using SCADA.CommonLib;\nusing SCADA.CommonLib.Service;\nusing System.Linq;\nnamespace ScriptDemo\n{\n    public class ShiftService : BaseService\n    {\n        public override bool Start()\n        {\n            Log.Info(\"shifts: \" + string.Join(\",\", Schedual.Instance.Classes.Select(t => $\"{t.ClassesName} {t.StartTime}-{t.EndTime}\")));\n            return base.Start();\n        }\n    }\n}\n");
+
+            Assert.Contains("shifts: 早班 06:00:00-14:00:00,中班 14:00:00-22:00:00,夜班 22:00:00-06:00:00", RunUntilStartedThenInterrupt());
+        }
+
+        [Fact]
+        public void SecondStartEndsAtOnceAndTheLogTakesTheLevelOfTheSettings()
+        {
+            string second = null;
+            RunUntilStartedThenInterrupt(() =>
+            {
+                var psi = new ProcessStartInfo("mono", "SCADA_DAQ.exe -service") { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true };
+                psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+                using (var process = Process.Start(psi))
+                {
+                    if (!process.WaitForExit(20000)) process.Kill();
+                    second = process.StandardOutput.ReadToEnd();
+                }
+            });
+            Assert.Contains("程序已在运行", second);
+            Assert.DoesNotContain("服务已启动", second);
+
+            // the saved settings' LogLevel (Info for a new configuration, as log4net.config) set to Debug
+            var config = Path.Combine(dir, "UserConfig.xml");
+            File.WriteAllText(config, File.ReadAllText(config).Replace("<LogLevel>Info</LogLevel>", "<LogLevel>Debug</LogLevel>"));
+            Assert.Contains(" DEBUG ", RunUntilStartedThenInterrupt());
         }
     }
 }
