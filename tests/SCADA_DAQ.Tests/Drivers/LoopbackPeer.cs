@@ -6,6 +6,10 @@ using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
+// Test classes run one at a time: under Mono the test host's thread pool grows slowly, and classes that started
+// programs and servers side by side on a busy machine starved it for minutes.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace System.Runtime.CompilerServices
 {
     /// <summary>
