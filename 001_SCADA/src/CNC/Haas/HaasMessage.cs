@@ -17,8 +17,8 @@ namespace SCADA.CNC.Haas
         public override void Decoding(List<byte> responseMsg)
         {
             // ASCII yields one char per byte, so this drops the reply's last byte. An empty reply
-            // gives length -1 and throws.
-            string str = System.Text.Encoding.ASCII.GetString(responseMsg.ToArray()).Substring(0, responseMsg.Count - 1).Trim();
+            // gives an empty string.
+            string str = System.Text.Encoding.ASCII.GetString(responseMsg.ToArray()).Substring(0, Math.Max(0, responseMsg.Count - 1)).Trim();
             if(str.EndsWith("\u0017"))
             {
                 str = str.Substring(0, str.Length - 1);
