@@ -611,10 +611,10 @@ namespace SCADA.Comm
                                     // Socket.Connected; for an unconnected UDP socket this can
                                     // turn the Connected set just above back into UnConnect.
                                     Socket = newSocket;
-                                    // IsTryConnecting is cleared only on success, on the pause
-                                    // break, or not at all on the other exits; a return from the
-                                    // retry wait leaves it true, so BeginConnect will refuse to
-                                    // start another loop until something else resets it.
+                                    // IsTryConnecting is cleared on success, on the pause break
+                                    // and on a pause during the retry wait; a dispose return or
+                                    // the simulated break leaves it true, so BeginConnect will
+                                    // refuse to start another loop until something else resets it.
                                     IsTryConnecting = false;
                                     OnCommInfoChanged();
                                     OnConnected();
@@ -642,6 +642,7 @@ namespace SCADA.Comm
                         Thread.Sleep(100);
                         if (IsPaused)
                         {
+                            IsTryConnecting = false;
                             return;
                         }
                         if (IsDisposed)
