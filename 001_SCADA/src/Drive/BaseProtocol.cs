@@ -385,7 +385,7 @@ namespace SCADA.Drive
                         {
                             // String length in bytes divided by bytes per address, e.g. 20 bytes
                             // over 2-byte addresses gives 10.
-                            lastLen = reg.Comment.StringLength.Value / bl;
+                            lastLen = (reg.Comment.StringLength.Value + bl - 1) / bl;
                             //S1200的字符串为两字节  2字节字符串+字符串正文内容
                             if (this is S7_1200)
                                 lastLen += 2;
@@ -772,7 +772,7 @@ namespace SCADA.Drive
                 }
                 else if (_RegAnnotation.Scale > 1)
                 {
-                    srcVal = (double.Parse(writeStr) - _RegAnnotation.Offset.Value) * _RegAnnotation.Scale.Value;
+                    srcVal = (double.Parse(writeStr) - _RegAnnotation.Offset.Value) / _RegAnnotation.Scale.Value;
                     sVal = srcVal;
                 }
                 else
