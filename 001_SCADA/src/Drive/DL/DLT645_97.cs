@@ -171,22 +171,24 @@ namespace SCADA.Drive.DL
             {
                 List<byte> response = Comm.ReadBytes(CreateCommand(detectionItem.FunctionCode), new ResponseInfo(ResponseType.LengthAndUnknownLength)
                 {
-                    Length = 10,
+                    // 14 bytes are read first, as in the 2007 driver, so the length byte is among
+                    // them even after four FE wake-up bytes.
+                    Length = 14,
                     ComputeLengthFromData = data =>
                     {
                         var datums = data.ToList();
                         var idx = datums.IndexOf(0x68);
                         // Bytes needed beyond the 10 fixed header bytes: the length byte 9 bytes
                         // after the first 0x68, plus checksum and end byte, minus what was already
-                        // read. Example: no preamble, length 4, 12 bytes read gives 4 + 2 - 2 = 4
+                        // read. Example: no preamble, length 4, 14 bytes read gives 4 + 2 - 4 = 2
                         // more.
                         return data[idx + 9] + 2 - (data.Length - 10 - idx);
                     }
                 });
                 if (response == null) return null;
-                // The checksum covers every byte before the last two, so the frame must end with
-                // checksum then end byte; a wrong sum drops the reply.
-                if (ScadaExtersion.CheckSum(response.Take(response.Count - 2), 0, int.MaxValue) != response[response.Count - 2])
+                // The checksum covers every byte from the first 0x68 up to the last two, so the frame
+                // must end with checksum then end byte; a wrong sum drops the reply.
+                if (ScadaExtersion.CheckSum(response.Take(response.Count - 2).SkipWhile(b => b != 0x68), 0, int.MaxValue) != response[response.Count - 2])
                 {
                     //校验失败,报文丢弃返回空
                     Log.Error("645-97校验和错误,报文丢弃");
@@ -235,11 +237,10 @@ namespace SCADA.Drive.DL
                 }
 
                 //从这里开始截取数据项值
-                var count = response[9];
-                // The value starts at a fixed index 12 and uses response[9] as its length, so this
-                // assumes the reply has no bytes before the first 0x68; the length counts the 2
-                // identifier bytes, hence count - 2.
-                var dat = response.Skip(12).Take(count - 2).ToList();
+                var count = response[ziduan_idx + 9];
+                // The value starts 12 bytes past the first 0x68 and uses the byte 9 past it as its
+                // length; the length counts the 2 identifier bytes, hence count - 2.
+                var dat = response.Skip(ziduan_idx + 12).Take(count - 2).ToList();
 
                 var val = "";
 
