@@ -16,10 +16,14 @@ namespace SCADA.Drive.DL
     public class IEC_104 : BaseProtocol
     {
         /// <summary>
-        /// Time of the last decoded data or last keep-alive S frame; OnScan compares against it
-        /// both to mark registers Bad and to decide when to send the next S frame.
+        /// Time of the last decoded data; OnScan compares against it both to mark registers Bad
+        /// and to decide when to send the next S frame.
         /// </summary>
         private DateTime lastReceiveTime { get; set; } = DateTime.UtcNow;
+        /// <summary>
+        /// Time of the last keep-alive S frame.
+        /// </summary>
+        private DateTime lastSFrameTime { get; set; } = DateTime.UtcNow;
         /// <summary>
         /// Time of the last counter interrogation; OnScan repeats it after more than 15 seconds.
         /// </summary>
@@ -396,8 +400,8 @@ namespace SCADA.Drive.DL
                 for (int i = 0; i < valDatas.Length; i += 5)
                 {
                     int currentAddr = firstAddr + addrOffset;
-                    float currentVal = BitConverter.ToSingle(valDatas, i);
-                    RegState regState = valDatas[i + 4] == 0 ? RegState.Good : RegState.Bad;
+                    float currentVal = (float)BitConverter.ToUInt32(valDatas, i);
+                    RegState regState = (valDatas[i + 4] >> 5) == 0 ? RegState.Good : RegState.Bad;
                     CreateReg(items, addrOffset + firstAddr, currentVal).State = regState;
                     addrOffset++;
                 }
@@ -491,17 +495,17 @@ namespace SCADA.Drive.DL
             }
             if (Comm.ConnectState == ConnectStates.Connected)
             {
-                if ((DateTime.UtcNow - lastReceiveTime).TotalSeconds >= 3)
+                if ((DateTime.UtcNow - lastReceiveTime).TotalSeconds >= 3 && (DateTime.UtcNow - lastSFrameTime).TotalSeconds >= 3)
                 {
                     SendSFrame(sFrameRxIndex + 1);
-                    lastReceiveTime = DateTime.UtcNow;
+                    lastSFrameTime = DateTime.UtcNow;
                 }
                 if ((DateTime.UtcNow - lastYaoMaiTime).TotalSeconds > 15)
                 {
                     lastYaoMaiTime = DateTime.UtcNow;
                     // The counter interrogation is sent only when a 遥脉 register is listened to;
                     // the areas start at 24577.
-                    if (ListenReg.Values.Any(t=>t.Address>24577))
+                    if (ListenReg.Values.Any(t=>t.Address>=24577))
                     {
                         //读取遥脉
                         List<byte> cmdSend = new List<byte>()
