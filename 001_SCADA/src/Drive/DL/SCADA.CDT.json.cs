@@ -126,9 +126,9 @@ namespace SCADA.Drive.DL
                 {
                     bool isHaveSynFlag = false;
                     int i;
-                    // The search stops 6 bytes before the end, so a sync pattern still arriving is
-                    // left in the buffer for the next event.
-                    for (i = 0; i < RXBuff.Count - 6; i++)
+                    // The search stops 8 bytes before the end, so a sync pattern whose count byte
+                    // is still arriving is left in the buffer for the next event.
+                    for (i = 0; i < RXBuff.Count - 8; i++)
                     {
                         //收到连续的3个组合，才可开始检查报文
 
@@ -203,8 +203,8 @@ namespace SCADA.Drive.DL
                 if (receivedata.Count == 12)
                     return;
 
-                // regType keeps its value across words, so a word whose first byte falls outside
-                // all three ranges is decoded with the type of the word before it.
+                // regType is cleared for every word, so a word whose first byte falls outside
+                // all three ranges is skipped.
                 for (int i = 0; i < receivedata.Count; kCount++, i += 6)
                 {
                     var headAndData = receivedata.Skip(i).Take(6).ToArray();
@@ -241,6 +241,7 @@ namespace SCADA.Drive.DL
                     else
                     {
                         byte dateRangeSign = headAndData[0];
+                        regType = "";
                         // First byte 0x00..0x7F is a measurement word, 0xA0..0xDF a pulse counter,
                         // 0xF0..0xFF 32 switch states.
                         if (dateRangeSign >= 0x00 && dateRangeSign <= 0x7F)
