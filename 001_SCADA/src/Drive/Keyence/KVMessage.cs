@@ -7,17 +7,17 @@ namespace SCADA.Drive.Keyence {
 
         public override void Decoding(List<byte> responseMsg) {
             if (responseMsg.Count > 0) {
-                // Replies starting with E are errors and never add data; only E1, E2 and E5 get a
-                // message here.
+                // Replies starting with E are errors and never add data; E1, E2 and E5 get a
+                // named message here, other codes report the reply text.
                 if (MessageStr.StartsWith("E")) {
                     if (MessageStr.StartsWith("E1")) {
                         ErrorMsg = "E1 命令异常";
-                    }
-                    if (MessageStr.StartsWith("E2")) {
+                    } else if (MessageStr.StartsWith("E2")) {
                         ErrorMsg = "E2 未登录程序";
-                    }
-                    if (MessageStr.StartsWith("E5")) {
+                    } else if (MessageStr.StartsWith("E5")) {
                         ErrorMsg = "E5 单元错误";
+                    } else {
+                        ErrorMsg = MessageStr.Trim();
                     }
                 } else {
                     if (MessageStr.StartsWith("OK")) {
