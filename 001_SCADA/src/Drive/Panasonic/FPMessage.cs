@@ -36,9 +36,9 @@ namespace SCADA.Drive.Panasonic
         internal static FPBitReg FPBitRegParse(this string regName)
         {
             // The last hex digit is the bit and the decimal digits before it are the word, so
-            // "X01F" gives area "X", word 1, bit 15. The regex takes the first run of digits it
-            // finds.
-            var hexAddr = Regex.Match(regName, @"\d{0,}[0-9a-fA-F]{1}").Value;
+            // "X01F" gives area "X", word 1, bit 15. The regex takes the run of digits at the
+            // end of the name.
+            var hexAddr = Regex.Match(regName, @"\d{0,}[0-9a-fA-F]{1}$").Value;
             if (hexAddr.Length> 0)
             {
                 string wordAddrStr = "0";
