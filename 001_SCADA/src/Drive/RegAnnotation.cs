@@ -420,9 +420,9 @@ namespace SCADA.Drive
                 if (value != _StringEncoding)
                 {
                     _StringEncoding = value.Value;
-                    // Reads the property back, which returns null unless ViewType is String, so
-                    // for other view types the default branch runs and sets Encoding.Default.
-                    switch (StringEncoding)
+                    // Reads the backing field, so the encoding is resolved whatever the current
+                    // ViewType is.
+                    switch (_StringEncoding)
                     {
                         case SCADA.Drive.StringEncoding.ANSI:
                             // Encoding.Default is the system's active code page and may differ
@@ -505,6 +505,7 @@ namespace SCADA.Drive
                     if (!string.IsNullOrWhiteSpace(_StringFormat))
                     {
                         _hasFormat = true;
+                        _hasNumFormat = _isBcdFormat = _isStringFormat = _isValueFormat = false;
                         // Any text that parses as a number, such as "0.00", counts as a numeric
                         // format.
                         if (double.TryParse(_StringFormat, out double i))
@@ -527,9 +528,8 @@ namespace SCADA.Drive
                         }
                         else
                         {
-                            // Flags are only ever set to true in the branches above, so a flag set
-                            // by an earlier format stays on when a later format matches another
-                            // branch; only unmatched text clears them all.
+                            // Flags are cleared before the branches above, so unmatched text
+                            // leaves them all false.
                             _hasNumFormat = false;
                             _isBcdFormat = false;
                             _isStringFormat = false;
