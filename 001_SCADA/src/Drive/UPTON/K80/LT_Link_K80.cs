@@ -301,6 +301,8 @@ namespace SCADA.Drive.UPTON.K80
                                 }
                             }
                             Log.Error("没有收到检测结果");
+                            ListenReg[Tag_RUNNING].Value = 0;
+                            TestCompleted?.Invoke(this, null);
                         }
                         catch (Exception e)
                         {
