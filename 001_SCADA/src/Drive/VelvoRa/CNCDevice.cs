@@ -111,7 +111,7 @@ namespace SCADA.Drive.VelvoRa
                 {
                     // SERVO names use the octal form of the address, so address 8 becomes
                     // "SERVO10"; this matches the names built in GetRegistersByRangeName.
-                    var regName = regArea + Convert.ToString(addrRange.Min, 8);
+                    var regName = regArea + Convert.ToString(regNameRange.RangeParse(AddressType.OCT).Min, 8);
                     // The SERVO entry is created without a value, and Add would throw on a
                     // duplicate name where the other branches overwrite.
                     regInfos.Add(regName, new RegInfo(this, regName));
