@@ -63,7 +63,8 @@ namespace SCADA.Instrument.AWA
                     // The reading is the first 5 characters of the second comma-separated field.
                     // If it does not parse as a float, the method falls through to return false
                     // and leaves the registers unchanged.
-                    if (float.TryParse(decibelBytes.ListToString().Split(',')[1].Substring(0, 5), out decibel))
+                    var fields = decibelBytes.ListToString().Split(',');
+                    if (fields.Length > 1 && fields[1].Length >= 5 && float.TryParse(fields[1].Substring(0, 5), out decibel))
                     {
                         this.ListenReg["Decibel"].Float = decibel;
                         this.ListenReg["Decibel"].State = RegState.Good;
