@@ -415,12 +415,11 @@ namespace SCADA.Instrument.Ainuo
                             //后四位中可能存在小数点 111.也是数值,尝试去小数点取值
                             var str = Regex.Match(subStr, @"\d{1,}").Value;
                             // Fields that are not all digits are handled only when the first digit
-                            // run is 3 long. In that case the first character's digit times 1000
-                            // is added to that run. Every other form is stored as 0 and traced.
+                            // run is 3 long. In that case that run is stored as the value. Every
+                            // other form is stored as 0 and traced.
                             if (str.Length == 3)
                             {
-                                var first = subStr[0] - '0';
-                                curGroupInt.Add((int)(first * Math.Pow(10,str.Length)) + int.Parse(str));
+                                curGroupInt.Add(int.Parse(str));
                             }
                             else
                             {
