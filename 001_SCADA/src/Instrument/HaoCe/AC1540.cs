@@ -296,7 +296,7 @@ namespace SCADA.Instrument.HaoCe
                             double LVAmps = ((gettemp[4] << 8) + gettemp[5]) / 1000d;
                             double LVPower = ((gettemp[6] << 8) + gettemp[7]) / 10d;
                             byte LVPowerResult = gettemp[8];
-                            double LVPF = ((gettemp[6] << 9) + gettemp[10]) / 100d;
+                            double LVPF = ((gettemp[9] << 8) + gettemp[10]) / 100d;
 
                             if (func == 5)
                             {
