@@ -307,7 +307,7 @@ namespace SCADA.Instrument.HeZhong
                 else if (ret[7] == 0x00)
                 {
                     Log.Error("接收帧错误");
-                    return true;
+                    return false;
                 }
                 else if (ret[7] == 0x02)
                 {
