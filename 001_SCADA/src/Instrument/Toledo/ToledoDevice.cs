@@ -146,6 +146,8 @@ namespace SCADA.Instrument.Toledo
                 ListenReg[MODEL].Value = State1 & 0x1;
 
                 var eee = BitHelper.GetBit(State1, 1);
+                if (eee)
+                    netWeight = "-" + netWeight;
                 ListenReg[OVERLOAD].Value = BitHelper.GetBit(State1, 2) ? 1 : 0;
 
                 ListenReg[STATE].Value = BitHelper.GetBit(State1, 3) ? 1 : 0;
