@@ -83,6 +83,7 @@ namespace SCADA.Instrument.WenLingSanJia
                         ListenReg["FlowFrequency"].State = RegState.Good;
                         ListenReg["FlowFrequency"].LastUpdateTime = DateTime.Now;
                         ConnectState = ConnectStates.Connected;
+                        FailCnt = 0;
                         return true;
                     }
                     else
