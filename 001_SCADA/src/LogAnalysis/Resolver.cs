@@ -83,18 +83,18 @@ namespace SCADA.LogAnalysis
         public virtual List<T>? Resolve()
         {
             List<T>? resoluts = new List<T>();
-            // An EndLine of -1 means "to the end"; it is overwritten here, so a later, longer Body
-            // is still cut at the first length.
-            if(this.EndLine is -1)
+            // An EndLine of -1 means "to the end"; it is taken from the current Body on each call.
+            int endLine = this.EndLine;
+            if(endLine is -1)
             {
-                this.EndLine = this.Body.Length;
+                endLine = this.Body.Length;
             }
-            // StartIndex is used both as the first line index and as the column offset inside each
+            // StartLine is the first line index and StartIndex is the column offset inside each
             // line.
-            for (int i = Math.Max(0, StartIndex); i < Math.Min(this.EndLine, this.Body.Length); i++)
+            for (int i = Math.Max(0, StartLine); i < Math.Min(endLine, this.Body.Length); i++)
             {
-                // Substring throws if a line is shorter than StartIndex.
-                string row = this.Body[i].Substring(Math.Max(StartIndex, 0));
+                // A line shorter than StartIndex gives an empty row.
+                string row = this.Body[i].Substring(Math.Min(Math.Max(StartIndex, 0), this.Body[i].Length));
                 if (Regex.IsMatch(row, this.Pattern))
                 {
                     // Only the first match in each line is kept; Convert.ChangeType throws if the
@@ -227,6 +227,8 @@ namespace SCADA.LogAnalysis
         {
             this.Len = len;
             this.Line = line;
+            this.StartIndex = startIndex;
+            base.Pattern = string.Format(@"{0}{{{1}}}", this.ValueBody, len);
         }
 
         /// <summary>
