@@ -71,6 +71,8 @@ namespace SCADA.LogAnalysis
         {
             // Locked together with the event handler, so a path queued mid-drain is either
             // dispatched now or on the next tick.
+            try
+            {
             lock (changeFile)
             {
                 while (changeFile.Count > 0)
@@ -81,8 +83,12 @@ namespace SCADA.LogAnalysis
                     LogCaptrued?.Invoke(this, new FileSystemEventArgs(WatcherChangeTypes.All, Path.GetDirectoryName(changeFilePath), Path.GetFileName(changeFilePath)));
                 }
             }
-            // Re-arms the one-shot timer unless Dispose has run, which ends the polling loop.
-            tm.Enabled = !IsDisposed;
+            }
+            finally
+            {
+                // Re-arms the one-shot timer unless Dispose has run, which ends the polling loop.
+                tm.Enabled = !IsDisposed;
+            }
         }
 
         /// <summary>
@@ -188,6 +194,8 @@ namespace SCADA.LogAnalysis
 
         private void Tm_Elapsed(object? sender, ElapsedEventArgs e)
         {
+            try
+            {
             lock (this.changeFile)
             {
                 while(changeFile.Count > 0)
@@ -196,8 +204,12 @@ namespace SCADA.LogAnalysis
                     LogCaptrued?.Invoke(this, new FileSystemEventArgs(WatcherChangeTypes.All, Path.GetDirectoryName(changeFilePath), Path.GetFileName(changeFilePath)));
                 }
             }
-            // Re-arms the one-shot timer until disposal, as in FileCreateWatcher.
-            this.tm.Enabled = !this.IsDisposed;
+            }
+            finally
+            {
+                // Re-arms the one-shot timer until disposal, as in FileCreateWatcher.
+                this.tm.Enabled = !this.IsDisposed;
+            }
         }
 
         /// <summary>
@@ -268,8 +280,14 @@ namespace SCADA.LogAnalysis
         private void Tm_Elapsed(object? sender, System.Timers.ElapsedEventArgs e)
         {
             // Raised on every tick whether or not the file changed.
-            LogCaptrued?.Invoke(this, new FileSystemEventArgs(WatcherChangeTypes.All, Path.GetDirectoryName(FilePath), Path.GetFileName(FilePath)));
-            ((System.Timers.Timer?)sender).Enabled = !this.IsDisposed;
+            try
+            {
+                LogCaptrued?.Invoke(this, new FileSystemEventArgs(WatcherChangeTypes.All, Path.GetDirectoryName(FilePath), Path.GetFileName(FilePath)));
+            }
+            finally
+            {
+                ((System.Timers.Timer?)sender).Enabled = !this.IsDisposed;
+            }
         }
         /// <summary>
         /// 释放
