@@ -167,14 +167,15 @@ namespace SCADA.CommonLib
         }
 
         /// <summary>
-        /// Only Add, Remove and Replace save. Move and Reset are ignored, so reordering or
-        /// ObservableCollection.Clear (which raises Reset) does not write the config.
+        /// Add, Remove, Replace and Reset save. Move is ignored, so reordering does not write
+        /// the config.
         /// </summary>
         private void NotifyCollection_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             if (e.Action == NotifyCollectionChangedAction.Add
                 || e.Action == NotifyCollectionChangedAction.Remove
-                || e.Action == NotifyCollectionChangedAction.Replace)
+                || e.Action == NotifyCollectionChangedAction.Replace
+                || e.Action == NotifyCollectionChangedAction.Reset)
             {
                 OnPropertyChanged(nameof(Value));
                 OnParameterChanging();
@@ -260,18 +261,17 @@ namespace SCADA.CommonLib
         {
             get
             {
-                // This returns true unless the binding source is an item of this same T. Without a
-                // converter it only reads the value when T is bool, so a string item bound without
-                // a converter is always enabled. A converter must return a bool or the cast
-                // throws.
+                // Without a converter a bool source item is read directly; with a converter the
+                // source must be an item of this same T, otherwise this returns true. A converter
+                // must return a bool or the cast throws.
                 if (IsEnableBinding != null)
                 {
+                    if (IsEnableBinding.Converter == null && IsEnableBinding.Source is AutoSaveParameterItem<bool> enableItem)
+                    {
+                        return enableItem.Value;
+                    }
                     if (IsEnableBinding.Source is AutoSaveParameterItem<T> item)
                     {
-                        if (IsEnableBinding.Converter == null && IsEnableBinding.Source is AutoSaveParameterItem<bool> enableItem)
-                        {
-                            return enableItem.Value;
-                        }
                         if (IsEnableBinding.Converter != null)
                         {
                             return (bool)IsEnableBinding.Converter.Convert(item.Value, null, null, null);
