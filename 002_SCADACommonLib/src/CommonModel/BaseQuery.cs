@@ -183,7 +183,7 @@ namespace SCADA.CommonLib.CommonModel
                     }
 
                     var value = pi.GetValue(this, null);
-                    if (pi.PropertyType.IsEnum || (pi.PropertyType.IsGenericType && pi.PropertyType.GetGenericArguments()?[0]?.IsEnum == true))
+                    if (pi.PropertyType.IsEnum || Nullable.GetUnderlyingType(pi.PropertyType)?.IsEnum == true)
                     {
                         if (value != null)
                         {
