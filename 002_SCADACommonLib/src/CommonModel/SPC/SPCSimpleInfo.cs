@@ -105,9 +105,10 @@ namespace SCADA.CommonLib.CommonModel.SPC
                 //总体标准差
                 StDevp = Math.Sqrt(_dataSource.Sum(t => Math.Pow((t - Avg), 2)) / (n));
                 // With HiLimit 5, LowLimit -1 and the values above, CpkU = (5-2)/3 = 1 and CpkL =
-                // (2+1)/3 = 1. Zero spread gives 0 on both sides.
-                CpkU = StDev == 0 ? 0 : (Config.HiLimit - Avg) / (3 * StDev);
-                CpkL = StDev == 0 ? 0 : (Avg - Config.LowLimit) / (3 * StDev);
+                // (2+1)/3 = 1. Zero spread, or the NaN spread of a single sample, gives 0 on both
+                // sides.
+                CpkU = StDev == 0 || double.IsNaN(StDev) ? 0 : (Config.HiLimit - Avg) / (3 * StDev);
+                CpkL = StDev == 0 || double.IsNaN(StDev) ? 0 : (Avg - Config.LowLimit) / (3 * StDev);
                 OnPropertyChanged(nameof(Avg));
                 OnPropertyChanged(nameof(StDev));
                 OnPropertyChanged(nameof(StDevp));
