@@ -59,10 +59,10 @@ namespace SCADA.CommonLib.CommonModel
                 if (value != _TotalPage)
                 {
                     _TotalPage = value;
-                    // Rebuilds only when the entry count differs. TotalPage 3 gives {"1/3":1,
+                    // Rebuilds when the entry count or the labels differ. TotalPage 3 gives {"1/3":1,
                     // "2/3":2, "3/3":3}, where the key is the label and the value is the page
                     // number.
-                    if (TotalPage != PageIndexSource.Count)
+                    if (TotalPage != PageIndexSource.Count || !PageIndexSource.ContainsKey($"{_TotalPage}/{_TotalPage}"))
                     {
                         var ss = new Dictionary<string, int>();
                         for (int i = 1; i <= _TotalPage; i++)
