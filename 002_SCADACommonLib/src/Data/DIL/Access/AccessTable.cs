@@ -49,9 +49,14 @@ namespace SCADA.CommonLib.Data.DIL.Access
             {
                 orderByString = (@"order by " + Key + " asc ");
             }
-            string scmd = string.Format(@"select top {0} * from {1} where {2} {3} ", topN, So.GetFiledName(_tableName), filterString, orderByString);
+            string scmd = string.Format(@"select top {0} * from {1} where {2} {3} ", topN + skip, So.GetFiledName(_tableName), filterString, orderByString);
 
-            return So.ReadDataTable(scmd, parameters);
+            DataTable dt = So.ReadDataTable(scmd, parameters);
+            for (int i = 0; dt != null && i < skip && dt.Rows.Count > 0; i++)
+            {
+                dt.Rows.RemoveAt(0);
+            }
+            return dt;
         }
 
         public override ExecuteResult<object> GetTopOne(string filterString, string valueColumnName, string orderByString = "CreateTime_Dt desc")
@@ -63,7 +68,7 @@ namespace SCADA.CommonLib.Data.DIL.Access
                 {
                     filterString = "1=1";
                 }
-                if (!string.IsNullOrEmpty(filterString))
+                if (!string.IsNullOrEmpty(orderByString))
                 {
                     orderByString = ("order by " + orderByString);
                 }
