@@ -516,7 +516,17 @@ namespace SCADA.CommonLib.Data.DIL.MSSql
             List<string> insertColumns = new List<string>();
             if (updateFileds != null)
             {
-                insertColumns = updateFileds.ToList();
+                insertColumns = (onRelations ?? Enumerable.Empty<string>()).Union(updateFileds).ToList();
+                if (onRelations != null)
+                {
+                    for (int i = dt.Columns.Count - 1; i > -1; i--)
+                    {
+                        if (!insertColumns.Contains(dt.Columns[i].ColumnName))
+                        {
+                            dt.Columns.Remove(dt.Columns[i]);
+                        }
+                    }
+                }
             }
             else
             {
@@ -550,7 +560,7 @@ namespace SCADA.CommonLib.Data.DIL.MSSql
                 $"DROP TABLE {tempTableName}; ";
 
             // A null onRelations skips the temp table and inserts the rows directly, so nothing is
-            // updated. The result is true only when the script reports affected rows.
+            // updated. The result is true only when rows are affected or inserted.
             var re = BatchOperate(destinationTableName, tempTableName, createtempsql, updatesql, dt,onRelations!=null);
             return re > 0;
         }
@@ -589,9 +599,17 @@ namespace SCADA.CommonLib.Data.DIL.MSSql
             List<string> insertColumns = new List<string>();
             if (updateProperts != null)
             {
-                insertColumns = GetOnRelations(updateProperts);
-                // Only the relation columns and the update columns are copied into the DataTable.
-                dt = modelList.ListToTable(relations.Concat(insertColumns).ToArray());
+                insertColumns = relations.Union(GetOnRelations(updateProperts)).ToList();
+                // ListToTable adds every [Column] property, so the columns outside the relation
+                // and update columns are removed to match the temp table.
+                dt = modelList.ListToTable(insertColumns.ToArray());
+                for (int i = dt.Columns.Count - 1; i > -1; i--)
+                {
+                    if (!insertColumns.Contains(dt.Columns[i].ColumnName))
+                    {
+                        dt.Columns.Remove(dt.Columns[i]);
+                    }
+                }
             }
             else
             {
@@ -780,7 +798,7 @@ namespace SCADA.CommonLib.Data.DIL.MSSql
                     }
                 }
             }
-            return 0;
+            return dt.Rows.Count;
         }
 
 
