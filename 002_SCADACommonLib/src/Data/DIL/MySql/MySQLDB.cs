@@ -112,7 +112,7 @@ namespace SCADA.CommonLib.Data.DIL.MySql
                                         a.COLUMN_COMMENT  as 'column_description',
                                         a.DATA_TYPE ,if(a.IS_NULLABLE='YES',1,0) AS 'is_nullable' 
                                         from information_schema.COLUMNS as a 
-                                        INNER JOIN INFORMATION_SCHEMA.TABLES b ON a.table_name = b.table_name  
+                                        INNER JOIN INFORMATION_SCHEMA.TABLES b ON a.table_name = b.table_name AND a.table_schema = b.table_schema  
                                         where b.TABLE_TYPE='BASE TABLE'  and  a.table_schema=@schema";
                 var datatable = so1.ReadDataTable(strSql, new MySqlParameter("@schema", _dataBaseName));
                 TableColumns = datatable == null ? null : DataTableHelper.DtToList<ColumnInfo>(datatable);
@@ -134,8 +134,8 @@ namespace SCADA.CommonLib.Data.DIL.MySql
                                         a.COLUMN_COMMENT  as 'column_description',
                                         a.DATA_TYPE ,if(a.IS_NULLABLE='YES',1,0) AS 'is_nullable' 
                                         from information_schema.COLUMNS as a 
-                                        INNER JOIN INFORMATION_SCHEMA.TABLES b ON a.table_name = b.table_name  
-                                        where b.TABLE_TYPE='BASE TABLE'  and  a.table_name=@tableName";
+                                        INNER JOIN INFORMATION_SCHEMA.TABLES b ON a.table_name = b.table_name AND a.table_schema = b.table_schema  
+                                        where b.TABLE_TYPE='BASE TABLE'  and  a.table_schema=DATABASE() and  a.table_name=@tableName";
             var datatable = so1.ReadDataTable(strSql, new MySqlParameter("@tableName", tableName));
             if (datatable == null)
             {
@@ -180,7 +180,7 @@ namespace SCADA.CommonLib.Data.DIL.MySql
                                         a.COLUMN_COMMENT  as 'column_description',
                                         a.DATA_TYPE ,if(a.IS_NULLABLE='YES',1,0) AS 'is_nullable' 
                                         from information_schema.COLUMNS as a 
-                                        INNER JOIN INFORMATION_SCHEMA.TABLES b ON a.table_name = b.table_name  
+                                        INNER JOIN INFORMATION_SCHEMA.TABLES b ON a.table_name = b.table_name AND a.table_schema = b.table_schema  
                                         where b.TABLE_TYPE='VIEW'  and  a.table_schema=@schema";
                 var datatable = so1.ReadDataTable(strSql, new MySqlParameter("@schema", _dataBaseName));
                 ViewColumns = DataTableHelper.DtToList<ColumnInfo>(datatable);
@@ -197,21 +197,17 @@ namespace SCADA.CommonLib.Data.DIL.MySql
         /// <returns></returns>
         public override List<ColumnInfo> GetViewColumns(string viewName)
         {
-            if (ViewColumns == null)
-            {
-                string orastrSql =@"select a.TABLE_NAME,
+            string orastrSql =@"select a.TABLE_NAME,
                                         a.COLUMN_NAME,
                                         a.COLUMN_COMMENT  as 'column_description',
                                         a.DATA_TYPE ,if(a.IS_NULLABLE='YES',1,0) AS 'is_nullable' 
                                         from information_schema.COLUMNS as a 
-                                        INNER JOIN INFORMATION_SCHEMA.TABLES b ON a.table_name = b.table_name  
-                                        where b.TABLE_TYPE='VIEW'  and  a.table_schema=@schema";
-                var datatable = so1.ReadDataTable(orastrSql, new MySqlParameter("@schema", _dataBaseName));
-                ViewColumns = DataTableHelper.DtToList<ColumnInfo>(datatable);
+                                        INNER JOIN INFORMATION_SCHEMA.TABLES b ON a.table_name = b.table_name AND a.table_schema = b.table_schema  
+                                        where b.TABLE_TYPE='VIEW'  and  a.table_schema=DATABASE() and  a.table_name=@viewName";
+            var datatable = so1.ReadDataTable(orastrSql, new MySqlParameter("@viewName", viewName));
+            var viewColumns = DataTableHelper.DtToList<ColumnInfo>(datatable);
 
-            }
-
-            return (from t in ViewColumns where !string.IsNullOrEmpty(t.ColumnName) select t).ToList();
+            return (from t in viewColumns where !string.IsNullOrEmpty(t.ColumnName) select t).ToList();
         }
 
         private List<TableInfo> Views { get; set; }
