@@ -68,7 +68,7 @@ namespace SCADA.CommonLib.Data.DIL.MySql
                 filterString = "1=1";
             }
 
-            filterString = filterString.Replace(":", "@");
+            filterString = ReplaceParameterPrefix(filterString);
 
             if (!string.IsNullOrEmpty(orderByString))
             {
@@ -132,6 +132,43 @@ namespace SCADA.CommonLib.Data.DIL.MySql
                 Log.Error(e);
                 throw;
             }
+        }
+
+        /// <summary>
+        /// 将引号外的参数前缀":"替换为"@"
+        /// </summary>
+        /// <param name="sql">查询条件</param>
+        /// <returns></returns>
+        private static string ReplaceParameterPrefix(string sql)
+        {
+            var sb = new System.Text.StringBuilder(sql.Length);
+            char quote = '\0';
+            for (int i = 0; i < sql.Length; i++)
+            {
+                char c = sql[i];
+                if (quote != '\0')
+                {
+                    if (c == '\\' && i + 1 < sql.Length)
+                    {
+                        sb.Append(c);
+                        c = sql[++i];
+                    }
+                    else if (c == quote)
+                    {
+                        quote = '\0';
+                    }
+                }
+                else if (c == '\'' || c == '"' || c == '`')
+                {
+                    quote = c;
+                }
+                else if (c == ':')
+                {
+                    c = '@';
+                }
+                sb.Append(c);
+            }
+            return sb.ToString();
         }
 
         /// <summary>
