@@ -110,7 +110,7 @@ namespace SCADA.CommonLib.Data.DIL.NpgSQL
         /// <returns></returns>
         public static bool IsValidTime(string input, out TimeSpan timeSpan)
         {
-            return TimeSpan.TryParseExact(input, "HH:mm:ss", CultureInfo.InvariantCulture, out timeSpan);
+            return TimeSpan.TryParseExact(input, @"hh\:mm\:ss", CultureInfo.InvariantCulture, out timeSpan);
         }
 
 
