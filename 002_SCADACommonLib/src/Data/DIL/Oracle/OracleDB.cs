@@ -264,7 +264,7 @@ namespace SCADA.CommonLib.Data.DIL.Oracle
             {
                 // Only the comment text has its quotes doubled. tableName is inserted verbatim as
                 // an identifier.
-                this.ExecuteNonQuery($"Comment on table {tableName} is '{comment?.Replace("'", "''")}';");
+                this.ExecuteNonQuery($"Comment on table {tableName} is '{comment?.Replace("'", "''")}'");
 
             }
             catch (Exception)
@@ -281,7 +281,7 @@ namespace SCADA.CommonLib.Data.DIL.Oracle
         {
             try
             {
-                this.ExecuteNonQuery($"Comment on column  {tableName}.{columnName} is '{comment?.Replace("'", "''")}';");
+                this.ExecuteNonQuery($"Comment on column  {tableName}.{columnName} is '{comment?.Replace("'", "''")}'");
             }
             catch (Exception)
             {
@@ -349,6 +349,23 @@ namespace SCADA.CommonLib.Data.DIL.Oracle
             // Key columns not already in the update list are appended, so inserted rows always
             // carry their keys. Example: update [VALUE], keys [ID] gives insert columns VALUE,ID.
             var insertColumns = updateColumns.Concat(onKeys.Where(t => !updateColumns.Any(p => p == t))).ToList();
+            // Parameters are bound by position, so the data columns must follow insertColumns.
+            for (int i = dt.Columns.Count - 1; i > -1; i--)
+            {
+                if (!insertColumns.Contains(dt.Columns[i].ColumnName))
+                {
+                    dt.Columns.RemoveAt(i);
+                }
+            }
+            if (insertColumns.Count != dt.Columns.Count)
+            {
+                System.Diagnostics.Trace.TraceError("BatchUpdateOrInsert,更新列或关联列不在键值对中");
+                return false;
+            }
+            for (int i = 0; i < insertColumns.Count; i++)
+            {
+                dt.Columns[insertColumns[i]].SetOrdinal(i);
+            }
 
 
             string proSetStr = string.Join(",", updateColumns.Select(t => "TMP." + t));
@@ -417,8 +434,7 @@ namespace SCADA.CommonLib.Data.DIL.Oracle
             //创建下会话级的表，insert into distTable(pros) select ....
             string createtempsql = $"CREATE GLOBAL TEMPORARY  TABLE {tempTableName} ON COMMIT DELETE ROWS AS  SELECT {insertProsStr}  FROM {destinationTableName}  where 1=2";
             string updatesql = $"BEGIN UPDATE {destinationTableName} T SET ({ proInsertSetStr})= (SELECT { proSetStr} FROM {tempTableName} TMP WHERE { relationStr}) WHERE EXISTS (SELECT 1 FROM {tempTableName} TMP WHERE { relationStr});DELETE FROM {tempTableName} TMP  WHERE EXISTS (  SELECT 1 FROM {destinationTableName} T WHERE { relationStr});INSERT INTO {destinationTableName} T ({string.Join(",", proNames4All.Select(t => "T." + t.ToUpper()))}) SELECT {string.Join(",", proNames4All.Select(t => "TMP." + t.ToUpper()))} FROM {tempTableName} TMP; END;";
-            this.BatchOperate(destinationTableName, dropql, createtempsql, insertSql, updatesql, dt, onRelations != null);
-            return true;
+            return this.BatchOperate(destinationTableName, dropql, createtempsql, insertSql, updatesql, dt, onRelations != null) > 0;
         }
 
         public override int BatchDelete<T>(IEnumerable<T> modelList, Expression<Func<T, object>> onRelations, string destinationTableName = null)
@@ -470,6 +486,13 @@ namespace SCADA.CommonLib.Data.DIL.Oracle
             // Yields an empty table with the destination's schema. Rows are then added with only
             // idColumn set.
             var dt = CreateTable(destinationTableName).GetData("1=2");
+            for (int i = dt.Columns.Count - 1; i > -1; i--)
+            {
+                if (!string.Equals(dt.Columns[i].ColumnName, idColumn, StringComparison.OrdinalIgnoreCase))
+                {
+                    dt.Columns.RemoveAt(i);
+                }
+            }
             foreach (var id in ids)
             {
                 var dr = dt.NewRow();
@@ -564,6 +587,7 @@ namespace SCADA.CommonLib.Data.DIL.Oracle
                                 }
                             }
                         }
+                        return row;
                     }
                     catch (Exception ex)
                     {
