@@ -470,8 +470,7 @@ namespace SCADA.CommonLib.Data.DIL.Sqlite
             {
                 filters.Add(new UpdateItem[] { new UpdateItem(idColumn, item) });
             }
-            table.Delete(filters);
-            return 0;
+            return table.Delete(filters).AffectedRows;
         }
 
         /// <summary>
