@@ -25,7 +25,26 @@ namespace SCADA.CommonLib.Helper
 
         public static List<T> CsvStringToObject<T>(IEnumerable<string> sourceContent, int startIndex = 0, bool includeHeader = true, char splitChar = ',') where T : class, new()
         {
-            return CSVHelper.CsvStringToDataTable(sourceContent, startIndex, includeHeader).DtToList<T>(true, GetCsvMapper(typeof(T)));
+            return CSVHelper.CsvStringToDataTable(sourceContent, startIndex, includeHeader, splitChar).DtToList<T>(true, GetCsvMapper(typeof(T)));
+        }
+
+        private static DataTable CsvStringToDataTable(IEnumerable<string> sourceContent, int startIndex, bool includeHeader, char splitChar)
+        {
+            if (sourceContent == null)
+            {
+                return null;
+            }
+            int line = 0;
+            DataTable tbl = null;
+            foreach (string str in sourceContent)
+            {
+                if (line > startIndex)
+                    AddRowToTable(splitChar, tbl, str);
+                else if (line == startIndex)
+                    tbl = InitDataTable(includeHeader, splitChar, str);
+                line++;
+            }
+            return tbl;
         }
 
         public static DataTable CsvFileToDataTable(string filePath, int startIndex = 0, bool includeHeader = true, char splitChar = ',', Encoding encoding = null)
@@ -166,6 +185,14 @@ namespace SCADA.CommonLib.Helper
                 }
             }
             return ret.ToArray();
+        }
+
+        private static string EscapeCsvField(object value)
+        {
+            string s = Convert.ToString(value);
+            if (s.IndexOf(',') >= 0 || s.IndexOf('"') >= 0)
+                return "\"" + s.Replace("\"", "\"\"") + "\"";
+            return s;
         }
 
         private static bool IsOddDoubleQuota(string str)
@@ -421,9 +448,9 @@ namespace SCADA.CommonLib.Helper
 
                 foreach (var model in src)
                 {
-                    // Values are joined with commas as returned by GetValueByPath, with no quoting
-                    // added.
-                    string line = string.Join(",", propertyMapping.Select(t => model.GetValueByPath(t.Value)));
+                    // Values are joined with commas as returned by GetValueByPath, quoted when they
+                    // contain a comma or a double quote.
+                    string line = string.Join(",", propertyMapping.Select(t => EscapeCsvField(model.GetValueByPath(t.Value))));
                     sw.WriteLine(line);
                 }
                 return result;
