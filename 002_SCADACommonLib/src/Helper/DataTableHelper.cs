@@ -224,9 +224,8 @@ namespace SCADA.CommonLib.Helper
             {
                 maper = GetAutoMapper(dt, typeof(T));
             }
-            // This resolves to the ignoreCase overload, so autoMapper is passed on as ignoreCase
-            // there.
-            RowCopyToT(row, src, autoMapper, maper);
+            // This resolves to the ignoreCase overload, where names are matched ignoring case.
+            RowCopyToT(row, src, true, maper);
         }
 
         /// <summary>
@@ -461,11 +460,11 @@ namespace SCADA.CommonLib.Helper
         private static T ChangeType<T>(object value, int index, string colName)
         {
             Type type = typeof(T);
-            // Class types other than string always get null on this compiled path. Unlike
-            // SetPropertyValue, no JSON is read here.
+            // Class types other than string get the value only when it already has that type on
+            // this compiled path. Unlike SetPropertyValue, no JSON is read here.
             if (type.IsClass && type != typeof(string))
             {
-                return default;
+                return value is T t ? t : default;
             }
 
             // A value that fails to convert becomes default(T), so one bad cell never stops the
@@ -614,12 +613,12 @@ namespace SCADA.CommonLib.Helper
                     //计算一共有几行几列
                     //遍历每个tr中td标签个数（太麻烦了 暂时用儿如下方法 例如父级表10列 第二行有个colspan为2 则第二行td为9列 行数都能迭代）
                     int tds = 0;
-                    // The column count comes only from the colspans of the first row's td
-                    // elements; th elements are not counted. Example: tds of colspan 2, 1 and 1
+                    // The column count comes only from the colspans of the first row's td and th
+                    // elements. Example: tds of colspan 2, 1 and 1
                     // give 4 columns. A later row wider than this, or a rowspan that reaches past
                     // the last row, throws IndexOutOfRangeException. A non-numeric colspan or
                     // rowspan makes int.Parse throw.
-                    foreach (var td in rows[0].ChildNodes.Where(m => m.OriginalName.ToLower() == "td"))
+                    foreach (var td in rows[0].ChildNodes.Where(m => m.OriginalName.ToLower() == "td" || m.OriginalName.ToLower() == "th"))
                     {
                         var colspanAttr = td.Attributes["colspan"];
                         int colspan = colspanAttr != null ? int.Parse(colspanAttr.Value) : 1; // 如果tr标签没有colspan属性，默认为1
@@ -636,7 +635,7 @@ namespace SCADA.CommonLib.Helper
 
                     for (int i = 0; i < totalRows; i++)
                     {
-                        var tdList = rows[i].ChildNodes.Where(m => m.OriginalName.ToLower() == "td").ToList();
+                        var tdList = rows[i].ChildNodes.Where(m => m.OriginalName.ToLower() == "td" || m.OriginalName.ToLower() == "th").ToList();
                         for (int j = 0; j < tdList.Count; j++)
                         {
                             var colspanAttr = tdList[j].Attributes["colspan"];
@@ -715,7 +714,7 @@ namespace SCADA.CommonLib.Helper
                             var dr = dt.NewRow();
                             for (int j = 0; j < totalRow[i].Length; j++)
                             {
-                                string val = totalRow[i][j] == COMPENSATION_STRING ? "" : totalRow[i][j];
+                                string val = totalRow[i][j] == COMPENSATION_STRING ? "" : totalRow[i][j] ?? "";
 
                                 //字符转换
                                 if (val.StartsWith("&") && val.EndsWith(";") && htmlCharacter.TryGetValue(val, out var c))
