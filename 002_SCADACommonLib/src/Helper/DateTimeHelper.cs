@@ -256,7 +256,7 @@ namespace SCADA.CommonLib.Helper
         {
             // Each format zeroes the fields below the unit when the start is printed. The
             // minute-based units keep the minute here and are cut down to 10, 15 or 30 further
-            // down. Week keeps the hour, and only the day is moved back.
+            // down. Week is cut to midnight, and the day is then moved back to Sunday.
             var formatDic = new Dictionary<DateInterval, string>
             {
                 { DateInterval.Minute, "yyyy-MM-dd HH:mm:00" },
@@ -265,7 +265,7 @@ namespace SCADA.CommonLib.Helper
                 { DateInterval.HalfHour, "yyyy-MM-dd HH:mm:00" },
                 { DateInterval.Hour, "yyyy-MM-dd HH:00:00" },
                 { DateInterval.TowHour, "yyyy-MM-dd HH:00:00" },
-                { DateInterval.Week, "yyyy-MM-dd HH:00:00" },
+                { DateInterval.Week, "yyyy-MM-dd 00:00:00" },
                 { DateInterval.Day, "yyyy-MM-dd 00:00:00" },
                 { DateInterval.Month, "yyyy-MM-01 00:00:00" },
                 { DateInterval.Year, "yyyy-01-01 00:00:00" }
