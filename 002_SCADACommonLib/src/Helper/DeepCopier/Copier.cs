@@ -200,13 +200,19 @@ namespace SCADA.CommonLib.Helper.DeepCopier
                 }
                 Expression value = Expression.Property(sourceParam, sourceProp);
                 Expression member = Expression.Property(targetParam, targetProp);
-                // Reference members other than string receive a fresh clone instead of a shared
-                // reference. If building the call throws, the member is left out of the copy.
                 if (Utils.IsRefTypeExceptString(targetPropType))
                 {
+                    // Reference members other than string receive a fresh clone instead of a shared
+                    // reference. Clone builds only collections and concrete classes with a public
+                    // parameterless constructor; other members are left out of the copy.
+                    if (!Utils.IsIEnumerableExceptString(targetPropType)
+                        && (targetPropType.IsAbstract || targetPropType == typeof(object) || targetPropType.GetConstructor(Type.EmptyTypes) == null))
+                    {
+                        continue;
+                    }
                     try
                     {
-                        value = Expression.Call(null, GetCloneMethodInfo(sourcePropType, targetPropType), value, Expression.Constant(true), Expression.Constant(null));
+                        value = Expression.Call(null, GetCloneMethodInfo(sourcePropType, targetPropType), value, Expression.Constant(true), Expression.Constant(null, typeof(Dictionary<string, string>)));
                         assignments.Add(Expression.Assign(member, value));
                     }
                     catch (Exception)
