@@ -35,7 +35,7 @@ namespace SCADA.CommonLib.Helper
         {
             if (source != null && source.Count() > 0)
             {
-                return Math.Sqrt(source.Select(t => t * t).Average());
+                return Math.Sqrt(source.Select(t => (double)t * t).Average());
             }
             return null;
         }
@@ -43,7 +43,7 @@ namespace SCADA.CommonLib.Helper
         {
             if (source != null && source.Count() > 0)
             {
-                return Math.Sqrt(source.Select(t => t * t).Average());
+                return Math.Sqrt(source.Select(t => (double)t * t).Average());
             }
             return null;
         }
