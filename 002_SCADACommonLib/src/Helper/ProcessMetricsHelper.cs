@@ -109,6 +109,7 @@ namespace SCADA.CommonLib.Helper
             {
                 _lastProcessorTime = totalTime;
                 _lastSampleTime = DateTime.UtcNow;
+                _lastSampleTimeTicks = _stopwatch.ElapsedTicks;
             }
         }
 
@@ -126,8 +127,8 @@ namespace SCADA.CommonLib.Helper
 
             // 获取当前时间（使用HighResolutionClock）
             long currentTimeTicks = _stopwatch.ElapsedTicks;
-            // _lastSampleTimeTicks stays zero until the first completed sample, so the first
-            // interval runs from the stopwatch start at construction. Refresh does not reset it.
+            // _lastSampleTimeTicks is set together with the processor-time baseline when the
+            // counters are initialized, at construction and on Refresh.
             double elapsedSeconds = (double)(currentTimeTicks - _lastSampleTimeTicks) / Stopwatch.Frequency;
 
             // 避免过于频繁采样（至少500ms间隔）
