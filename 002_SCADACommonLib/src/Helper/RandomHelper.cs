@@ -40,9 +40,8 @@ namespace SCADA.CommonLib.Helper
         {
             var span = maxDate - minDate;
             double ts = span.TotalSeconds;
-            // Gives whole seconds from 1 to ts - 1 past minDate. A span under one second makes
-            // minValue exceed maxValue, and Next throws.
-            return minDate.AddSeconds(_random.Next(1, (int)ts));
+            // Gives whole seconds from 0 up to, but not including, ts past minDate.
+            return minDate.AddSeconds(Math.Floor(_random.NextDouble() * ts));
         }
     }
 }
