@@ -157,7 +157,7 @@ namespace SCADA.CommonLib.Helper
                 // Each step reads the first segment and recurses on the rest, e.g. "A.B.C" reads
                 // A, then resolves "B.C" on that value. A null intermediate reaches the null guard
                 // of the next call and yields null rather than throwing.
-                return src?.GetValueByPath(propertys[0]).GetValueByPath(leftProperty);
+                return src?.GetValueByPath(propertys[0], ignoreCase).GetValueByPath(leftProperty, ignoreCase);
             }
             else
             {
@@ -188,18 +188,19 @@ namespace SCADA.CommonLib.Helper
                         }
                         else
                         {
-                            if (src is IDictionary && (src as IDictionary).Contains(index))
+                            var key = src is IDictionary ? ToDictionaryKey(src as IDictionary, index) : null;
+                            if (key != null && (src as IDictionary).Contains(key))
                             {
-                                // The key is matched as a string by Contains and then converted to
-                                // the dictionary's first generic argument before the lookup.
-                                return (src as IDictionary)[Convert.ChangeType(index, src.GetType().GetGenericArguments()[0])];
+                                // The key is converted to the dictionary's first generic argument
+                                // before Contains and the lookup.
+                                return (src as IDictionary)[key];
                             }
                         }
                     }
                     else
                     {
 
-                        var value = src.GetValueByPath(propertyPrefix);
+                        var value = src.GetValueByPath(propertyPrefix, ignoreCase);
                         if (value is IList)
                         {
                             int indexInt;
@@ -212,9 +213,10 @@ namespace SCADA.CommonLib.Helper
                         }
                         else
                         {
-                            if (value is IDictionary && (value as IDictionary).Contains(index))
+                            var key = value is IDictionary ? ToDictionaryKey(value as IDictionary, index) : null;
+                            if (key != null && (value as IDictionary).Contains(key))
                             {
-                                return (value as IDictionary)[Convert.ChangeType(index, value.GetType().GetGenericArguments()[0])];
+                                return (value as IDictionary)[key];
                             }
                         }
                     }
@@ -249,7 +251,7 @@ namespace SCADA.CommonLib.Helper
                 var leftProperty = string.Join(".", propertys.Skip(1));
                 // This overload walks declared property types, so it never sees properties that
                 // exist only on a derived runtime value.
-                return type?.GetProperty(propertys[0]).PropertyType.GetPropertyInfoByPath(leftProperty);
+                return type?.GetPropertyInfoByPath(propertys[0])?.PropertyType.GetPropertyInfoByPath(leftProperty);
             }
             #endregion
             else
@@ -441,6 +443,28 @@ namespace SCADA.CommonLib.Helper
                 return null;
             }
             return src.GetType().GetPropertyInfos();
+        }
+        /// <summary>
+        /// Converts the index text to the dictionary's key type; returns null when it cannot be converted.
+        /// </summary>
+        /// <param name="dictionary"></param>
+        /// <param name="index"></param>
+        /// <returns></returns>
+        private static object ToDictionaryKey(IDictionary dictionary, string index)
+        {
+            var arguments = dictionary.GetType().GetGenericArguments();
+            if (arguments.Length == 0)
+            {
+                return index;
+            }
+            try
+            {
+                return Convert.ChangeType(index, arguments[0]);
+            }
+            catch (Exception)
+            {
+                return null;
+            }
         }
         /// <summary>
         /// 获取符合条件的方法
@@ -714,7 +738,15 @@ namespace SCADA.CommonLib.Helper
                     // When random is false, value types keep their current values.
                     if (random)
                     {
-                        property.SetValue(src, RandomHelper.Next(0, 10));
+                        var valueType = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
+                        if (valueType.IsEnum)
+                        {
+                            property.SetValue(src, Enum.ToObject(valueType, RandomHelper.Next(0, 10)));
+                        }
+                        else if (valueType != typeof(DateTime) && typeof(IConvertible).IsAssignableFrom(valueType))
+                        {
+                            property.SetValue(src, Convert.ChangeType(RandomHelper.Next(0, 10), valueType));
+                        }
                     }
                     continue;
                 }
@@ -733,9 +765,9 @@ namespace SCADA.CommonLib.Helper
                 }
                 if (property.PropertyType.IsClass)
                 {
-                    // Only class types that expose a public constructor are created and then
-                    // filled recursively.
-                    if (property.PropertyType.GetConstructors()?.Length > 0)
+                    // Only class types other than the owner's own type that expose a public
+                    // parameterless constructor are created and then filled recursively.
+                    if (property.PropertyType.GetConstructor(Type.EmptyTypes) != null && property.PropertyType != src.GetType())
                     {
                         var obj = Activator.CreateInstance(property.PropertyType);
                         Fill(obj, random);
