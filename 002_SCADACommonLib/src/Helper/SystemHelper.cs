@@ -115,13 +115,13 @@ namespace SCADA.CommonLib.Helper
         public static IList<string> GetPhysicsNetworkCardIP(bool includeUsbCard = true, bool onlyPhysics = true)
         {
             // The USB flag is set only for non-PCI IDs, so IsPhysicsNetworkCard holds for PCI
-            // cards alone. This branch and the one at onlyPhysics without USB both return PCI
-            // cards only.
+            // cards alone. This branch returns PCI and USB cards; the one at onlyPhysics without
+            // USB returns PCI cards only.
             if (onlyPhysics)
             {
                 if (includeUsbCard)
                 {
-                    return GetNetworkCards().Where(t => t.IsPhysicsNetworkCard == onlyPhysics).Select(t => t.IP).ToList();
+                    return GetNetworkCards().Where(t => t.IsPhysicsNetworkCard || t.IsUsbCard).Select(t => t.IP).ToList();
                 }
             }
 
@@ -246,7 +246,7 @@ namespace SCADA.CommonLib.Helper
             {
                 if (includeUsbCard)
                 {
-                    return GetNetworkCards().Where(t => t.IsPhysicsNetworkCard == onlyPhysics).Select(t => t.Mac).ToList();
+                    return GetNetworkCards().Where(t => t.IsPhysicsNetworkCard || t.IsUsbCard).Select(t => t.Mac).ToList();
                 }
             }
 
