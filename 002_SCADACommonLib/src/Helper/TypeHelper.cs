@@ -47,7 +47,7 @@ namespace SCADA.CommonLib.Helper
                 var mothod = type.GetMethod("get_" + propertyPath);
 
 
-                var methodCallExp = Expression.Call(tExp, mothod);
+                var methodCallExp = Expression.Convert(Expression.Call(tExp, mothod), typeof(object));
                 Func<T, object> res = Expression.Lambda<Func<T, object>>(methodCallExp, tExp).Compile();
                 get_cache.TryAdd(cachaKey, res);
             }
