@@ -151,6 +151,8 @@ namespace SCADA.CommonLib
                     e = ignore != null;
                 propertyModifyIngoreBuff.TryAdd(pInfo, e);
             }
+            else if (e == false && isModifyIgnore != false)
+                IsModified = true;
             {
                 // The event args carry the ignore flag, so listeners can tell bookkeeping changes
                 // from data changes.
@@ -319,9 +321,10 @@ namespace SCADA.CommonLib
                         var t = this.GetType();
                         foreach (var pInfo in pInfos)
                         {
-                            if (pInfo.PropertyType == t && pInfo.GetValue(Parent, null) != this)
+                            if (pInfo.PropertyType == t && pInfo.GetValue(Parent, null) == this)
                             {
-                                Parent.OnPropertyChanged(pInfo.Name);
+                                _ParentPropertyName = pInfo.Name;
+                                break;
                             }
                         }
                     }
