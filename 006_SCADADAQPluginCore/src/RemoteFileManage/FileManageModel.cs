@@ -187,6 +187,12 @@ namespace SCADA_DAQ.Plugin.Core.RemoteFileManage
 
         private void Client_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            if (e.Error != null || e.Cancelled)
+            {
+                RuntimeApp?.ShowLongToast($"下载失败:{e.Error?.Message}", ControlStyle.Danger);
+                DownloadFileCompleted?.Invoke(this, e);
+                return;
+            }
             var webclient = (WebClient)sender;
             var filePath = (string)e.UserState;
             var eicpfile = webclient.ResponseHeaders["JALVEVIK-FileId"];
@@ -282,6 +288,12 @@ namespace SCADA_DAQ.Plugin.Core.RemoteFileManage
                      {
 
                          UnCompressFile(filePath, tempFile);
+                     }
+                     else
+                     {
+                         FileHelper.EnsureDirectoryExist(filePath);
+                         File.Copy(tempFile, filePath, true);
+                         File.Delete(tempFile);
                      }
                  }
             }

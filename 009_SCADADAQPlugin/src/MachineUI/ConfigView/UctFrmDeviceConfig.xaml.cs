@@ -639,7 +639,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
         }
 
         /// <summary>
-        /// Only a download to the configuration path offers to reload. Closing this screen is how
+        /// Only a finished download to the configuration path offers to reload. Closing this screen is how
         /// the new file gets loaded, because it is read again when the screen reopens.
         /// </summary>
         private void Vm_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
@@ -649,7 +649,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
             this.Dispatcher.Invoke(() =>
             {
                 this.AnimationConfig.Hide();
-                if (path == Path.GetFullPath(this.app.SystemConfig.DeviceCfgFile)
+                if (e.Error == null && !e.Cancelled && path == Path.GetFullPath(this.app.SystemConfig.DeviceCfgFile)
                     && System.Windows.MessageBox.Show(System.Windows.Application.Current.MainWindow, "配置下载完成,是否重新加载配置?点击\"是\"页面将关闭,关闭后重新打开加载配置,点击\"否\"不加载配置,等重启时加载", "提示", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                 {
                     filesPerview.OnClose.Invoke();
