@@ -268,8 +268,8 @@ namespace SCADA_DAQ.Plugin.Core.WatchDog
                 else
                 {
                     // Strips the final extension, so "C:\a\App.v2.exe" gives "App.v2". A file name
-                    // with no dot makes LastIndexOf return -1, and Substring then throws.
-                    pName = System.IO.Path.GetFileName(TargetPath).Substring(0, System.IO.Path.GetFileName(TargetPath).LastIndexOf('.'));
+                    // with no dot is returned whole.
+                    pName = System.IO.Path.GetFileNameWithoutExtension(TargetPath);
                 }
                 return pName;
             }
