@@ -211,7 +211,7 @@ namespace SCADA_DAQ.Plugin.CoreUI.Log
 				{
 					if (firstLog!=null)
 					{
-						var sum = logStatisticsTable.Sum<LogStatistics>("Value_Dec", t => t.StartTime >= firstLog.TimeStamp);
+						var sum = logStatisticsTable.Sum<LogStatistics>("Value_Dec", t => t.StartTime >= firstLog.TimeStamp && t.GroupName == "Hour");
 						Txt_AllLog.Text = $"当前日志{sum}条";
 					}
 					else
