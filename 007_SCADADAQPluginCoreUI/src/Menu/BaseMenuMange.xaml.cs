@@ -126,7 +126,7 @@ namespace SCADA_DAQ.Plugin.CoreUI.Menu
                 {
                     // Start parameters can be edited only on menus that are not parents. The flag
                     // is read either as a bool or as a number, where 0 means not a parent.
-                    if (drv.Row["IsParent_Bit"] is bool isparent && isparent == false || int.Parse($"{drv.Row["IsParent_Bit"]}") == 0)
+                    if (drv.Row["IsParent_Bit"] is bool isparent ? isparent == false : int.TryParse($"{drv.Row["IsParent_Bit"]}", out int parentFlag) && parentFlag == 0)
                     {
                         return true;
                     }
