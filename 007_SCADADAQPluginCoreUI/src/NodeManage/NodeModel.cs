@@ -138,6 +138,7 @@ namespace SCADA_DAQ.Plugin.CoreUI.NodeManage
                 if (value != _Host)
                 {
                     _Host = value;
+                    _url = null;
                     OnPropertyChanged(nameof(Host));
                 }
             }
@@ -154,6 +155,7 @@ namespace SCADA_DAQ.Plugin.CoreUI.NodeManage
                 if (value != _Port)
                 {
                     _Port = value;
+                    _url = null;
                     OnPropertyChanged(nameof(Port));
                 }
             }
@@ -330,8 +332,8 @@ namespace SCADA_DAQ.Plugin.CoreUI.NodeManage
 
         private string _url;
         /// <summary>
-        /// Cached on first use. Changing Host or Port afterwards does not change the endpoint, so
-        /// the old address stays in use until a new NodeModel is made.
+        /// Cached on first use. Changing Host or Port clears the cache, so the next call builds the
+        /// endpoint from the new address.
         /// </summary>
         private string Url => _url ?? (_url = $"http://{Host}:{Port}/api/RpcInvoke");
 
