@@ -196,8 +196,8 @@ namespace SCADA_DAQ.Plugin.CoreUI.SystemJob
                 // service's log.
                 LoggerEx.RemoveLogContainer(Rtx_Log);
                 // The log source is the text after the last dot in the type name; a name without a
-                // dot makes Substring(1) throw.
-                LoggerEx.PutToAvalonEdit(Rtx_Log, System.IO.Path.GetExtension(serviceType).Substring(1));
+                // dot is used whole.
+                LoggerEx.PutToAvalonEdit(Rtx_Log, serviceType.Substring(serviceType.LastIndexOf('.') + 1));
             }
         }
 
