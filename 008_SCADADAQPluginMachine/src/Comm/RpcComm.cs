@@ -60,6 +60,14 @@ namespace SCADA_DAQ.Plugin.Machine.Comm
                     if (ConnectState != ConnectStates.Connected)
                     {
                         OnBeginConnect();
+                        lock (this)
+                        {
+                            if (webSocket.State != WebSocketState.None)
+                            {
+                                webSocket.Dispose();
+                                webSocket = new ClientWebSocket();
+                            }
+                        }
                         await webSocket.ConnectAsync(url, cancleConnect.Token);
                         if (webSocket.State == WebSocketState.Open)
                         {
@@ -79,14 +87,16 @@ namespace SCADA_DAQ.Plugin.Machine.Comm
                 catch (Exception ex)
                 {
                 }
-                // After a failure the code waits 3 s, then clears the flag only if cancelled.
-                // Cancelling during this wait makes Task.Delay throw, so the line after it does
-                // not run.
-                await Task.Delay(3000, cancleConnect.Token);
-                if (cancleConnect.Token.IsCancellationRequested)
+                // After a failure the code waits 3 s, then clears the flag so a later call can
+                // try again. Cancelling during this wait ends the wait early.
+                try
                 {
-                    IsTryConnecting = false;
+                    await Task.Delay(3000, cancleConnect.Token);
                 }
+                catch (OperationCanceledException)
+                {
+                }
+                IsTryConnecting = false;
             });
         }
 
@@ -101,8 +111,8 @@ namespace SCADA_DAQ.Plugin.Machine.Comm
         }
 
         /// <summary>
-        /// Counts the route as working if Ping.Send returns, whatever the reply status. Only an
-        /// exception makes it false.
+        /// Counts the route as working if Ping.Send returns, whatever the reply status, so a host
+        /// that drops ping is still read; only an exception makes it false.
         /// </summary>
         public override bool RouteOK()
         {
@@ -125,8 +135,8 @@ namespace SCADA_DAQ.Plugin.Machine.Comm
         }
 
         /// <summary>
-        /// The lock keeps one request and its reply together on the socket. A closed socket returns
-        /// default(T) without trying to reconnect.
+        /// The lock keeps one request and its reply together on the socket. A socket that is not
+        /// open returns default(T) and starts a new connection.
         /// </summary>
         public override T RpcCall<T>(string methodName, object[] paras = null, int timeout = 3000)
         {
@@ -155,17 +165,34 @@ namespace SCADA_DAQ.Plugin.Machine.Comm
                         ArraySegment<byte> receiveBuffer = new ArraySegment<byte>(new byte[blockSize]);
                         List<byte> msg = new List<byte>();
                         WebSocketReceiveResult receiveResponse;
-                        do
+                        using (var receiveTimeout = new CancellationTokenSource(timeout))
                         {
-                            // No cancellation token and no timeout, so this blocks until the
-                            // server answers; the timeout parameter is not used.
-                            receiveResponse = webSocket.ReceiveAsync(receiveBuffer, new CancellationToken()).GetAwaiter().GetResult();
-                            msg.AddRange(receiveBuffer.Array.Take(receiveResponse.Count));
-                        } while (receiveResponse?.EndOfMessage == false);
+                            do
+                            {
+                                // The receive is cancelled once the timeout has passed, and the
+                                // call then returns default(T).
+                                try
+                                {
+                                    receiveResponse = webSocket.ReceiveAsync(receiveBuffer, receiveTimeout.Token).GetAwaiter().GetResult();
+                                }
+                                catch (OperationCanceledException)
+                                {
+                                    return default;
+                                }
+                                msg.AddRange(receiveBuffer.Array.Take(receiveResponse.Count));
+                            } while (receiveResponse?.EndOfMessage == false);
+                        }
                         var resp = Encoding.UTF8.GetString(GzipHelper.DeCompress(msg.ToArray()));
                         var ret = JsonHelper.JsonDeserialize<RpcResponse<T>>(resp);
                         return ret.Data;
                     }
+                }
+                // Not open: never connected, closed, or aborted by a receive timeout. A new
+                // connection is tried, one attempt at a time.
+                if (!IsDisposed)
+                {
+                    ConnectState = ConnectStates.UnConnected;
+                    BeginConnect();
                 }
                 return default;
             }
