@@ -119,12 +119,12 @@ namespace SCADA_DAQ.Plugin.Machine.DataTransmit
             if (DstComm is TcpServer dstTb)
             {
                 // Without a source client there is nothing to relay, so destination sessions are
-                // closed. The close call goes to the source server with destination session IDs.
+                // closed. The close call goes to the destination server with its own session IDs.
                 if (SrcComm is TcpServer stb && stb.GetSessions().Count <= 0)
                 {
                     foreach (var item in dstTb.GetSessions())
                     {
-                        stb.CloseSocket(item.SessionID);
+                        dstTb.CloseSocket(item.SessionID);
                     }
                 }
                 Monitor.DstClientCount = dstTb.GetSessions().Count;
