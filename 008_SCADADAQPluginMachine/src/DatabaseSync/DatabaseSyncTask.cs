@@ -465,9 +465,11 @@ namespace SCADA_DAQ.Plugin.Machine.DatabaseSync
                         else
                         {
                             Log.Error($"数据库同步任务:{DataSyncConfig.TaskName} 正在执行第{Monitor.TotalExcuteCount}次同步,同步失败,失败:{srcDt.Rows.Count} 行,第{i + 1}页,共{totalSplit}页,");
-                            // Stops paging on the first failed page but still records the run as
-                            // succeeded.
-                            break;
+                            // Stops paging on the first failed page and records the run as
+                            // failed.
+                            Monitor.ExcuteFailCount++;
+                            Monitor.ExcuteMessage = $"在插入数据时,执行失败,详情请见日志";
+                            return false;
                         }
                     }
                 }
@@ -500,7 +502,7 @@ namespace SCADA_DAQ.Plugin.Machine.DatabaseSync
                      endDtPara
                 };
 
-                var queryFiler = $"{DataSyncConfig.DatabaseSyncConfig.SyncTimeColumn} > {startDtPara.ParameterName} AND {DataSyncConfig.DatabaseSyncConfig.SyncTimeColumn} <= {endDtPara.ParameterName}";
+                var queryFiler = $"({GetSrcFilter()}) AND {DataSyncConfig.DatabaseSyncConfig.SyncTimeColumn} > {startDtPara.ParameterName} AND {DataSyncConfig.DatabaseSyncConfig.SyncTimeColumn} <= {endDtPara.ParameterName}";
 
 
                 var ter = srcdb.SO.ExecuteScalar($"SELECT COUNT(1) FROM {DataSyncConfig.SrcTableName} WHERE {queryFiler}", dbParameters.ToArray());
@@ -522,8 +524,11 @@ namespace SCADA_DAQ.Plugin.Machine.DatabaseSync
                 else
                 {
                     Log.Error($"数据库同步任务:{DataSyncConfig.TaskName} 正在执行第{Monitor.TotalExcuteCount}次同步,同步失败,失败:{data.Rows.Count} 行");
+                    Monitor.ExcuteFailCount++;
+                    Monitor.ExcuteMessage = $"在插入数据时,执行失败,详情请见日志";
+                    return false;
                 }
-                // Counted as succeeded even when DataSync returned false.
+                // Counted as succeeded only when DataSync returned true.
                 Monitor.ExcuteSucceedCount++;
                 return true;
             }
