@@ -112,7 +112,12 @@ namespace SCADA_DAQ.Plugin.Machine.DatabaseSyncConfig
                     {
                         var wb = $"{DatabaseSyncConfig.IdKey} in ({ string.Join(",", ids)})";
 
-                        srcTable.Update(wb, new UpdateItem[] { new UpdateItem(DatabaseSyncConfig.SyncFlagCloumn, DatabaseSyncConfig.SyncFlagValue) });
+                        var flagResult = srcTable.Update(wb, new UpdateItem[] { new UpdateItem(DatabaseSyncConfig.SyncFlagCloumn, DatabaseSyncConfig.SyncFlagValue) });
+                        if (!flagResult.IsSucceed)
+                        {
+                            Log.Warn($"数据库同步任务:{TaskName} 第{ExcuteCounter}次同步,源数据同步标记更新失败");
+                            return false;
+                        }
 
                         Log.Debug($"数据库同步任务:{TaskName} 第{ExcuteCounter}次同步,执行成功");
                         return true;
