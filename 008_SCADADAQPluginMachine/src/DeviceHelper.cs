@@ -186,25 +186,23 @@ namespace SCADA_DAQ.Plugin.Machine
         List<Type> GetTypes<T>()
         {
             var dllDir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            // These names are relative, so Exists and FileInfo resolve against the working
-            // directory, not BaseDirectory.
+            // These names are resolved against BaseDirectory, not the working directory.
             var dlls = new List<FileInfo>
             {
-                new FileInfo("SCADA.dll")
+                new FileInfo(Path.Combine(dllDir.FullName, "SCADA.dll"))
             };
-            if (File.Exists("SCADA.ExDrive.dll"))
+            if (File.Exists(Path.Combine(dllDir.FullName, "SCADA.ExDrive.dll")))
             {
-                dlls.Add(new FileInfo("SCADA.ExDrive.dll"));
+                dlls.Add(new FileInfo(Path.Combine(dllDir.FullName, "SCADA.ExDrive.dll")));
             }
-            if (File.Exists("SCADA.OpcUa.dll"))
+            if (File.Exists(Path.Combine(dllDir.FullName, "SCADA.OpcUa.dll")))
             {
-                dlls.Add(new FileInfo("SCADA.OpcUa.dll"));
+                dlls.Add(new FileInfo(Path.Combine(dllDir.FullName, "SCADA.OpcUa.dll")));
             }
             dlls.AddRange(dllDir.GetFiles(AppRuntime.RuntimeInfo.DllNameMatch));
 
-            // Throws if PuginPaths is null, because the null-conditional Split passes null into
-            // Where.
-            foreach (var path in AppRuntime.RuntimeInfo.PuginPaths?.Split(';').Where(t => !string.IsNullOrEmpty(t?.Trim())))
+            // A null PuginPaths is treated as empty.
+            foreach (var path in (AppRuntime.RuntimeInfo.PuginPaths ?? "").Split(';').Where(t => !string.IsNullOrEmpty(t?.Trim())))
             {
                 var pluginDll = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, path);
                 if (Directory.Exists(pluginDll))
