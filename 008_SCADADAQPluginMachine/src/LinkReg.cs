@@ -39,11 +39,13 @@ namespace SCADA_DAQ.Plugin.Machine
 
         public override string ToString()
         {
-            // Returns null rather than a partial "id." string when either part is missing.
+            // Returns null rather than a partial "id." string when the machine (an empty MachineId
+            // means the owning machine) or the variable is missing.
             // Example: MachineId "M1" and Variable "Temp" give "M1.Temp".
-            if (string.IsNullOrEmpty(MachineId) || string.IsNullOrEmpty(Variable))
+            var machineId = GetRealMachineId();
+            if (string.IsNullOrEmpty(machineId) || string.IsNullOrEmpty(Variable))
                 return null;
-            return MachineId + "." + Variable;
+            return machineId + "." + Variable;
         }
     }
 }
