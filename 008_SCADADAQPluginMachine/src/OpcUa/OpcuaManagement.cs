@@ -197,7 +197,7 @@ namespace SCADA_DAQ.Plugin.Machine.OpcUa
 
         internal void Stop()
         {
-            application.Stop();
+            application?.Stop();
         }
     }
 }
