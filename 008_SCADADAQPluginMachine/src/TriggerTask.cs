@@ -79,8 +79,8 @@ namespace SCADA_DAQ.Plugin.Machine
                 if (_triggerReg != value)
                 {
                     _triggerReg = value;
-                    // After Stop, a new register is stored but no handler is attached to it; a
-                    // handler already on the old register is never removed.
+                    // After Stop, a new register is stored but no handler is attached to it; the
+                    // handler on the old register was already removed by Stop.
                     if (_isStoped == false)
                     {
                         if (_triggerReg != null)
@@ -295,6 +295,14 @@ namespace SCADA_DAQ.Plugin.Machine
         }
         public void Start()
         {
+            if (_isStoped)
+            {
+                _isStoped = false;
+                if (_triggerReg != null)
+                {
+                    _triggerReg.PropertyChanged += _triggerReg_PropertyChanged;
+                }
+            }
             if (this.HDATriggerModel == HDAConfig.HDATriggerModel.Cycle)
             {
                 // First run after 1 s, then every CycleTime seconds; e.g. 10 gives 10000 ms.
@@ -307,6 +315,10 @@ namespace SCADA_DAQ.Plugin.Machine
         {
             // Set first so a later TriggerReg assignment attaches no handler.
             _isStoped = true;
+            if (_triggerReg != null)
+            {
+                _triggerReg.PropertyChanged -= _triggerReg_PropertyChanged;
+            }
             this.HdaHandleTimer?.Dispose();
         }
     }
