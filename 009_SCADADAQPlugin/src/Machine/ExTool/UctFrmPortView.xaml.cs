@@ -84,7 +84,7 @@ namespace SCADA_DAQ.Plugin.Machine.ExTool
                                 // test.
                                 if (vals[0].Equals("UDP") || vals[0].Equals("TCP"))
                                 {
-                                    string addr = Regex.Replace(vals[1], @"\[(.*?)\]", "1.1.1.1");
+                                    string addr = vals[1];
                                     // UDP rows have no state column, so the PID is field 3 for UDP
                                     // and field 4 for TCP. A non-numeric PID throws, which ends
                                     // the parse and returns the rows so far.
