@@ -4,8 +4,8 @@ using SCADA_DAQ.Plugin.Machine.AlarmConfig;
 namespace SCADA_DAQ.Plugin.MachineUI.Alarm
 {
     /// <summary>
-    /// Wraps one EventAlarmModel for editing; Load and Save both copy this object's properties onto
-    /// the wrapped model and always report success.
+    /// Wraps one EventAlarmModel for editing; Load copies the wrapped model's properties onto this object,
+    /// Save copies this object's properties onto the wrapped model, and both always report success.
     /// </summary>
     public class EventAlarmViewModel
     {
@@ -31,7 +31,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Alarm
 
         public bool Load()
         {
-            this.ExpCopyTo(_eventAlarm);
+            _eventAlarm.ExpCopyTo(this);
             return true;
         }
 
