@@ -256,6 +256,9 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
         [XmlElement("TcpComm", Type = typeof(TcpCommConfigViewModel))]
         [XmlElement("SerialComm", Type = typeof(SerialCommConfigViewModel))]
         [XmlElement("OpcUaComm", Type = typeof(OpcUaCommViewModel))]
+        [XmlElement("OpcDaComm", Type = typeof(OpcDaCommViewModel))]
+        [XmlElement("HttpComm", Type = typeof(HttpCommConfigViewModel))]
+        [XmlElement("FolderComm", Type = typeof(FolderCommConfigViewModel))]
         public BaseCommViewModel ComInfo
         {
             get => _ComInfo;
