@@ -183,19 +183,18 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.CommConfig
                 // int.Parse throws on an empty match, and the catch then stops all later fields
                 // from being read.
                 RemotePort = int.Parse(System.Text.RegularExpressions.Regex.Match(remote, "(?<=:)\\d+").Value);
-                // This pattern and the password pattern below take only digits that are followed
-                // by a comma.
-                UserName = System.Text.RegularExpressions.Regex.Match(str, "(?<=U:)\\d+?(?=,)").Value;
-                Password = System.Text.RegularExpressions.Regex.Match(str, "(?<=P:)\\d+(?=,)").Value;
+                // This pattern and the password pattern below take the text up to the next comma.
+                UserName = System.Text.RegularExpressions.Regex.Match(str, "(?<=U:)[^,]*(?=,)").Value;
+                Password = System.Text.RegularExpressions.Regex.Match(str, "(?<=P:)[^,]*(?=,)").Value;
 
-                // The captured digits are cast straight to MqttProtocolVersion, so the number must
-                // be the enum's underlying value.
-                Version = (MqttProtocolVersion)int.Parse(System.Text.RegularExpressions.Regex.Match(str, "(?<=V:)\\d+(?=,)").Value);
+                // The captured text is parsed as a MqttProtocolVersion name or as the enum's
+                // underlying value.
+                Version = (MqttProtocolVersion)Enum.Parse(typeof(MqttProtocolVersion), System.Text.RegularExpressions.Regex.Match(str, "(?<=V:)[^,]+(?=,)").Value, true);
                 Timeout = int.Parse(System.Text.RegularExpressions.Regex.Match(str, "(?<=T:)\\d+?(?=,)").Value);
 
-                // Topic is read last. It needs a comma after it, which the ToString text does not
-                // put at its end.
-                Topic = System.Text.RegularExpressions.Regex.Match(str, "(?<=Topic:)\\d+(?=,)").Value;
+                // Topic is read last. It takes the rest of the string, as the ToString text puts
+                // it at its end.
+                Topic = System.Text.RegularExpressions.Regex.Match(str, "(?<=Topic:).*").Value;
             }
             catch (Exception)
             {
