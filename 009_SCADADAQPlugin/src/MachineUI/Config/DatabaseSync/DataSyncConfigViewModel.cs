@@ -265,7 +265,14 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.DatabaseSync
         /// </summary>
         private async void RefreshTableColumn()
         {
-            await this.RefreshTable();
+            try
+            {
+                await this.RefreshTable();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
         }
 
         private DataBaseConfigViewModel SrcDataBaseConfig { get; set; }
@@ -285,7 +292,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.DatabaseSync
 
         /// <summary>
         /// Builds one mapping row per target column. Existing rows with the same target column name
-        /// are kept, so their edits survive. Source columns are then auto-matched by fuzzy name
+        /// are kept, so their edits survive. Rows without such a choice are then auto-matched by fuzzy name
         /// matching. Returns false and leaves Mapping untouched when there is no target database or
         /// the table has no columns.
         /// </summary>
@@ -331,8 +338,9 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.DatabaseSync
                     if (dic.ContainsKey(item.Key))
                     {
                         var x = dic[item.Key];
-                        // This overwrites the source choice even on rows that were kept, so an
-                        // auto-match replaces a manual pick.
+                        // Kept rows whose source choice is still a column of the current source table
+                        // are left as they are, so an auto-match does not replace a manual pick.
+                        if (mapping.ContainsKey(item.Key) && !string.IsNullOrEmpty(x.SrcColumnName) && SrcCloumns.ContainsKey(x.SrcColumnName)) continue;
                         if (x.SrcColumnInfo == null) x.SrcColumnInfo = new ColumnInfo();
                         x.SrcColumnName = item.Value;
                         x.SrcColumnInfo.ColumnName = SrcCloumns[item.Value].ColumnName;
