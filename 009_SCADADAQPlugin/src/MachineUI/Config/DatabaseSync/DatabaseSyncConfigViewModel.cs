@@ -73,7 +73,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.DatabaseSync
             set { if (value != _Order) { _Order = value; OnPropertyChanged(nameof(Order)); } }
         }
         /// <summary>
-        /// The text depends on SyncType. The flag mode writes eight comma-separated fields and the
+        /// The text depends on SyncType. The flag mode writes seven comma-separated fields and the
         /// time mode writes four, with a trailing comma.
         /// </summary>
         public override string ToString()
@@ -103,11 +103,11 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.DatabaseSync
                 if (SyncType == SyncType.Flag)
                 {
 
-                    var syncFlagCloumn = strs[1].Replace("标志列:", "");
-                    var syncFlagValue = int.Parse(strs[2].Replace("标志值:", ""));
-                    var batchSize = int.Parse(strs[3].Replace("批次大小:", ""));
-                    var orderCloumn = strs[4].Replace("排序列:", "");
-                    var order = strs[5].Replace("排序规则:", "");
+                    var syncFlagCloumn = strs[2].Replace("标志列:", "");
+                    var syncFlagValue = int.Parse(strs[3].Replace("标志值:", ""));
+                    var batchSize = int.Parse(strs[4].Replace("批次大小:", ""));
+                    var orderCloumn = strs[5].Replace("排序列:", "");
+                    var order = strs[6].Replace("排序规则:", "");
 
                     // Assignments come only after every field has parsed, so a parse failure
                     // leaves nothing half-updated.
