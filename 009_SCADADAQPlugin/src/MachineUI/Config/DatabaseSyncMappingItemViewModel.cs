@@ -25,6 +25,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
                     // running the SrcColumnName setter and its lookup again.
                     _SrcColumnName = _SrcColumnInfo?.ColumnName;
                     OnPropertyChanged(nameof(SrcColumnInfo));
+                    OnPropertyChanged(nameof(SrcColumnName));
                 }
             }
         }
