@@ -188,12 +188,16 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.HDA
                     if (DataBaseConfig ==null) return;
 
                     // Not awaited, so Mapping is replaced later on completion. The Mapping
-                    // notification raised just after may still show the old map.
-                    RefreshTable();
+                    // notification raised just after may still show the old map. RefreshTable raises it
+                    // again once the new map is in place.
+                    MappingRefresh = RefreshTable();
                     OnPropertyChanged(nameof(Mapping));
                 }
             }
         }
+
+        [JsonIgnore]
+        public Task MappingRefresh { get; private set; } = Task.CompletedTask;
 
         /// <summary>
         /// Rebuilds the mapping from the table's current columns. Entries for columns that still
@@ -224,6 +228,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.HDA
                     mp[key].PropertyChanged += Value_PropertyChanged;
                 }
                 Mapping = mp;
+                OnPropertyChanged(nameof(Mapping));
             }
         }
 
