@@ -279,6 +279,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
             // RefreshTable.
             DataBaseResourceId = hdaTask.DataBaseResourceId;
             HDATriggerModel = hdaTask.HDATriggerModel;
+            CycleTime = hdaTask.CycleTime;
             // Must come before TableName: RefreshTable merges with the current Mapping, so the
             // stored links survive only if they are loaded first.
             Mapping = hdaTask.Mapping.ToDictionary(t => t.Key, t => HDAMappingItemViewModel.Create(t.Value));
