@@ -110,6 +110,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
                 {
                     _MachineId = value;
                     OnPropertyChanged(nameof(MachineId));
+                    UpdateRegSource();
                 }
             }
         }
@@ -167,9 +168,8 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
             {
                 registers = protocol.ListenReg;
             }
-            // device.AnnotationGroup.Value throws if the group is null, even when AnnotationSource
-            // is non-null.
-            if (AnnotationSource != null && AnnotationSource.TryGetValue(device.AnnotationGroup.Value, out var group))
+            // A device without an annotation group takes the no-group branch.
+            if (AnnotationSource != null && device.AnnotationGroup.HasValue && AnnotationSource.TryGetValue(device.AnnotationGroup.Value, out var group))
             {
                 var temp = group.RegAnnotations;
                 Dictionary<string, RegInfo> userDefineRegs = new Dictionary<string, RegInfo>();
