@@ -324,7 +324,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.MiniBoard
             RowGap = miniBoardConfig.RowGap;
             ColumnGap = miniBoardConfig.ColumnGap;
             MaxWidth = miniBoardConfig.MaxWidth;
-            miniBoardConfig.MaxWidth = miniBoardConfig.MaxWidth;
+            MinWidth = miniBoardConfig.MinWidth;
             Padding = miniBoardConfig.Padding;
             Rows = miniBoardConfig.Rows;
             Cols = miniBoardConfig.Cols;
