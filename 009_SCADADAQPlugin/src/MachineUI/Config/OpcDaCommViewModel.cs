@@ -68,7 +68,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
                  try
                  {
                      // Both must be null before the errors are shown. If only the 3.0 result is
-                     // null, the Concat below throws, and the catch only traces it.
+                     // null, the Concat below treats it as empty.
                      if (opcServerInfo20 == null && opcServerInfo30 == null)
                      {
                          MessageBox.Show(message);
@@ -77,7 +77,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
                      {
                          // The same ProgID found under several DA versions is merged. The entry
                          // that comes first wins, in the order 1.0, 2.0, 3.0.
-                         var allData = opcServerInfo10.Concat(opcServerInfo20).Concat(opcServerInfo30).ToLookup(t=>t.ServerName);
+                         var allData = opcServerInfo10.Concat(opcServerInfo20).Concat(opcServerInfo30 ?? new OPCServerInfo[0]).ToLookup(t=>t.ServerName);
                          ServerList = allData.ToDictionary(t => t.Key, t => t.FirstOrDefault());
                      }
                  }
@@ -233,8 +233,8 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
         /// <returns></returns>
         public override string ToString()
         {
-            // The output has no "[" and its CLSID has no trailing comma, so neither branch of
-            // UpdatePropertyByStr reads it back.
+            // The output has no "[" and its CLSID has no trailing comma; the comma-separated
+            // branch of UpdatePropertyByStr reads it back.
             return $"{ServerAddress},ProgramId:{Name},CLSID:{CLSID}";
         }
 
@@ -253,13 +253,13 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
                 string ipAddress = "";
                 string progId ;
                 // Two text layouts are accepted. A comma-separated one where fields end with
-                // commas, and a bracketed one ending in "]" where fields end with whitespace. Only
+                // commas or the text end, and a bracketed one ending in "]" where fields end with whitespace. Only
                 // the address and the CLSID are applied.
                 if (!str.EndsWith("]") && str.Contains(","))
                 {
                     ipAddress= str.Split(',')[0];
                     var timeout = Regex.Match(str,@"(?<=(Timeout|T):)\d+?(?=\,)").Value;
-                    progId = Regex.Match(str, @"(?<=CLSID:)\S+(?=\,)").Value;
+                    progId = Regex.Match(str, @"(?<=CLSID:)\S+?(?=\,|$)").Value;
                 }
                 else
                 {
