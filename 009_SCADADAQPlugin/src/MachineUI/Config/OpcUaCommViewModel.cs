@@ -367,14 +367,13 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
                 int minInterval;
                 bool shareComm;
                 // This branch is only taken when the string has no comma, so the lookaheads
-                // requiring a following comma cannot match and int.Parse throws on the empty
-                // match.
+                // requiring a following comma cannot match; the current values are then kept.
                 if (!str.EndsWith("]") && !str.Contains(","))
                 {
                     serverAddress = str.Split(',')[0];
-                    timeOut=int.Parse( Regex.Match(str, @"(?<=(Timeout|T):)\d+?(?=,)").Value);
-                    minInterval=int.Parse( Regex.Match(str, @"(?<=(MinInterval|MI):)\d+(?=,)").Value);
-                    shareComm=int.Parse( Regex.Match(str, @"(?<=(Share|S):)\S+?").Value) == 1;
+                    timeOut = int.TryParse(Regex.Match(str, @"(?<=(Timeout|T):)\d+?(?=,)").Value, out int t) ? t : Timeout;
+                    minInterval = int.TryParse(Regex.Match(str, @"(?<=(MinInterval|MI):)\d+(?=,)").Value, out int mi) ? mi : MinInterval;
+                    shareComm = int.TryParse(Regex.Match(str, @"(?<=(Share|S):)\S+?").Value, out int s) ? s == 1 : ShareComm;
                 }
                 else
                 {
