@@ -39,9 +39,9 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
             {
                 OpenPort = new DelegateCommand(o =>
                 {
-                    // The message branches follow the result of SocketEx.PortIsUsed as written:
-                    // true shows the "free" message and false shows the "in use" message.
-                    if (SocketEx.PortIsUsed(LocalPort))
+                    // The message branches follow the result of SocketEx.PortIsUsed:
+                    // false shows the "free" message and true shows the "in use" message.
+                    if (!SocketEx.PortIsUsed(LocalPort))
                     {
                         MessageBox.Show(System.Windows.Application.Current.MainWindow, $"端口 {LocalPort} 空闲", "提示");
                     }
@@ -61,10 +61,9 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
         }
 
         /// <summary>
-        /// The Range attribute is on a string property and does not limit the address format.
+        /// No validation attribute limits the address format.
         /// </summary>
         [AutoViewProperty("本地IP",Icon ="Ethernet")]
-        [Range(0, 65535)]
         public string IpAddress
         {
             get => _IpAddress;
