@@ -212,23 +212,22 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.TriggerTask
                 {
                     try
                     {
-                        // Only whole seconds of up to 7 digits are read back: "周期:10s" sets
-                        // CycleTime to 10, while "周期:0.5s" matches no digits before "s" and falls
-                        // through to the other branches.
-                        if (Regex.IsMatch(value, @"(?<=周期:)\d{1,7}(?=s)"))
+                        // Seconds of up to 7 whole digits, with an optional fractional part, are
+                        // read back: "周期:10s" sets CycleTime to 10 and "周期:0.5s" sets it to 0.5.
+                        if (Regex.IsMatch(value, @"(?<=周期:)\d{1,7}(?:\.\d+)?(?=s)"))
                         {
-                            var str = Regex.Match(value, @"(?<=周期:)\d{1,7}(?=s)").Value;
+                            var str = Regex.Match(value, @"(?<=周期:)\d{1,7}(?:\.\d+)?(?=s)").Value;
                             if (!string.IsNullOrEmpty(str))
                             {
-                                CycleTime = int.Parse(str);
+                                CycleTime = double.Parse(str);
                             }
                         }
                         else if (Regex.IsMatch(value, @"(?<=Cron:)\S+"))
                         {
-                            var str = Regex.Match(value, @"(?<=周期:)\d{1,7}(?=S)").Value;
+                            var str = Regex.Match(value, @"(?<=Cron:).+").Value.Trim();
                             if (!string.IsNullOrEmpty(str))
                             {
-                                CycleTime = int.Parse(str);
+                                CronExpression = str;
                             }
                         }
                         else
