@@ -274,6 +274,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView.MiniBoard
                             {
                                 _miniBoards.Add(config);
                             }
+                            OnGroupFilterChange(SelectedGroups);
                         }
                     });
                     return true;
@@ -402,9 +403,9 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView.MiniBoard
                         {
                             miniBoardConfig.MiniBoardItems.Add(model.ToMiniBoardItem());
                         }
-                        // The grid is bound to a snapshot list, so later changes to MiniBoardItems
-                        // do not appear until the board is reloaded.
-                        DG_Mapping.ItemsSource = miniBoardConfig.MiniBoardItems.ToList();
+                        // The grid is bound to the board's own MiniBoardItems, so later changes
+                        // appear at once.
+                        DG_Mapping.ItemsSource = miniBoardConfig.MiniBoardItems;
                         OnGroupFilterChange(SelectedGroups);
                     });
                 });
