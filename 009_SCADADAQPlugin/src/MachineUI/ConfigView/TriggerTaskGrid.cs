@@ -140,15 +140,19 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                         task.TriggerConfig.TriggerRegInfo.LinkProperty = triggerRegModel.LinkProperty;
                         task.TriggerConfig.TriggerRegInfo.TriggerModel = triggerRegModel.TriggerModel;
                         // The parameter fields are read from the edited copy's TriggerParameter.
-                        // This assumes that TriggerParameter is non-null when the dialog is
-                        // confirmed.
-                        task.TriggerConfig.TriggerRegInfo.TriggerParameter.HighLimit = triggerRegModel.TriggerParameter.HighLimit;
-                        task.TriggerConfig.TriggerRegInfo.TriggerParameter.LowLimit = triggerRegModel.TriggerParameter.LowLimit;
-                        task.TriggerConfig.TriggerRegInfo.TriggerParameter.ConstantValue = triggerRegModel.TriggerParameter.ConstantValue;
+                        // They are copied only when that TriggerParameter is set, into the task's
+                        // own TriggerParameter, which is created if it is missing.
+                        if (triggerRegModel.TriggerParameter != null)
+                        {
+                            task.TriggerConfig.TriggerRegInfo.TriggerParameter ??= new TriggerParameterViewModel();
+                            task.TriggerConfig.TriggerRegInfo.TriggerParameter.HighLimit = triggerRegModel.TriggerParameter.HighLimit;
+                            task.TriggerConfig.TriggerRegInfo.TriggerParameter.LowLimit = triggerRegModel.TriggerParameter.LowLimit;
+                            task.TriggerConfig.TriggerRegInfo.TriggerParameter.ConstantValue = triggerRegModel.TriggerParameter.ConstantValue;
 
-                        task.TriggerConfig.TriggerRegInfo.TriggerParameter.ResetValue = triggerRegModel.TriggerParameter.ResetValue;
-                        task.TriggerConfig.TriggerRegInfo.TriggerParameter.Timeout = triggerRegModel.TriggerParameter.Timeout;
-                        task.TriggerConfig.TriggerRegInfo.TriggerParameter.TriggerParameterModel = triggerRegModel.TriggerParameter.TriggerParameterModel;
+                            task.TriggerConfig.TriggerRegInfo.TriggerParameter.ResetValue = triggerRegModel.TriggerParameter.ResetValue;
+                            task.TriggerConfig.TriggerRegInfo.TriggerParameter.Timeout = triggerRegModel.TriggerParameter.Timeout;
+                            task.TriggerConfig.TriggerRegInfo.TriggerParameter.TriggerParameterModel = triggerRegModel.TriggerParameter.TriggerParameterModel;
+                        }
                         task.TriggerConfig.TriggerRegInfo.DelayTime = triggerRegModel.DelayTime;
                     });
                     return true;
