@@ -291,10 +291,13 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                         {
                             foreach (var item in SelectedItems)
                             {
-                                // The position is looked up in ItemsSource, meaning the displayed
-                                // copy, but the move is applied to the full list by that index.
-                                int correctindex = ReflectionHelper.InvokeByPath<int>(ItemsSource, "IndexOf", new object[] { item });
-                                AccountInfoList.Move(correctindex, correctindex - 1);
+                                // The position is looked up in the full list, and the move is
+                                // applied to the full list by that index.
+                                int correctindex = AccountInfoList.IndexOf(item as AccountViewModel);
+                                if (correctindex > 0)
+                                {
+                                    AccountInfoList.Move(correctindex, correctindex - 1);
+                                }
                             }
                         }
                     }
