@@ -216,7 +216,6 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                 var curItem = GetCurrentItem() as AccountGroupViewModel;
                 if (curItem != null)
                 {
-                    int i = AccountGroupList.IndexOf(curItem);
                     if (SelectedItems.Count > 0)
                     {
                         // Selected rows are walked from last to first so that a row moved down
@@ -224,21 +223,17 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                         for (int k = SelectedItems.Count-1;k>=0;k--)
                         {
                             var selItem = SelectedItems[k] as AccountGroupViewModel;
-                            var selIndex = AccountGroupList.IndexOf(selItem);
-                            // The bound comes from the grid's Items.Count, while the index comes
-                            // from AccountGroupList. Both count the same rows only when no filter
-                            // is active.
-                            if (selIndex + 1 < Items.Count)
-                            {
-                                AccountGroupList.Move(selIndex, selIndex + 1);
-                            }
+                            // The move is made among the rows shown in the grid and mirrored in
+                            // AccountGroupList.
+                            MoveInView(selItem, 1);
                         }
                     }
                     else
                     {
-                        if (i + 1 >= Items.Count || i < 0) return;
-                        AccountGroupList.Move(i, i + 1);
+                        MoveInView(curItem, 1);
                     }
+                    // MoveInView has moved the shown rows as well; base.MoveDown would move them again.
+                    return;
                 }
             }
             // The base moves rows in ItemsSource; when that is the full list it was moved above already.
@@ -263,16 +258,17 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                     {
                         foreach (var item in SelectedItems)
                         {
-                            // The index is taken from ItemsSource but applied to AccountGroupList.
-                            // The two match only while ItemsSource is the unfiltered shared list.
-                            int j = ReflectionHelper.InvokeByPath<int>(ItemsSource, "IndexOf", item);
-                            AccountGroupList.Move(j, j - 1);
+                            // The move is made among the rows shown in the grid and mirrored in
+                            // AccountGroupList; a row already at the top stays.
+                            MoveInView(item as AccountGroupViewModel, -1);
                         }
                     }
                     else
                     {
-                        AccountGroupList.Move(i, i - 1);
+                        MoveInView(curItem, -1);
                     }
+                    // MoveInView has moved the shown rows as well; base.MoveUp would move them again.
+                    return;
                 }
             }
             // The base moves rows in ItemsSource; when that is the full list it was moved above already.
@@ -280,6 +276,19 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
             {
                 base.MoveUp();
             }
+        }
+
+        private bool MoveInView(AccountGroupViewModel item, int offset)
+        {
+            var shown = ReferenceEquals(ItemsSource, AccountGroupList) ? AccountGroupList : dsplayAccountGroups;
+            int from = shown.IndexOf(item);
+            int to = from + offset;
+            if (from < 0 || to < 0 || to >= shown.Count) return false;
+            var target = shown[to];
+            if (!ReferenceEquals(shown, AccountGroupList))
+                shown.Move(from, to);
+            AccountGroupList.Move(AccountGroupList.IndexOf(item), AccountGroupList.IndexOf(target));
+            return true;
         }
 
         bool Validate(out string errMsg)
@@ -378,15 +387,17 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
         {
             var accountGroup = GetCurrentItem() as AccountGroupViewModel;
             if (accountGroup == null) return;
-            // With rows selected, those rows are removed by reference. Otherwise the current row
-            // is looked up by ID in the group.
+            // With rows selected, those rows are looked up by ID in the group. Otherwise the
+            // current row is looked up by ID in the group.
             if (childGrid.SelectedItems.Count > 0)
             {
                 foreach (var item in childGrid.SelectedItems)
                 {
                     if (item is AccountViewModel acount && accountGroup != null)
                     {
-                        accountGroup.Accounts.Remove(acount);
+                        var selDel = accountGroup.Accounts.FirstOrDefault(t => t.ID == acount.ID);
+                        if (selDel != null)
+                            accountGroup.Accounts.Remove(selDel);
                     }
                 }
             }
