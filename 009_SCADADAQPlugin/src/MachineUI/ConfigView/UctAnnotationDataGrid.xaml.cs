@@ -311,9 +311,8 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                 // on an unknown protocol key; TriggerParameterEdit then fails for event triggers.
                 machineType = DeviceHelper.GetMachines<BaseMachine>().FirstOrDefault(t => t.FullName == Device.DeviceType);
                 // Only methods named EV_ whose first parameter is CustomerEventTriggerEventArgs
-                // count as events; First() throws for a parameterless EV_ method, and the catch
-                // below then swallows it.
-                this.CustomerEvents = machineType.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Where(t => t.Name.StartsWith("EV_") && t.GetParameters().First()?.ParameterType == typeof(CustomerEventTriggerEventArgs)).ToList();
+                // count as events; a parameterless EV_ method is skipped.
+                this.CustomerEvents = machineType.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Where(t => t.Name.StartsWith("EV_") && t.GetParameters().FirstOrDefault()?.ParameterType == typeof(CustomerEventTriggerEventArgs)).ToList();
 
                 //根据协议查看是否包含UA,DA
                 if (protocol is SCADA.OpcUa.OpcUaDevice)
@@ -906,10 +905,13 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                     {
                         foreach (var item in this.SelectedItems)
                         {
-                            // The position comes from the displayed source but is applied to the
-                            // full list, so the two agree only when the filter shows every row.
-                            int sidx = this.ItemsSource.InvokeByPath<int>("IndexOf", item);
-                            regAnnotations.Move(sidx, sidx - 1);
+                            // The position is taken from the full list; a row already at the top
+                            // stays where it is.
+                            int sidx = regAnnotations.IndexOf(item as RegAnnotationExViewModel);
+                            if (sidx > 0)
+                            {
+                                regAnnotations.Move(sidx, sidx - 1);
+                            }
                         }
                     }
                     else
@@ -943,13 +945,19 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
 
         public override void Dispose()
         {
-            // Clearing regAnnotations empties the group's own collection, which is shared with
-            // RegAnnGroup.
-            regAnnotations?.Clear();
+            // regAnnotations is the group's own collection, shared with RegAnnGroup, so only this
+            // grid's handlers are detached from it.
+            if (regAnnotations != null)
+            {
+                foreach (var reg in regAnnotations)
+                {
+                    reg.PropertyChanged -= Item_PropertyChanged;
+                }
+            }
             DisplayRegAnnotations?.Clear();
-            DataDictionary?.Clear();
-            RegDicSource?.Clear();
-            AlarmCodes?.Clear();
+            DataDictionary = null;
+            RegDicSource = new Dictionary<string, RegInfo>();
+            AlarmCodes = null;
         }
 
         public static readonly DependencyProperty TriggerParameterEditCommandProperty =
