@@ -132,8 +132,8 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
             // remain.
             newGroup.ID = this.AnnotationGroups?.Count > 0 ? this.AnnotationGroups.Max(t => t.ID) + 1 : 1;
             // The callback's return value decides the child window's outcome; false when the name
-            // already exists or registers cannot be read, and in those cases nothing is added and
-            // no device is reassigned.
+            // already exists, no device matches or registers cannot be read, and in those cases
+            // nothing is added and no device is reassigned.
             this.GetParentObject<BaseUctFrm>().ShowChildWindow(newItemFrm, "添加注释组", () =>
             {
                 var isGroupExists = false;
@@ -151,8 +151,12 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                     return false;
                 }
                 // The device is looked up by UID from the chosen TargetDeviceID; if nothing
-                // matches, device is null and the lines below that use it throw.
+                // matches, nothing is added.
                 var device = DeviceItems.Where(t => t.UID == newGroup.TargetDeviceID).FirstOrDefault();
+                if (device == null)
+                {
+                    return false;
+                }
 
                 // The driver type is chosen by the device's Protocol and built with arguments
                 // (null, "0"); the instance is used here to read the driver's register
@@ -165,8 +169,8 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                 {
                     Dictionary<string, SCADA.Drive.RegInfo> annotations = null;
                     string errMsg = "";
-                    // With no ListenReg, the assignment from obj.ListenReg is replaced at once by
-                    // GetRegisters, and that call is not wrapped in the try below.
+                    // With no ListenReg, GetRegisters("") gives the driver's own register table
+                    // (DL/T645 and IEC 102 list every function code; range drivers give none).
                     if (string.IsNullOrEmpty(device.ListenReg))
                     {
                         annotations = obj.ListenReg;                           
