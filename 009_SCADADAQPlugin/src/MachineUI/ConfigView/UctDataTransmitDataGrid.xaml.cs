@@ -102,7 +102,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
         /// Shows commInfo for editing and hands back a JSON clone through newCommInfo. The clone is
         /// made with commInfo's runtime type, so derived parameter classes keep their own fields.
         /// Inside a BaseUctFrm it opens as a child window and callBack decides the result;
-        /// otherwise it opens a modal AutoView and callBack is not called.
+        /// otherwise it opens a modal AutoView and callBack runs once the dialog is confirmed.
         /// </summary>
         void CommEidt(BaseTransmitComViewModel commInfo, string title, out BaseTransmitComViewModel newCommInfo, Func<bool> callBack)
         {
@@ -120,7 +120,10 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                 }
                 else
                 {
-                    autoView.ShowDialog();
+                    if (autoView.ShowDialog() == true)
+                    {
+                        callBack?.Invoke();
+                    }
                 }
             }
             catch (Exception ex)
@@ -272,8 +275,18 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
         {
             var parent = this.GetParentObject<BaseUctFrm>();
             parent?.AnimationConfig?.Show();
-            await ImportData(e.FileName);
-            parent?.AnimationConfig?.Hide();
+            try
+            {
+                await ImportData(e.FileName);
+            }
+            catch (Exception ex)
+            {
+                Trace.TraceError(ex.ToString());
+            }
+            finally
+            {
+                parent?.AnimationConfig?.Hide();
+            }
         }
 
         protected override void OnCellEditEnding(DataGridCellEditEndingEventArgs e)
@@ -401,7 +414,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                 transmitItem.SrcCommWays = DistributeCommInfo.ToList();
                 transmitItem.DstCommWays = DistributeCommInfo.ToList();
                 autoView.Title = "添加转发";
-                this.GetParentObject<BaseUctFrm>().ShowChildWindow(autoView, "添加转发", () =>
+                Func<bool> onConfirm = () =>
                 {
                     var srcComType = DistributeCommType.FirstOrDefault(t => t.FullName == transmitItem.SrcChannel);
                     var dstComType = DistributeCommType.FirstOrDefault(t => t.FullName == transmitItem.DstChannel);
@@ -423,7 +436,16 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                         }
                     });
                     return true;
-                });
+                };
+                var parentFrm = this.GetParentObject<BaseUctFrm>();
+                if (parentFrm != null)
+                {
+                    parentFrm.ShowChildWindow(autoView, "添加转发", onConfirm);
+                }
+                else if (autoView.ShowDialog() == true)
+                {
+                    onConfirm();
+                }
             }
             else
             {
@@ -477,7 +499,8 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
         }
         private async void Btn_Import_Click(object sender, OpenFileButton.OpenFileButtonMouseEventArgs e)
         {
-            await ImportData(e.OpenFileName);
+            try { await ImportData(e.OpenFileName); }
+            catch (Exception ex) { Trace.TraceError(ex.ToString()); }
         }
 
         private void Btn_SelectAll_Click(object sender, RoutedEventArgs e)
@@ -565,10 +588,13 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                     {
                         foreach (var v in base.SelectedItems)
                         {
-                            // The index is taken from ItemsSource, which is the filtered
-                            // collection, but the move is applied to DataTransmitTasks.
-                            var selectedIndex = this.ItemsSource.InvokeByPath<int>("IndexOf", v);
-                            this.DataTransmitTasks.Move(selectedIndex, selectedIndex - 1);
+                            // The index is taken from DataTransmitTasks, the collection the
+                            // move is applied to.
+                            var selectedIndex = this.DataTransmitTasks.IndexOf(v as DataTransmitItemConfigViewModel);
+                            if (selectedIndex > 0)
+                            {
+                                this.DataTransmitTasks.Move(selectedIndex, selectedIndex - 1);
+                            }
                         }
                     }
                     else
