@@ -272,8 +272,8 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                     return syncTask.SrcCloumns;
                 });
                 // When the source columns cannot be read, the combo falls back to the source names
-                // already mapped. ToDictionary throws if two mappings share a SrcColumnName.
-                dst = dst ?? syncTask.Mapping.Where(t => !string.IsNullOrWhiteSpace(t.DstColumnInfo.ColumnName) && !string.IsNullOrEmpty(t.SrcColumnInfo.ColumnName)).ToDictionary(t => t.SrcColumnName, t => new ColumnInfo());
+                // already mapped. Mappings that share a SrcColumnName appear once.
+                dst = dst ?? syncTask.Mapping.Where(t => !string.IsNullOrWhiteSpace(t.DstColumnInfo.ColumnName) && !string.IsNullOrEmpty(t.SrcColumnInfo.ColumnName)).GroupBy(t => t.SrcColumnName).ToDictionary(g => g.Key, g => new ColumnInfo());
                 Col_SrcColumn.ItemsSource = dst;
                 parent?.AnimationConfig.Hide();
                 DG_Mapping.IsReadOnly = IsReadOnly;
