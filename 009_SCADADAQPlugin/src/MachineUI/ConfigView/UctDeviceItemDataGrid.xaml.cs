@@ -249,8 +249,18 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
         {
             var container = this.GetParentObject<BaseUctFrm>();
             container?.AnimationConfig?.Show();
-            await ImportData(e.FileName);
-            container?.AnimationConfig?.Hide();
+            try
+            {
+                await ImportData(e.FileName);
+            }
+            catch (Exception ex)
+            {
+                Trace.TraceError(ex.ToString());
+            }
+            finally
+            {
+                container?.AnimationConfig?.Hide();
+            }
 
         }
         /// <summary>
@@ -485,7 +495,8 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
 
         private async void Btn_Import_Click(object sender, OpenFileButton.OpenFileButtonMouseEventArgs e)
         {
-            await ImportData(e.OpenFileName);
+            try { await ImportData(e.OpenFileName); }
+            catch (Exception ex) { Trace.TraceError(ex.ToString()); }
         }
 
         /// <summary>
@@ -570,9 +581,8 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                     {
                         foreach (var selectedItem in this.SelectedItems)
                         {
-                            // The index is looked up in ItemsSource, which is the filtered list,
-                            // and then used as a position in Devices.
-                            var index = ReflectionHelper.InvokeByPath<int>(this.ItemsSource, "IndexOf", new object[] { selectedItem });
+                            // The index is looked up in Devices, the same list the move acts on.
+                            var index = Devices.IndexOf(selectedItem as DeviceConfigViewModel);
                             if (index > 0)
                             {
                                 Devices.Move(index, index - 1);
