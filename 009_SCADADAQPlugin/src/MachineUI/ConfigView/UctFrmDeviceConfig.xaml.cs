@@ -351,6 +351,10 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
         /// CheckIsCanMove. AutoReset is false, so it fires once per restart.
         /// </summary>
         System.Timers.Timer cellChangeDelayTimer = new System.Timers.Timer(50) { AutoReset = false };
+        /// <summary>
+        /// The check-and-save work started by the latest Save call.
+        /// </summary>
+        private Task savingTask = Task.CompletedTask;
 
 
         /// <summary>
@@ -526,10 +530,10 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
         /// <summary>
         /// 重启
         /// </summary>
-        private void Restart(bool isHotRestart)
+        private async void Restart(bool isHotRestart)
         {
-            // Yes saves and then restarts. No drops the edits and restarts. Cancel, or closing the
-            // box, leaves the service running.
+            // Yes saves and then restarts; a failed save leaves the service running. No drops the
+            // edits and restarts. Cancel, or closing the box, leaves the service running.
             if (this.IsValueChanged)
             {
                 var result = System.Windows.MessageBox.Show("数据已经修改,是否保存后重启服务。\r\n 是  将保存数据并重启服务\r\n 否 将放弃数据并重启服务 \r\n 取消将不重启服务", "警告", MessageBoxButton.YesNoCancel);
@@ -538,6 +542,11 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                     if (result == MessageBoxResult.Yes)
                     {
                         Save();
+                        await savingTask;
+                        if (this.IsValueChanged)
+                        {
+                            return;
+                        }
                     }
                 }
                 else
@@ -769,13 +778,14 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
         private async void ImportButton_Click(object sender, ToolBarOpenFile.OpenFileButtonBouseEventArgs e)
         {
             this.AnimationConfig.Show();
-            await ((BaseEditGrid)DG_Grid).ImportData(e.OpenFileName);
-            this.AnimationConfig.Hide();
+            try { await ((BaseEditGrid)DG_Grid).ImportData(e.OpenFileName); }
+            catch (Exception ex) { System.Windows.MessageBox.Show(ex.Message); }
+            finally { this.AnimationConfig.Hide(); }
         }
 
         private void CellChangeDelayTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            CheckIsCanMove();
+            this.Dispatcher.Invoke(() => CheckIsCanMove());
         }
 
         /// <summary>
@@ -805,77 +815,81 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
             this.AnimationConfig?.Show();
             // Check runs off the UI thread. Everything that touches the collections runs back on
             // the Dispatcher.
-            await Task.Run(() =>
+            await (savingTask = Task.Run(() =>
             {
                 var e = DeviceCfgViewModel.Check();
 
-                this.Dispatcher.Invoke(() =>
-                {
-                    if (string.IsNullOrEmpty(e))
-                    {
-                        // Edit time and editor are stamped only when something changed.
-                        if (IsValueChanged)
-                        {
-                            DeviceCfgViewModel.ProjectInfo.LastEditTime = DateTime.Now;
-                            DeviceCfgViewModel.ProjectInfo.ModifyBy = this.app.SystemConfig.ComputerTag;
-                        }
-                        //删除列表中要删除的项
-                        DeviceCfgViewModel.Devices.Where(t => t.IsDeleted).ToList().ForEach(t => DeviceCfgViewModel.Devices.Remove(t));
-                        DeviceCfgViewModel.BarcodeReaders.Where(t => t.IsDeleted).ToList().ForEach(t => DeviceCfgViewModel.BarcodeReaders.Remove(t));
-                        DeviceCfgViewModel.AnnotationGroups.Where(t => t.IsDeleted).ToList().ForEach(t => DeviceCfgViewModel.AnnotationGroups.Remove(t));
-                        foreach (var item in DeviceCfgViewModel.AnnotationGroups)
-                        {
-                            // Removes by index from the highest index down, so earlier indices
-                            // stay valid. For example, with 1 and 3 marked deleted, removing 3
-                            // first leaves 1 still pointing at the right item.
-                            var anns = item.RegAnnotations.Select((ann, index) => new { Index = index, Reg = ann })
-                                                 .OrderByDescending(t => t.Index)
-                                                 .ToList();
-                            for (int i = 0; i < anns.Count; i++)
-                            {
-                                if (anns[i].Reg.IsDeleted)
-                                {
-                                    item.RegAnnotations.RemoveAt(anns[i].Index);
-                                }
-                            }
-                        }
-                        DeviceCfgViewModel.DataBaseResources.Where(t => t.IsDeleted).ToList().ForEach(t => DeviceCfgViewModel.DataBaseResources.Remove(t));
-                        DeviceCfgViewModel.DatabaseSyncTasks.Where(t => t.IsDeleted).ToList().ForEach(t => DeviceCfgViewModel.DatabaseSyncTasks.Remove(t));
-                        DeviceCfgViewModel.HDATasks.Where(t => t.IsDeleted).ToList().ForEach(t => DeviceCfgViewModel.HDATasks.Remove(t));
-                        DeviceCfgViewModel.WebHookTasks.Where(t => t.IsDeleted).ToList().ForEach(t => DeviceCfgViewModel.WebHookTasks.Remove(t));
-                        DeviceCfgViewModel.DictionaryItems.Where(t => t.IsDeleted).ToList().ForEach(t => DeviceCfgViewModel.DictionaryItems.Remove(t));
-                        DeviceCfgViewModel.AlarmCodes.Where(t => t.IsDeleted).ToList().ForEach(t => DeviceCfgViewModel.AlarmCodes.Remove(t));
-                        DeviceCfgViewModel.DataTransmitItems.Where(t => t.IsDeleted).ToList().ForEach(t => DeviceCfgViewModel.DataTransmitItems.Remove(t));
-                        DeviceCfgViewModel.Robots.Where(t => t.IsDeleted).ToList().ForEach(t => DeviceCfgViewModel.Robots.Remove(t));
-                        DeviceCfgViewModel.AccountGroups.Where(t => t.IsDeleted).ToList().ForEach(t => DeviceCfgViewModel.AccountGroups.Remove(t));
-                        DeviceCfgViewModel.MiniBoards.Where(t => t.IsDeleted).ToList().ForEach(t => DeviceCfgViewModel.MiniBoards.Remove(t));
-                        (DG_Grid as BaseEditGrid).OnSave();
-                        if ((DG_Grid as BaseEditGrid).HasErrorData)
-                        {
-                            return;
-                        }
-                        if (DeviceCfgViewModel.Save(out var msg))
-                        {
-                            // After a successful save the baseline is reloaded, so later
-                            // comparisons run against what was just saved.
-                            OriginalDevcieCfg.Load(DeviceCfg);
-                        }
-                        else
-                        {
-                            this.app.ShowLongToast("设备配置保存失败 \r\n" + msg);
-                        }
-                    }
-                    else
-                    {
-                        System.Windows.MessageBox.Show(System.Windows.Application.Current.MainWindow, e, "警告", MessageBoxButton.OK, MessageBoxImage.Warning);
-                    }
-                });
-            });
-            // Runs after the dispatched block has finished, whatever the outcome of the check or
-            // the save.
-            this.IsValueChanged = false;
+                this.Dispatcher.Invoke(() => SaveChecked(e));
+            }));
 
             this.AnimationConfig?.Hide();
+        }
+
+        /// <summary>
+        /// Does the save on the UI thread, with e the result of DeviceCfgViewModel.Check (empty when
+        /// the data are valid). IsValueChanged is cleared only when the file was written.
+        /// </summary>
+        private void SaveChecked(string e)
+        {
+            if (string.IsNullOrEmpty(e))
+            {
+                // Edit time and editor are stamped only when something changed.
+                if (IsValueChanged)
+                {
+                    DeviceCfgViewModel.ProjectInfo.LastEditTime = DateTime.Now;
+                    DeviceCfgViewModel.ProjectInfo.ModifyBy = this.app.SystemConfig.ComputerTag;
+                }
+                //删除列表中要删除的项
+                DeviceCfgViewModel.Devices.Where(t => t.IsDeleted).ToList().ForEach(t => DeviceCfgViewModel.Devices.Remove(t));
+                DeviceCfgViewModel.BarcodeReaders.Where(t => t.IsDeleted).ToList().ForEach(t => DeviceCfgViewModel.BarcodeReaders.Remove(t));
+                DeviceCfgViewModel.AnnotationGroups.Where(t => t.IsDeleted).ToList().ForEach(t => DeviceCfgViewModel.AnnotationGroups.Remove(t));
+                foreach (var item in DeviceCfgViewModel.AnnotationGroups)
+                {
+                    // Removes by index from the highest index down, so earlier indices
+                    // stay valid. For example, with 1 and 3 marked deleted, removing 3
+                    // first leaves 1 still pointing at the right item.
+                    var anns = item.RegAnnotations.Select((ann, index) => new { Index = index, Reg = ann })
+                                         .OrderByDescending(t => t.Index)
+                                         .ToList();
+                    for (int i = 0; i < anns.Count; i++)
+                    {
+                        if (anns[i].Reg.IsDeleted)
+                        {
+                            item.RegAnnotations.RemoveAt(anns[i].Index);
+                        }
+                    }
+                }
+                DeviceCfgViewModel.DataBaseResources.Where(t => t.IsDeleted).ToList().ForEach(t => DeviceCfgViewModel.DataBaseResources.Remove(t));
+                DeviceCfgViewModel.DatabaseSyncTasks.Where(t => t.IsDeleted).ToList().ForEach(t => DeviceCfgViewModel.DatabaseSyncTasks.Remove(t));
+                DeviceCfgViewModel.HDATasks.Where(t => t.IsDeleted).ToList().ForEach(t => DeviceCfgViewModel.HDATasks.Remove(t));
+                DeviceCfgViewModel.WebHookTasks.Where(t => t.IsDeleted).ToList().ForEach(t => DeviceCfgViewModel.WebHookTasks.Remove(t));
+                DeviceCfgViewModel.DictionaryItems.Where(t => t.IsDeleted).ToList().ForEach(t => DeviceCfgViewModel.DictionaryItems.Remove(t));
+                DeviceCfgViewModel.AlarmCodes.Where(t => t.IsDeleted).ToList().ForEach(t => DeviceCfgViewModel.AlarmCodes.Remove(t));
+                DeviceCfgViewModel.DataTransmitItems.Where(t => t.IsDeleted).ToList().ForEach(t => DeviceCfgViewModel.DataTransmitItems.Remove(t));
+                DeviceCfgViewModel.Robots.Where(t => t.IsDeleted).ToList().ForEach(t => DeviceCfgViewModel.Robots.Remove(t));
+                DeviceCfgViewModel.AccountGroups.Where(t => t.IsDeleted).ToList().ForEach(t => DeviceCfgViewModel.AccountGroups.Remove(t));
+                DeviceCfgViewModel.MiniBoards.Where(t => t.IsDeleted).ToList().ForEach(t => DeviceCfgViewModel.MiniBoards.Remove(t));
+                (DG_Grid as BaseEditGrid).OnSave();
+                if ((DG_Grid as BaseEditGrid).HasErrorData)
+                {
+                    return;
+                }
+                if (DeviceCfgViewModel.Save(out var msg))
+                {
+                    // After a successful save the baseline is reloaded, so later
+                    // comparisons run against what was just saved.
+                    OriginalDevcieCfg.Load(DeviceCfg);
+                    this.IsValueChanged = false;
+                }
+                else
+                {
+                    this.app.ShowLongToast("设备配置保存失败 \r\n" + msg);
+                }
+            }
+            else
+            {
+                System.Windows.MessageBox.Show(System.Windows.Application.Current.MainWindow, e, "警告", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         /// <summary>
@@ -932,8 +946,14 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
 
         public override bool OnSave()
         {
-            Save();
-            return true;
+            // Closing goes on as soon as this returns, so the save runs here and now.
+            if (this.DG_Grid.IsEditing)
+            {
+                System.Windows.MessageBox.Show("当前表格中有正在编辑的数据,请先按[Enter]键提交数据,或按[Esc]键取消编辑");
+                return false;
+            }
+            SaveChecked(DeviceCfgViewModel.Check());
+            return !this.IsValueChanged;
         }
         public override void OnCancleSave()
         {
@@ -942,20 +962,23 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
         }
 
         /// <summary>
-        /// Reloads only when there are unsaved edits and the user agrees. If nothing changed, this
-        /// does nothing.
+        /// Saves and then reloads, only when there are unsaved edits and the user agrees. A failed
+        /// save skips the reload. If nothing changed, this does nothing.
         /// </summary>
-        protected override Task Query()
+        protected override async Task Query()
         {
             if (this.IsValueChanged)
             {
                 if (System.Windows.MessageBox.Show("您的数据已修改是否保存后重新加载?", "警告", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                 {
-                    Reload();
+                    Save();
+                    await savingTask;
+                    if (!this.IsValueChanged)
+                    {
+                        Reload();
+                    }
                 }
             }
-
-            return Task.CompletedTask;
         }
 
         /// <summary>
@@ -1034,6 +1057,10 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
             DeviceCfgViewModel.DictionaryItems.CollectionChanged += Item_CollectionChanged;
             DeviceCfgViewModel.AccountGroups.CollectionChanged += Item_CollectionChanged;
             DeviceCfgViewModel.MiniBoards.CollectionChanged += Item_CollectionChanged;
+            DeviceCfgViewModel.DatabaseSyncTasks.CollectionChanged += Item_CollectionChanged;
+            DeviceCfgViewModel.WebHookTasks.CollectionChanged += Item_CollectionChanged;
+            DeviceCfgViewModel.DataTransmitItems.CollectionChanged += Item_CollectionChanged;
+            DeviceCfgViewModel.Robots.CollectionChanged += Item_CollectionChanged;
             // Commits any row still in edit so it is not left half applied in the old grid.
             DG_Grid?.CommitEdit(DataGridEditingUnit.Row, true);
             await Task.Factory.StartNew(() =>
@@ -1207,8 +1234,11 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                     // Fills the counts for nodes whose Remark is not set when they are created.
                     UpdateChildCount();
 
-                    // First load opens the PLC devices. A later reload keeps the current
-                    // selection.
+                    // First load and every reload open the PLC devices on the loaded data. Grids
+                    // built for earlier data are dropped without Dispose: several Dispose methods
+                    // empty the earlier data's lists, which still carry Item_CollectionChanged.
+                    gridBuff.Clear();
+                    _CurrentSelectedItem = null;
                     if (this.CurrentSelectedItem == null)
                     {
                         this.CurrentSelectedItem = DeviceCfgViewModel.Devices;
@@ -1679,6 +1709,10 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
             DeviceCfgViewModel.AlarmCodes.CollectionChanged -= Item_CollectionChanged;
             DeviceCfgViewModel.DictionaryItems.CollectionChanged -= Item_CollectionChanged;
             DeviceCfgViewModel.AccountGroups.CollectionChanged -= Item_CollectionChanged;
+            DeviceCfgViewModel.DatabaseSyncTasks.CollectionChanged -= Item_CollectionChanged;
+            DeviceCfgViewModel.WebHookTasks.CollectionChanged -= Item_CollectionChanged;
+            DeviceCfgViewModel.DataTransmitItems.CollectionChanged -= Item_CollectionChanged;
+            DeviceCfgViewModel.Robots.CollectionChanged -= Item_CollectionChanged;
 
             DeviceCfgViewModel.Clear();
             DeviceCfgViewModel = null;
