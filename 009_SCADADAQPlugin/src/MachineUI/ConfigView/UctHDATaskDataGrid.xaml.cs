@@ -86,10 +86,13 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                             1,
                             System.Windows.Controls.Orientation.Horizontal),
                         true, true, "选择数据表",
-                        () =>
+                        async () =>
                         {
                             // The table name is written only when the child window is confirmed.
                             task.TableName = dbTableProperty.Value;
+                            try { await task.MappingRefresh; }
+                            catch (Exception ex) { System.Diagnostics.Trace.TraceError(ex.ToString()); return; }
+                            if (CurrentItem == task) DG_Mapping.ItemsSource = task.Mapping.Values.ToList();
                         });
                 }, task => true);
 
@@ -319,7 +322,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
 
         private async void Btn_MappingImport_Click(object sender, OpenFileButton.OpenFileButtonMouseEventArgs e)
         {
-            await Task.Run(() =>
+            try { await Task.Run(() =>
             {
                 // If the workbook has no sheet named after the selected task, the import ends and
                 // the existing mappings are kept.
@@ -336,12 +339,12 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                     if (SelectedItem is HDATaskConfigViewModel hdaTask)
                     {
                         // The import replaces all mappings of the selected task. Rows with an
-                        // empty column name are skipped.
+                        // empty column name are skipped, and a repeated column name keeps its first row.
                         hdaTask.Mapping.Clear();
 
                         foreach (var model in models)
                         {
-                            if (!string.IsNullOrEmpty(model.ColumnName))
+                            if (!string.IsNullOrEmpty(model.ColumnName) && !hdaTask.Mapping.ContainsKey(model.ColumnName))
                             {
                                 hdaTask.Mapping.Add(model.ColumnName, model.ToHDAMappingItem());
                             }
@@ -355,15 +358,16 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                 });
 
                 return true;
-            });
+            }); }
+            catch (Exception ex) { System.Diagnostics.Trace.TraceError(ex.ToString()); }
         }
 
         #region BaseUctEditGridFrm 重写
 
         public override void Dispose()
         {
-            _hdaTasks.Clear();
-            _databaseResource.Clear();
+            ItemsSource = null;
+            Col_DataBase.ItemsSource = null;
         }
 
         #endregion
