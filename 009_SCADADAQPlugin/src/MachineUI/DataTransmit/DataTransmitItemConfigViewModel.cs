@@ -349,7 +349,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.DataTransmit
 
         /// <summary>
         /// Channel type names are copied into each CommType; GetComConfig returns null for an
-        /// unrecognised or missing parameter object, and the CommType assignments then throw.
+        /// unrecognised or missing parameter object, and that side then gets no CommType.
         /// </summary>
         public static explicit operator DataTransmitItemConfig(DataTransmitItemConfigViewModel viewModel)
         {
@@ -364,8 +364,8 @@ namespace SCADA_DAQ.Plugin.MachineUI.DataTransmit
             config.Desc = viewModel.Desc;
             config.DstComInfo = GetComConfig(viewModel.DstComInfo);
             config.SrcComInfo = GetComConfig(viewModel.SrcComInfo);
-            config.SrcComInfo.CommType = viewModel.SrcChannel;
-            config.DstComInfo.CommType = viewModel.DstChannel;
+            if (config.SrcComInfo != null) config.SrcComInfo.CommType = viewModel.SrcChannel;
+            if (config.DstComInfo != null) config.DstComInfo.CommType = viewModel.DstChannel;
             return config;
         }
 
