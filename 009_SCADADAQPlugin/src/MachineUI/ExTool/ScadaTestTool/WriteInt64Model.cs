@@ -39,7 +39,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ExTool.ScadaTestTool
         public long NewValue
         {
             get => _NewValue;
-            set => Set(ref _NewValue, value, nameof(NewValue));
+            set { if (Set(ref _NewValue, value, nameof(NewValue))) OnPropertyChanged(nameof(NewValueHex)); }
         }
 
         [AutoViewProperty("写入值(HEX)")]
