@@ -342,12 +342,11 @@ namespace SCADA_DAQ.Plugin.MachineUI.ExTool.Simulation
                     _TargetDevice = value;
                     OnPropertyChanged("TargetDevice");
                     // Picking a device reloads the variable list from that device's annotation
-                    // group. FirstOrDefault on the group is dereferenced directly, so an unmatched
-                    // group ID throws.
+                    // group. With no group of that ID, VariableSrc becomes null.
                     var device = DeviceCfg?.Devices.FirstOrDefault(t => t.DeviceID == this.TargetDevice);
                     if (device != null)
                     {
-                        this.VariableSrc = DeviceCfg.AnnotationGroups.FirstOrDefault(t => t.ID == device.AnnotationGroup).RegAnnotations;
+                        this.VariableSrc = DeviceCfg.AnnotationGroups.FirstOrDefault(t => t.ID == device.AnnotationGroup)?.RegAnnotations;
                     }
                 }
             }
@@ -405,9 +404,14 @@ namespace SCADA_DAQ.Plugin.MachineUI.ExTool.Simulation
             SimExcuteCmd = new DelegateCommand(() =>
             {
                 AutoView autoView = new AutoView(this.SimulationSetup);
-                // Device is dereferenced with "!", so running requires TargetDevice to match a
-                // configured device.
+                // Running requires TargetDevice to match a configured device; otherwise the
+                // missing device is reported and nothing runs.
                 var device = DeviceCfg.Devices.FirstOrDefault(t => t.DeviceID == this.TargetDevice);
+                if (device == null)
+                {
+                    MessageBox.Show($"设备【{this.TargetDevice}】不存在");
+                    return;
+                }
                 var exdevice = this.SimulationSetup.ExcuteDevice;
                 // Only devices of the same type as the target are offered as execute devices.
                 this.SimulationSetup.DeviceConfigSrc = DeviceCfg.Devices.Where(t => t.DeviceType == device!.DeviceType).Select(t => DeviceConfigViewModel.Create(t)).ToList();
