@@ -132,6 +132,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ExTool.Simulation
                         step.IsNewItem = false;
                         step.IsModified = false;
                     }
+                    item.IsNewItem = false;
                     item.IsModified = false;
                 }
                 IsValueChanged = false;
@@ -166,9 +167,9 @@ namespace SCADA_DAQ.Plugin.MachineUI.ExTool.Simulation
                     foreach (var step in sln.SimulationSteps)
                     {
                         // Each step gets its own copy of the list, so changes to one step's list
-                        // do not touch the others. This throws if VariableSrc is null and the
-                        // scenario has steps.
-                        step.VariableSrc = sln.VariableSrc.ToList();
+                        // do not touch the others. A null VariableSrc leaves the step's list
+                        // null.
+                        step.VariableSrc = sln.VariableSrc?.ToList();
                         step.IsNewItem = false;
                         step.IsModified = false;
                         step.PropertyChanged += Sln_PropertyChanged;
