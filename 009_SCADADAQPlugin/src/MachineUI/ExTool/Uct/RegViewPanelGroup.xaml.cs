@@ -81,9 +81,9 @@ namespace SCADA_DAQ.Plugin.MachineUI.ExTool.Uct
             }
 
             Main_Tab.Items.Clear();
-            // Group keys come from Comment.GroupName; a null key forms its own group, and its tab
-            // Tag becomes "" so the lookup in Main_Tab_SelectionChanged must match that.
-            regGroups = regs.ToLookup(t => t.Comment.GroupName);
+            // Group keys come from Comment.GroupName; a null key is grouped under "", matching its
+            // tab Tag so the lookup in Main_Tab_SelectionChanged finds it.
+            regGroups = regs.ToLookup(t => t.Comment.GroupName ?? "");
 
             foreach (var grp in regGroups)
             {
@@ -106,7 +106,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ExTool.Uct
             // BaseMachine must be set before this overload runs, so calling Init(regs) directly on
             // a fresh control fails; only Init(BaseMachine) sets it first.
             IEnumerable<RegInfo> tableRegSource = BaseMachine.BaseDevice.SystemReg.Values.Concat(BaseMachine?.ListenReg.Values).Concat(BaseMachine.MemonryReg.Values); ;
-            var tableRegGroup = tableRegSource.ToLookup(t => t.Comment.GroupName);
+            var tableRegGroup = tableRegSource.ToLookup(t => t.Comment.GroupName ?? "");
             DG_Listen.HeaderExControl = null;
             var sp = new StackPanel()
             {
@@ -171,14 +171,13 @@ namespace SCADA_DAQ.Plugin.MachineUI.ExTool.Uct
                         Dictionary<string, string> selectedBtns = (allBtn.IsSolid ? childs.ToDictionary(t => t.Title, t => t.Title) : new Dictionary<string, string>());
 
                         // ToDictionary throws on duplicate titles; each title is a distinct lookup
-                        // key, so duplicates arise only if keys repeat, but a null GroupName key
-                        // would throw here as a dictionary key.
+                        // key, so duplicates arise only if keys repeat; a null GroupName is
+                        // grouped under "", so no title is null.
                         selectedBtns = selectedBtns.Count == 0 ? childs.Where(t => t.IsSolid == true).ToDictionary(t => t.Title, t => t.Title) : selectedBtns;
                         // 寄存器显示
                         dg_listenRegs.Clear();
-                        // A register whose GroupName is null makes ContainsKey throw, so such
-                        // registers cannot appear under any filter.
-                        foreach (var reg in tableRegSource.Where(t => selectedBtns.ContainsKey(t.Comment.GroupName)).ToList())
+                        // A register whose GroupName is null is matched under the "" key.
+                        foreach (var reg in tableRegSource.Where(t => selectedBtns.ContainsKey(t.Comment.GroupName ?? "")).ToList())
                         {
 
                             dg_listenRegs.Add(reg);
