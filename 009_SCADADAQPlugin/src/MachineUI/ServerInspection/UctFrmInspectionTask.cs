@@ -61,6 +61,10 @@ namespace SCADA_DAQ.Plugin.MachineUI.ServerInspection
         public override void OnApplyTemplate()
         {
             base.OnApplyTemplate();
+            if (inspectionServer == null)
+            {
+                return;
+            }
             var stPanel = new StackPanel() { Orientation = Orientation.Horizontal };
             var ImportButton = new OpenFileButton() { ButtonKind = ButtonKind.Import, Margin = new Thickness(10, 0, 5, 0) };
             ImportButton.Click += ImportButton_Click;
@@ -104,7 +108,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ServerInspection
             base.OnCurrentItemChanged(sender, e);
             // When the current item is not a DataRowView (no selection), the tabs keep their
             // previous headers and contents.
-            if (this.MainDataGrid.CurrentItem is System.Data.DataRowView row)
+            if (inspectionServer != null && this.MainDataGrid.CurrentItem is System.Data.DataRowView row)
             {
                 var current = row.RowToT<SVRInspectionTask>(true);
                 (this.mytabcontrol.Items[0] as SCADA.CommonCtrl.WpfControl.CloseTabItem).Header = current.TaskName + "-通知列表";
@@ -117,13 +121,24 @@ namespace SCADA_DAQ.Plugin.MachineUI.ServerInspection
         }
         /// <summary>
         /// The loading animation is hidden only after the import finishes. An exception in
-        /// ImportData leaves it showing.
+        /// ImportData is shown to the user and the animation is hidden.
         /// </summary>
         private async void ImportButton_Click(object sender, SCADA.CommonCtrl.WpfControl.OpenFileButton.OpenFileButtonMouseEventArgs e)
         {
             AnimationConfig.Show();
-            await ImportData(e.OpenFileName);
-            AnimationConfig.Hide();
+            try
+            {
+                await ImportData(e.OpenFileName);
+            }
+            catch (Exception ex)
+            {
+                System.Windows.MessageBox.Show(ex.Message);
+                Log.Warn(ex.Message);
+            }
+            finally
+            {
+                AnimationConfig.Hide();
+            }
         }
 
         /// <summary>
@@ -434,6 +449,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ServerInspection
                                 var viewModel = new NotificationViewModel
                                 {
                                     ID = item.ID,
+                                    InspectionTask = curInspection,
                                     IsNewItem = false,
                                     ResName = item.ResName,
                                     ResType = tarAccount.AccountType
@@ -671,9 +687,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ServerInspection
             if (selectedItems.Count > 0)
             {
                 inspectionServer.DelSVRInspectionRelation(selectedItems.Select(t => t.ID).ToList());
-                // Each robot row carries its task, but only rows built for unresolved robots set
-                // it. For a robot that resolves, the row's InspectionTask is left as
-                // InspectionRobotViewModel.Create produced it.
+                // Each robot row carries its task, set for both unresolved and resolved robots.
                 inspectionServer.UpdateRelationInfo(selectedItems.First().InspectionTask);
                 RefreshRobotChildGrid();
 
@@ -830,6 +844,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ServerInspection
                                 // deleting the row removes the link and not the robot
                                 // configuration.
                                 tmp.ID = item.ID;
+                                tmp.InspectionTask = current;
                                 _robotSource.Add(tmp);
                             }
                         }
