@@ -279,7 +279,7 @@ namespace SCADA_DAQ.ExTool
                 // history entry's saved settings are not overwritten.
                 if(isDefaultCommWay && deviceModel.CommType != typeof(BaseRpcComm))
                 {
-                    var dAttribute = deviceModel.DeviceType.GetCustomAttributes(typeof(DefaultCommWayAttribute), false) as DefaultCommWayAttribute[];
+                    var dAttribute = deviceModel.DeviceType?.GetCustomAttributes(typeof(DefaultCommWayAttribute), false) as DefaultCommWayAttribute[];
                     if (dAttribute != null && dAttribute.Length > 0)
                     {
                         SetDefaultCommPara(dAttribute[0].CommPara);
