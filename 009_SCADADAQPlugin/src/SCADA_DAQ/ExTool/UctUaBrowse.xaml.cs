@@ -57,7 +57,7 @@ namespace SCADA_DAQ.ExTool
                         model.PropertyChanged += TreeModel_PropertyChanged;
                         // Root children are fetched up front so each root shows the branch or leaf
                         // icon from the start.
-                        var childrenList = await GetChildNode(node.NodeId);
+                        var childrenList = await GetChildNode(node.NodeId) ?? new List<MyTreeModel>();
                         model.CanChecked = true;
                         model.Icon = childrenList.Count > 0 ? new PackIconMaterial() { Kind = PackIconMaterialKind.Sitemap } : new PackIconMaterial() { Kind = PackIconMaterialKind.ClipboardText };
                         foreach (var item in childrenList)
@@ -87,8 +87,8 @@ namespace SCADA_DAQ.ExTool
                 List<TagViewModel> tagViews = new List<TagViewModel>();
                 for (int i = 0; i < nodeIds.Count; i++)
                 {
-                    // A node whose entries fail to convert is left out silently, so the returned
-                    // list can hold fewer items than nodeIds.
+                    // A node whose entries fail to convert gets a row holding only its address, so
+                    // the returned list keeps one item per node id.
                     try
                     {
                         // The read result is one flat list with five entries per node. Offset 0 is
@@ -107,6 +107,7 @@ namespace SCADA_DAQ.ExTool
                     }
                     catch (Exception)
                     {
+                        tagViews.Add(new TagViewModel() { TagAddress = string.Format("{0}", nodeIds[i]) });
                     }
                 }
                 return tagViews;
@@ -215,7 +216,7 @@ namespace SCADA_DAQ.ExTool
                             {
                             }
                         }
-                        result.AddRange(currentView);
+                        if (currentView != null) result.AddRange(currentView);
                     }
                     return result;
                 });
