@@ -98,7 +98,7 @@ namespace SCADA_DAQ.Plugin.RESTful.Controllers
                 }
                 else
                 {
-                    FileStream fs = new FileStream(filePath, FileMode.Open);
+                    FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read);
                     response.Content = new StreamContent(fs);
                 }
                 response.Content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
