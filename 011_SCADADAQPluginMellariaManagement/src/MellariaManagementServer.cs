@@ -201,13 +201,15 @@ namespace SCADA_DAQ.Plugin.MellariaManagement
                         param.Add(tags1);
 
                         var rs = client.POST<List<object>>(param);
+                        try
+                        {
                         if (rs.IsSucceed)
                         {
                             var vals = rs.Data;
 
                             item.RunStatus = "运行中";
                             // Index positions match the tags list above; an exception while
-                            // parsing faults this task and later surfaces from WaitAll.
+                            // parsing marks this station as not running.
                             item.ProjectName = vals[0].ToString();
                             item.MachineName = vals[1].ToString();
                             item.StartTime = DateTime.Parse(vals[2].ToString());
@@ -230,6 +232,13 @@ namespace SCADA_DAQ.Plugin.MellariaManagement
                         else
                         {
                             item.RunStatus = "未运行";
+                        }
+                        }
+                        catch (Exception ex)
+                        {
+                            Log.Error($"更新SMDC信息失败：{ex.Message}");
+                            item.RunStatus = "未运行";
+                            item.UpdateTime = DateTime.Now;
                         }
 
                         return item;
