@@ -185,13 +185,14 @@ namespace SCADA_DAQ.Plugin.MellariaManagement.Uct
                 // 查找主 DataTable 中匹配的行
                 DataRow? rowToUpdate = sourceDt.Select($"ID = {item.ID}").FirstOrDefault();
 
-                if (rowToUpdate != null)
+                // A row being edited is left as it is; committed edits are already written to the
+                // table by the grid.
+                if (rowToUpdate != null && !rowToUpdate.HasVersion(DataRowVersion.Proposed))
                 {
                     // 更新主 DataTable 的行数据
                     foreach (var propKey in propertyMap)
                     {
-                        // This writes to columns in place, so the grid keeps its rows, selection
-                        // and any edits in other columns.
+                        // This writes to columns in place, so the grid keeps its rows and selection.
                         rowToUpdate[propKey.Key] = item.GetValueByPath(propKey.Value.PropertyName);
                     }
 
