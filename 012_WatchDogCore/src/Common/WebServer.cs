@@ -38,9 +38,12 @@ namespace Watch_DogCore.Common
         public void Dispose()
         {
             isRunning = false;
-            // The thread is not joined, so the host shuts down asynchronously within about a
-            // second.
+            // The thread is joined, so the host has shut down before Dispose returns, which can
+            // take about a second.
+            var thread = serverThread;
             serverThread = null;
+            if (thread != null && thread != Thread.CurrentThread)
+                thread.Join();
         }
 
         public void Start()
@@ -106,6 +109,10 @@ namespace Watch_DogCore.Common
                 catch (HttpListenerException ex) // 需要管理员权限
                 {
                     Console.WriteLine($"服务器启动失败: {ex.Message}");
+                }
+                catch (AggregateException ex)
+                {
+                    Console.WriteLine($"服务器启动失败: {ex.GetBaseException().Message}");
                 }
                 finally
                 {
