@@ -16,8 +16,8 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.DatabaseSync
         {
             get { return _SrcColumnInfo; }
             // Writes the backing field, not SrcColumnName, so the two setters do not call each
-            // other. No SrcColumnName change is raised.
-            set { if (value != _SrcColumnInfo) { _SrcColumnInfo = value; _SrcColumnName = _SrcColumnInfo?.ColumnName; OnPropertyChanged(nameof(SrcColumnInfo)); } }
+            // other. SrcColumnName's change is raised here.
+            set { if (value != _SrcColumnInfo) { _SrcColumnInfo = value; _SrcColumnName = _SrcColumnInfo?.ColumnName; OnPropertyChanged(nameof(SrcColumnInfo)); OnPropertyChanged(nameof(SrcColumnName)); } }
         }
 
         private string _ConstValue;
