@@ -469,6 +469,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
             };
 
             this.HDATriggerModel = syncTask.HDATriggerModel;
+            CycleTime = syncTask.CycleTime;
             Mapping = new ObservableCollection<DatabaseSyncMappingItemViewModel>(
                 from t in syncTask.Mapping
                 select DatabaseSyncMappingItemViewModel.Create(t));
