@@ -178,14 +178,14 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
                 // unchanged.
                 try
                 {
-                    // Only whole numbers of up to 7 digits are matched, so "触发周期:2.5s" does not
-                    // match and goes to the register parser instead.
-                    if (Regex.IsMatch(value, @"(?<=触发周期:)\d{1,7}(?=s)"))
+                    // Up to 7 whole digits with an optional fractional part are matched, so
+                    // "触发周期:2.5s" sets CycleTime to 2.5.
+                    if (Regex.IsMatch(value, @"(?<=触发周期:)\d{1,7}(?:\.\d+)?(?=s)"))
                     {
-                        var cycleTime = Regex.Match(value, @"(?<=触发周期:)\d{1,7}(?=s)").Value;
+                        var cycleTime = Regex.Match(value, @"(?<=触发周期:)\d{1,7}(?:\.\d+)?(?=s)").Value;
                         if (!string.IsNullOrEmpty(cycleTime))
                         {
-                            CycleTime = int.Parse(cycleTime);
+                            CycleTime = double.Parse(cycleTime);
                         }
 
                     }
