@@ -62,7 +62,7 @@ namespace SCADA.CommonLib.Data.DIL.MSSql
                 orderByString = (@"order by " + Key + " asc ");
             }
 
-            filterString = filterString.Replace(":", "@");
+            filterString = ReplaceParameterPrefix(filterString);
             string scmd = string.Format(
                  @"SELECT
     *
@@ -74,6 +74,27 @@ FETCH NEXT {4} ROWS ONLY; -- 每页10条",
                                 So.GetFiledName(this._tableName), filterString, orderByString,
                 skip, topN);
             return So.ReadDataTable(scmd, parameters);
+        }
+
+        /// <summary>
+        /// Turns ":" into "@" outside quoted text, so a literal such as '08:30' stays as written.
+        /// </summary>
+        private static string ReplaceParameterPrefix(string sql)
+        {
+            var sb = new System.Text.StringBuilder(sql.Length);
+            char quote = '\0';
+            foreach (char ch in sql)
+            {
+                char c = ch;
+                if (quote != '\0')
+                {
+                    if (c == quote) quote = '\0';
+                }
+                else if (c == '\'' || c == '"') quote = c;
+                else if (c == ':') c = '@';
+                sb.Append(c);
+            }
+            return sb.ToString();
         }
 
         /// <summary>
@@ -92,7 +113,7 @@ FETCH NEXT {4} ROWS ONLY; -- 每页10条",
                 {
                     filterString = "1=1";
                 }
-                if (!string.IsNullOrEmpty(filterString))
+                if (!string.IsNullOrEmpty(orderByString))
                 {
                     orderByString = ("order by " + orderByString);
                 }
