@@ -98,7 +98,7 @@ namespace SCADA_DAQ
                 new DataBaseConfig(){ResourceName="SysDB",DBType=DatabaseType.Sqlite,FilePath=Path.Combine(BaseDirectory,"Global.db")},
                 new DataBaseConfig(){ResourceName="AlarmDB",DBType=DatabaseType.Sqlite,FilePath=Path.Combine(BaseDirectory,"Alarm.db")},
             });
-            var computerId = SystemHelper.GetNetworkCardMac().FirstOrDefault() ?? Environment.MachineName;
+            var computerId = SystemHelper.GetNetworkCardMac(false).FirstOrDefault() ?? Environment.MachineName;
             RuntimeInfo = new RuntimeInfo()
             {
                 LocalAppDB = new LocalDB.DIL.DILDBV1(OpenDB(dataBaseResource, "App.DataBaseConfig", "Default", "LocalApp.sql")),
