@@ -13,6 +13,8 @@ using Xunit;
 
 namespace SCADA_DAQ.Tests.Data
 {
+    public enum DataJobKind { None, One, Two, Three }
+
     public class DataJobQuery : CommonQuery
     {
         public DataJobQuery(BaseTable table) : base(table)
@@ -24,6 +26,9 @@ namespace SCADA_DAQ.Tests.Data
 
         [Query("ID")]
         public List<long> Ids { get; set; }
+
+        [Query("Value_Dbl")]
+        public List<DataJobKind> Kinds { get; set; }
     }
 
     public class CsvRow
@@ -78,6 +83,10 @@ namespace SCADA_DAQ.Tests.Data
 
             var byIds = new DataJobQuery(table) { Ids = new List<long> { 2, 4 }, CreateTime = new DateRange { TimeInterval = DateRangeInterval.All } };
             Assert.Equal(new[] { "even2", "even4" }, byIds.Query<DataJobRow>().Result.Select(t => t.Name_Str).OrderBy(t => t).ToArray());
+
+            // a list of enums is matched by value with IN
+            var byKinds = new DataJobQuery(table) { Kinds = new List<DataJobKind> { DataJobKind.Two, DataJobKind.Three }, CreateTime = new DateRange { TimeInterval = DateRangeInterval.All } };
+            Assert.Equal(new[] { "even2", "odd3" }, byKinds.Query<DataJobRow>().Result.Select(t => t.Name_Str).OrderBy(t => t).ToArray());
         }
 
         [Fact]
