@@ -92,7 +92,7 @@ namespace SCADA_DAQ.Tests.Data
         [Fact]
         public void Csv_PlainAndCompressed_RoundTrip()
         {
-            var rows = new List<CsvRow> { new CsvRow { Name = "a b", Count = 3, Time = new DateTime(2024, 5, 6, 7, 8, 9) }, new CsvRow { Name = "中文", Count = -1, Time = new DateTime(2023, 1, 1) } };
+            var rows = new List<CsvRow> { new CsvRow { Name = "a b", Count = 3, Time = new DateTime(2024, 5, 6, 7, 8, 9) }, new CsvRow { Name = "中文", Count = -1, Time = new DateTime(2023, 1, 1) }, new CsvRow { Name = "a,\"b\"", Count = 2, Time = new DateTime(2024, 2, 3) } };
             var plain = Path.Combine(folder, "sub", "rows.csv");
             Assert.True(CSVHelper.SaveDataToCSVFile(rows, plain));
             var back = CSVHelper.CsvToObject<CsvRow>(plain);
@@ -103,7 +103,7 @@ namespace SCADA_DAQ.Tests.Data
             var back2 = CSVHelper.LoadCompressCSVDataFromFile<CsvRow>(zipped);
             Assert.Equal(rows.Select(t => (t.Name, t.Count, t.Time)), back2.Select(t => (t.Name, t.Count, t.Time)));
 
-            // the writer adds no quoting, but the reader takes quoted fields with commas and doubled quotes
+            // the writer quotes fields with commas or quotes, and the reader takes them back
             var quoted = CSVHelper.CsvStringToObject<CsvRow>(new[] { "名称,Count,时间", "\"a,\"\"b\"\"\",3,2024-05-06 07:08:09" }).Single();
             Assert.Equal(("a,\"b\"", 3), (quoted.Name, quoted.Count));
         }
