@@ -28,6 +28,15 @@ namespace SCADA_DAQ.Tests.Data
         public DateTime CreateTime_Dt { get; set; }
     }
 
+    [Table("T_DataJob")]
+    public class DataJobKeyRow
+    {
+        public long ID { get; set; }
+
+        [Column("Name_Str")]
+        public string Name_Str { get; set; }
+    }
+
     /// <summary>
     /// The database layer's job on the three engines that run here. Server settings come from
     /// SCADA_PG_* / SCADA_MY_* (loopback defaults, as .ci/run creates them); an unreachable server fails.
@@ -67,6 +76,11 @@ namespace SCADA_DAQ.Tests.Data
         {
             var db = new SQLiteDB(folder, "job.db");
             RunJob(db, "create table T_DataJob (ID integer primary key autoincrement, Name_Str text, Value_Dbl real, CreateTime_Dt datetime)", "T_DataJob");
+
+            // a key without [Column] still matches: row 1 is updated and row 30 inserted; delete by ids gives the count
+            Assert.True(db.BatchUpdateOrInsert(new List<DataJobKeyRow> { new DataJobKeyRow { ID = 1, Name_Str = "k1" }, new DataJobKeyRow { ID = 30, Name_Str = "k30" } }, t => t.ID), "upsert, key without column");
+            Assert.Equal(new[] { "k1", "k30" }, db.GetData<DataJobRow>(t => t.ID == 1 || t.ID == 30).OrderBy(t => t.ID).Select(t => t.Name_Str).ToArray());
+            Assert.Equal(2, db.BatchDelete(new object[] { 1L, 30L }, "T_DataJob"));
         }
 
         [Fact]
