@@ -788,7 +788,7 @@ namespace SCADA.Drive
                     }
                     else if (Comment.Scale > 1)
                     {
-                        scaleNumber = (writeNumber - (double)Comment.Offset) * (double)Comment.Scale;
+                        scaleNumber = (writeNumber - (double)Comment.Offset) / (double)Comment.Scale;
                     }
                     else
                     {
