@@ -134,6 +134,15 @@ namespace SCADA_DAQ.Tests.Drivers
             Assert.True(slave.Coils[5]);
             Assert.Equal(new[] { true, false, true }, slave.Coils.Skip(20).Take(3).ToArray());
 
+            // Scale 10: "50" is written as the raw 5, to the device and to a memory register's own value.
+            device.SetRegAnnotation(new[] { new RegAnnotation { RegName = "4X30", Scale = 10, Offset = 0 } });
+            var scaled = device.GetRegisters("4X30")["4X30"];
+            Assert.True(scaled.WriteReg("50"));
+            Assert.Equal(5, slave.Hold[30]);
+            scaled.RegKind = RegKind.Memnory;
+            Assert.True(scaled.WriteReg("50"));
+            Assert.Equal(5, scaled.Value);
+
             // Read-only areas are refused before anything is sent; an exception reply is a failed read.
             Assert.False(device.WriteReg("3X0", 1));
             Assert.Empty(device.ReadNReg("1X70~1X71"));
