@@ -18,9 +18,9 @@ namespace SCADA_DAQ.Tests.Drivers
         /// <summary>
         /// A DL/T645 meter: answers a read (control 0x11 for 2007, 0x01 for 1997) with the data
         /// identifier echoed and the BCD reading (+0x33). 2007 replies lead with the FE FE FE FE
-        /// wake-up bytes; the 1997 driver reads its replies at fixed offsets, so they have none.
+        /// wake-up bytes; 1997 replies have them only when wake97 is set.
         /// </summary>
-        static byte[] Meter645(List<byte> buf, Func<List<byte>, byte[]> readingFor)
+        static byte[] Meter645(List<byte> buf, Func<List<byte>, byte[]> readingFor, bool wake97 = false)
         {
             int idx = buf.IndexOf(0x68);
             if (idx < 0 || buf.Count < idx + 10 || buf.Count < idx + 12 + buf[idx + 9]) return null;
@@ -35,7 +35,7 @@ namespace SCADA_DAQ.Tests.Drivers
             frame.AddRange(data);
             frame.Add(Sum(frame));
             frame.Add(0x16);
-            if (di.Count == 4)
+            if (di.Count == 4 || wake97)
                 frame.InsertRange(0, new byte[] { 0xFE, 0xFE, 0xFE, 0xFE });
             return frame.ToArray();
         }
@@ -54,6 +54,15 @@ namespace SCADA_DAQ.Tests.Drivers
                 Assert.True(LoopbackPeer.WaitFor(() => meter.ListenReg["A相电压"].Double == 220.5));
                 meter.Dispose();
 
+                var meter97 = new DLT645_97(comm, "12");
+                meter97.BeginListen("当前有功总电能", 100);
+                Assert.True(LoopbackPeer.WaitFor(() => meter97.ListenReg["当前有功总电能"].Double == 12345.67));
+                meter97.Dispose();
+            }
+            // A 1997 reply that leads with the wake-up bytes is read the same.
+            using (var peer = new LoopbackPeer(buf => Meter645(buf, di => new byte[] { 0x67, 0x45, 0x23, 0x01 }, true)))
+            using (var comm = PlcProtocolTests.Connect(peer))
+            {
                 var meter97 = new DLT645_97(comm, "12");
                 meter97.BeginListen("当前有功总电能", 100);
                 Assert.True(LoopbackPeer.WaitFor(() => meter97.ListenReg["当前有功总电能"].Double == 12345.67));
