@@ -62,6 +62,9 @@ namespace SCADA_DAQ.Tests.Drivers
             // Toledo standard mode: STX, status A (3 decimals), B (net, kg), C, weight, tare, CR.
             Push(c => new ToLedoDevice(c, 1), new byte[] { 0x02, 0x23, 0x31, 0x20 }.Concat(Encoding.ASCII.GetBytes("001234000050\r")).ToArray(),
                 d => d["Weight"].Float == 123.4f && d["TareWeight"].Float == 5f && d["Unit"].StringValue == "kg" && d["Model"].Value == 1);
+            // Status B bit 1 is the sign: the same frame with 0x33 weighs -123.4.
+            Push(c => new ToLedoDevice(c, 1), new byte[] { 0x02, 0x23, 0x33, 0x20 }.Concat(Encoding.ASCII.GetBytes("001234000050\r")).ToArray(),
+                d => d["Weight"].Float == -123.4f);
             // ZheZhou electrical parameters: 220.00 V, 1.500 A, 1450 rpm, 330.00 W, frame ends with 0x12.
             Push(c => new SCADA.Instrument.ZheZhou.GiJCY(c, 1), new byte[] { 0xAA, 0x55, 0xF0, 0x05, 0xDC, 0x00, 0x00, 0x05, 0xAA, 0x00, 0x00, 0x80, 0xE8, 0x12 },
                 d => d["Power"].Float == 330f && d["Voltage"].Float == 220f && d["Apms"].Float == 1.5f && d["Rpm"].Value == 1450);
