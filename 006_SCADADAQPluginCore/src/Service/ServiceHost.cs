@@ -180,7 +180,7 @@ namespace SCADA_DAQ.Plugin.Core.Service
 
             // Plugin paths are separated by ';' and taken relative to the base directory. Blank
             // entries and folders that do not exist are skipped.
-            foreach (var item in AppRuntime.RuntimeInfo.PuginPaths.Split(';').Where(t => !string.IsNullOrEmpty(t?.Trim())))
+            foreach (var item in (AppRuntime.RuntimeInfo.PuginPaths ?? "").Split(';').Where(t => !string.IsNullOrEmpty(t?.Trim())))
             {
                 //有些项目将编译生成的dll置于子目录，这里加载子目录下的DLL
                 string dllPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, item);
