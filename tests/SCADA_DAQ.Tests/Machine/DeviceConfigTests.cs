@@ -16,6 +16,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace SCADA_DAQ.Tests.Machine
@@ -63,6 +64,35 @@ namespace SCADA_DAQ.Tests.Machine
                     Assert.Equal(new int?[] { 7, 8, 5, 1 }, new[] { read["4X2"].Value, read["4X3"].Value, read["4X4"].Value, read["4X5"].Value });
                     Assert.True(Wait.For(() => remote.ListenReg["4X5"].Value == 1));
                     remote.Dispose();
+                }
+            }
+        }
+
+        [Fact]
+        public void RpcCallToAPeerThatNeverRepliesReturnsNullAfterTheTimeoutAndReconnects()
+        {
+            // The peer completes the WebSocket handshake, then never answers.
+            var port = CoreTestApp.FreePort();
+            var peers = new List<Fleck.IWebSocketConnection>();
+            using (var peer = new Fleck.WebSocketServer("ws://127.0.0.1:" + port))
+            {
+                peer.Start(socket => { lock (peers) peers.Add(socket); });
+                var comm = new RpcComm("127.0.0.1", port);
+                try
+                {
+                    Assert.True(Wait.For(() => comm.ConnectState == ConnectStates.Connected), "handshake not completed");
+                    var call = Task.Run(() => comm.RpcCall<object>("GetDeviceInfo", new object[] { "X" }, 1000));
+                    Assert.True(call.Wait(5000), "RpcCall still waiting on a silent peer");
+                    Assert.Null(call.Result);
+
+                    // The next call finds the timed-out socket aborted and starts a new connection.
+                    Assert.Null(comm.RpcCall<object>("GetDeviceInfo", new object[] { "X" }, 1000));
+                    Assert.True(Wait.For(() => comm.ConnectState == ConnectStates.Connected && peers.Count == 2), "no reconnect after the timeout");
+                }
+                finally
+                {
+                    lock (peers) peers.ForEach(c => c.Close());
+                    comm.Dispose();
                 }
             }
         }
