@@ -3,7 +3,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using Newtonsoft.Json.Linq;
+using Watch_DogCore.Common;
 using Xunit;
 
 namespace SCADA_DAQ.Tests.WatchDog
@@ -80,6 +82,31 @@ namespace SCADA_DAQ.Tests.WatchDog
             WatchDogFixture.Kill(pid);
             System.Threading.Thread.Sleep(2500);
             Assert.Empty(WatchDogFixture.RunningUnder(target));
+        }
+
+        [Fact]
+        public void WebServerOnATakenPortReportsTheFailureOnItsThread()
+        {
+            // An exception escaping the server thread ends the watchdog's own process. The test host
+            // outlives it, so the test checks that the thread caught and reported the failure.
+            var output = new StringWriter();
+            var console = Console.Out;
+            var taken = new TcpListener(IPAddress.Loopback, 0);
+            taken.Start();
+            Console.SetOut(output);
+            try
+            {
+                var server = new WebServer("localhost", ((IPEndPoint)taken.LocalEndpoint).Port, false);
+                server.Start();
+                System.Threading.Thread.Sleep(2000);
+                server.Dispose();
+            }
+            finally
+            {
+                Console.SetOut(console);
+                taken.Stop();
+            }
+            Assert.Contains("服务器启动失败", output.ToString());
         }
 
         [Fact]
