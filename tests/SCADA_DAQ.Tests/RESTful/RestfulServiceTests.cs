@@ -172,6 +172,13 @@ namespace SCADA_DAQ.Tests.RESTful
                 var down = client.GetAsync(Url(rest, "/FileManage/Down?name=" + Uri.EscapeDataString(name))).Result;
                 Assert.Equal(data, down.Content.ReadAsByteArrayAsync().Result);
                 Assert.Equal("config.json", down.Headers.GetValues("FileName").Single());
+                // A read held open elsewhere, as a concurrent download holds it, does not block the download.
+                using (new FileStream(stored, FileMode.Open, FileAccess.Read, FileShare.Read))
+                {
+                    var held = client.GetAsync(Url(rest, "/FileManage/Down?name=" + Uri.EscapeDataString(name))).Result;
+                    Assert.Equal(HttpStatusCode.OK, held.StatusCode);
+                    Assert.Equal(data, held.Content.ReadAsByteArrayAsync().Result);
+                }
 
                 // A name leaving the managed folder is refused.
                 var outside = new MultipartFormDataContent { { new ByteArrayContent(data), "file", "x.txt" } };
