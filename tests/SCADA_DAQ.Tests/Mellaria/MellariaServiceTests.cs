@@ -47,12 +47,15 @@ namespace SCADA_DAQ.Tests.Mellaria
         {
             using (var app = new CoreTestApp())
             using (var station = new LoopbackWebHost())
+            using (var badStation = new LoopbackWebHost())
             {
                 var projectName = "Proj1";
                 station.Reply = (request, body) => StationReply(projectName);
+                // a station whose run seconds are not a number
+                badStation.Reply = (request, body) => StationReply("Bad").Replace("90061", "\"abc\"");
                 var deadPort = CoreTestApp.FreePort();
                 var db = (BaseDB)app.RuntimeInfo.GlobalDB;
-                Assert.True(db.SO.ExecuteNonQuery("INSERT INTO MELLARIA_Info (IP_Str, Port_Int) VALUES ('127.0.0.1', @p1), ('127.0.0.1', @p2)", new SQLiteParameter("@p1", station.Port), new SQLiteParameter("@p2", deadPort)).IsSucceed);
+                Assert.True(db.SO.ExecuteNonQuery("INSERT INTO MELLARIA_Info (IP_Str, Port_Int) VALUES ('127.0.0.1', @p1), ('127.0.0.1', @p2), ('127.0.0.1', @p3)", new SQLiteParameter("@p1", station.Port), new SQLiteParameter("@p2", deadPort), new SQLiteParameter("@p3", badStation.Port)).IsSucceed);
 
                 var service = CoreServices.Start<MellariaManagementServer>(app);
                 Assert.True(service.IsRunning);
@@ -82,6 +85,8 @@ namespace SCADA_DAQ.Tests.Mellaria
                     Assert.Equal("DAQ", (string)row["ProductType"]);
                     // the station that does not answer is reported as not running; the query still answers
                     Assert.Equal("未运行", (string)Row(result, deadPort)["RunStatus"]);
+                    // so is the station whose answer cannot be read
+                    Assert.Equal("未运行", (string)Row(result, badStation.Port)["RunStatus"]);
                     var stored = db.SO.ExecuteScalar("SELECT ProjectName_Str || '|' || SN_Str FROM MELLARIA_Info WHERE Port_Int = @p", new SQLiteParameter("@p", station.Port));
                     Assert.Equal("Proj1|SN001", $"{stored.ReturnValue}");
                     // the screen refreshes after an add or delete by waiting for its query on the UI thread;
@@ -92,7 +97,7 @@ namespace SCADA_DAQ.Tests.Mellaria
                     {
                         var query = new MellariaInfoQueryModel().Query();
                         Assert.True(query.Wait(10000), "the screen's query waits for the blocked UI thread");
-                        Assert.Equal(2, query.Result.ReturnValue.Rows.Count);
+                        Assert.Equal(3, query.Result.ReturnValue.Rows.Count);
                     }
                     finally
                     {
