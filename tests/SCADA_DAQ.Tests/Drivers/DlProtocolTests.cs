@@ -192,7 +192,8 @@ namespace SCADA_DAQ.Tests.Drivers
             {
                 var meter = new IEC_102(comm, "1");
                 meter.BeginListen("总电量时间;正向有功总电量;感性无功总电量;反向有功总电量", 200);
-                Assert.True(LoopbackPeer.WaitFor(() => meter.ListenReg["正向有功总电量"].Double == 12345.67));
+                // The record is written register by register, the reverse total last.
+                Assert.True(LoopbackPeer.WaitFor(() => meter.ListenReg["正向有功总电量"].Double == 12345.67 && meter.ListenReg["反向有功总电量"].Double == 99.01));
                 Assert.Equal(1.5, meter.ListenReg["感性无功总电量"].Double);
                 Assert.Equal(99.01, meter.ListenReg["反向有功总电量"].Double);
                 Assert.Equal(new DateTime(2024, 5, 6, 7, 8, 9).ToString(), meter.ListenReg["总电量时间"].StringValue);
