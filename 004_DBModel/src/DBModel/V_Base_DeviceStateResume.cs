@@ -2,7 +2,11 @@ using SCADA.CommonLib;
 
 namespace DBModel
 {
-    public partial class V_Base_DeviceStateResume : ObservableObject
-    {
-    }
+	/// <summary>
+	/// 设备状态检修履历视图
+	/// </summary>
+	public partial class V_Base_DeviceStateResume:ObservableObject
+	{
+
+	}
 }
