@@ -366,7 +366,7 @@ namespace SCADA.Drive
         {
             // Registers are grouped by parent area and Extend, since one request can only cover
             // one area with one Extend value.
-            var regsGroup = regs.Values.Where(t => t.RegArea != null && t.RegKind == RegKind.IO).ToLookup(t => new aa<RegArea, object>(t.RegArea?.ParentRegArea, t.Extend));
+            var regsGroup = regs.Values.Where(t => t.RegArea != null && t.RegKind == RegKind.IO).ToLookup(t => new GroupKey<RegArea, object>(t.RegArea?.ParentRegArea, t.Extend));
             List<ListenPackage> ranges = new List<ListenPackage>();
             foreach (var group in regsGroup)
             {

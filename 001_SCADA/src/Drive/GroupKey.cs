@@ -5,9 +5,9 @@ namespace SCADA.Drive
     /// <summary>
     /// 由两个值组成的分组键(用于 ToLookup),两个值都相等时键相等
     /// </summary>
-    internal class aa<A, B>
+    internal class GroupKey<A, B>
     {
-        public aa(A first, B second)
+        public GroupKey(A first, B second)
         {
             First = first;
             Second = second;
@@ -19,7 +19,7 @@ namespace SCADA.Drive
 
         public override bool Equals(object obj)
         {
-            return obj is aa<A, B> other
+            return obj is GroupKey<A, B> other
                 && EqualityComparer<A>.Default.Equals(First, other.First)
                 && EqualityComparer<B>.Default.Equals(Second, other.Second);
         }
