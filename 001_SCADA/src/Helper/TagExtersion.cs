@@ -115,7 +115,7 @@ namespace SCADA
         /// <summary>
         /// 交换每两个字节的顺序(AB与BA互换)
         /// </summary>
-        public static byte[] TowByteSwap(this byte[] bytes, int bl)
+        public static byte[] TowByteSwap(this byte[] bytes, int bytesPerAddress)
         {
             var rtn = bytes.ToArray();
             for (int i = 0; i + 1 < rtn.Length; i += 2)
@@ -128,12 +128,12 @@ namespace SCADA
         }
 
         /// <summary>
-        /// 交换4字节值的高低字(ABCD与CDAB互换);每个地址已有4字节(bl&gt;=4)时不交换
+        /// 交换4字节值的高低字(ABCD与CDAB互换);每个地址已有4字节(bytesPerAddress&gt;=4)时不交换
         /// </summary>
-        public static byte[] FourByteSwap(this byte[] bytes, int bl)
+        public static byte[] FourByteSwap(this byte[] bytes, int bytesPerAddress)
         {
             var rtn = bytes.ToArray();
-            if (bl >= 4)
+            if (bytesPerAddress >= 4)
                 return rtn;
             for (int i = 0; i + 3 < rtn.Length; i += 4)
             {
@@ -146,10 +146,10 @@ namespace SCADA
         /// <summary>
         /// 交换8字节值的高低双字(ABCDEFGH与EFGHABCD互换);每个地址已有8字节时不交换
         /// </summary>
-        public static byte[] OCTByteSwap(this byte[] bytes, int bl)
+        public static byte[] OCTByteSwap(this byte[] bytes, int bytesPerAddress)
         {
             var rtn = bytes.ToArray();
-            if (bl >= 8)
+            if (bytesPerAddress >= 8)
                 return rtn;
             for (int i = 0; i + 7 < rtn.Length; i += 8)
             {
