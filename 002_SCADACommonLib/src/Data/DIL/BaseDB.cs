@@ -225,19 +225,19 @@ namespace SCADA.CommonLib.Data.DIL
 
         #region 执行SQL
 
-        public DataTable ReadDataTable(string str)
+        public DataTable ReadDataTable(string sqlStr)
         {
-            return SO.ReadDataTable(str);
+            return SO.ReadDataTable(sqlStr);
         }
 
-        public ExecuteResult ExecuteNonQuery(string str)
+        public ExecuteResult ExecuteNonQuery(string sqlStr)
         {
-            return SO.ExecuteNonQuery(str);
+            return SO.ExecuteNonQuery(sqlStr);
         }
 
-        public object ExecuteScalar(string str)
+        public object ExecuteScalar(string sqlStr)
         {
-            return SO.ExecuteScalar(str).ReturnValue;
+            return SO.ExecuteScalar(sqlStr).ReturnValue;
         }
 
         public ExecuteResult DeleteOldData(string tableName, DateTime lastTime, string timeColumnName)
