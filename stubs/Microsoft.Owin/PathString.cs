@@ -23,13 +23,13 @@ namespace Microsoft.Owin
 
         public bool StartsWithSegments(PathString other, out PathString remaining)
         {
-            var value1 = Value ?? string.Empty;
-            var value2 = other.Value ?? string.Empty;
-            if (value1.StartsWith(value2, StringComparison.OrdinalIgnoreCase))
+            var path = Value ?? string.Empty;
+            var prefix = other.Value ?? string.Empty;
+            if (path.StartsWith(prefix, StringComparison.OrdinalIgnoreCase))
             {
-                if (value1.Length == value2.Length || value1[value2.Length] == '/')
+                if (path.Length == prefix.Length || path[prefix.Length] == '/')
                 {
-                    remaining = new PathString(value1.Substring(value2.Length));
+                    remaining = new PathString(path.Substring(prefix.Length));
                     return true;
                 }
             }
