@@ -97,13 +97,13 @@ namespace System.Web.Http.SelfHost
 
         private static HttpRequestMessage CreateRequest(HttpListenerContext context)
         {
-            var lr = context.Request;
-            var request = new HttpRequestMessage(new HttpMethod(lr.HttpMethod), lr.Url);
-            if (lr.ProtocolVersion != null) request.Version = lr.ProtocolVersion;
-            request.Content = new StreamContent(lr.InputStream);
-            foreach (string name in lr.Headers.AllKeys)
+            var listenerRequest = context.Request;
+            var request = new HttpRequestMessage(new HttpMethod(listenerRequest.HttpMethod), listenerRequest.Url);
+            if (listenerRequest.ProtocolVersion != null) request.Version = listenerRequest.ProtocolVersion;
+            request.Content = new StreamContent(listenerRequest.InputStream);
+            foreach (string name in listenerRequest.Headers.AllKeys)
             {
-                var values = lr.Headers.GetValues(name);
+                var values = listenerRequest.Headers.GetValues(name);
                 if (values == null) continue;
                 if (!request.Headers.TryAddWithoutValidation(name, values))
                 {
@@ -111,29 +111,29 @@ namespace System.Web.Http.SelfHost
                 }
             }
             request.Properties[ContextKey] = context;
-            request.Properties[HttpPropertyKeys.IsLocalKey] = new Lazy<bool>(() => lr.IsLocal);
+            request.Properties[HttpPropertyKeys.IsLocalKey] = new Lazy<bool>(() => listenerRequest.IsLocal);
             return request;
         }
 
-        private static async Task WriteResponseAsync(HttpListenerResponse lr, HttpResponseMessage response)
+        private static async Task WriteResponseAsync(HttpListenerResponse listenerResponse, HttpResponseMessage response)
         {
-            lr.StatusCode = (int)response.StatusCode;
-            if (!string.IsNullOrEmpty(response.ReasonPhrase)) lr.StatusDescription = response.ReasonPhrase;
-            CopyHeaders(lr, response.Headers);
+            listenerResponse.StatusCode = (int)response.StatusCode;
+            if (!string.IsNullOrEmpty(response.ReasonPhrase)) listenerResponse.StatusDescription = response.ReasonPhrase;
+            CopyHeaders(listenerResponse, response.Headers);
             byte[] body = null;
             if (response.Content != null)
             {
-                CopyHeaders(lr, response.Content.Headers);
+                CopyHeaders(listenerResponse, response.Content.Headers);
                 body = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
             }
-            lr.ContentLength64 = body?.Length ?? 0;
+            listenerResponse.ContentLength64 = body?.Length ?? 0;
             if (body != null && body.Length > 0)
             {
-                await lr.OutputStream.WriteAsync(body, 0, body.Length).ConfigureAwait(false);
+                await listenerResponse.OutputStream.WriteAsync(body, 0, body.Length).ConfigureAwait(false);
             }
         }
 
-        private static void CopyHeaders(HttpListenerResponse lr, IEnumerable<KeyValuePair<string, IEnumerable<string>>> headers)
+        private static void CopyHeaders(HttpListenerResponse listenerResponse, IEnumerable<KeyValuePair<string, IEnumerable<string>>> headers)
         {
             foreach (var header in headers)
             {
@@ -146,15 +146,15 @@ namespace System.Web.Http.SelfHost
                 }
                 if (string.Equals(name, "Content-Type", StringComparison.OrdinalIgnoreCase))
                 {
-                    lr.ContentType = value;
+                    listenerResponse.ContentType = value;
                 }
                 else if (string.Equals(name, "Connection", StringComparison.OrdinalIgnoreCase))
                 {
-                    if (header.Value.Any(v => string.Equals(v, "close", StringComparison.OrdinalIgnoreCase))) lr.KeepAlive = false;
+                    if (header.Value.Any(v => string.Equals(v, "close", StringComparison.OrdinalIgnoreCase))) listenerResponse.KeepAlive = false;
                 }
                 else
                 {
-                    try { lr.AppendHeader(name, value); } catch (ArgumentException) { } // a header HttpListener sets itself
+                    try { listenerResponse.AppendHeader(name, value); } catch (ArgumentException) { } // a header HttpListener sets itself
                 }
             }
         }
