@@ -100,8 +100,8 @@ namespace SCADA_DAQ.Tests.Data
 
             var zipped = Path.Combine(folder, "rows.csv.gz");
             Assert.True(CSVHelper.SaveDataToCompressCSVFile(rows, zipped));
-            var back2 = CSVHelper.LoadCompressCSVDataFromFile<CsvRow>(zipped);
-            Assert.Equal(rows.Select(t => (t.Name, t.Count, t.Time)), back2.Select(t => (t.Name, t.Count, t.Time)));
+            var zippedBack = CSVHelper.LoadCompressCSVDataFromFile<CsvRow>(zipped);
+            Assert.Equal(rows.Select(t => (t.Name, t.Count, t.Time)), zippedBack.Select(t => (t.Name, t.Count, t.Time)));
 
             // the writer quotes fields with commas or quotes, and the reader takes them back
             var quoted = CSVHelper.CsvStringToObject<CsvRow>(new[] { "名称,Count,时间", "\"a,\"\"b\"\"\",3,2024-05-06 07:08:09" }).Single();
