@@ -28,7 +28,7 @@ namespace SCADA_DAQ.Tests.Machine
         {
             var testBin = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\'));
             var root = testBin.Parent.Parent.Parent.Parent.Parent.FullName;
-            var programBin = Path.Combine(root, "010_SCADADAQ", "bin", testBin.Parent.Name, testBin.Name);
+            var programBin = Path.Combine(root, "SCADA_DAQ", "bin", testBin.Parent.Name, testBin.Name);
             foreach (var file in Directory.GetFiles(programBin, "*", SearchOption.AllDirectories))
             {
                 var relative = file.Substring(programBin.Length).TrimStart('/');

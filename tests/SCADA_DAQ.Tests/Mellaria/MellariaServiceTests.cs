@@ -124,9 +124,9 @@ namespace SCADA_DAQ.Tests.Mellaria
         public void RunningProgramAnswersTheQueryOverItsWebApi()
         {
             var dir = Path.Combine(Path.GetTempPath(), "scada_mellaria_" + Guid.NewGuid().ToString("N"));
-            // tests/SCADA_DAQ.Tests/bin/<Configuration>/net48 → 010_SCADADAQ/bin/<Configuration>/net48
+            // tests/SCADA_DAQ.Tests/bin/<Configuration>/net48 → SCADA_DAQ/bin/<Configuration>/net48
             var testBin = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\'));
-            var programBin = Path.Combine(testBin.Parent.Parent.Parent.Parent.Parent.FullName, "010_SCADADAQ", "bin", testBin.Parent.Name, testBin.Name);
+            var programBin = Path.Combine(testBin.Parent.Parent.Parent.Parent.Parent.FullName, "SCADA_DAQ", "bin", testBin.Parent.Name, testBin.Name);
             foreach (var file in Directory.GetFiles(programBin, "*", SearchOption.AllDirectories))
             {
                 var relative = file.Substring(programBin.Length).TrimStart('/');

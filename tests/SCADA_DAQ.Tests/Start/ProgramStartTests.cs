@@ -22,10 +22,10 @@ namespace SCADA_DAQ.Tests.Start
 
         public ProgramStartTests()
         {
-            // tests/SCADA_DAQ.Tests/bin/<Configuration>/net48 → 010_SCADADAQ/bin/<Configuration>/net48
+            // tests/SCADA_DAQ.Tests/bin/<Configuration>/net48 → SCADA_DAQ/bin/<Configuration>/net48
             var testBin = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\'));
             var root = testBin.Parent.Parent.Parent.Parent.Parent.FullName;
-            var programBin = Path.Combine(root, "010_SCADADAQ", "bin", testBin.Parent.Name, testBin.Name);
+            var programBin = Path.Combine(root, "SCADA_DAQ", "bin", testBin.Parent.Name, testBin.Name);
             foreach (var file in Directory.GetFiles(programBin, "*", SearchOption.AllDirectories))
             {
                 var relative = file.Substring(programBin.Length).TrimStart('/');
