@@ -499,8 +499,14 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
         }
         private async void Btn_Import_Click(object sender, OpenFileButton.OpenFileButtonMouseEventArgs e)
         {
-            try { await ImportData(e.OpenFileName); }
-            catch (Exception ex) { Trace.TraceError(ex.ToString()); }
+            try
+            {
+                await ImportData(e.OpenFileName);
+            }
+            catch (Exception ex)
+            {
+                Trace.TraceError(ex.ToString());
+            }
         }
 
         private void Btn_SelectAll_Click(object sender, RoutedEventArgs e)

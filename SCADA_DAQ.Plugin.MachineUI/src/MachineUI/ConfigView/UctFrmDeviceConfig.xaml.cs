@@ -778,9 +778,18 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
         private async void ImportButton_Click(object sender, ToolBarOpenFile.OpenFileButtonBouseEventArgs e)
         {
             this.AnimationConfig.Show();
-            try { await ((BaseEditGrid)DG_Grid).ImportData(e.OpenFileName); }
-            catch (Exception ex) { System.Windows.MessageBox.Show(ex.Message); }
-            finally { this.AnimationConfig.Hide(); }
+            try
+            {
+                await ((BaseEditGrid)DG_Grid).ImportData(e.OpenFileName);
+            }
+            catch (Exception ex)
+            {
+                System.Windows.MessageBox.Show(ex.Message);
+            }
+            finally
+            {
+                this.AnimationConfig.Hide();
+            }
         }
 
         private void CellChangeDelayTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)

@@ -90,9 +90,19 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                         {
                             // The table name is written only when the child window is confirmed.
                             task.TableName = dbTableProperty.Value;
-                            try { await task.MappingRefresh; }
-                            catch (Exception ex) { System.Diagnostics.Trace.TraceError(ex.ToString()); return; }
-                            if (CurrentItem == task) DG_Mapping.ItemsSource = task.Mapping.Values.ToList();
+                            try
+                            {
+                                await task.MappingRefresh;
+                            }
+                            catch (Exception ex)
+                            {
+                                System.Diagnostics.Trace.TraceError(ex.ToString());
+                                return;
+                            }
+                            if (CurrentItem == task)
+                            {
+                                DG_Mapping.ItemsSource = task.Mapping.Values.ToList();
+                            }
                         });
                 }, task => true);
 
@@ -322,44 +332,50 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
 
         private async void Btn_MappingImport_Click(object sender, OpenFileButton.OpenFileButtonMouseEventArgs e)
         {
-            try { await Task.Run(() =>
+            try
             {
-                // If the workbook has no sheet named after the selected task, the import ends and
-                // the existing mappings are kept.
-                var sheet = ExcelHelper.GetSheet(e.OpenFileName, DG_Mapping.ExportSheetName);
-                if (sheet == null)
+                await Task.Run(() =>
                 {
-                    return true;
-                }
-
-                var models = ExcelHelper.GetImportData<HDAMappingImportModel>(sheet);
-
-                Dispatcher.Invoke(() =>
-                {
-                    if (SelectedItem is HDATaskConfigViewModel hdaTask)
+                    // If the workbook has no sheet named after the selected task, the import ends and
+                    // the existing mappings are kept.
+                    var sheet = ExcelHelper.GetSheet(e.OpenFileName, DG_Mapping.ExportSheetName);
+                    if (sheet == null)
                     {
-                        // The import replaces all mappings of the selected task. Rows with an
-                        // empty column name are skipped, and a repeated column name keeps its first row.
-                        hdaTask.Mapping.Clear();
-
-                        foreach (var model in models)
-                        {
-                            if (!string.IsNullOrEmpty(model.ColumnName) && !hdaTask.Mapping.ContainsKey(model.ColumnName))
-                            {
-                                hdaTask.Mapping.Add(model.ColumnName, model.ToHDAMappingItem());
-                            }
-                        }
-
-                        DG_Mapping.ItemsSource = hdaTask.Mapping.Values.ToList();
+                        return true;
                     }
 
-                    // Refresh the group filter after the import.
-                    OnGroupFilterChange(SelectedGroups);
-                });
+                    var models = ExcelHelper.GetImportData<HDAMappingImportModel>(sheet);
 
-                return true;
-            }); }
-            catch (Exception ex) { System.Diagnostics.Trace.TraceError(ex.ToString()); }
+                    Dispatcher.Invoke(() =>
+                    {
+                        if (SelectedItem is HDATaskConfigViewModel hdaTask)
+                        {
+                            // The import replaces all mappings of the selected task. Rows with an
+                            // empty column name are skipped, and a repeated column name keeps its first row.
+                            hdaTask.Mapping.Clear();
+
+                            foreach (var model in models)
+                            {
+                                if (!string.IsNullOrEmpty(model.ColumnName) && !hdaTask.Mapping.ContainsKey(model.ColumnName))
+                                {
+                                    hdaTask.Mapping.Add(model.ColumnName, model.ToHDAMappingItem());
+                                }
+                            }
+
+                            DG_Mapping.ItemsSource = hdaTask.Mapping.Values.ToList();
+                        }
+
+                        // Refresh the group filter after the import.
+                        OnGroupFilterChange(SelectedGroups);
+                    });
+
+                    return true;
+                });
+            }
+            catch (Exception ex)
+            {
+                System.Diagnostics.Trace.TraceError(ex.ToString());
+            }
         }
 
         #region BaseUctEditGridFrm 重写

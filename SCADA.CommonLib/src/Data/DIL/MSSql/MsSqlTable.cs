@@ -88,10 +88,19 @@ FETCH NEXT {4} ROWS ONLY; -- 每页10条",
                 char c = ch;
                 if (quote != '\0')
                 {
-                    if (c == quote) quote = '\0';
+                    if (c == quote)
+                    {
+                        quote = '\0';
+                    }
                 }
-                else if (c == '\'' || c == '"') quote = c;
-                else if (c == ':') c = '@';
+                else if (c == '\'' || c == '"')
+                {
+                    quote = c;
+                }
+                else if (c == ':')
+                {
+                    c = '@';
+                }
                 sb.Append(c);
             }
             return sb.ToString();
