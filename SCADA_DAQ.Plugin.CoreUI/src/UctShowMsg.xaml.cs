@@ -102,7 +102,7 @@ namespace SCADA_DAQ.Plugin.CoreUI
 
         private void Clear_Click(object sender, RoutedEventArgs e)
         {
-            ((Lsb_Main.ItemsSource as System.Collections.IList) as System.Collections.IList).Clear();
+            (Lsb_Main.ItemsSource as System.Collections.IList).Clear();
         }
         protected override void CloseThis()
         {
@@ -136,7 +136,7 @@ namespace SCADA_DAQ.Plugin.CoreUI
 
         private void IconButton_Click(object sender, RoutedEventArgs e)
         {
-            ((Lsb_Main.ItemsSource as System.Collections.IList) as System.Collections.IList).Clear();
+            (Lsb_Main.ItemsSource as System.Collections.IList).Clear();
         }
     }
 }

@@ -109,7 +109,7 @@ namespace SCADA_DAQ.Plugin.CoreUI.Menu
                         {
                             item.Action = actions[item.ActionName].FirstOrDefault();
                             var att = item.Action.GetCustomAttribute<UctMenuAttribute>();
-                            item.Icon = (object)att?.Icon ?? new Viewbox { Child = new PackIconMaterial { Kind = PackIconMaterialKind.Menu } };
+                            item.Icon = att?.Icon ?? new Viewbox { Child = new PackIconMaterial { Kind = PackIconMaterialKind.Menu } };
                         }
                     }
                 }

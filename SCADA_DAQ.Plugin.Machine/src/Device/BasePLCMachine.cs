@@ -30,7 +30,7 @@ namespace SCADA_DAQ.Plugin.Machine.Device
 
         private void DeviceInit(String id)
         {
-            var plc = (SCADA.BaseDevice)CreateBaseDevice(id);
+            var plc = CreateBaseDevice(id);
             // On creation failure the error is logged and registration, heartbeat and listening
             // are all skipped, leaving the machine without a device.
             if (plc == null)

@@ -153,7 +153,7 @@ namespace SCADA_DAQ.Plugin.Machine.ModbusSlave
 
                 //tcp转RTU
                 var newRtuData = data.Skip(6).ToList();
-                newRtuData.AddRange(BitConverter.GetBytes((ushort)ScadaExtersion.CheckCRC(newRtuData)));
+                newRtuData.AddRange(BitConverter.GetBytes(ScadaExtersion.CheckCRC(newRtuData)));
 
                 try
                 {

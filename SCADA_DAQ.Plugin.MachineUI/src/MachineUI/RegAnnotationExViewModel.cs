@@ -625,7 +625,7 @@ namespace SCADA_DAQ.Plugin.MachineUI
                     int tm = (int)TriggerModel;
                     // Setting a null value throws here, because the new value is dereferenced
                     // without a check.
-                    _TriggerParameter.TriggerParameterModel = (TriggerParameterModel)((int)tm % 100);
+                    _TriggerParameter.TriggerParameterModel = (TriggerParameterModel)(tm % 100);
                     _TriggerParameter.IsEvent = tm > 100 && tm < 200;
                     value.PropertyChanged += Value_PropertyChanged;
                     OnPropertyChanged(nameof(TriggerParameter));

@@ -435,7 +435,7 @@ namespace SCADA.CommonLib.Data.DIL
         public List<T> GetData<T>(string filterStr, Dictionary<string, object> paras = null)
         {
             var dt = GetData(filterStr, paras);
-            return DataTableHelper.DtToList<T>(dt, true) as List<T>;
+            return DataTableHelper.DtToList<T>(dt, true);
         }
 
 
@@ -571,7 +571,7 @@ namespace SCADA.CommonLib.Data.DIL
         public List<T> GetDistinctData<T>(string filterString, params string[] distinctColumnNames)
         {
             var dt = GetDistinctData(filterString, distinctColumnNames);
-            return DataTableHelper.DtToList<T>(dt, true) as List<T>;
+            return DataTableHelper.DtToList<T>(dt, true);
         }
 
         /// <summary>
@@ -592,7 +592,7 @@ namespace SCADA.CommonLib.Data.DIL
         public List<T> GetTopN<T>(int topN)
         {
             var dt = GetTopN(topN);
-            return DataTableHelper.DtToList<T>(dt, true) as List<T>;
+            return DataTableHelper.DtToList<T>(dt, true);
         }
         /// <summary>
         /// 获得最早或者最晚入库的几条数据
@@ -614,7 +614,7 @@ namespace SCADA.CommonLib.Data.DIL
         public List<T> GetTopN<T>(int topN, int skip)
         {
             var dt = GetTopN(topN, skip);
-            return DataTableHelper.DtToList<T>(dt, true) as List<T>;
+            return DataTableHelper.DtToList<T>(dt, true);
         }
 
         /// <summary>
@@ -640,7 +640,7 @@ namespace SCADA.CommonLib.Data.DIL
         public List<T> GetTopN<T>(int topN, string filterString = null, string orderByString = null)
         {
             var dt = GetTopN(topN, filterString, orderByString);
-            return DataTableHelper.DtToList<T>(dt, true) as List<T>;
+            return DataTableHelper.DtToList<T>(dt, true);
         }
 
         /// <summary>
@@ -668,7 +668,7 @@ namespace SCADA.CommonLib.Data.DIL
         public List<T> GetTopN<T>(int topN, int skip, string filterString = null, string orderByString = null)
         {
             var dt = GetTopN(topN, skip, filterString, orderByString);
-            return DataTableHelper.DtToList<T>(dt, true) as List<T>;
+            return DataTableHelper.DtToList<T>(dt, true);
         }
         /// <summary>
         /// 获得列表 
@@ -683,7 +683,7 @@ namespace SCADA.CommonLib.Data.DIL
         public List<T> GetTopN<T>(int topN, int skip, string filterString, string orderByString, params DbParameter[] parameters)
         {
             var dt = GetTopN(topN, skip, filterString, orderByString, parameters);
-            return DataTableHelper.DtToList<T>(dt, true) as List<T>;
+            return DataTableHelper.DtToList<T>(dt, true);
         }
         /// <summary>
         /// 查询当前表中一定数目的数据

@@ -253,7 +253,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                         {
                             iconBtn2.IsSolid = false;
                         }
-                        if (((IconButton)iconBtn).IsSolid)
+                        if (iconBtn.IsSolid)
                         {
                             OnGroupFilterChange(filterGroupButton.Skip(1).Select(t => t.Title).ToList());
                         }

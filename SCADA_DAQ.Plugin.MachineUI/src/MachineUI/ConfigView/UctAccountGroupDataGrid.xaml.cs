@@ -447,7 +447,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
         {
             if (AccountGroupList != null && GetCurrentItem() is AccountGroupViewModel)
             {
-                var parent = SCADA.CommonCtrl.WpfHelper.VisualHelper.GetParentObject<BaseUctFrm>(this) as BaseUctFrm;
+                var parent = SCADA.CommonCtrl.WpfHelper.VisualHelper.GetParentObject<BaseUctFrm>(this);
                 if (parent != null)
                 {                   
                     parent.ShowChildWindow(GetAccountInfoGrid(), "添加分组成员", () =>

@@ -449,7 +449,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
             }
             else
             {
-                currentItem = copySource as DataTransmitItemConfigViewModel;
+                currentItem = copySource;
                 transmitItem.IsEnable = currentItem.IsEnable;
                 transmitItem.SrcCommWays = currentItem.SrcCommWays.ToList();
                 transmitItem.DstCommWays = currentItem.DstCommWays.ToList();

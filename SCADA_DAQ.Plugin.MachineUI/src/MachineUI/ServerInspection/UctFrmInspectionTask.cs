@@ -45,8 +45,8 @@ namespace SCADA_DAQ.Plugin.MachineUI.ServerInspection
             // keyed by ID. The base query form uses these for listing and deleting.
             DAL = Env.AppRunTime.GlobalDB as SCADA.CommonLib.Data.DIL.BaseDB;
             QueryModel.SourceTable = Env.AppRunTime.GlobalDB.CreateTable("ID", "SVR_Inspection");
-            inspectionServer = (Application.Current as SCADA.CommonLib.IApp).ServiceHost.GetService<InspectionServer>() as InspectionServer;
-            machineServer = (Application.Current as SCADA.CommonLib.IApp).ServiceHost.GetService<MachineServer>() as MachineServer;
+            inspectionServer = (Application.Current as SCADA.CommonLib.IApp).ServiceHost.GetService<InspectionServer>();
+            machineServer = (Application.Current as SCADA.CommonLib.IApp).ServiceHost.GetService<MachineServer>();
             if (inspectionServer == null)
             {
                 System.Windows.MessageBox.Show(Application.Current.MainWindow, "请先安装并启用服务器巡检插件");

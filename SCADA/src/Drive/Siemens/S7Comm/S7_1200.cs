@@ -52,7 +52,7 @@ namespace SCADA.Drive.Siemens.S7Comm
                 OCTByteSeq = OCTByteSeq.ABCDEFGH,
                 AddressWidth = AddressWidth.AddressLayoutByte,
                 RegDataType = RegDataType.Byte,
-                OnceReadCnt = (int)PDUSize - 18,
+                OnceReadCnt = PDUSize - 18,
                 RegRanges = new List<RegRange> { new RegRange(0, 5119) }
             });
             RegAreas.Add(new RegArea()
@@ -75,7 +75,7 @@ namespace SCADA.Drive.Siemens.S7Comm
                 OCTByteSeq = OCTByteSeq.ABCDEFGH,
                 AddressWidth = AddressWidth.AddressLayoutInt32,
                 RegDataType = RegDataType.DoubleWord,
-                OnceReadCnt = (int)PDUSize - 21,
+                OnceReadCnt = PDUSize - 21,
                 RegRanges = new List<RegRange> { new RegRange(0, 5119) }
             });
             RegAreas.Add(new RegArea()
@@ -100,7 +100,7 @@ namespace SCADA.Drive.Siemens.S7Comm
                 OCTByteSeq = OCTByteSeq.ABCDEFGH,
                 AddressWidth = AddressWidth.AddressLayoutByte,
                 RegDataType = RegDataType.Byte,
-                OnceReadCnt = (int)PDUSize - 18,
+                OnceReadCnt = PDUSize - 18,
                 RegRanges = new List<RegRange> { new RegRange(0, 5119) }
             });
             RegAreas.Add(new RegArea()
@@ -113,7 +113,7 @@ namespace SCADA.Drive.Siemens.S7Comm
                 OCTByteSeq = OCTByteSeq.ABCDEFGH,
                 AddressWidth = AddressWidth.AddressLayoutInt16,
                 RegDataType = RegDataType.Word,
-                OnceReadCnt = (int)PDUSize - 19,
+                OnceReadCnt = PDUSize - 19,
                 RegRanges = new List<RegRange> { new RegRange(0, 5118) }
             });
             RegAreas.Add(new RegArea()
@@ -125,7 +125,7 @@ namespace SCADA.Drive.Siemens.S7Comm
                 OCTByteSeq = OCTByteSeq.ABCDEFGH,
                 AddressWidth = AddressWidth.AddressLayoutInt32,
                 RegDataType = RegDataType.DoubleWord,
-                OnceReadCnt = (int)PDUSize - 21,
+                OnceReadCnt = PDUSize - 21,
                 RegRanges = new List<RegRange> { new RegRange(0, 5116) }
             });
             RegAreas.Add(new RegArea()
@@ -434,7 +434,7 @@ namespace SCADA.Drive.Siemens.S7Comm
                             list.Add((byte)tmp.Second);
                             // DTL keeps the sub-second part as nanoseconds, so milliseconds are
                             // scaled by 1,000,000 and stored as a big-endian Int32.
-                            list.AddRange(BitConverter.GetBytes((Int32)tmp.Millisecond * 1000000).Reverse().ToArray());
+                            list.AddRange(BitConverter.GetBytes(tmp.Millisecond * 1000000).Reverse().ToArray());
                             @params = list.Select(t => (int)t).ToArray();
                         }
                         else
@@ -462,7 +462,7 @@ namespace SCADA.Drive.Siemens.S7Comm
                                         }
                                         else if (regArea.AddressWidth == AddressWidth.AddressLayoutInt32)
                                         {
-                                            list.AddRange(BitConverter.GetBytes((Int32)@params[i]).Reverse());
+                                            list.AddRange(BitConverter.GetBytes(@params[i]).Reverse());
                                         }
                                     }
                                     @params = list.Select(t => (int)t).ToArray();
@@ -720,17 +720,17 @@ namespace SCADA.Drive.Siemens.S7Comm
                             {
                                 if (item.RegDataType == RegDataType.Byte)
                                 {
-                                    item.OnceReadCnt = (int)PDUSize - 18;
+                                    item.OnceReadCnt = PDUSize - 18;
                                 }
                                 else if (item.RegDataType == RegDataType.Word)
                                 {
-                                    item.OnceReadCnt = (int)PDUSize - 18 - 2;
+                                    item.OnceReadCnt = PDUSize - 18 - 2;
                                 }
                                 else if (item.RegDataType == RegDataType.DoubleWord)
                                 {
                                     // The dword limit is aligned to a multiple of 4: for PDU 240,
                                     // 222 - 2 - 4 + 1 gives 217.
-                                    item.OnceReadCnt = (int)PDUSize - 18 - (int)(PDUSize - 18) % 4 - 4 + 1;
+                                    item.OnceReadCnt = PDUSize - 18 - (PDUSize - 18) % 4 - 4 + 1;
                                 }
                             }
                             // The new per-read limits only come into effect after the running scan

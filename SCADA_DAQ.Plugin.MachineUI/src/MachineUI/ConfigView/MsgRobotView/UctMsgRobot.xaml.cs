@@ -55,7 +55,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView.MsgRobotView
             elment.AddHandler(IconButton.ClickEvent, new RoutedEventHandler(HelloClick));
             DataTemplate dt = new DataTemplate();
             dt.VisualTree = elment;
-            templateColumn.CellTemplate = (DataTemplate)dt;
+            templateColumn.CellTemplate = dt;
             this.Columns.Add(templateColumn);
         }
 
