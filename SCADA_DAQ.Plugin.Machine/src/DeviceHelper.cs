@@ -52,8 +52,7 @@ namespace SCADA_DAQ.Plugin.Machine
         /// </summary>
         public static DeviceHelper CreateNew(IApp app)
         {
-            var helper = new DeviceHelper(app);
-            return helper;
+            return new DeviceHelper(app);
         }
 
         public static DeviceHelper GetInstance()

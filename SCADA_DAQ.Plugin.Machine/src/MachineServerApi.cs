@@ -1374,8 +1374,7 @@ namespace SCADA_DAQ.Plugin.Machine
                                         return null;
                                     }
 
-                                    var r = new MiniBoarItemDataDto(pReg);
-                                    return r;
+                                    return new MiniBoarItemDataDto(pReg);
                                 })
                         };
                     }

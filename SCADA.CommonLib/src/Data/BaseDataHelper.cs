@@ -614,8 +614,7 @@ namespace SCADA.CommonLib.Data
                         dbCommand.Connection = dbConnection;
                         dbCommand.CommandText = sqlStr;
                         dbConnection.Open();
-                        ExecuteResult<object> executeResult = dbCommand.ExecuteScalar();
-                        return executeResult;
+                        return dbCommand.ExecuteScalar();
                     }
                     catch (Exception ex)
                     {

@@ -494,8 +494,7 @@ namespace SCADA.CommonLib.Helper
             // Counts from the same converted epoch as ConvertDateTimeInt. Negative stamps give
             // times before that epoch.
             var startTime = TimeZoneInfo.ConvertTime(new DateTime(1970, 1, 1), TimeZoneInfo.FindSystemTimeZoneById("China Standard Time"));
-            var dt = startTime.Add(TimeSpan.FromMilliseconds(timeStamp));
-            return dt;
+            return startTime.Add(TimeSpan.FromMilliseconds(timeStamp));
         }
 
         /// <summary>
@@ -508,8 +507,7 @@ namespace SCADA.CommonLib.Helper
             var startTime = TimeZoneInfo.ConvertTime(new DateTime(1970, 1, 1), TimeZoneInfo.FindSystemTimeZoneById("China Standard Time"));
             // long.Parse uses the current culture and throws on null, non-numeric or out-of-range
             // text.
-            var dt = startTime.Add(TimeSpan.FromMilliseconds(long.Parse(timeStamp)));
-            return dt;
+            return startTime.Add(TimeSpan.FromMilliseconds(long.Parse(timeStamp)));
         }
 
         /// <summary>

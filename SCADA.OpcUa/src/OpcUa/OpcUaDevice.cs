@@ -631,8 +631,7 @@ namespace SCADA.OpcUa
             };
             nodesToBrowse.Add(nodeToBrowse1);
             nodesToBrowse.Add(nodeToBrowse2);
-            ReferenceDescriptionCollection nodeIds = FormUtils.Browse(session, nodesToBrowse, false);
-            return nodeIds;
+            return FormUtils.Browse(session, nodesToBrowse, false);
         }
 
 

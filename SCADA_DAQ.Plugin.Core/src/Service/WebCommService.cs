@@ -256,8 +256,7 @@ namespace SCADA_DAQ.Plugin.Core.Service
 
         private bool CheckUserExists(UserInfoDto userInfo)
         {
-            var existUser = V_User_D_UserInfo.Exist<UserInfoDto>(t => t.UserName == userInfo.UserName && t.ID != userInfo.ID);
-            return existUser;
+            return V_User_D_UserInfo.Exist<UserInfoDto>(t => t.UserName == userInfo.UserName && t.ID != userInfo.ID);
         }
 
         private void UpdateUserRole(UserInfoDto userInfo)

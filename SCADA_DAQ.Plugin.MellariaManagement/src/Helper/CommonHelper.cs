@@ -70,8 +70,7 @@ namespace SCADA_DAQ.Plugin.MellariaManagement.Helper
         /// </summary>
         public static ExecuteResult EditSmdeInfo(MellariaInfoModel model)
         {
-            var result = DAL.Update<MellariaInfoModel>(model, null, "ID");
-            return result;
+            return DAL.Update<MellariaInfoModel>(model, null, "ID");
         }
     }
 }

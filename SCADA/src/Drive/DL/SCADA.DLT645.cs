@@ -643,8 +643,7 @@ namespace SCADA.Drive.DL
                 // voltage bytes 0x53 0x55 give 22 then 20, "2220", so 222.0 V.
                 resultStr = resultStr.Insert(resultStr.Length - detectionItem.DecimalPlaces, ".");
 
-                var kValue = double.Parse(resultStr);
-                return kValue;
+                return double.Parse(resultStr);
             }
             catch (Exception)
             {

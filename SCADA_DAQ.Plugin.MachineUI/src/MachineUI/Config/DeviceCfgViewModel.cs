@@ -868,7 +868,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
 
             Model.AccountInfos = AccountInfos.Where(t => !t.IsDeleted).Select(t =>
             {
-                var add2 = new AccountInfoConfig()
+                return new AccountInfoConfig()
                 {
                     ID = t.ID,
                     IsEnable = t.IsEnable,                    
@@ -877,7 +877,6 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
                     FeiShuID = t.FeiShuID,
                     Name = t.Name, WxID = t.WxID
                 };
-                return add2;
             }).ToList();
             foreach (var add in AccountInfos)
             {

@@ -238,7 +238,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
 
         public static explicit operator HDATask(HDATaskViewModel viewModel)
         {
-            HDATask hdaTask = new HDATask()
+            return new HDATask()
             {
                 TriggerRegInfo = new TriggerReg()
                 {
@@ -256,7 +256,6 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
                 IsEnable = viewModel.IsEnable,
                 TaskName = viewModel.TaskName
             };
-            return hdaTask;
         }
 
         /// <summary>

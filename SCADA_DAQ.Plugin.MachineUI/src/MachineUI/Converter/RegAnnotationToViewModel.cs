@@ -19,7 +19,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Converter
             if (value is RegAnnotation reg)
             {
                 // Parent is not set here, so the new view model is not attached to any group.
-                var viewModel = new RegAnnotationExViewModel()
+                return new RegAnnotationExViewModel()
                 {
                     GroupName = reg.GroupName,
                     Annotation = reg.Annotation,
@@ -39,7 +39,6 @@ namespace SCADA_DAQ.Plugin.MachineUI.Converter
                     RegKind=reg.RegKind,
                     Expression=reg.Expression
                 };
-                return viewModel;
             }
             return null;
         }

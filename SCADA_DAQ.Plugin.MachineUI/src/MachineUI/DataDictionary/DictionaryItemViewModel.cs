@@ -259,7 +259,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.DataDictionary
         /// </summary>
         public static explicit operator DictionaryItem(DictionaryItemViewModel viewModel)
         {
-            var item = new DictionaryItem
+            return new DictionaryItem
             {
                 DictionaryName = viewModel.DictionaryName,
                 DictionaryType = viewModel.DictionaryType,
@@ -270,7 +270,6 @@ namespace SCADA_DAQ.Plugin.MachineUI.DataDictionary
                 MinValue = viewModel.MinValue,
                 Remark = viewModel.Remark
             };
-            return item;
         }
 
         public static DictionaryItemViewModel Create(DictionaryItem dictionaryItem)

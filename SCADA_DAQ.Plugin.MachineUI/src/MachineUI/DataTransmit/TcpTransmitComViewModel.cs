@@ -244,7 +244,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.DataTransmit
 
         public static BaseTransmitComViewModel Create(TcpTransmitConfig tcp)
         {
-            var comViewModel = new TcpTransmitComViewModel
+            return new TcpTransmitComViewModel
             {
                 IPAddress = tcp.IPAddress,
                 Port = tcp.Port,
@@ -252,12 +252,11 @@ namespace SCADA_DAQ.Plugin.MachineUI.DataTransmit
                 LocalPort = tcp.LocalPort,
                 Timeout = tcp.Timeout,
             };
-            return comViewModel;
         }
 
         public static explicit operator TcpTransmitConfig(TcpTransmitComViewModel viewModel)
         {
-            var config = new DI.TcpTransmitConfig
+            return new DI.TcpTransmitConfig
             {
                 IPAddress = viewModel.IPAddress,
                 Port = viewModel.Port,
@@ -265,7 +264,6 @@ namespace SCADA_DAQ.Plugin.MachineUI.DataTransmit
                 LocalPort = viewModel.LocalPort,
                 Timeout = viewModel.Timeout
             };
-            return config;
         }
     }
 }

@@ -606,7 +606,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ServerInspection
 
         private object GetNotificationDetailGrid(List<BaseAccount> details)
         {
-            var grid = new SmartGrid()
+            return new SmartGrid()
             {
                 CanMulEdit = false,
                 IsReadOnly = true,
@@ -620,7 +620,6 @@ namespace SCADA_DAQ.Plugin.MachineUI.ServerInspection
                 },
                 ItemsSource = details
             };
-            return grid;
         }
 
         #endregion

@@ -115,7 +115,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.WebHookConfig
         {
             // The flags are reset last so that setting the loaded values does not mark the item as
             // new or modified.
-            var item = new WebHookItemViewModel()
+            return new WebHookItemViewModel()
             {
                 Key = mappingItem.Key,
                 Desc = mappingItem.Desc,
@@ -128,7 +128,6 @@ namespace SCADA_DAQ.Plugin.MachineUI.WebHookConfig
                 IsNewItem = false,
                 IsModified = false,
             };
-            return item;
         }
     }
 }

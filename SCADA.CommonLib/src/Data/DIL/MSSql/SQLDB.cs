@@ -671,8 +671,7 @@ namespace SCADA.CommonLib.Data.DIL.MSSql
                 $"DELETE {destinationTableName}  FROM {tempTableName} Tmp,{destinationTableName} T WHERE {relationColumns}; " +
                 $"DROP TABLE {tempTableName}; ";
 
-            var re = BatchOperate(destinationTableName, tempTableName, createtempsql, updatesql, dt, onRelations != null);
-            return re;
+            return BatchOperate(destinationTableName, tempTableName, createtempsql, updatesql, dt, onRelations != null);
         }
 
         /// <summary>
@@ -715,8 +714,7 @@ namespace SCADA.CommonLib.Data.DIL.MSSql
                 $"DELETE {destinationTableName}  FROM {tempTableName} Tmp,{destinationTableName} T WHERE T.{idColumn}=Tmp.{idColumn}; " +
                 $"DROP TABLE {tempTableName}; ";
             // Always true, so the ids go through the temp table and the delete script.
-            var re = BatchOperate(destinationTableName, tempTableName, createtempsql, updatesql, dt, true);
-            return re;
+            return BatchOperate(destinationTableName, tempTableName, createtempsql, updatesql, dt, true);
         }
 
 

@@ -116,8 +116,7 @@ namespace SCADA.CommonLib.Data.DIL.MSSql
                 List<List<System.Data.Common.DbParameter>> parames =
                 sqlParametersList.Select(t => t.Select(f => f as System.Data.Common.DbParameter).ToList())
                 .ToList();
-                var v = So.ExecuteNonQuery(GetExecString(sqlParametersList[0].ToArray()), parames);
-                return v;
+                return So.ExecuteNonQuery(GetExecString(sqlParametersList[0].ToArray()), parames);
 
             }
             catch (Exception ex)

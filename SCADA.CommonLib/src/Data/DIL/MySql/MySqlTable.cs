@@ -123,8 +123,7 @@ namespace SCADA.CommonLib.Data.DIL.MySql
 
                 string orderBySql = @"select " + So.GetFiledName(valueColumnName) + @" from " + So.GetFiledName(_tableName) + @" where " + filterString + @" " + orderByString + "  Limit 1";
                 orderByStrings = orderBySql;
-                var result = So.ExecuteScalar(orderBySql);
-                return result;
+                return So.ExecuteScalar(orderBySql);
             }
             catch (Exception e)
             {

@@ -165,7 +165,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.CommConfig
         /// </summary>
         public static explicit operator SCADA.CommConfig.FolderCommConfig(FolderCommConfigViewModel viewModel)
         {
-            var ssdd = new SCADA.CommConfig.FolderCommConfig
+            return new SCADA.CommConfig.FolderCommConfig
             {
                 Directory = viewModel.Directory,
                 IsShared = viewModel.IsShared,
@@ -174,7 +174,6 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.CommConfig
                 Password = viewModel.Password,
                 FileName = viewModel.FileName
             };
-            return ssdd;
         }
 
         #endregion SaveSet

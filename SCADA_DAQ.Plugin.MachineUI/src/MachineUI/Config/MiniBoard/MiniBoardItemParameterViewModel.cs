@@ -92,7 +92,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.MiniBoard
         /// </summary>
         public MiniBoardItemParameterViewModel Clone()
         {
-            MiniBoardItemParameterViewModel tmp = new MiniBoardItemParameterViewModel
+            return new MiniBoardItemParameterViewModel
             {
                 DeviceCfgRoot = this.DeviceCfgRoot,
                 ParentMachineId = ParentMachineId,
@@ -104,7 +104,6 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config.MiniBoard
                 IsNewItem = this.IsNewItem,
                 IsModified = this.IsModified,
             };
-            return tmp;
         }
 
         /// <summary>
