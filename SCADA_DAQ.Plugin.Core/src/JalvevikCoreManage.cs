@@ -94,7 +94,7 @@ namespace SCADA_DAQ.Plugin.Core
                 Context = new Context { Token = "" },
                 RpcPara = new RpcPara { Method = "AppFatalReport", Paras = new object[] { exception } }
             };
-            RpcResponse<bool> resp = webApi.POST<RpcResponse<bool>>(requestData);
+            webApi.POST<RpcResponse<bool>>(requestData);
         }
 
         /// <summary>
@@ -112,7 +112,7 @@ namespace SCADA_DAQ.Plugin.Core
                 Context = new Context { Token = "" },
                 RpcPara = new RpcPara { Method = "RemoteControlResponse", Paras = new object[] { response } }
             };
-            RpcResponse<bool> resp = webApi.POST<RpcResponse<bool>>(requestData);
+            webApi.POST<RpcResponse<bool>>(requestData);
         }
     }
 }

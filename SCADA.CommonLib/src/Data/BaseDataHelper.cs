@@ -986,7 +986,6 @@ namespace SCADA.CommonLib.Data
             ExecuteResult executeResult = new ExecuteResult();
             executeResult.IsSucceed = true;
 
-            List<Task> tasks = new List<Task>();
             const int size = 2000;
             // For example, 4,500 parameter lists give 3 pages of 2,000, 2,000 and 500 rows.
             decimal pageCount = Math.Ceiling(@params.Count / (decimal)size);

@@ -311,7 +311,6 @@ namespace SCADA.Drive
             {
                 if (value != _short)
                 {
-                    var oldValue = _short;
                     short newValue;
                     //双字节需要把byte[]的16进制转换成有符号
                     var oldText = ReadingWithoutUnit;

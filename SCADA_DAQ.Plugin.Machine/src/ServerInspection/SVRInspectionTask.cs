@@ -209,7 +209,6 @@ namespace SCADA_DAQ.Plugin.Machine.ServerInspection
             }
             set
             {
-                System.Diagnostics.Stopwatch stopwatch = new System.Diagnostics.Stopwatch();
                 if (value != _InspectionTime)
                 {
                     _InspectionTime = value;

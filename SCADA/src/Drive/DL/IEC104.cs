@@ -316,7 +316,6 @@ namespace SCADA.Drive.DL
                     addrData[3] = 0;
                     //得到首个地址
                     int addr = BitConverter.ToInt32(addrData.ToArray(), 0);
-                    var item = addr.ToString();
                     float val = BitConverter.ToInt16(valDatas, i + 3);
                     CreateReg(items, addr, val);
                     i += onePackageLength;
@@ -368,7 +367,6 @@ namespace SCADA.Drive.DL
                     addrData[3] = 0;
                     //得到首个地址
                     int addr = BitConverter.ToInt32(addrData.ToArray(), 0);
-                    var item = addr.ToString();
                     float? val = BitConverter.ToSingle(valDatas, i + 3);
                     byte qulity = valDatas[i + 7];
                     CreateReg(items, addr, val);
@@ -399,7 +397,6 @@ namespace SCADA.Drive.DL
                 //连续地址不需要解析地址,直接从首个地址开始获取   
                 for (int i = 0; i < valDatas.Length; i += 5)
                 {
-                    int currentAddr = firstAddr + addrOffset;
                     float currentVal = (float)BitConverter.ToUInt32(valDatas, i);
                     RegState regState = (valDatas[i + 4] >> 5) == 0 ? RegState.Good : RegState.Bad;
                     CreateReg(items, addrOffset + firstAddr, currentVal).State = regState;
@@ -418,7 +415,6 @@ namespace SCADA.Drive.DL
                     addrData[3] = 0;
                     //得到首个地址
                     int addr = BitConverter.ToInt32(addrData.ToArray(), 0);
-                    var item = addr.ToString();
                     float? val = null;
                     // The counter is read as unsigned and stored as float, so counts above 2^24
                     // lose precision.

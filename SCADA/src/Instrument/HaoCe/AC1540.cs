@@ -106,8 +106,6 @@ namespace SCADA.Instrument.HaoCe
 
         protected override bool OnScan()
         {
-            var addr = DeviceAddress;
-
             byte address = (byte)(DeviceAddress & 0xFF);
             byte CmdCode = 0x12;
 
@@ -493,7 +491,6 @@ namespace SCADA.Instrument.HaoCe
         /// </summary>
         public override List<byte> Encoding()
         {
-            var addr = DeviceAddress;
             byte address = (byte)(DeviceAddress & 0xFF);
 
             List<byte> Cmd = new List<byte>() { 0x5A, 0xA5, 0x08, address, CmdCode };

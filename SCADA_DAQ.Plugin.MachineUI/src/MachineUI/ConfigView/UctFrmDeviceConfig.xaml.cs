@@ -1594,7 +1594,6 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
             };
 
             var deviceid = StringHelper.Increase(devcieName, backList);
-            var defautlCommWay = protocol.GetCustomAttribute<DefaultCommWayAttribute>();
             devicemodel.DeviceID = deviceid;
 
             return devicemodel;
