@@ -134,10 +134,10 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
         {
             get
             {
-                // Only threshold-style triggers take parameters; codes 204 to 207 are tested as
-                // raw numbers because they have no named member here.
+                // Only threshold-style triggers take parameters: the high, low, value and range
+                // events and their alarms (HighAlarm to RangeAlarm, 204 to 207).
                 return TriggerModel == TriggerModel.LowEvent || TriggerModel == TriggerModel.HighEvent ||TriggerModel == TriggerModel.ValueEvent
-                    ||TriggerModel==TriggerModel.RangeEvent || (int)TriggerModel == 204 || (int)TriggerModel == 205 || (int)TriggerModel == 207 || (int)TriggerModel == 206;
+                    ||TriggerModel==TriggerModel.RangeEvent || TriggerModel == TriggerModel.HighAlarm || TriggerModel == TriggerModel.LowAlarm || TriggerModel == TriggerModel.RangeAlarm || TriggerModel == TriggerModel.ValueAlarm;
             }
         }
 

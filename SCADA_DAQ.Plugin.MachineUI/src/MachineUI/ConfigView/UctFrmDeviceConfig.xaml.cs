@@ -370,12 +370,12 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
                  ((BaseEditGrid)DG_Grid).CreateNew();
              };
             // * 这个是增加的按钮
-            ToolBarButton bt1 = new ToolBarButton { ButtonKind = ButtonKind.复制, Command = new DelegateCommand(o1 => { ((BaseEditGrid)DG_Grid).Copy(); }, o => { return DG_Grid?.GetCurrentItem() != null && (int)AccessType >= 3; }) };
+            ToolBarButton bt1 = new ToolBarButton { ButtonKind = ButtonKind.复制, Command = new DelegateCommand(o1 => { ((BaseEditGrid)DG_Grid).Copy(); }, o => { return DG_Grid?.GetCurrentItem() != null && (int)AccessType >= (int)AccessTypes.ReadWrite; }) };
             this.ToolBar.Items.Add(bt1);
             // * 这个是上移
-            ToolBarButton btnUp = new ToolBarButton { ButtonKind = ButtonKind.上移, Command = new DelegateCommand(o1 => { MoveUp(); }, o => { return this.CanMoveToPer && (int)AccessType >= 3; }) };
+            ToolBarButton btnUp = new ToolBarButton { ButtonKind = ButtonKind.上移, Command = new DelegateCommand(o1 => { MoveUp(); }, o => { return this.CanMoveToPer && (int)AccessType >= (int)AccessTypes.ReadWrite; }) };
             // * 这个是下移
-            ToolBarButton btnDown = new ToolBarButton { ButtonKind = ButtonKind.下移, Command = new DelegateCommand(o1 => { MoveDown(); }, o => { return this.CanMoveToNext && (int)AccessType >= 3; }) };
+            ToolBarButton btnDown = new ToolBarButton { ButtonKind = ButtonKind.下移, Command = new DelegateCommand(o1 => { MoveDown(); }, o => { return this.CanMoveToNext && (int)AccessType >= (int)AccessTypes.ReadWrite; }) };
             // Compares the configuration the running service holds (written to a temp file) with
             // the configuration file on disk.
             ToolBarButton bt6 = new ToolBarButton
@@ -410,7 +410,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.ConfigView
             // Save goes through ApplicationCommands.Save, so the toolbar button and the keyboard
             // shortcut share one handler and one access check.
             this.CommandBindings.Add(new System.Windows.Input.CommandBinding(System.Windows.Input.ApplicationCommands.Save, (s, e) => { Save(); },
-                                             (s, e) => { e.CanExecute = (int)AccessType >= 3; }));
+                                             (s, e) => { e.CanExecute = (int)AccessType >= (int)AccessTypes.ReadWrite; }));
 
             ToolBarButton btn1 = new ToolBarButton { ButtonKind = ButtonKind.重启, Title = "重启服务" };
             btn1.SetBinding(ToolBarButton.IsEnabledProperty, new Binding("IsEnabled") { Source = this.ToolBar.Items[1] });
