@@ -68,6 +68,9 @@ namespace SCADA_DAQ.Tests.Drivers
             // ZheZhou electrical parameters: 220.00 V, 1.500 A, 1450 rpm, 330.00 W, frame ends with 0x12.
             Push(c => new SCADA.Instrument.ZheZhou.GiJCY(c, 1), new byte[] { 0xAA, 0x55, 0xF0, 0x05, 0xDC, 0x00, 0x00, 0x05, 0xAA, 0x00, 0x00, 0x80, 0xE8, 0x12 },
                 d => d["Power"].Float == 330f && d["Voltage"].Float == 220f && d["Apms"].Float == 1.5f && d["Rpm"].Value == 1450);
+            // A 0x12 inside the values (4660 rpm) does not end the frame.
+            Push(c => new SCADA.Instrument.ZheZhou.GiJCY(c, 1), new byte[] { 0xAA, 0x55, 0xF0, 0x05, 0xDC, 0x00, 0x00, 0x12, 0x34, 0x00, 0x00, 0x80, 0xE8, 0x12 },
+                d => d["Power"].Float == 330f && d["Rpm"].Value == 4660);
         }
 
         [Fact]

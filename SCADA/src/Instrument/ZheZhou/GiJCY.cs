@@ -79,11 +79,11 @@ namespace SCADA.Instrument.ZheZhou
 
             if (comm != null)
             {
-                // A frame is complete when the 0x12 end byte arrives; the decoder then reads fixed
-                // offsets 1 to 12, so a shorter frame throws and is only logged.
+                // A frame is complete when the 0x12 end byte arrives after at least 14 bytes, so a
+                // 0x12 inside the values does not cut it; the decoder then reads fixed offsets 1 to 12.
                 comm.ResponseInfos = new List<ResponseInfo>
                 {
-                    new ResponseInfo(ResponseType.EndFlag){EndFlags=new byte[]{0x12}},
+                    new ResponseInfo(ResponseType.FlagAndKnownLength){EndFlags=new byte[]{0x12},Length=14},
 
                 };
                 this.ConnectState = comm.ConnectState;
