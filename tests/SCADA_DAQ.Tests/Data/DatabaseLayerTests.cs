@@ -81,6 +81,12 @@ namespace SCADA_DAQ.Tests.Data
             Assert.True(db.BatchUpdateOrInsert(new List<DataJobKeyRow> { new DataJobKeyRow { ID = 1, Name_Str = "k1" }, new DataJobKeyRow { ID = 30, Name_Str = "k30" } }, t => t.ID), "upsert, key without column");
             Assert.Equal(new[] { "k1", "k30" }, db.GetData<DataJobRow>(t => t.ID == 1 || t.ID == 30).OrderBy(t => t.ID).Select(t => t.Name_Str).ToArray());
             Assert.Equal(2, db.BatchDelete(new object[] { 1L, 30L }, "T_DataJob"));
+
+            // update by filter: two set items and one filter item bind apart; a keyed update reports a failed statement
+            var table = db.CreateTable("ID", "T_DataJob");
+            table.Update(new List<UpdateItem> { new UpdateItem("ID", 3L) }, new UpdateItem("Name_Str", "f3"), new UpdateItem("Value_Dbl", 33d));
+            Assert.Equal(33d, db.GetData<DataJobRow>(t => t.ID == 3 && t.Name_Str == "f3").Single().Value_Dbl);
+            Assert.False(table.Update("ID", 3L, new UpdateItem("NoSuchColumn", 1)));
         }
 
         [Fact]

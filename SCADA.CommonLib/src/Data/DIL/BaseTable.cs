@@ -1152,7 +1152,7 @@ namespace SCADA.CommonLib.Data.DIL
                 updateString = this.So.GetUpdateString(updateItems, out paramList, 1);
                 string filterStr;
                 List<DbParameter> filterParamList;
-                So.GetFilterString(selectFilterItems, out filterStr, out filterParamList, selectFilterItems.Count + 1);
+                So.GetFilterString(selectFilterItems, out filterStr, out filterParamList, paramList.Count + 1);
                 paramList.AddRange(filterParamList);
                 sql = "update " + this.So.GetFiledName(_tableName) + " set " + updateString + " where " + filterStr;
                 So.ExecuteNonQuery(sql, paramList.ToArray());
@@ -1212,8 +1212,7 @@ namespace SCADA.CommonLib.Data.DIL
                 updateString = this.So.GetUpdateString(updateItems, out paramList, 1);
                 sql = "update " + So.GetFiledName(_tableName) + " set " + updateString + " where " + So.GetFiledName(keyColumnName) + "=" + keyValueParameterName;
                 paramList.Add(So.GetDBParameter(keyValueParameterName, keyValue));
-                So.ExecuteNonQuery(sql, paramList.ToArray());
-                return true;
+                return So.ExecuteNonQuery(sql, paramList.ToArray());
             }
             catch (Exception exc)
             {
