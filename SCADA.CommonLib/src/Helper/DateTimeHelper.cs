@@ -473,7 +473,7 @@ namespace SCADA.CommonLib.Helper
         /// </summary>
         /// <param name="time"> DateTime时间格式</param>
         /// <returns>Unix时间戳格式</returns>
-        public static int ConvertDateTimeInt(DateTime time)
+        public static long ConvertDateTimeInt(DateTime time)
         {
             // ConvertTime treats the Unspecified epoch as machine-local time and moves it into
             // China Standard Time, so the result counts milliseconds from that converted epoch.
@@ -481,7 +481,7 @@ namespace SCADA.CommonLib.Helper
             // present on the machine.
             var startTime = TimeZoneInfo.ConvertTime(new DateTime(1970, 1, 1), TimeZoneInfo.FindSystemTimeZoneById("China Standard Time"));
             var t = (time - startTime).TotalMilliseconds;
-            return (int)t;
+            return (long)t;
         }
 
         /// <summary>
