@@ -96,14 +96,14 @@ namespace SCADA.CommonLib
                                 }
                                 break;
                             case StringType.IsContainChineseChar:
-                                result = !StringHelper.IsContainChineseChar(stringVal);
+                                result = StringHelper.IsContainChineseChar(stringVal);
                                 if (!result)
                                 {
                                     ErrorMessage = $"{value} 不包括中文";
                                 }
                                 break;
                             case StringType.IsNoChineseChar:
-                                result = StringHelper.IsContainChineseChar(stringVal);
+                                result = !StringHelper.IsContainChineseChar(stringVal);
                                 if (!result)
                                 {
                                     ErrorMessage = $"{value} 含有中文";

@@ -119,6 +119,15 @@ namespace SCADA_DAQ.Tests.CommonLib
         }
 
         [Fact]
+        public void ChineseCharRulesAcceptWhatTheyName()
+        {
+            Assert.True(new StringTypeAttribute(StringType.IsContainChineseChar).IsValid("温度1"));
+            Assert.False(new StringTypeAttribute(StringType.IsContainChineseChar).IsValid("T1"));
+            Assert.True(new StringTypeAttribute(StringType.IsNoChineseChar).IsValid("T1"));
+            Assert.False(new StringTypeAttribute(StringType.IsNoChineseChar).IsValid("温度1"));
+        }
+
+        [Fact]
         public void RegisterGridEnumListsHaveEveryValueOnce()
         {
             // The annotation and device grids fill their columns with these lists.
