@@ -41,9 +41,7 @@ namespace SCADA.CommonLib.CommonModel
         {
             get => _testResult; set
             {
-                /* 计时停止 */
                 _testResult = value;
-                StopTest();
                 TotalCount++;
                 if (_testResult == SCADA.CommonLib.TestResult.OK)
                 {
@@ -53,6 +51,8 @@ namespace SCADA.CommonLib.CommonModel
                 {
                     NGCount++;
                 }
+                /* 计时停止 */
+                StopTest();
                 StatusTitle = value.ToString();
                 OnPropertyChanged("TestResult");
             }
