@@ -65,8 +65,8 @@ namespace SCADA_DAQ.Plugin.CoreUI
                 Lsb_Main.HeadersVisibility =   DataGridHeadersVisibility.All;
                 Lsb_Main.FontSize = 14;
                 this.Visibility = Visibility.Collapsed;
-                logWindow = new Window() { Content = this.Lsb_Main, Title = "输出" };
                 this.mainGrid.Children.Remove(this.Lsb_Main);
+                logWindow = new Window() { Content = this.Lsb_Main, Title = "输出" };
                 logWindow.Closed += LogWindow_Closed;
                 logWindow.Show();
             }
