@@ -206,7 +206,6 @@ namespace SCADA_DAQ.Plugin.CoreUI
                     break;
                 case ChildCloseModel.OtherAll:
                     CloseCloseItem(Childrens.Where(t => !t.Equals(tab)).ToList());
-                    Childrens = new ObservableCollection<CloseTabItem>(Childrens.Where(t => t.Equals(tab)));
                     break;
             }
         }
