@@ -66,7 +66,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Alarm
             }
             if (this.TriggerParameterModel == TriggerParameterModel.High)
             {
-                if (decimal.TryParse(Regex.Match(parameterStr2, "(?<=上限\\:)[0-9|\\.]+?(?=;)").Value, out var hightLimit))
+                if (decimal.TryParse(Regex.Match(parameterStr2, "(?<=上限\\:)-?[0-9|\\.]+?(?=;)").Value, out var hightLimit))
                 {
                     // Backing fields are written directly, so no PropertyChanged is raised for
                     // limits parsed here; a value that does not parse leaves the old one.
@@ -75,18 +75,18 @@ namespace SCADA_DAQ.Plugin.MachineUI.Alarm
             }
             else if (this.TriggerParameterModel == TriggerParameterModel.Low)
             {
-                if (decimal.TryParse(Regex.Match(parameterStr2, "(?<=下限\\:)[0-9|\\.]+?(?=;)").Value, out var lowLimit))
+                if (decimal.TryParse(Regex.Match(parameterStr2, "(?<=下限\\:)-?[0-9|\\.]+?(?=;)").Value, out var lowLimit))
                 {
                     _LowLimit = lowLimit;
                 }
             }
             else if (this.TriggerParameterModel == TriggerParameterModel.Range)
             {
-                if (decimal.TryParse(Regex.Match(parameterStr2, "(?<=上限\\:)[0-9|\\.]+?(?=;)").Value, out var hightLimit))
+                if (decimal.TryParse(Regex.Match(parameterStr2, "(?<=上限\\:)-?[0-9|\\.]+?(?=;)").Value, out var hightLimit))
                 {
                     _HighLimit = hightLimit;
                 }
-                if (decimal.TryParse(Regex.Match(parameterStr2, "(?<=下限\\:)[0-9|\\.]+?(?=;)").Value, out var lowLimit))
+                if (decimal.TryParse(Regex.Match(parameterStr2, "(?<=下限\\:)-?[0-9|\\.]+?(?=;)").Value, out var lowLimit))
                 {
                     _LowLimit = lowLimit;
                 }
