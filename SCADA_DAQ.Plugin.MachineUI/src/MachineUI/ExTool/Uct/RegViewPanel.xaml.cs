@@ -103,15 +103,11 @@ namespace SCADA_DAQ.Plugin.MachineUI.ExTool.Uct
                 }
             }
             Init(regs);
-            // Replaces the view model that Init(regs) just set, so bindings to RegViewInfos find
-            // the device instead.
-            this.DataContext = device;
 
         }
         public void Init(BaseDevice device, IEnumerable<RegInfo> regs)
         {
             Init(regs);
-            this.DataContext = device;
 
         }
         /// <summary>
