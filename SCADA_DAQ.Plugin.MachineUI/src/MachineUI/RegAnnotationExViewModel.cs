@@ -210,7 +210,7 @@ namespace SCADA_DAQ.Plugin.MachineUI
         }
 
         private double _Scale = 1.0D;
-        [XmlAttribute("Scale")]
+        [XmlElement("Scale")]
         [AutoViewProperty("缩放", VisibilityBinding = nameof(NumberItemVisibility))]
         public double? Scale
         {
@@ -266,7 +266,7 @@ namespace SCADA_DAQ.Plugin.MachineUI
 
         private double _Offset;
         [AutoViewProperty("偏移", VisibilityBinding = nameof(NumberItemVisibility))]
-        [XmlAttribute("Offset")]
+        [XmlElement("Offset")]
         public double? Offset
         {
             get
@@ -313,7 +313,7 @@ namespace SCADA_DAQ.Plugin.MachineUI
         }
 
         private int _stringLength;
-        [XmlAttribute("StringLength")]
+        [XmlElement("StringLength")]
         [AutoViewProperty("长度", VisibilityBinding = nameof(StringItemVisibility))]
         public int? StringLength
         {
