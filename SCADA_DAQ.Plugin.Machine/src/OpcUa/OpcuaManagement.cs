@@ -34,12 +34,6 @@ namespace SCADA_DAQ.Plugin.Machine.OpcUa
                         MaxRegistrationInterval = -1,
                         SecurityPolicies = new ServerSecurityPolicyCollection
                         {
-                            new ServerSecurityPolicy
-                            {
-                                SecurityMode =  MessageSecurityMode.None,
-                                SecurityPolicyUri = SecurityPolicies.None
-                            },
-
                              new ServerSecurityPolicy
                             {
                                 SecurityMode = MessageSecurityMode.Sign,
@@ -81,7 +75,6 @@ namespace SCADA_DAQ.Plugin.Machine.OpcUa
                         UserTokenPolicies =
                         new UserTokenPolicyCollection(
                                 new[] {
-                                new UserTokenPolicy(UserTokenType.Anonymous),
                                 new UserTokenPolicy(UserTokenType.UserName),
                                 new UserTokenPolicy(UserTokenType.Certificate)
                                 })
