@@ -422,8 +422,8 @@ namespace SCADA_DAQ.Plugin.Machine.DatabaseSync
                 var orderByClounm = DataSyncConfig.DatabaseSyncConfig.SyncTimeColumn ?? "";
                 var queryFiler = $"{GetSrcFilter()} AND {DataSyncConfig.DatabaseSyncConfig.SyncTimeColumn} > {startDtPara.ParameterName} AND {DataSyncConfig.DatabaseSyncConfig.SyncTimeColumn} <= {endDtPara.ParameterName}";
 
-                // The count only sizes the loop; the pages themselves are fetched with the moving
-                // start parameter.
+                // The count only sizes the loop; each page is fetched from the same time window by
+                // offset.
                 var ter = srcdb.SO.ExecuteScalar($"SELECT COUNT(1) FROM {DataSyncConfig.SrcTableName} WHERE {queryFiler}", dbParameters.ToArray());
 
                 if (!string.IsNullOrEmpty($"{ter.ErrorMessage}"))
@@ -448,7 +448,7 @@ namespace SCADA_DAQ.Plugin.Machine.DatabaseSync
                 var totalSplit = Math.Ceiling(Decimal.Parse(ter.ReturnValue.ToString()) / batchSize);
                 for (int i = 0; i < totalSplit; i++)
                 {
-                    var srcDt = srcTable.GetTopN(batchSize, 0, queryFiler, orderByClounm, dbParameters.ToArray());
+                    var srcDt = srcTable.GetTopN(batchSize, i * batchSize, queryFiler, orderByClounm, dbParameters.ToArray());
                     
                     if (srcDt.Rows.Count > 0)
                     {
@@ -457,10 +457,6 @@ namespace SCADA_DAQ.Plugin.Machine.DatabaseSync
                             var minData = srcDt.Rows[0][DataSyncConfig.DatabaseSyncConfig.SyncTimeColumn].ToString();
                             var maxData = srcDt.Rows[srcDt.Rows.Count - 1][DataSyncConfig.DatabaseSyncConfig.SyncTimeColumn].ToString();
                             Log.Info($"数据库同步任务:{DataSyncConfig.TaskName} 正在执行第{Monitor.TotalExcuteCount}次同步,同步成功,写入:{srcDt.Rows.Count} 行,范围 {minData}  -  {maxData},第{i + 1}页,数据范围,共{totalSplit}页");
-                            // Moves the start parameter to the last synced time so the next page
-                            // begins after it; rows sharing that exact time past a page boundary
-                            // are excluded by the ">" comparison.
-                            dbParameters[0].Value = srcDt.Rows[srcDt.Rows.Count - 1][DataSyncConfig.DatabaseSyncConfig.SyncTimeColumn];
                         }
                         else
                         {

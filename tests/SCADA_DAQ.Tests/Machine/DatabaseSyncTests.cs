@@ -30,6 +30,7 @@ namespace SCADA_DAQ.Tests.Machine
                 Func<int, string> minutesAgo = m => DateTime.Now.AddMinutes(-m).ToString("yyyy-MM-dd HH:mm:ss");
                 SqliteFile.Exec(src, "CREATE TABLE S(Id INTEGER PRIMARY KEY, Name TEXT, Synced INTEGER, CreateTime_Dt DATETIME);" +
                     $"INSERT INTO S VALUES(1,'a',0,'{minutesAgo(3)}'),(2,'b',NULL,'{minutesAgo(2)}'),(3,'c',1,'{minutesAgo(1)}'),(4,'old',0,'2019-06-01 00:00:00');" +
+                    "UPDATE S SET CreateTime_Dt=(SELECT CreateTime_Dt FROM S WHERE Id=2) WHERE Id=3;" +
                     $"CREATE TABLE S2(Id INTEGER PRIMARY KEY, Name TEXT, Synced INTEGER, CreateTime_Dt DATETIME); INSERT INTO S2 VALUES(1,'x',0,'{minutesAgo(1)}')");
                 SqliteFile.Exec(dst, "CREATE TABLE D(Id INTEGER PRIMARY KEY, Name TEXT, CreateTime_Dt DATETIME, Origin TEXT);" +
                     "CREATE TABLE T(Id INTEGER PRIMARY KEY, Name TEXT, CreateTime_Dt DATETIME, Origin TEXT)");
@@ -55,7 +56,7 @@ namespace SCADA_DAQ.Tests.Machine
                 Assert.Equal(new[] { "1", "2", "4" }, Ids(dst, "SELECT Id FROM D ORDER BY Id"));
                 Assert.Equal(new[] { "src" }, Ids(dst, "SELECT DISTINCT Origin FROM D"));
                 SqliteFile.WaitFor(src, "SELECT Id FROM S WHERE Synced=1", 4);
-                // by time: the rows after the last sync time (in pages of 2)
+                // by time: the rows after the last sync time (in pages of 2; rows 2 and 3 share the time at the first page's end)
                 SqliteFile.WaitFor(dst, "SELECT Id FROM T", 3);
                 Assert.Equal(new[] { "1", "2", "3" }, Ids(dst, "SELECT Id FROM T ORDER BY Id"));
 
