@@ -371,6 +371,7 @@ namespace SCADA_DAQ.Plugin.Core.Service
                 serviceInstance.Start();
                 serviceInstance.StartSeq = model.StartSquence_Int;
                 model.ServiceState_Str = "启动成功";
+                model.ServiceMessage_Str = null;
                 // Keyed by service name. If a name is already present, the newly started instance
                 // is not added, and DisposeResource will not stop it.
                 this.ServiceCollection.TryAdd(serviceInstance.ServiceName, serviceInstance);

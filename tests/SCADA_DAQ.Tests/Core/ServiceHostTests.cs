@@ -69,5 +69,28 @@ namespace SCADA_DAQ.Tests.Core
                 Assert.Empty(ServiceHost.Instance.ServiceCollection);
             }
         }
+
+        /// <summary>A service that failed before and now starts is stored as started, its old message cleared.</summary>
+        [Fact]
+        public void StartClearsOldFailureMessage()
+        {
+            using (var app = new CoreTestApp())
+            {
+                var db = (BaseDB)app.RuntimeInfo.LocalAppDB;
+                db.SO.ExecuteNonQuery("DELETE FROM Sys_Service");
+                db.SO.ExecuteNonQuery($"INSERT INTO Sys_Service (ServiceName_Str, ServiceType_Str, ServiceConfig_Str, ServiceState_Str, ServiceMessage_Str, IsEnable_Bit) VALUES ('ws', '{typeof(WebSocketServer).FullName}', '{{\"Port\":{FreePortInRange()}}}', '启动失败', 'old failure', 1)");
+                app.ServiceHost = ServiceHost.Instance;
+                try
+                {
+                    Assert.True(ServiceHost.Instance.Start(app), "start");
+                    Assert.Equal("启动成功", db.SO.ExecuteScalar("select ServiceState_Str from Sys_Service").ReturnValue);
+                    Assert.Equal("", $"{db.SO.ExecuteScalar("select ServiceMessage_Str from Sys_Service").ReturnValue}");
+                }
+                finally
+                {
+                    ServiceHost.Instance.Stop();
+                }
+            }
+        }
     }
 }
