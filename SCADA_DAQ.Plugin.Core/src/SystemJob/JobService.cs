@@ -192,10 +192,6 @@ namespace SCADA_DAQ.Plugin.Core.SystemJob
                         job.JobMessage_Str = "";
                         job.NeedRestart_Bit = false;
                         Log.Info($"Job:{job.JobName_Str}({job.JobType_Str}) 启动成功,下次执行时间是:{dtoffset?.LocalDateTime}");
-                        if (job.TriggerWhenStart_bit == true)
-                        {
-                            TriggerJob(job.ID.ToString());
-                        }
                         var jobKey = JobServer.GetJob(job.ID.ToString());
                         var ptype = (Type)ReflectionHelper.GetValueByPath(Activator.CreateInstance(jobType), "JobParameterType");
                         if (ptype != null)
@@ -214,6 +210,10 @@ namespace SCADA_DAQ.Plugin.Core.SystemJob
                         else
                         {
                             JobServer.JobParameters.TryAdd(jobKey.Key.ToString(), null);
+                        }
+                        if (job.TriggerWhenStart_bit == true)
+                        {
+                            TriggerJob(job.ID.ToString());
                         }
                     }
                     catch (Exception ex)

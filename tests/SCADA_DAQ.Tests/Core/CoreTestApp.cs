@@ -90,6 +90,9 @@ namespace SCADA_DAQ.Tests.Core
         {
             // the ServiceHost singleton keeps the Sys_Service table of the app it first started with; the next test's app brings its own
             typeof(Host).GetField("_sys_Service", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Host.Instance, null);
+            // so does the JobService singleton with its job tables
+            foreach (var table in new[] { "_sys_JobScheduler", "_sys_JobSchedulerExcuteLog" })
+                typeof(SCADA_DAQ.Plugin.Core.SystemJob.JobService).GetField(table, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(SCADA_DAQ.Plugin.Core.SystemJob.JobService.Instance, null);
             System.Data.SQLite.SQLiteConnection.ClearAllPools();
             try { Directory.Delete(Folder, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
         }

@@ -1,5 +1,7 @@
 using Newtonsoft.Json.Linq;
+using Quartz;
 using SCADA.CommonLib.Data.DIL;
+using SCADA.CommonLib.Scheduler;
 using SCADA_DAQ.Plugin.Core.Service;
 using SCADA_DAQ.Plugin.Core.SystemJob;
 using System;
@@ -11,6 +13,22 @@ using static SCADA_DAQ.Tests.WatchDog.WatchDogFixture;
 
 namespace SCADA_DAQ.Tests.Core
 {
+    /// <summary>A job with a parameter type; a run logs the Name of the parameter registered for it.</summary>
+    public class ParameterJob : BaseJob
+    {
+        public class Para
+        {
+            private string name;
+            // Filling the parameter is slow, so a run triggered before it is registered finds none.
+            public string Name { get => name; set { Thread.Sleep(300); name = value; } }
+        }
+        public override string ExcutePolicy => "0 0 0 1 1 ? 2099";
+        public override string JobName => "ParameterJob";
+        public override Type JobParameterType { get; set; } = typeof(Para);
+        protected override Func<IJobExecutionContext, log4net.ILog, JobExcuteFinishEventArgs> ExcuteHandler =>
+            (context, log) => new JobExcuteFinishEventArgs() { IsSuccess = true, ExcuteMsg = JobServer.Instance.JobParameters.TryGetValue(context.JobDetail.Key.ToString(), out var p) ? (p as Para)?.Name : "no parameter" };
+    }
+
     [Collection("Core")]
     public class JobServiceTests
     {
@@ -71,6 +89,31 @@ namespace SCADA_DAQ.Tests.Core
                     var deleted = CoreTestApp.Call("DeleteJob", (object)new[] { new { ID = second } });
                     Assert.True(deleted.Data is true, $"{second} {deleted.Error?.Message}");
                     Assert.Equal(1L, Convert.ToInt64(db.SO.ExecuteScalar("select count(1) from Sys_JobScheduler").ReturnValue));
+                }
+                finally
+                {
+                    service.Stop();
+                }
+            }
+        }
+
+        /// <summary>A stored job that fires at start runs once and already sees its JobParameter_Str.</summary>
+        [Fact]
+        public void JobFiredAtStartSeesItsParameter()
+        {
+            using (var app = new CoreTestApp())
+            {
+                var db = (BaseDB)app.RuntimeInfo.LocalAppDB;
+                db.SO.ExecuteNonQuery("DELETE FROM Sys_JobScheduler");
+                db.SO.ExecuteNonQuery($"INSERT INTO Sys_JobScheduler (JobName_Str, JobType_Str, ExcutePolicy_Str, JobParameter_Str, TriggerWhenStart_bit, IsEnable_Bit) VALUES ('para', '{typeof(ParameterJob).FullName}', '0 0 0 1 1 ? 2099', '{{\"Name\":\"p1\"}}', 1, 1)");
+                app.ServiceHost = ServiceHost.Instance;
+                ServiceHost.Instance.AppRuntime = app;
+                typeof(ServiceHost).GetMethod("LoadAssembly", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(ServiceHost.Instance, null);
+                var service = CoreServices.Start(app, null, JobService.Instance);
+                try
+                {
+                    Assert.True(WaitFor(() => LogRows(db) == 1, 5000));
+                    Assert.Equal("p1", db.SO.ExecuteScalar("select Message_Str from Sys_JobSchedulerExcuteLog").ReturnValue);
                 }
                 finally
                 {
