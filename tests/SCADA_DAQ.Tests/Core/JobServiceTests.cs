@@ -45,12 +45,7 @@ namespace SCADA_DAQ.Tests.Core
             {
                 var db = (BaseDB)app.RuntimeInfo.LocalAppDB;
                 db.SO.ExecuteNonQuery("UPDATE Sys_JobScheduler SET TriggerWhenStart_bit=1");
-                // The host's plug-in types (JobService looks its job types up there); ServiceHost.Start itself would tie the
-                // process-wide host to this test's database (its Sys_Service table is made once), which ServiceHostTests uses.
-                app.ServiceHost = ServiceHost.Instance;
-                ServiceHost.Instance.AppRuntime = app;
-                typeof(ServiceHost).GetMethod("LoadAssembly", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(ServiceHost.Instance, null);
-                var service = CoreServices.Start(app, null, JobService.Instance);
+                var service = StartJobService(app);
                 try
                 {
                     Assert.True(WaitFor(() => LogRows(db) == 1, 5000));
@@ -97,6 +92,16 @@ namespace SCADA_DAQ.Tests.Core
             }
         }
 
+        private static JobService StartJobService(CoreTestApp app)
+        {
+            // The host's plug-in types (JobService looks its job types up there); ServiceHost.Start itself would tie the
+            // process-wide host to this test's database (its Sys_Service table is made once), which ServiceHostTests uses.
+            app.ServiceHost = ServiceHost.Instance;
+            ServiceHost.Instance.AppRuntime = app;
+            typeof(ServiceHost).GetMethod("LoadAssembly", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(ServiceHost.Instance, null);
+            return CoreServices.Start(app, null, JobService.Instance);
+        }
+
         /// <summary>A stored job that fires at start runs once and already sees its JobParameter_Str.</summary>
         [Fact]
         public void JobFiredAtStartSeesItsParameter()
@@ -106,10 +111,7 @@ namespace SCADA_DAQ.Tests.Core
                 var db = (BaseDB)app.RuntimeInfo.LocalAppDB;
                 db.SO.ExecuteNonQuery("DELETE FROM Sys_JobScheduler");
                 db.SO.ExecuteNonQuery($"INSERT INTO Sys_JobScheduler (JobName_Str, JobType_Str, ExcutePolicy_Str, JobParameter_Str, TriggerWhenStart_bit, IsEnable_Bit) VALUES ('para', '{typeof(ParameterJob).FullName}', '0 0 0 1 1 ? 2099', '{{\"Name\":\"p1\"}}', 1, 1)");
-                app.ServiceHost = ServiceHost.Instance;
-                ServiceHost.Instance.AppRuntime = app;
-                typeof(ServiceHost).GetMethod("LoadAssembly", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(ServiceHost.Instance, null);
-                var service = CoreServices.Start(app, null, JobService.Instance);
+                var service = StartJobService(app);
                 try
                 {
                     Assert.True(WaitFor(() => LogRows(db) == 1, 5000));
