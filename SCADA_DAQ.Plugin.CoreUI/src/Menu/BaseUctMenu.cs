@@ -252,7 +252,7 @@ namespace SCADA_DAQ.Plugin.CoreUI.Menu
                 }
                 else
                 {
-                    System.Diagnostics.Trace.Fail($"{obj.GetType()} is not baseuctfrm");
+                    System.Diagnostics.Trace.Fail($"{model.Action} is not baseuctfrm");
                 }
             }
         }
