@@ -108,9 +108,14 @@ namespace SCADA_DAQ.Plugin.CoreUI.SystemJob
 
                                 if (MessageBox.Show("任务被禁用,是否启用任务并执行", "警告", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                                 {
-                                    // First throws when no loaded plugin type has the stored
-                                    // ClassName, and this handler has no catch.
-                                    var item = jobTypes.Where(t => t.FullName == model.ClassName).First();
+                                    // A stored ClassName that no loaded plugin type has is only
+                                    // reported, and the row stays disabled.
+                                    var item = jobTypes.Where(t => t.FullName == model.ClassName).FirstOrDefault();
+                                    if (item == null)
+                                    {
+                                        MessageBox.Show($"没有找到任务类型:{model.ClassName}");
+                                        return;
+                                    }
                                     JobService.AddJob(item, model.ID.ToString(), model.ExcutePolicy, model.JobParameter);
                                     JobService.TriggerJob(model.ID.ToString());
                                     // The row is marked enabled only after AddJob and TriggerJob
