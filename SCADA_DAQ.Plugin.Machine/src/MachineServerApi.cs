@@ -802,8 +802,8 @@ namespace SCADA_DAQ.Plugin.Machine
                     MachineServer.GetMachine<BasePLCMachine>(pathArr[0]);
                 if (deviceMachine != null)
                 {
-                    var reg = deviceMachine.ListenReg.Values.Where(t => t.Comment.GroupName?.ToUpper() == pathArr[1]);
-                    if (reg != null)
+                    var reg = deviceMachine.ListenReg.Values.Where(t => t.Comment.GroupName?.ToUpper() == pathArr[1].ToUpper());
+                    if (reg.Any())
                     {
                         return reg.Select(t => RegToSend(t)).ToList();
                     }
