@@ -59,11 +59,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Alarm
             // Forces exactly one trailing ';' so every lookahead "(?=;)" also matches the last
             // pair, e.g. "上限:5" becomes "上限:5;".
             string parameterStr2 = parameterStr.Trim(';') + ";";
-            // With model None, classification and event fields are not read.
-            if (this.TriggerParameterModel == TriggerParameterModel.None)
-            {
-                return;
-            }
+            // With model None no limit is read; classification and event fields still are.
             if (this.TriggerParameterModel == TriggerParameterModel.High)
             {
                 if (decimal.TryParse(Regex.Match(parameterStr2, "(?<=上限\\:)-?[0-9|\\.]+?(?=;)").Value, out var hightLimit))
