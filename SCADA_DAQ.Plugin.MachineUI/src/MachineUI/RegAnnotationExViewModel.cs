@@ -432,10 +432,10 @@ namespace SCADA_DAQ.Plugin.MachineUI
                 {
                     _StringEncoding = value.Value;
 
-                    // This reads the property getter, not the field. For a non-string or
-                    // non-IO register the getter returns null, ToString gives "", and the
-                    // default branch picks Encoding.Default.
-                    switch (StringEncoding.ToString().ToUpper())
+                    // This reads the field, not the property getter, which is null until the
+                    // register is an IO string, so the encoding holds whatever order the
+                    // properties are restored in.
+                    switch (_StringEncoding.ToString().ToUpper())
                     {
                         case "ASNI":
                             _encoding = System.Text.Encoding.Default;
