@@ -53,7 +53,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
 
         /// <summary>
         /// Copies ColumnInfo field by field so the stored item does not share the view-model's
-        /// instance; ColumnInfo and LinkReg must not be null here. Length is not carried over.
+        /// instance; ColumnInfo and LinkReg must not be null here.
         /// </summary>
         public static explicit operator HDAMappingItem(HDAMappingItemViewModel model)
         {
@@ -69,6 +69,7 @@ namespace SCADA_DAQ.Plugin.MachineUI.Config
                 },
                 LinkReg = new LinkReg()
                 {
+                    Length = model.LinkReg.Length,
                     MachineId = model.LinkReg?.MachineId,
                     Variable = model.LinkReg?.Variable,
                     LinkProperty = model.LinkReg.LinkProperty
