@@ -369,11 +369,8 @@ namespace SCADA_DAQ.Plugin.MachineUI.ServerInspection
                             // nothing.
                             if (item.IsChecked && string.IsNullOrEmpty(tarItem?.ID))
                             {
-                                // ResType is taken from SelectedNotificationType for every added
-                                // row, whatever the item's own ResType is. Nothing in this class
-                                // assigns that property, so each added link carries the property's
-                                // current value, not the group or account type shown in the row.
-                                var notification = new SVRInspectionRelation { ID = System.Guid.NewGuid().ToString("N"), InspectionID = inspectionTask.ID, ResType = SelectedNotificationType.ToString(), ResName = item.ResName };
+                                // ResType is the group or account type shown in the row.
+                                var notification = new SVRInspectionRelation { ID = System.Guid.NewGuid().ToString("N"), InspectionID = inspectionTask.ID, ResType = item.ResType.ToString(), ResName = item.ResName };
                                 addList.Add(notification);
                             }
                             else if (!item.IsChecked && tarItem != null)
