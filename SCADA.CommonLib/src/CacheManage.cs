@@ -37,8 +37,11 @@ namespace SCADA.CommonLib
         {
             lock (timer)
             {
-                // Each distinct queued key is written once per pass, saving the whole list.
-                var itemCollection = _changeItems.ToLookup(t=>t);
+                // Each distinct queued key is written once per pass, saving the whole list; the
+                // keys are taken off the queue, so a later pass saves only lists changed since.
+                var changedKeys = new List<string>();
+                while (_changeItems.TryDequeue(out var changedKey)) changedKeys.Add(changedKey);
+                var itemCollection = changedKeys.ToLookup(t=>t);
                 foreach (var key in itemCollection.Select(t=>t.Key))
                 {
                     XDocument doc = new XDocument();

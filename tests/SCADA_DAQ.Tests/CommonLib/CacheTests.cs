@@ -79,6 +79,7 @@ namespace SCADA_DAQ.Tests.CommonLib
         {
             var key = "test_" + Guid.NewGuid().ToString("N");
             var file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Cache", key + ".cache");
+            var otherFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Cache", key + "_b.cache");
             try
             {
                 var list = CacheManage.CreateItem<CacheItem<string>>(key);
@@ -97,11 +98,20 @@ namespace SCADA_DAQ.Tests.CommonLib
                     catch (Exception) { return false; }
                 }));
                 Assert.Equal("缓存值", saved[0].Value);
+
+                // a later change to another list saves that list alone
+                Thread.Sleep(100);
+                File.Delete(file);
+                CacheManage.CreateItem<CacheItem<string>>(key + "_b").Add(new CacheItem<string>() { CreateDate = DateTime.Now, Value = "b" });
+                Assert.True(WaitUntil(() => File.Exists(otherFile)));
+                Thread.Sleep(100);
+                Assert.False(File.Exists(file));
             }
             finally
             {
                 Thread.Sleep(100);
                 File.Delete(file);
+                File.Delete(otherFile);
                 if (!Directory.EnumerateFileSystemEntries(Path.GetDirectoryName(file)).Any())
                 {
                     Directory.Delete(Path.GetDirectoryName(file));
