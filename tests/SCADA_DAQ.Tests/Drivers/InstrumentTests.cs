@@ -59,6 +59,9 @@ namespace SCADA_DAQ.Tests.Drivers
                 d => d["Data"].Float == 12.35f && d["Unit"].StringValue == "KG" && d["State"].StringValue == "ST");
             Push(c => new YuHengDevice(c, 1), Encoding.ASCII.GetBytes("ST,GS,+  12.345kg\r\n"),
                 d => d["Weight"].Float == 12.345f && d["Unit"].StringValue == "kg" && d["State"].Value == 1 && d["Model"].Value == 1);
+            // A short line and an overload reading are skipped; the next reading still decodes.
+            Push(c => new YuHengDevice(c, 1), Encoding.ASCII.GetBytes("ST\r\nST,GS,OL\r\nST,GS,+  12.345kg\r\n"),
+                d => d["Weight"].Float == 12.345f);
             // Toledo standard mode: STX, status A (3 decimals), B (net, kg), C, weight, tare, CR.
             Push(c => new ToLedoDevice(c, 1), new byte[] { 0x02, 0x23, 0x31, 0x20 }.Concat(Encoding.ASCII.GetBytes("001234000050\r")).ToArray(),
                 d => d["Weight"].Float == 123.4f && d["TareWeight"].Float == 5f && d["Unit"].StringValue == "kg" && d["Model"].Value == 1);

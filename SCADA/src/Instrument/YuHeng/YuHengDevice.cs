@@ -58,9 +58,12 @@ namespace SCADA.Instrument.YuHeng
 
         private void Comm_DataReceived(object sender, DataReceivedEventArg e)
         {
-            // A line with fewer than three comma fields throws here, and this handler has no
-            // catch.
+            // A line with fewer than three comma fields is not a reading and is skipped.
             var nums = e.ReceiveMsg.Trim().Split(new char[] { ',' });
+            if (nums.Length < 3)
+            {
+                return;
+            }
             string stateStr = nums[0];
             string modelStr = nums[1];
             string weightStr = nums[2];
@@ -92,11 +95,11 @@ namespace SCADA.Instrument.YuHeng
                 ListenReg[UNIT].StringValue = unit;
                 ListenReg[UNIT].LastUpdateTime = now;
             }
-            if (ListenReg.TryGetValue(WEIGHT, out reginfo))
+            if (ListenReg.TryGetValue(WEIGHT, out reginfo) && decimal.TryParse(w.Replace(" ", ""), out var weight))
             {
-                // Spaces are removed before parsing so "+   12.345" becomes 12.345; an empty match
-                // makes decimal.Parse throw.
-                ListenReg[WEIGHT].Float = (float)decimal.Parse(w.Replace(" ", ""));
+                // Spaces are removed before parsing so "+   12.345" becomes 12.345; an empty match,
+                // such as overload text, leaves the weight as it was.
+                ListenReg[WEIGHT].Float = (float)weight;
                 ListenReg[WEIGHT].LastUpdateTime = now;
             }
 
