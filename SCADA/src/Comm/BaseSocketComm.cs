@@ -760,9 +760,9 @@ namespace SCADA.Comm
                         int i = 0;
                         if (Socket.ProtocolType == ProtocolType.Udp)
                         {
-                            // UDP sends go to the broadcast address on LocalPort, not to
+                            // UDP sends go to the broadcast address on the remote Port, not to
                             // RemotePoint.
-                            i = Socket.SendTo(bytes.ToArray(), new IPEndPoint(System.Net.IPAddress.Broadcast, LocalPort));
+                            i = Socket.SendTo(bytes.ToArray(), new IPEndPoint(System.Net.IPAddress.Broadcast, Port));
                         }
                         else
                         {
