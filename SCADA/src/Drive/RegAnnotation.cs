@@ -248,7 +248,7 @@ namespace SCADA.Drive
         #endregion
         #region 缩放
         private double _Scale = 1;
-        [XmlAttribute(nameof(Scale))]
+        [XmlElement(nameof(Scale))]
         [DisplayName("缩放")]
         [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
         [DefaultValue(1.0)]
@@ -278,7 +278,7 @@ namespace SCADA.Drive
         #region 偏移
         private double _Offset = 0;
         [DisplayName("偏移")]
-        [XmlAttribute(nameof(Offset))]
+        [XmlElement(nameof(Offset))]
         [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
         [DefaultValue(0.0)]
         public double? Offset
@@ -324,7 +324,7 @@ namespace SCADA.Drive
         #endregion
         #region 字符串长度
         private int _stringLength = 0;
-        [XmlAttribute(nameof(StringLength))]
+        [XmlElement(nameof(StringLength))]
         [DisplayName("字符串长度")]
         [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
         [DefaultValue(0)]
@@ -350,7 +350,7 @@ namespace SCADA.Drive
         #endregion
         #region 字符串顺序
         private StringSeq _StringSquence = StringSeq.Sequence;
-        [XmlAttribute("StringSquence")]
+        [XmlElement("StringSquence")]
         [DisplayName("字符串顺序")]
         [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
         [DefaultValue(StringSeq.Sequence)]
@@ -402,7 +402,7 @@ namespace SCADA.Drive
         /// </summary>
         private static bool hasGB2312 => encodings.FirstOrDefault(t => t.Name.Equals("gb2312", StringComparison.OrdinalIgnoreCase)) != null;
         private static EncodingInfo[] encodings = Encoding.GetEncodings();
-        [XmlAttribute("StringEncoding")]
+        [XmlElement("StringEncoding")]
         [DisplayName("字符串编码")]
         [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
         [DefaultValue(SCADA.Drive.StringEncoding.ANSI)]
