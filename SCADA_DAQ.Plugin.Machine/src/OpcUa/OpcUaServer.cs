@@ -35,7 +35,7 @@ namespace SCADA_DAQ.Plugin.Machine.OpcUa
                     // Started again by the machine server: the server built from the old devices stops first.
                     server?.Stop();
                     server = new OpcuaManagement();
-                    server.CreateServerInstance(this.Config.ToOpcUAServerConfig());
+                    server.CreateServerInstance(this.Config.ToOpcUAServerConfig()).Wait();
                 }
                 catch (Exception)
                 {

@@ -5,6 +5,7 @@ using LoggerHelper = SCADA.CommonLib.LoggerHelper;
 using System;
 using System.Net;
 using System.Security.Cryptography.X509Certificates;
+using System.Threading.Tasks;
 
 namespace SCADA_DAQ.Plugin.Machine.OpcUa
 {
@@ -13,7 +14,7 @@ namespace SCADA_DAQ.Plugin.Machine.OpcUa
         ApplicationInstance application;
 
         
-        public async void CreateServerInstance(OpcUAServerConfig config)
+        public async Task CreateServerInstance(OpcUAServerConfig config)
         {
             try
             {
@@ -185,6 +186,7 @@ namespace SCADA_DAQ.Plugin.Machine.OpcUa
                 Console.ForegroundColor = ConsoleColor.Red;
                 Console.WriteLine(String.Format("启动OPC-UA服务端触发异常:{0}", ex));
                 Console.ResetColor();
+                throw;
             }
         }
 
