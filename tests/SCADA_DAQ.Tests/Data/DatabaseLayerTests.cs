@@ -6,8 +6,10 @@ using SCADA.CommonLib.Data.DIL.NpgSql;
 using SCADA.CommonLib.Data.DIL.Sqlite;
 using System;
 using System.Collections.Generic;
+using System.Data.Common;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Xunit;
 
 namespace SCADA_DAQ.Tests.Data
@@ -87,6 +89,16 @@ namespace SCADA_DAQ.Tests.Data
             table.Update(new List<UpdateItem> { new UpdateItem("ID", 3L) }, new UpdateItem("Name_Str", "f3"), new UpdateItem("Value_Dbl", 33d));
             Assert.Equal(33d, db.GetData<DataJobRow>(t => t.ID == 3 && t.Name_Str == "f3").Single().Value_Dbl);
             Assert.False(table.Update("ID", 3L, new UpdateItem("NoSuchColumn", 1)));
+
+            // a locking batch whose connection cannot open throws, and its progress timer reports no more
+            var lost = new SQLiteHelper("Data Source=" + Path.Combine(folder, "missing", "a.db"));
+            Assert.ThrowsAny<Exception>(() => lost.ExecuteNonQuery(new List<DbCommand>()));
+            Assert.ThrowsAny<Exception>(() => lost.ExecuteNonQuery(new List<string> { "select 1" }, new List<DbParameter[]> { new DbParameter[0] }));
+            Assert.ThrowsAny<Exception>(() => lost.ExecuteNonQuery(new List<string> { "select 1" }));
+            int reports = 0;
+            lost.ProcessReport += p => Interlocked.Increment(ref reports);
+            Thread.Sleep(500);
+            Assert.Equal(0, reports);
         }
 
         [Fact]
