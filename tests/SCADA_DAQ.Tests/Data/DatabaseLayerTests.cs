@@ -175,14 +175,13 @@ namespace SCADA_DAQ.Tests.Data
             };
             Assert.True(db.BatchUpdateOrInsert(batch, t => t.ID), "batch upsert");
             Assert.Equal("n2b", db.GetData<DataJobRow>(t => t.ID == 2).Single().Name_Str);
+            Assert.Equal("n20", db.GetData<DataJobRow>(t => t.ID == 20).Single().Name_Str);
             Assert.Equal(7, db.Count<DataJobRow>());
 
             // batch delete by key, delete by expression
             Assert.Equal(2, db.BatchDelete(batch, t => t.ID));
             db.Delete<DataJobRow>(t => t.Name_Str == "other");
-            // PostgreSQL's upsert inserts new rows without the relation key (the serial gives the ID), so
-            // the n20 row is left out here.
-            Assert.Equal(new long[] { 1, 3, 4, 5 }, db.GetData<DataJobRow>(t => t.Name_Str != "n20").Select(t => t.ID).OrderBy(t => t).ToArray());
+            Assert.Equal(new long[] { 1, 3, 4, 5 }, db.GetData<DataJobRow>().Select(t => t.ID).OrderBy(t => t).ToArray());
         }
     }
 }

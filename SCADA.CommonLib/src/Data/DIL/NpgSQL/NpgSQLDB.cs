@@ -356,7 +356,7 @@ namespace SCADA.CommonLib.Data.DIL.NpgSql
 
             string createtempsql = string.Format(@"CREATE TEMPORARY TABLE {0} as (select {2} from {1} where 1=2)", SO.GetFiledName(tempTableName), SO.GetFiledName(destinationTableName), string.Join(",", conditionFileds.Select(t => SO.GetFiledName(t))));
 
-            string updatesql = string.Format(@"UPDATE {1} SET {0} FROM {2} Tmp where {3}; DELETE FROM {2} Tmp USING {1} WHERE {3}; INSERT INTO {1} ({4}) SELECT {4} FROM {2} Tmp; DROP TABLE {2}; ", setExpression, SO.GetFiledName(destinationTableName), SO.GetFiledName(tempTableName), filterStr.ToString(), string.Join(",", updateColumns.Select(t => SO.GetFiledName(t))));
+            string updatesql = string.Format(@"UPDATE {1} SET {0} FROM {2} Tmp where {3}; DELETE FROM {2} Tmp USING {1} WHERE {3}; INSERT INTO {1} ({4}) SELECT {4} FROM {2} Tmp; DROP TABLE {2}; ", setExpression, SO.GetFiledName(destinationTableName), SO.GetFiledName(tempTableName), filterStr.ToString(), string.Join(",", conditionFileds.Select(t => SO.GetFiledName(t))));
             var copySql = $"COPY {SO.GetFiledName(tempTableName)} ( " + string.Join(",", conditionFileds.Select(t => SO.GetFiledName(t))) + " ) FROM STDIN (FORMAT BINARY)";
             
             return BatchOperate(destinationTableName, tempTableName, createtempsql, copySql, updatesql, dt, onRelations != null) > 0;
