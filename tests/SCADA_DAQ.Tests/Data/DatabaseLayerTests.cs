@@ -107,6 +107,16 @@ namespace SCADA_DAQ.Tests.Data
             var db = PostgreSql();
             // PostgreSQL folds the unquoted names to lower case; the layer leaves names unquoted.
             RunJob(db, "drop table if exists T_DataJob; create table T_DataJob (ID bigserial primary key, Name_Str varchar(50), Value_Dbl double precision, CreateTime_Dt timestamp)", "t_datajob");
+
+            // dictionary upsert updating only Name_Str: ID 3 keeps its value, ID 40 is inserted with its key
+            var values = new List<Dictionary<string, object>>
+            {
+                new Dictionary<string, object> { ["ID"] = 3L, ["Name_Str"] = "d3", ["Value_Dbl"] = 30d },
+                new Dictionary<string, object> { ["ID"] = 40L, ["Name_Str"] = "d40", ["Value_Dbl"] = 40d },
+            };
+            Assert.True(db.BatchUpdateOrInsert("T_DataJob", values, new[] { "ID" }, new[] { "Name_Str" }));
+            var upserted = db.GetData<DataJobRow>(t => t.ID == 3 || t.ID == 40).OrderBy(t => t.ID).Select(t => (t.Name_Str, t.Value_Dbl));
+            Assert.Equal(new[] { ("d3", 3d), ("d40", 40d) }, upserted.ToArray());
         }
 
         [Fact]

@@ -294,7 +294,7 @@ namespace SCADA.CommonLib.Data.DIL.NpgSql
                 updateColumns = DataTableHelper.GetAllColumnName(dt);
             }
             List<string> onRelationFileds = onRelations != null ? onRelations.ToList() : new List<string>();
-            var conditionFileds = updateColumns.Concat(onRelationFileds.Where(t => !updateColumns.Any(p => p == t))).ToList();
+            var conditionFileds = DataTableHelper.GetAllColumnName(dt);
 
             var setExpression = string.Join(",", updateColumns.Select(t => SO.GetFiledName(t) + "=Tmp." + SO.GetFiledName(t)));
             var filterStr = string.Join(" AND ", onRelationFileds.Select(t => string.Format("{1}.{0} = Tmp.{0}", SO.GetFiledName(t), SO.GetFiledName(destinationTableName))));
@@ -303,8 +303,8 @@ namespace SCADA.CommonLib.Data.DIL.NpgSql
 
             string createtempsql = string.Format(@"CREATE TEMPORARY TABLE {0} as (select {2} from {1} where 1=2)", SO.GetFiledName(tempTableName), SO.GetFiledName(destinationTableName), string.Join(",", conditionFileds.Select(t => SO.GetFiledName(t))));
 
-            string updatesql = string.Format(@"UPDATE {1} SET {0} FROM {2} Tmp where {3}; DELETE FROM {2} Tmp USING {1} WHERE {3}; INSERT INTO {1} ({4}) SELECT {4} FROM {2} Tmp; DROP TABLE {2}; ", setExpression, SO.GetFiledName(destinationTableName), SO.GetFiledName(tempTableName), filterStr.ToString(), string.Join(",", updateColumns.Select(t => SO.GetFiledName(t))));
-            var copySql = $"COPY {SO.GetFiledName(tempTableName)} ( " + string.Join(",", updateColumns.Select(t => SO.GetFiledName(t))) + " ) FROM STDIN (FORMAT BINARY)";
+            string updatesql = string.Format(@"UPDATE {1} SET {0} FROM {2} Tmp where {3}; DELETE FROM {2} Tmp USING {1} WHERE {3}; INSERT INTO {1} ({4}) SELECT {4} FROM {2} Tmp; DROP TABLE {2}; ", setExpression, SO.GetFiledName(destinationTableName), SO.GetFiledName(tempTableName), filterStr.ToString(), string.Join(",", conditionFileds.Select(t => SO.GetFiledName(t))));
+            var copySql = $"COPY {SO.GetFiledName(tempTableName)} ( " + string.Join(",", conditionFileds.Select(t => SO.GetFiledName(t))) + " ) FROM STDIN (FORMAT BINARY)";
             BatchOperate(destinationTableName, tempTableName, createtempsql, copySql, updatesql, dt, onRelations != null);
             return true;
         }
