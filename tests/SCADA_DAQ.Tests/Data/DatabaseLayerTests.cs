@@ -6,8 +6,10 @@ using SCADA.CommonLib.Data.DIL.NpgSql;
 using SCADA.CommonLib.Data.DIL.Sqlite;
 using System;
 using System.Collections.Generic;
+using System.Data.Common;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Xunit;
 
 namespace SCADA_DAQ.Tests.Data
@@ -87,6 +89,16 @@ namespace SCADA_DAQ.Tests.Data
             table.Update(new List<UpdateItem> { new UpdateItem("ID", 3L) }, new UpdateItem("Name_Str", "f3"), new UpdateItem("Value_Dbl", 33d));
             Assert.Equal(33d, db.GetData<DataJobRow>(t => t.ID == 3 && t.Name_Str == "f3").Single().Value_Dbl);
             Assert.False(table.Update("ID", 3L, new UpdateItem("NoSuchColumn", 1)));
+
+            // a locking batch whose connection cannot open throws, and its progress timer reports no more
+            var lost = new SQLiteHelper("Data Source=" + Path.Combine(folder, "missing", "a.db"));
+            Assert.ThrowsAny<Exception>(() => lost.ExecuteNonQuery(new List<DbCommand>()));
+            Assert.ThrowsAny<Exception>(() => lost.ExecuteNonQuery(new List<string> { "select 1" }, new List<DbParameter[]> { new DbParameter[0] }));
+            Assert.ThrowsAny<Exception>(() => lost.ExecuteNonQuery(new List<string> { "select 1" }));
+            int reports = 0;
+            lost.ProcessReport += p => Interlocked.Increment(ref reports);
+            Thread.Sleep(500);
+            Assert.Equal(0, reports);
         }
 
         [Fact]
@@ -95,6 +107,16 @@ namespace SCADA_DAQ.Tests.Data
             var db = PostgreSql();
             // PostgreSQL folds the unquoted names to lower case; the layer leaves names unquoted.
             RunJob(db, "drop table if exists T_DataJob; create table T_DataJob (ID bigserial primary key, Name_Str varchar(50), Value_Dbl double precision, CreateTime_Dt timestamp)", "t_datajob");
+
+            // dictionary upsert updating only Name_Str: ID 3 keeps its value, ID 40 is inserted with its key
+            var values = new List<Dictionary<string, object>>
+            {
+                new Dictionary<string, object> { ["ID"] = 3L, ["Name_Str"] = "d3", ["Value_Dbl"] = 30d },
+                new Dictionary<string, object> { ["ID"] = 40L, ["Name_Str"] = "d40", ["Value_Dbl"] = 40d },
+            };
+            Assert.True(db.BatchUpdateOrInsert("T_DataJob", values, new[] { "ID" }, new[] { "Name_Str" }));
+            var upserted = db.GetData<DataJobRow>(t => t.ID == 3 || t.ID == 40).OrderBy(t => t.ID).Select(t => (t.Name_Str, t.Value_Dbl));
+            Assert.Equal(new[] { ("d3", 3d), ("d40", 40d) }, upserted.ToArray());
         }
 
         [Fact]
@@ -163,14 +185,13 @@ namespace SCADA_DAQ.Tests.Data
             };
             Assert.True(db.BatchUpdateOrInsert(batch, t => t.ID), "batch upsert");
             Assert.Equal("n2b", db.GetData<DataJobRow>(t => t.ID == 2).Single().Name_Str);
+            Assert.Equal("n20", db.GetData<DataJobRow>(t => t.ID == 20).Single().Name_Str);
             Assert.Equal(7, db.Count<DataJobRow>());
 
             // batch delete by key, delete by expression
             Assert.Equal(2, db.BatchDelete(batch, t => t.ID));
             db.Delete<DataJobRow>(t => t.Name_Str == "other");
-            // PostgreSQL's upsert inserts new rows without the relation key (the serial gives the ID), so
-            // the n20 row is left out here.
-            Assert.Equal(new long[] { 1, 3, 4, 5 }, db.GetData<DataJobRow>(t => t.Name_Str != "n20").Select(t => t.ID).OrderBy(t => t).ToArray());
+            Assert.Equal(new long[] { 1, 3, 4, 5 }, db.GetData<DataJobRow>().Select(t => t.ID).OrderBy(t => t).ToArray());
         }
     }
 }
