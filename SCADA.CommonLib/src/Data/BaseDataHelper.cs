@@ -370,7 +370,15 @@ namespace SCADA.CommonLib.Data
                 dbup.Total = cmdList.Count;
                 using (DbConnection dbConnection = GetConnection())
                 {
-                    try { dbConnection.Open(); } catch { dbup.CompletedProcess(); throw; }
+                    try
+                    {
+                        dbConnection.Open();
+                    }
+                    catch
+                    {
+                        dbup.CompletedProcess();
+                        throw;
+                    }
                     DbTransaction dbTransaction = dbConnection.BeginTransaction();
                     foreach (DbCommand dbCommand in cmdList)
                     {
@@ -435,7 +443,15 @@ namespace SCADA.CommonLib.Data
                 dbup.Total = sqls.Count;
                 using (DbConnection dbConnection = GetConnection())
                 {
-                    try { dbConnection.Open(); } catch { dbup.CompletedProcess(); throw; }
+                    try
+                    {
+                        dbConnection.Open();
+                    }
+                    catch
+                    {
+                        dbup.CompletedProcess();
+                        throw;
+                    }
                     using (DbCommand dbCommand = GetCommand())
                     {
                         dbCommand.Connection = dbConnection;
@@ -504,7 +520,15 @@ namespace SCADA.CommonLib.Data
                 dbup.Total = sqlStr.Count;
                 using (DbConnection dbConnection = GetConnection())
                 {
-                    try { dbConnection.Open(); } catch { dbup.CompletedProcess(); throw; }
+                    try
+                    {
+                        dbConnection.Open();
+                    }
+                    catch
+                    {
+                        dbup.CompletedProcess();
+                        throw;
+                    }
                     using (DbCommand dbCommand = GetCommand())
                     {
                         dbCommand.Connection = dbConnection;
