@@ -117,6 +117,8 @@ namespace SCADA_DAQ.Tests.Data
             Assert.True(db.BatchUpdateOrInsert("T_DataJob", values, new[] { "ID" }, new[] { "Name_Str" }));
             var upserted = db.GetData<DataJobRow>(t => t.ID == 3 || t.ID == 40).OrderBy(t => t.ID).Select(t => (t.Name_Str, t.Value_Dbl));
             Assert.Equal(new[] { ("d3", 3d), ("d40", 40d) }, upserted.ToArray());
+            // a failed upsert says so
+            Assert.False(db.BatchUpdateOrInsert("T_DataJob", new List<Dictionary<string, object>> { new Dictionary<string, object> { ["ID"] = 3L, ["NoSuchColumn"] = 1 } }, new[] { "ID" }));
         }
 
         [Fact]

@@ -305,8 +305,7 @@ namespace SCADA.CommonLib.Data.DIL.NpgSql
 
             string updatesql = string.Format(@"UPDATE {1} SET {0} FROM {2} Tmp where {3}; DELETE FROM {2} Tmp USING {1} WHERE {3}; INSERT INTO {1} ({4}) SELECT {4} FROM {2} Tmp; DROP TABLE {2}; ", setExpression, SO.GetFiledName(destinationTableName), SO.GetFiledName(tempTableName), filterStr.ToString(), string.Join(",", conditionFileds.Select(t => SO.GetFiledName(t))));
             var copySql = $"COPY {SO.GetFiledName(tempTableName)} ( " + string.Join(",", conditionFileds.Select(t => SO.GetFiledName(t))) + " ) FROM STDIN (FORMAT BINARY)";
-            BatchOperate(destinationTableName, tempTableName, createtempsql, copySql, updatesql, dt, onRelations != null);
-            return true;
+            return BatchOperate(destinationTableName, tempTableName, createtempsql, copySql, updatesql, dt, onRelations != null) > 0;
         }
         public override bool BatchUpdateOrInsert<T>(IEnumerable<T> modelList, Expression<Func<T, object>> onRelations = null, string destinationTableName = null, Expression<Func<T, object>> updateProperts = null)
         {
