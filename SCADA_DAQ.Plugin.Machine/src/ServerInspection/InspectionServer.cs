@@ -148,11 +148,14 @@ namespace SCADA_DAQ.Plugin.Machine.ServerInspection
                 {
                     var list = GetSVRInspectionRelation(task);
                     allRelations.AddRange(list.Data);
+                    allRelations.AddRange(GetSVRInspectionRobot(task).Data);
                 }
-                // Relations are written again only when some stored user or group relation has no
-                // match by InspectionID and ResName among the rebuilt ones.
-                if (allRelations.Where(t => !relations.Any(q => q.InspectionID == t.InspectionID && q.ResName == t.ResName)).ToList().Count > 0)
+                // Relations are written again only when some rebuilt relation has no match by
+                // InspectionID and ResName among the stored robot, user and group relations.
+                if (relations.Where(t => !allRelations.Any(q => q.InspectionID == t.InspectionID && q.ResName == t.ResName)).ToList().Count > 0)
                 {
+                    // A relation already stored keeps its ID, so it is updated rather than inserted twice.
+                    relations.ForEach(t => t.ID = allRelations.FirstOrDefault(q => q.InspectionID == t.InspectionID && q.ResName == t.ResName)?.ID ?? t.ID);
                     //添加关联任务
                     db.BatchUpdateOrInsert(relations, t => t.ID, null, null);
                 }

@@ -77,6 +77,23 @@ namespace SCADA_DAQ.Tests.Machine
                 Assert.True((bool)validation["IsSucceed"]);
                 Assert.Equal("请补充数据：机器人-无此机器人,通知用户-nobody", (string)validation["ErrorMessage"]);
 
+                // a name added to a task's robot field, then to its user field, is related on validation, once
+                foreach (var field in new[] { new[] { "RelationRobot_Str", "巡检机器人,新机器人" }, new[] { "NotifyUser_Str", "nobody,somebody" } })
+                {
+                    using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(program.Dir, "Global.db")))
+                    {
+                        connection.Open();
+                        var update = new SQLiteCommand($"update SVR_Inspection set {field[0]} = @v where ID = @id", connection);
+                        update.Parameters.AddWithValue("@v", field[1]);
+                        update.Parameters.AddWithValue("@id", (long)db["ID"]);
+                        update.ExecuteNonQuery();
+                    }
+                    SQLiteConnection.ClearAllPools();
+                    Assert.True((bool)Data(program.Rpc("ValidateTasks"))["IsSucceed"]);
+                }
+                Assert.Equal(new[] { "巡检机器人", "新机器人", "无此机器人" }, ((JArray)program.Rpc("GetSVRInspectionRobot", db)["Data"]).Select(t => (string)t["ResName"]).OrderBy(t => t, StringComparer.Ordinal));
+                Assert.Equal(new[] { "nobody", "somebody" }, ((JArray)program.Rpc("GetSVRInspectionRelation", db)["Data"]).Select(t => (string)t["ResName"]).OrderBy(t => t, StringComparer.Ordinal));
+
                 // a relation added by hand, then one report per robot
                 Assert.True((bool)program.Rpc("AddSVRInspectionRelation", new JArray(new JObject { ["InspectionID"] = web["ID"], ["ResType"] = "机器人", ["ResName"] = "巡检机器人" }))["Data"]);
                 var results = new JArray(
