@@ -293,7 +293,7 @@ namespace SCADA_DAQ.Plugin.Machine
                 DeviceID = t.DeviceConfig.DeviceID,
                 MachineType = GetDisplayName(t.GetType()),
                 CommWay = GetDisplayName(t.BaseDevice.Comm?.GetType()),
-                CommParameter = t.BaseDevice?.Comm.CommInfo,
+                CommParameter = t.BaseDevice?.Comm?.CommInfo,
                 ProtoclType = GetDisplayName(t.BaseDevice?.GetType()),
                 DeviceAddress = t.DeviceConfig.DeviceAddress,
                 TargetDevice = t.BaseDevice.GetType().FullName,
@@ -892,7 +892,7 @@ namespace SCADA_DAQ.Plugin.Machine
             return new
             {
                 MachineType = device.BaseDevice.GetType().FullName,
-                CommInfo = device.BaseDevice.Comm.CommInfo,
+                CommInfo = device.BaseDevice.Comm?.CommInfo,
                 ConnectState = device.BaseDevice.ConnectState,
                 LastValueChangeTime = device.BaseDevice.LastValueChangeTime
 

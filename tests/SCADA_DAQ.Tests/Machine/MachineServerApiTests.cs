@@ -50,6 +50,12 @@ namespace SCADA_DAQ.Tests.Machine
                 var cfg = AddSlaveDevice(program);
                 ((JArray)cfg["MiniBoards"]).Add(JObject.Parse(@"{""BoardID"":""Locked"",""MachineId"":""SimDevice"",""Password"":""abc"",
                     ""MiniBoardItems"":[{""Key"":""k"",""LinkReg"":{""Variable"":""4X2""}}]}"));
+                // a device on a channel the program cannot open (a TCP server session) has no comm
+                var noComm = (JObject)cfg["Devices"][0].DeepClone();
+                noComm["UID"] = "no-comm";
+                noComm["DeviceID"] = "NoCommDevice";
+                noComm["CommWay"] = "SCADA.Comm.TcpServerComm";
+                ((JArray)cfg["Devices"]).Add(noComm);
                 File.WriteAllText(Path.Combine(program.Dir, "DeviceCfg.json"), cfg.ToString());
                 program.Start();
                 WaitSlaveConnected(program);
@@ -57,6 +63,8 @@ namespace SCADA_DAQ.Tests.Machine
                 var info = Ok(program.Rpc("GetMachineServerInfo"));
                 Assert.True(System.TimeSpan.Parse((string)info["MachineRunTime"]) >= System.TimeSpan.Zero);
                 Assert.Equal("SimDevice", (string)Ok(program.Rpc("GetMachineRunInfo", new JObject()))[0]["DeviceID"]);
+                Assert.Equal("NoCommDevice", (string)Ok(program.Rpc("GetMachineRunInfo", new JObject { ["DeviceId"] = "NoCommDevice" })).Single()["DeviceID"]);
+                Assert.Equal("SCADA.Drive.Modbus.ModbusTcp", (string)Ok(program.Rpc("GetDeviceInfo", "NoCommDevice"))["MachineType"]);
                 Assert.NotEmpty(Ok(program.Rpc("GetMachineQueryPage"))["mainTableColumns"]);
 
                 // writes: the envelope says whether the write was done (through the slave for the Modbus device)
