@@ -112,9 +112,9 @@ namespace SCADA_DAQ.Plugin.Machine.ModbusSlave
             }
             catch (Exception ex)
             {
-
+                // Rethrown, so ServiceHost marks the service as failed to start.
+                throw;
             }
-            // Start always reports true, even when setup threw.
             return true;
         }
 

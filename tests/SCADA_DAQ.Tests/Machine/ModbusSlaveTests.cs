@@ -99,6 +99,13 @@ namespace SCADA_DAQ.Tests.Machine
         }
 
         [Fact]
+        public void StartWithUnknownProtocolFails()
+        {
+            var slave = new SlaveServer(new ModbusSlaveConfig { Port = MachineProgram.FreePort(), Protocol = (ModbusWorkModel)2 });
+            Assert.ThrowsAny<Exception>(() => slave.Start());
+        }
+
+        [Fact]
         public void StopWithoutStartDoesNotThrow()
         {
             Assert.True(new SlaveServer(new ModbusSlaveConfig()).Stop());
