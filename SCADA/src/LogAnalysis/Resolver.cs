@@ -237,7 +237,12 @@ namespace SCADA.LogAnalysis
         /// <returns></returns>
         public override List<T>? Resolve()
         {
-            // Line defaults to -1, which passes this check but makes Body[Line] throw.
+            // Line defaults to -1, which like StartLine and EndLine means no fixed line: every
+            // line from StartLine to EndLine is read at StartIndex.
+            if (Line < 0)
+            {
+                return base.Resolve();
+            }
             if(this.Body.Length <= Line)
             {
                 throw new IndexOutOfRangeException("指定行超出范围");

@@ -89,6 +89,9 @@ namespace SCADA_DAQ.Tests.Drivers
                     Assert.Equal("AB123456", sn.ResolveFirst());
                     Assert.Equal(-12.5, voltage.ResolveFirst());
                     Assert.Equal("T001", name.ResolveFirst());
+                    // a fixed location with the default line reads the column of every line
+                    var location = new FixedLocationReslover<string>("Start", 5) { Body = body };
+                    Assert.Equal(new[] { "start", "SN:AB", "Volta" }, location.Resolve().ToArray());
                 }
             }
             finally
