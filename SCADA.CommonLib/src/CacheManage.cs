@@ -35,7 +35,9 @@ namespace SCADA.CommonLib
         }
         private static void Timer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            lock (timer)
+            // Passes lock the queue, not the timer: a producer or sync pass that holds a list's
+            // lock may still restart the timer while a pass waits for that list.
+            lock (_changeItems)
             {
                 // Each distinct queued key is written once per pass, saving the whole list; the
                 // keys are taken off the queue, so a later pass saves only lists changed since.
@@ -47,8 +49,12 @@ namespace SCADA.CommonLib
                     XDocument doc = new XDocument();
                     var rootElement = new XElement("root");
                     // The list is stored as the only child of a root element; GetCacheItem reads
-                    // it back from Root.FirstNode.
-                    rootElement.Add(XmlHelper.ToXElement(_cacheCollection[key]));
+                    // it back from Root.FirstNode. It is written under the list's own lock, the
+                    // one its producers and sync passes take.
+                    lock (_cacheCollection[key])
+                    {
+                        rootElement.Add(XmlHelper.ToXElement(_cacheCollection[key]));
+                    }
                     doc.Add(rootElement);
                     FileHelper.EnsureDirectoryExist(GetCachePath(key));
                     doc.Save(GetCachePath(key));

@@ -106,6 +106,20 @@ namespace SCADA_DAQ.Tests.CommonLib
                 Assert.True(WaitUntil(() => File.Exists(otherFile)));
                 Thread.Sleep(100);
                 Assert.False(File.Exists(file));
+
+                // a save waits for a producer that holds the list's lock, then writes all it added
+                lock (list)
+                {
+                    list.Add(new CacheItem<string>() { CreateDate = DateTime.Now, Value = "c1" });
+                    Thread.Sleep(200);
+                    Assert.False(File.Exists(file));
+                    list.Add(new CacheItem<string>() { CreateDate = DateTime.Now, Value = "c2" });
+                }
+                Assert.True(WaitUntil(() =>
+                {
+                    try { return XmlHelper.NodeToObj<CacheList<CacheItem<string>>>(XDocument.Load(file).Root.FirstNode).Count == 3; }
+                    catch (Exception) { return false; }
+                }));
             }
             finally
             {
