@@ -304,7 +304,7 @@ namespace SCADA.CommonLib.Data.DIL.NpgSql
             string createtempsql = string.Format(@"CREATE TEMPORARY TABLE {0} as (select {2} from {1} where 1=2)", SO.GetFiledName(tempTableName), SO.GetFiledName(destinationTableName), string.Join(",", conditionFileds.Select(t => SO.GetFiledName(t))));
 
             string updatesql = string.Format(@"UPDATE {1} SET {0} FROM {2} Tmp where {3}; DELETE FROM {2} Tmp USING {1} WHERE {3}; INSERT INTO {1} ({4}) SELECT {4} FROM {2} Tmp; DROP TABLE {2}; ", setExpression, SO.GetFiledName(destinationTableName), SO.GetFiledName(tempTableName), filterStr.ToString(), string.Join(",", conditionFileds.Select(t => SO.GetFiledName(t))));
-            var copySql = $"COPY {SO.GetFiledName(tempTableName)} ( " + string.Join(",", conditionFileds.Select(t => SO.GetFiledName(t))) + " ) FROM STDIN (FORMAT BINARY)";
+            var copySql = $"COPY {SO.GetFiledName(onRelations != null ? tempTableName : destinationTableName)} ( " + string.Join(",", conditionFileds.Select(t => SO.GetFiledName(t))) + " ) FROM STDIN (FORMAT BINARY)";
             return BatchOperate(destinationTableName, tempTableName, createtempsql, copySql, updatesql, dt, onRelations != null) > 0;
         }
         public override bool BatchUpdateOrInsert<T>(IEnumerable<T> modelList, Expression<Func<T, object>> onRelations = null, string destinationTableName = null, Expression<Func<T, object>> updateProperts = null)
@@ -356,7 +356,7 @@ namespace SCADA.CommonLib.Data.DIL.NpgSql
             string createtempsql = string.Format(@"CREATE TEMPORARY TABLE {0} as (select {2} from {1} where 1=2)", SO.GetFiledName(tempTableName), SO.GetFiledName(destinationTableName), string.Join(",", conditionFileds.Select(t => SO.GetFiledName(t))));
 
             string updatesql = string.Format(@"UPDATE {1} SET {0} FROM {2} Tmp where {3}; DELETE FROM {2} Tmp USING {1} WHERE {3}; INSERT INTO {1} ({4}) SELECT {4} FROM {2} Tmp; DROP TABLE {2}; ", setExpression, SO.GetFiledName(destinationTableName), SO.GetFiledName(tempTableName), filterStr.ToString(), string.Join(",", conditionFileds.Select(t => SO.GetFiledName(t))));
-            var copySql = $"COPY {SO.GetFiledName(tempTableName)} ( " + string.Join(",", conditionFileds.Select(t => SO.GetFiledName(t))) + " ) FROM STDIN (FORMAT BINARY)";
+            var copySql = $"COPY {SO.GetFiledName(onRelations != null ? tempTableName : destinationTableName)} ( " + string.Join(",", conditionFileds.Select(t => SO.GetFiledName(t))) + " ) FROM STDIN (FORMAT BINARY)";
             
             return BatchOperate(destinationTableName, tempTableName, createtempsql, copySql, updatesql, dt, onRelations != null) > 0;
         }
@@ -399,7 +399,8 @@ namespace SCADA.CommonLib.Data.DIL.NpgSql
                             }
                             writer.Complete();
                         }
-                        var result = 0;
+                        // Without relations the rows are copied straight into the table and all count.
+                        var result = onRelations ? 0 : dt.Rows.Count;
                         if (onRelations)
                         {
                             cmd.CommandTimeout = 300;
