@@ -84,11 +84,13 @@ namespace SCADA_DAQ.Tests.Data
             Assert.Equal(new[] { "k1", "k30" }, db.GetData<DataJobRow>(t => t.ID == 1 || t.ID == 30).OrderBy(t => t.ID).Select(t => t.Name_Str).ToArray());
             Assert.Equal(2, db.BatchDelete(new object[] { 1L, 30L }, "T_DataJob"));
 
-            // update by filter: two set items and one filter item bind apart; a keyed update reports a failed statement
+            // update by filter: two set items and one filter item bind apart; keyed, filtered and batch updates report a failed statement
             var table = db.CreateTable("ID", "T_DataJob");
-            table.Update(new List<UpdateItem> { new UpdateItem("ID", 3L) }, new UpdateItem("Name_Str", "f3"), new UpdateItem("Value_Dbl", 33d));
+            Assert.True(table.Update(new List<UpdateItem> { new UpdateItem("ID", 3L) }, new UpdateItem("Name_Str", "f3"), new UpdateItem("Value_Dbl", 33d)));
             Assert.Equal(33d, db.GetData<DataJobRow>(t => t.ID == 3 && t.Name_Str == "f3").Single().Value_Dbl);
             Assert.False(table.Update("ID", 3L, new UpdateItem("NoSuchColumn", 1)));
+            Assert.False(table.Update(new List<UpdateItem> { new UpdateItem("ID", 3L) }, new UpdateItem("NoSuchColumn", 1)));
+            Assert.False(table.Update(new List<UpdateItem[]> { new[] { new UpdateItem("ID", 3L) } }, new List<UpdateItem[]> { new[] { new UpdateItem("NoSuchColumn", 1) } }));
 
             // a locking batch whose connection cannot open throws, and its progress timer reports no more
             var lost = new SQLiteHelper("Data Source=" + Path.Combine(folder, "missing", "a.db"));
@@ -117,6 +119,9 @@ namespace SCADA_DAQ.Tests.Data
             Assert.True(db.BatchUpdateOrInsert("T_DataJob", values, new[] { "ID" }, new[] { "Name_Str" }));
             var upserted = db.GetData<DataJobRow>(t => t.ID == 3 || t.ID == 40).OrderBy(t => t.ID).Select(t => (t.Name_Str, t.Value_Dbl));
             Assert.Equal(new[] { ("d3", 3d), ("d40", 40d) }, upserted.ToArray());
+            // a batch without relations inserts its rows
+            Assert.True(db.BatchUpdateOrInsert(new List<DataJobRow> { new DataJobRow { ID = 50, Name_Str = "n50", Value_Dbl = 50, CreateTime_Dt = DateTime.Now } }, null));
+            Assert.Equal("n50", db.GetData<DataJobRow>(t => t.ID == 50).Single().Name_Str);
             // a failed upsert says so
             Assert.False(db.BatchUpdateOrInsert("T_DataJob", new List<Dictionary<string, object>> { new Dictionary<string, object> { ["ID"] = 3L, ["NoSuchColumn"] = 1 } }, new[] { "ID" }));
         }

@@ -1006,7 +1006,8 @@ namespace SCADA.CommonLib.Data.DIL
         /// </summary>
         /// <param name="selectFilterItemsList">更新条件</param>
         /// <param name="updateItemsList">更新数据</param>
-        public void Update(List<UpdateItem[]> selectFilterItemsList, List<UpdateItem[]> updateItemsList)
+        /// <returns>执行结果</returns>
+        public ExecuteResult Update(List<UpdateItem[]> selectFilterItemsList, List<UpdateItem[]> updateItemsList)
         {
             string sql = "";
             List<DbCommand> sqlList = new List<DbCommand>();
@@ -1032,12 +1033,13 @@ namespace SCADA.CommonLib.Data.DIL
             }
             try
             {
-                this.So.ExecuteNonQuery(sqlList);
+                return this.So.ExecuteNonQuery(sqlList);
             }
             catch (Exception exc)
             {
                 Log.Error("执行:" + sql);
                 Log.Error(exc.Message ?? "");
+                return false;
             }
         }
 
@@ -1142,7 +1144,8 @@ namespace SCADA.CommonLib.Data.DIL
         /// </summary>
         /// <param name="selectFilterItems"></param>
         /// <param name="updateItems"></param>
-        public virtual void Update(List<UpdateItem> selectFilterItems, params UpdateItem[] updateItems)
+        /// <returns>执行结果</returns>
+        public virtual ExecuteResult Update(List<UpdateItem> selectFilterItems, params UpdateItem[] updateItems)
         {
             string sql = "";
             try
@@ -1155,12 +1158,13 @@ namespace SCADA.CommonLib.Data.DIL
                 So.GetFilterString(selectFilterItems, out filterStr, out filterParamList, paramList.Count + 1);
                 paramList.AddRange(filterParamList);
                 sql = "update " + this.So.GetFiledName(_tableName) + " set " + updateString + " where " + filterStr;
-                So.ExecuteNonQuery(sql, paramList.ToArray());
+                return So.ExecuteNonQuery(sql, paramList.ToArray());
             }
             catch (Exception exc)
             {
                 Log.Error("执行:" + sql);
                 Log.Error(exc.Message ?? "");
+                return false;
             }
         }
 

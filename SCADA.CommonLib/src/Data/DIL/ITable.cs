@@ -76,7 +76,8 @@ namespace SCADA.CommonLib.Data.DIL
         /// </summary>
         /// <param name="SelectFilterItems">过滤条件列表(建议大括号开启事务做批量修改)</param>
         /// <param name="updateItems">修改数组</param>
-        void Update(List<UpdateItem> SelectFilterItems, params UpdateItem[] updateItems);
+        /// <returns>执行结果</returns>
+        ExecuteResult Update(List<UpdateItem> SelectFilterItems, params UpdateItem[] updateItems);
 
         /// <summary>
         /// 批量修改(建议大括号开启事务做批量修改)
@@ -91,7 +92,8 @@ namespace SCADA.CommonLib.Data.DIL
         /// </summary>
         /// <param name="SelectFilterItemsList">过滤条件列表</param>
         /// <param name="updateItemsList">修改列表,按顺继过行列</param>
-        void Update(List<UpdateItem[]> SelectFilterItemsList, List<UpdateItem[]> updateItemsList);
+        /// <returns>执行结果</returns>
+        ExecuteResult Update(List<UpdateItem[]> SelectFilterItemsList, List<UpdateItem[]> updateItemsList);
         #endregion
 
         #region 查询方法
